@@ -1,0 +1,1526 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using RootMotion.FinalIK;
+using RootMotion.Demos;
+using JsonFx.Json;
+using UnityEngine;
+using UnityEngine.UI;
+using PelriRa.Head;
+
+/// <summary>
+/// Holds one avatar: its flag bits, the garment lists for each layer group, the head and body morph
+/// weights, and the GameObject built from its JSON description. Layer definitions are shared by all
+/// actors and are loaded once.
+/// </summary>
+public class Actor
+{
+	/// <summary>
+	/// Flag bits kept in iBits. They combine, so one actor can be the star, female and mobile at
+	/// the same time.
+	/// </summary>
+	public const int ciIsTheStar = 1;
+
+	public const int ciIsFemale = 2;
+
+	public const int ciNPC = 4;
+
+	public const int ciLoading = 8;
+
+	public const int ciIsLayered = 16;
+
+	public const int ciIsMobile = 32;
+
+	private const int ciTextureIndex = 0;
+
+	private const int ciColorIndex = 1;
+
+	private const int ciPatternIndex = 2;
+
+	public GameObject go;
+
+	public int iBits;
+
+	public SurrealNavAgent scriptMovement;
+
+	private string strAnimationPacksLoaded;
+
+	private string strPendingAnimation;
+
+	private string strJSON;
+
+	private string strGender;
+
+	private int iMaxLayersDefined;
+
+	public List<Garment>[] alistGarments;
+
+	private bool bWaitingForABundle;
+
+	private float[] afHeadMorph;
+
+	private float[] afBodyMorph;
+
+	public static ActorLayerGroup[] aLayerGroups;
+
+	public static ActorLayer[] aLayers;
+
+	public AvatarDetails.AvatarDetail avi;
+
+	private const float cfEyeSpecularColorValue = 0.118f;
+
+	private const string cstrShirtCamTextureLocation = "UserTextureShirtCam";
+
+	public string LastDressCode = string.Empty;
+
+	public static string PreselectedVRAvi = string.Empty;
+
+	public Garment defaultTop;
+
+	public Garment defaultBottom;
+
+	private static bool bDoneItOnce = false;
+
+	private bool bUseSafetyDefaults = true;
+
+	public bool IsTheStar
+	{
+		get
+		{
+			return (iBits & 1) > 0;
+		}
+	}
+
+	public bool IsMale
+	{
+		get
+		{
+			return (iBits & 2) == 0;
+		}
+	}
+
+	public bool IsFemale
+	{
+		get
+		{
+			return (iBits & 2) > 0;
+		}
+	}
+
+	public string Gender
+	{
+		get
+		{
+			return strGender;
+		}
+	}
+
+	public string JSON
+	{
+		get
+		{
+			return strJSON;
+		}
+	}
+
+	public bool IsWaitingForBundles
+	{
+		get
+		{
+			return bWaitingForABundle;
+		}
+	}
+
+	public void Set(int iFlag)
+	{
+		iBits |= iFlag;
+	}
+
+	public void Clear(int iFlag)
+	{
+		iBits &= ~iFlag;
+	}
+
+	public bool IsSet(int iFlag)
+	{
+		// True only when every bit in iFlag is set, so a combined mask such as 33 needs both of
+		// its bits.
+		return (iBits & iFlag) == iFlag;
+	}
+
+	public bool IsAHuman
+	{
+		get
+		{
+			return (iBits & 4) == 0;
+		}
+	}
+
+	public bool IsAnNPC
+	{
+		get
+		{
+			return (iBits & 4) > 0;
+		}
+	}
+
+	public static ActorLayer FindLayer(string strLayer)
+	{
+		// The index is thrown away. Callers that need it use the overload with the out parameter.
+		int iLayer = 0;
+		return FindLayer(strLayer, out iLayer);
+	}
+
+	public static ActorLayer FindLayer(string strLayer, out int iLayer)
+	{
+		ActorLayer result = null;
+		iLayer = -1;
+		// Layer tables are built lazily the first time any layer lookup happens.
+		if (aLayerGroups == null)
+		{
+			BuildLayerControls();
+		}
+		// Returns the first layer whose name matches exactly. When nothing matches, the result is
+		// null and iLayer stays -1.
+		for (int i = 0; i < aLayers.Length; i++)
+		{
+			if (aLayers[i].Name == strLayer)
+			{
+				result = aLayers[i];
+				iLayer = i;
+				break;
+			}
+		}
+		return result;
+	}
+
+	public static string BuildLayerTextureName(string strLayer, string strGender, string strSuffix)
+	{
+		string strName = string.Empty;
+		ActorLayer actorLayer = FindLayer(strLayer);
+		if (actorLayer != null)
+		{
+			// Gender-neutral layers always use "shared" in place of the gender.
+			if (actorLayer.IsGenderNeutral)
+			{
+				strGender = "shared";
+			}
+			// For example, parent "clothing", gender "female", layer "top" and suffix "_n" give
+			// "clothing_female_top_n". An unknown layer gives an empty string.
+			strName = actorLayer.ParentName + "_" + strGender + "_" + actorLayer.Name + strSuffix;
+		}
+		return strName;
+	}
+
+	public Actor(GameObject goAvatarHolder, string strJSON, bool bIsTheStar)
+	{
+		if (aLayerGroups == null)
+		{
+			BuildLayerControls();
+		}
+		// One garment list for each layer group. The list index is the group index, which matches
+		// ActorLayer.ParentNumber.
+		alistGarments = new List<Garment>[aLayerGroups.Length];
+		for (int i = 0; i < aLayerGroups.Length; i++)
+		{
+			alistGarments[i] = new List<Garment>();
+		}
+		this.strJSON = strJSON;
+		Json json = new Json(strJSON);
+		try
+		{
+			JsonReader jsonReader = new JsonReader(strJSON);
+			avi = jsonReader.Deserialize<AvatarDetails.AvatarDetail>();
+			// Only the star checks for an OVR tracker. Tracked means a tracker exists and is
+			// present or enabled.
+			if (bIsTheStar)
+			{
+				avi.bTracked = OVRManager.tracker != null;
+				if (avi.bTracked)
+				{
+					avi.bTracked = OVRManager.tracker.isPresent || OVRManager.tracker.isEnabled;
+				}
+			}
+		}
+		catch
+		{
+
+			// On a parse failure, avi keeps whatever value it had, and the JSON is logged.
+			Debug.LogError("avatar could not be deserialized for " + strJSON + " at " + DateTime.Now);
+		}
+		string name = json.Get("name", string.Empty);
+		strGender = json.Get("gender", string.Empty);
+		// Any gender other than exactly "female", including a missing one, is treated as male.
+		if (strGender != "female")
+		{
+			strGender = "male";
+		}
+		string strRole = json.Get("role", string.Empty);
+		if (bIsTheStar)
+		{
+			// 33 is ciIsTheStar | ciIsMobile.
+			iBits |= 33;
+			Debug.Log(strJSON);
+		}
+		else if (strRole != "Player")
+		{
+			// An actor that is not the star and whose role is not "Player" is flagged as an NPC.
+			iBits |= 4;
+		}
+		if (strGender == "female")
+		{
+			iBits |= 2;
+		}
+		if (goAvatarHolder != null && name != string.Empty)
+		{
+			// An existing child with the avatar's name is reused. A new avatar is assembled only
+			// when none is found.
+			Transform transform_goAvatarHolder = goAvatarHolder.transform.FindChild(name);
+			if (transform_goAvatarHolder != null)
+			{
+				go = transform_goAvatarHolder.gameObject;
+			}
+		}
+		if (go == null)
+		{
+			go = AssembleAvatar(name, json, avi, bIsTheStar);
+		}
+		if (goAvatarHolder != null && go != null)
+		{
+			go.transform.parent = goAvatarHolder.transform;
+		}
+		// The leading "|" lets every pack name be matched as "|name|", so one name cannot match as
+		// part of a longer one.
+		strAnimationPacksLoaded = "|";
+		string text = "\"top\":{";
+		string text2 = "\"t\":\"clothing_female_top5_shirt0\"";
+		string text3 = "\"m\":\"female_tops_1-13/top5\"";
+		string text4 = "\"c\":\"#FFFFFF\"";
+		if (strGender.ToLower().StartsWith("m"))
+		{
+			text2 = "\"t\":\"clothing_male_top7_shirt0\"";
+			text3 = "\"m\":\"male_tops_1-10/top7\"";
+		}
+		text = text + text2 + "," + text3 + "," + text4 + "}";
+	}
+
+	public void AddWayPoint(Vector3 v3Dest, Vector3 v3Facing)
+	{
+	}
+
+	public void Goto(Vector3 v3Dest, Vector3 v3Facing, string strAnimation, int iFrame, Action action, Action<float> onAnimationStarted)
+	{
+	}
+
+	public bool NeedsAnimationPack(string strAnimationPack)
+	{
+		// Returns true when the pack has already been recorded. Adding the same pack twice leaves
+		// a duplicate entry.
+		return strAnimationPacksLoaded.Contains("|" + strAnimationPack + "|");
+	}
+
+	public void AddAnimationPack(string strAnimationPack)
+	{
+		strAnimationPacksLoaded = strAnimationPacksLoaded + strAnimationPack + "|";
+	}
+
+	/// <summary>
+	/// Builds aLayerGroups and aLayers from Resources/json/AvatarLayerDefinitions. Each group's
+	/// children form one contiguous run of layer indices. For example, a group with 3 layers
+	/// followed by a group with 2 takes indices 0-2 and 3-4.
+	/// </summary>
+	private static void BuildLayerControls()
+	{
+		TextAsset textAsset = (TextAsset)Resources.Load("json/AvatarLayerDefinitions");
+		string text = textAsset.text;
+		int nodeIndex = 0;
+		Json json = new Json(text);
+		if (json.Get("avatar.node()", ref nodeIndex))
+		{
+			int childCount = json.GetChildCount(nodeIndex);
+			if (childCount > 0)
+			{
+				int num = 0;
+				ActorLayerGroup[] array = new ActorLayerGroup[childCount];
+				nodeIndex = json.GetFirstChild(nodeIndex);
+				for (int i = 0; i < childCount; i++)
+				{
+					ActorLayerGroup actorLayerGroup = new ActorLayerGroup(json, nodeIndex);
+					int nodeLayers = 0;
+					if (json.FindChild(nodeIndex, "layers", ref nodeLayers))
+					{
+						int childCount2 = json.GetChildCount(nodeLayers);
+						if (childCount2 > 0)
+						{
+							// num is the global index of this group's first layer. It only
+							// advances for groups that have layers.
+							actorLayerGroup.SetChildren(num, childCount2, nodeLayers);
+							num += childCount2;
+							array[i] = actorLayerGroup;
+						}
+					}
+					nodeIndex = json.GetNextSibling(nodeIndex);
+				}
+				// The static tables are assigned only if at least one layer was defined.
+				if (num > 0)
+				{
+					int num2 = 0;
+					ActorLayer[] array2 = new ActorLayer[num];
+					for (int j = 0; j < array.Length; j++)
+					{
+						nodeIndex = json.GetFirstChild(array[j].NodeLayers);
+						while (json.NodeIsValid(nodeIndex))
+						{
+							// The layer's own index, its group and its group index are all fixed
+							// here. Garment.Layer refers to this index.
+							array2[num2] = new ActorLayer(num2, array[j], j, json, nodeIndex);
+							array[j].AddChildName(array2[num2++].Name);
+							nodeIndex = json.GetNextSibling(nodeIndex);
+						}
+					}
+					aLayerGroups = array;
+					aLayers = array2;
+				}
+				// This runs only after every group knows its child names, so group names in the
+				// obscuring lists can be swapped for the layers they contain.
+				for (int k = 0; k < num; k++)
+				{
+					if (aLayers[k].IsCoverable)
+					{
+						for (int l = 0; l < array.Length; l++)
+						{
+							aLayerGroups[l].ReplaceMeWithMyChildren(ref aLayers[k].strOtherLayersThatObscure);
+						}
+					}
+				}
+			}
+		}
+	}
+
+	public void WardrobeChange(string strNewDressCode)
+	{
+		// Each garment is checked against the new code first. DressAvatar(go, 0) then only
+		// reapplies appearance for bundle 0.
+		for (int i = 0; i < alistGarments.Length; i++)
+		{
+			foreach (Garment item in alistGarments[i])
+			{
+				item.CheckGarmentMeetsDresscode(strNewDressCode);
+			}
+		}
+		DressAvatar(go, 0);
+	}
+
+	/// <summary>
+	/// Adds a garment for preview (bPutOn false) or wears it for good (bPutOn true). Each group
+	/// list stays ordered by layer index. Non-stackable layers allow only one active garment, and
+	/// dresses and bottoms exclude each other.
+	/// </summary>
+	public void TryItOn(Garment garmentNew, bool bPutOn = false, bool bAlreadyOnActor = false)
+	{
+		bool flag = false;
+		bool flag2 = false;
+		int layer = garmentNew.Layer;
+		if (layer >= 0 && layer < aLayers.Length)
+		{
+			int num = -1;
+			int num2 = -1;
+			int num3 = 0;
+			ActorLayer actorLayer = aLayers[layer];
+			string strOtherLayersThatObscure = actorLayer.strOtherLayersThatObscure;
+			bool isStackable = actorLayer.IsStackable;
+			bool isCoverable = actorLayer.IsCoverable;
+			int parentNumber = actorLayer.ParentNumber;
+			List<Garment> list = alistGarments[parentNumber];
+			for (int i = 0; i < alistGarments.Length; i++)
+			{
+				for (int j = 0; j < alistGarments[i].Count; j++)
+				{
+					Garment garment = alistGarments[i][j];
+					if (garment.Layer == layer)
+					{
+						if (!isStackable)
+						{
+							// Other garments on a non-stackable layer are disabled with status bit
+							// 2, not removed.
+							garment.Disable(2);
+						}
+						if (bPutOn)
+						{
+							num = j;
+						}
+						// Swapping a dress for a garment that is not a dress sets flag, which
+						// re-enables bottoms that a dress had disabled before.
+						if (garment.strDetailedName.Contains("dress") && !garmentNew.strDetailedName.Contains("dress"))
+						{
+							flag = true;
+						}
+					}
+					else if (garmentNew.strDetailedName != null)
+					{
+						// A dress without "pants" in its name disables every bottom garment.
+						if (garmentNew.strDetailedName.Contains("dress") && !garmentNew.strDetailedName.Contains("pants"))
+						{
+							if (garment.strName.ToLower().Contains("bottom"))
+							{
+								garment.Disable(2);
+							}
+						}
+						else if (garmentNew.strName.ToLower().Contains("bottom"))
+						{
+							if (flag)
+							{
+								garment.ClearStatus(2);
+							}
+							else if (garment.strDetailedName != null && garment.strDetailedName.Contains("dress"))
+							{
+								// A bottom put over a dress remembers the dress's index so it can
+								// be replaced by defaultTop.
+								num2 = j;
+							}
+						}
+					}
+					if (isCoverable)
+					{
+						garment.RemoveIfObscures(strOtherLayersThatObscure);
+					}
+					// When previewing, the insert point is the first garment in the same group
+					// with a higher layer. This keeps the list sorted: for layers [1,3,5] and a
+					// new layer 4, num is 2.
+					if (num < 0 && parentNumber == i && garment.Layer > layer && !bPutOn)
+					{
+						num = num3;
+					}
+					if (!bPutOn)
+					{
+						num3++;
+					}
+				}
+				num3 = 0;
+			}
+			if (num < 0)
+			{
+				// No later layer was found, so the garment is appended.
+				num = list.Count;
+			}
+			if (!bPutOn)
+			{
+				garmentNew.TryingItOn();
+				if (num >= list.Count)
+				{
+					list.Add(garmentNew);
+				}
+				else
+				{
+					list.Insert(num, garmentNew);
+				}
+			}
+			else if (num >= 0)
+			{
+				if (num >= list.Count)
+				{
+					list.Add(garmentNew);
+				}
+				else if (isStackable)
+				{
+					list.Insert(num, garmentNew);
+				}
+				else
+				{
+					// On a non-stackable layer, putting a garment on overwrites the existing
+					// garment at num instead of adding a second one.
+					list[num] = garmentNew;
+				}
+				// A copy is iterated because garments are removed from list inside the loop.
+				List<Garment> list2 = new List<Garment>(list);
+				// Putting on this specific tattoo removes every other tattoo in the group, along
+				// with unnamed garments on the same layer.
+				if (garmentNew.strDetailedName == "body_shared_tattoo0")
+				{
+					foreach (Garment item in list2)
+					{
+						if (item.strDetailedName != null)
+						{
+							if (item.strDetailedName.Contains("tattoo") && item.strDetailedName != "body_shared_tattoo0")
+							{
+								list.Remove(item);
+							}
+						}
+						else if (item.Layer == garmentNew.Layer && garmentNew != item)
+						{
+							list.Remove(item);
+						}
+					}
+				}
+				if (garmentNew.PutItBackTheWayItWas())
+				{
+					garmentNew.PutItBackTheWayItWas();
+				}
+			}
+			if (num2 >= 0)
+			{
+				list[num2] = defaultTop;
+			}
+			// "*" is passed as the dress code. The last argument marks the pass as a try-on when
+			// only previewing.
+			DressAvatar(go, "*", !bPutOn);
+		}
+	}
+
+	/// <summary>
+	/// Removes the last garment, across all groups, whose PutItBackTheWayItWas returns true, then
+	/// redresses for the scene's dress code.
+	/// </summary>
+	public void TakeItOff()
+	{
+		Garment garment = null;
+		for (int i = 0; i < alistGarments.Length; i++)
+		{
+			foreach (Garment item in alistGarments[i])
+			{
+				if (item.PutItBackTheWayItWas())
+				{
+					garment = item;
+				}
+			}
+		}
+		if (garment != null)
+		{
+			int parentNumber = aLayers[garment.Layer].ParentNumber;
+			List<Garment> list = alistGarments[parentNumber];
+			list.Remove(garment);
+		}
+		DressAvatar(go, Surreal.SceneDressCode);
+	}
+
+	public void CreateLabel(GameObject goAvatar)
+	{
+		GameObject gameObject = GameObject.CreatePrimitive(PrimitiveType.Cube);
+		if (gameObject != null)
+		{
+			gameObject.GetComponent<Renderer>().enabled = false;
+			gameObject.GetComponent<Collider>().enabled = false;
+			string name = goAvatar.name;
+			// The label object takes its name from the avatar. The cube only carries the GUIText,
+			// so its renderer and collider are disabled.
+			gameObject.name = "label" + name;
+			GUIText gUIText = (GUIText)gameObject.AddComponent(typeof(GUIText));
+			gUIText.anchor = TextAnchor.UpperCenter;
+			gUIText.alignment = TextAlignment.Center;
+			gUIText.font = Surreal.fontMain;
+			gUIText.fontSize = 20;
+			gUIText.text = name;
+			LabelManager labelManager = gameObject.AddComponent<LabelManager>();
+			labelManager.target = goAvatar.transform;
+			labelManager.offset.y = 2.2f;
+			labelManager.gt = gUIText;
+			// Parented to the main camera. LabelManager positions the label 2.2 units above the
+			// target.
+			gameObject.transform.parent = Camera.main.transform;
+		}
+	}
+
+	public void Destroy(UnityEngine.Object obj)
+	{
+		UnityEngine.Object.DestroyImmediate(obj, true);
+	}
+
+	/// <summary>
+	/// Applies the layer to the whole hierarchy recursively, because Unity's layer setting does not
+	/// cascade to children.
+	/// </summary>
+	private void SetObjectLayer(GameObject go, int iLayer)
+	{
+		go.layer = iLayer;
+		foreach (Transform item in go.transform)
+		{
+			SetObjectLayer(item.gameObject, iLayer);
+		}
+	}
+
+	private bool GetLayerName(int iLayer, out string strName)
+	{
+		bool result = false;
+		strName = string.Empty;
+		if (iLayer >= 0 && iLayer < aLayers.Length)
+		{
+			strName = aLayers[iLayer].Name;
+			result = true;
+		}
+		return result;
+	}
+
+	private bool PetsAllowed()
+	{
+		bool result = false;
+		if (Application.loadedLevelName.ToLower().Contains("store") || Application.loadedLevelName == "aqua" || Application.loadedLevelName == "persephone" || Application.loadedLevelName.Contains("corridor"))
+		{
+			result = false;
+		}
+		return result;
+	}
+
+	private GameObject[] PrepareAvatarPets(GameObject goPlayer)
+	{
+		List<GameObject> list = new List<GameObject>();
+		if (goPlayer != null && goPlayer.name == "suzie")
+		{
+			string text = "bundle0/pets/dino";
+			text = "bundle0/pets/dragon";
+			GameObject gameObject = (GameObject)Surreal.ResourcesLoad(text);
+			if (gameObject != null)
+			{
+				GameObject gameObject2 = UnityEngine.Object.Instantiate(gameObject);
+				if (gameObject2 != null)
+				{
+					if (text.ToLower().Contains("dragon"))
+					{
+						DragonFollowOwner dragonFollowOwner = gameObject2.AddComponent<DragonFollowOwner>();
+						if (dragonFollowOwner != null)
+						{
+							dragonFollowOwner.goOwner = goPlayer;
+						}
+					}
+					else if (text.ToLower().Contains("dino"))
+					{
+						FollowHumanForSmallDinos followHumanForSmallDinos = gameObject2.GetComponent<FollowHumanForSmallDinos>();
+						if (followHumanForSmallDinos == null)
+						{
+							followHumanForSmallDinos = gameObject2.AddComponent<FollowHumanForSmallDinos>();
+						}
+						if (followHumanForSmallDinos != null)
+						{
+							followHumanForSmallDinos.PetFeatureOn = true;
+							followHumanForSmallDinos.TargetObj = goPlayer.transform;
+						}
+					}
+					list.Add(gameObject2);
+				}
+			}
+		}
+		return list.ToArray();
+	}
+
+	private GameObject PrepareAvatar(string strPrefab)
+	{
+		// Morph weights default to 1. ExtractMorphRange overwrites only the slots present in the
+		// JSON.
+		afHeadMorph = new float[10];
+		afBodyMorph = new float[4];
+		for (int i = 0; i < afHeadMorph.Length; i++)
+		{
+			afHeadMorph[i] = 1f;
+		}
+		for (int j = 0; j < afBodyMorph.Length; j++)
+		{
+			afBodyMorph[j] = 1f;
+		}
+		if (strPrefab == null || strPrefab == string.Empty)
+		{
+			strPrefab = "bundle0/characters/" + strGender;
+		}
+		// The prefab name always ends in "_highpoly_fbx". For example, with no prefab given, a
+		// female avatar loads "bundle0/characters/female_highpoly_fbx".
+		strPrefab += "_highpoly_fbx";
+		GameObject original = (GameObject)Surreal.ResourcesLoad(strPrefab);
+		return UnityEngine.Object.Instantiate(original);
+	}
+
+	private GameObject PrepareFuseAvatar(AvatarDetails.AvatarDetail avi)
+	{
+		string text = "democharacters/prefabs/" + avi.gender;
+		// A heritage of the form "a-b" selects the prefab folder "b". With no "-", the avatar name
+		// is used.
+		string[] array = avi.heritage.Split('-');
+		if (array.Length < 2)
+		{
+			text = text + "/" + avi.name;
+		}
+		else
+		{
+			text = text + "/" + array[1];
+		}
+		GameObject gameObject = GameObject.Find("AvatarCache");
+		GameObject gameObject2 = null;
+		GameObject original = null;
+		if (gameObject != null)
+		{
+			// A cached instance is reused in place of loading the prefab, and its Animator is
+			// re-enabled.
+			Transform transform = gameObject.transform.Find(avi.name);
+			if (transform != null)
+			{
+				foreach (Animator item in gameObject.GetComponent<AvatarCache>().OurCachedAvis)
+				{
+					if (item.name == avi.name)
+					{
+						item.enabled = true;
+						break;
+					}
+				}
+				gameObject2 = transform.gameObject;
+			}
+		}
+		if (gameObject2 == null)
+		{
+			original = (GameObject)Surreal.ResourcesLoad(text);
+		}
+		FullBodyBipedIK fullBodyBipedIK = null;
+		FBBIKLeapMotion fBBIKLeapMotion = null;
+		if (original == null)
+		{
+			if (gameObject2 != null)
+			{
+			}
+		}
+		else
+		{
+			gameObject2 = UnityEngine.Object.Instantiate(original);
+		}
+		if (gameObject2 != null)
+		{
+			fullBodyBipedIK = gameObject2.GetComponent<HeadFollow>().fbb;
+			fBBIKLeapMotion = gameObject2.GetComponent<HeadFollow>().fbleap;
+			if (fullBodyBipedIK != null)
+			{
+				fullBodyBipedIK.enabled = true;
+				// Avatars other than Hotspot.hotSunavi get full IK weight with a single solver
+				// iteration.
+				if (Hotspot.hotSunavi != null && Hotspot.hotSunavi.name != avi.name)
+				{
+					fullBodyBipedIK.solver.IKPositionWeight = 1f;
+					fullBodyBipedIK.solver.iterations = 1;
+				}
+			}
+		}
+		// The Leap Motion IK is switched off for avatars that are not tracked.
+		if (!avi.bTracked && gameObject2 != null && fBBIKLeapMotion != null)
+		{
+			fBBIKLeapMotion.enabled = false;
+		}
+		return gameObject2;
+	}
+
+	public GameObject AssembleAvatar(string strAvatarName, Json json, AvatarDetails.AvatarDetail avi, bool bIsStar)
+	{
+		GameObject gameObject = null;
+		// For the star with a Fuse avatar selected, PreselectedVRAvi picks the model. When it is
+		// empty, a default is chosen by TestUserGenderStatic.
+		if (bIsStar && AssetLoaderOptions.FuseAvatarSelected)
+		{
+			string text = avi.name;
+			avi.name = Actor.PreselectedVRAvi;
+			if (avi.name == string.Empty)
+			{
+				if (AssetLoaderOptions.TestUserGenderStatic == "male")
+				{
+					avi.gender = "male";
+					avi.name = "vr_leap_male_05";
+				}
+				else
+				{
+					avi.gender = "female";
+					avi.name = "vr_leap_female_04";
+				}
+			}
+			else
+			{
+				avi.gender = AssetLoaderOptions.TestUserGenderStatic;
+			}
+			gameObject = PrepareFuseAvatar(avi);
+			if (gameObject != null)
+			{
+				Debug.LogError("AVATAR LOADED SUCCESSFULLY");
+				// The GameObject keeps the JSON name unless a model was preselected.
+				gameObject.name = ((Actor.PreselectedVRAvi == string.Empty) ? text : avi.name);
+			}
+		}
+		else if (!avi.heritage.Contains("fuse"))
+		{
+			gameObject = PrepareAvatar(json.Get("prefab", string.Empty));
+			if (strAvatarName == string.Empty)
+			{
+				strAvatarName = ((!(strGender == "male")) ? "JaneDoe" : "JohnDoe");
+			}
+			gameObject.name = strAvatarName;
+			// Each slider fills two slots: negatives go to the first index and positives to the
+			// second. For example, facemorph -40 sets afHeadMorph[5]=40, and 60 sets
+			// afHeadMorph[4]=60.
+			ExtractMorphRange(json, "facemorph", ref afHeadMorph, 5u, 4u);
+			ExtractMorphRange(json, "mouthmorph", ref afHeadMorph, 6u, 7u);
+			ExtractMorphRange(json, "nosemorph", ref afHeadMorph, 8u, 9u);
+			ExtractMorphRange(json, "sizemorph", ref afBodyMorph, 0u, 1u);
+			ExtractMorphRange(json, "musclemorph", ref afBodyMorph, 2u);
+			if (strGender == "female")
+			{
+				ExtractMorphRange(json, "sexualmorph", ref afBodyMorph, 3u);
+			}
+			string text2 = json.Get("heritage", string.Empty);
+			if (bUseSafetyDefaults && text2 == string.Empty)
+			{
+				text2 = "base";
+			}
+			// Heritage morphs are applied after the slider values and before the meshes are
+			// updated.
+			Morph.MorphForHeritageChange(text2, ref afHeadMorph);
+			Morph.UpdateObjectMorph(gameObject, "head", afHeadMorph);
+			Morph.UpdateObjectMorph(gameObject, "body", afBodyMorph);
+			GameObject gameObject2 = gameObject.transform.Find("head").gameObject;
+			if (IsTheStar && SurrealLocationManager.IsOculusPresent())
+			{
+				gameObject2.GetComponent<Renderer>().enabled = false;
+			}
+			int nodeIndex = 0;
+			json.Get("complexion", ref nodeIndex);
+			// Complexion values outside 1..6 fall back to 2.
+			if (bUseSafetyDefaults && (nodeIndex < 1 || nodeIndex > 6))
+			{
+				nodeIndex = 2;
+			}
+			iMaxLayersDefined = 0;
+			for (int i = 0; i < aLayerGroups.Length; i++)
+			{
+				iMaxLayersDefined += aLayerGroups[i].iChildren;
+			}
+			int nodeIndex2 = 0;
+			AddEyes(gameObject, json);
+			AddPairedFacialFeatures(gameObject, "teeth", "teeth_upper", "teeth_lower", new UnityEngine.Color(1f, 0.949f, 0.902f));
+			for (int i = 0; i < aLayerGroups.Length; i++)
+			{
+				if (!json.FindChild(0, aLayerGroups[i].JsonPath, ref nodeIndex2))
+				{
+					continue;
+				}
+				// Layers of group i occupy iFirstChild..iLastChild in aLayers, as built by
+				// BuildLayerControls.
+				for (int j = aLayerGroups[i].iFirstChild; j <= aLayerGroups[i].iLastChild; j++)
+				{
+					int nodeIndex3 = 0;
+					// A scalar node holds one garment. An array (type 4) holds one garment per
+					// child. Types 5-7 hold none.
+					int num = 1;
+					if (json.FindChild(nodeIndex2, aLayers[j].JsonPath, ref nodeIndex3))
+					{
+						int type = json.GetType(nodeIndex3);
+						switch (type)
+						{
+							case 4:
+								num = json.GetChildCount(nodeIndex3);
+								nodeIndex3 = json.GetFirstChild(nodeIndex3);
+								break;
+							case 5:
+							case 6:
+							case 7:
+								num = 0;
+								break;
+						}
+						// The pre-decrement runs the body num times. For example, an array of 3
+						// adds three garments, and the loop stops early if a sibling is invalid.
+						while (--num >= 0 && json.NodeIsValid(nodeIndex3))
+						{
+							alistGarments[i].Add(new Garment(json, nodeIndex3, aLayers[j], strGender));
+							if (num > 0)
+							{
+								nodeIndex3 = json.GetNextSibling(nodeIndex3);
+							}
+						}
+					}
+				}
+			}
+		}
+		else
+		{
+			gameObject = PrepareFuseAvatar(avi);
+			if (gameObject)
+			{
+				gameObject.name = avi.name;
+			}
+		}
+		if (gameObject != null)
+		{
+			// Every object in the avatar is put on layer 12. SetAppearance puts newly woven meshes
+			// there too.
+			SetObjectLayer(gameObject, 12);
+			gameObject.transform.position = new Vector3(gameObject.transform.position.x, gameObject.transform.position.y - 0.2f, gameObject.transform.position.z);
+			gameObject.transform.position = new Vector3(gameObject.transform.position.x, gameObject.transform.position.y + 0.2f, gameObject.transform.position.z);
+			string t_gender=this.Gender;
+			if (this.Gender != avi.gender) {
+				t_gender = avi.gender;	
+			}
+			// avi.gender takes precedence over the gender parsed from the JSON.
+			AssetBundleLoader.SetAnimatorController(gameObject, t_gender, avi.heritage.Contains("fuse") || (bIsStar && AssetLoaderOptions.FuseAvatarSelected));
+			scriptMovement = gameObject.GetComponent<SurrealNavAgent>();
+			if (scriptMovement != null)
+			{
+				scriptMovement.bIsStar = IsTheStar;
+				scriptMovement.bIsAnNPC = IsAnNPC;
+				scriptMovement.bIsFemale = IsFemale;
+				scriptMovement.strRole = json.Get("role", string.Empty);
+				if (avi.heritage.Contains("fuse") || (bIsStar && AssetLoaderOptions.FuseAvatarSelected))
+				{
+					scriptMovement.bIsFuse = true;
+				}
+			}
+			// Fuse avatars are never dressed with garments.
+			if (!avi.heritage.Contains("fuse") && (!bIsStar || !AssetLoaderOptions.FuseAvatarSelected))
+			{
+				DressAvatar(gameObject, Surreal.SceneDressCode);
+			}
+			PrepareAvatarPets(gameObject);
+		}
+		return gameObject;
+	}
+
+	/// <summary>
+	/// Applies every garment under the given dress code. Mesh groups set each garment's mesh.
+	/// Material groups rebuild one material array, in list order, on the group's renderer. Sets
+	/// bWaitingForABundle if any garment still needs a bundle.
+	/// </summary>
+	public bool DressAvatar(GameObject goAvatar, string strTempDressCode, bool bTryingOn = false)
+	{
+		bool result = true;
+		bWaitingForABundle = false;
+		LastDressCode = strTempDressCode;
+		for (int i = 0; i < aLayerGroups.Length; i++)
+		{
+			List<Garment> list = alistGarments[i];
+
+			if (aLayerGroups[i].UsesMeshes)
+			{
+				bool flag = false;
+				foreach (Garment item in list)
+				{
+					item.CheckGarmentMeetsDresscode(strTempDressCode);
+					if (item.IsDress)
+					{
+						flag = true;
+					}
+					SetAppearance(goAvatar, aLayerGroups[i].Name, item, afBodyMorph, 0, bTryingOn);
+					if (item.WaitingForBundle)
+					{
+						bWaitingForABundle = true;
+					}
+				}
+				// When any garment is a dress, clothing is checked again with the dress flag so
+				// that conflicting pieces update.
+				if (flag)
+				{
+					foreach (Garment item2 in list)
+					{
+						if (item2.IsClothing)
+						{
+							item2.CheckGarmentMeetsDresscode(strTempDressCode, flag);
+							SetAppearance(goAvatar, aLayerGroups[i].Name, item2, afBodyMorph, 0, bTryingOn);
+						}
+					}
+				}
+				Transform transform = goAvatar.transform.FindChild(aLayerGroups[i].JsonPath);
+				if (transform != null)
+				{
+					// Any child mesh whose name does not start with some garment's strName is
+					// deactivated.
+					foreach (Transform item3 in transform)
+					{
+						bool flag2 = false;
+						foreach (Garment item4 in list)
+						{
+							if (item3.name.StartsWith(item4.strName))
+							{
+								flag2 = true;
+							}
+							else
+							{
+							}
+						}
+						if (!flag2)
+						{
+							item3.gameObject.SetActive(false);
+						}
+					}
+				}
+				continue;
+			}
+			int num = 0;
+			foreach (Garment item5 in list)
+			{
+				item5.CheckGarmentMeetsDresscode(strTempDressCode);
+				if (item5.ReadyToWear)
+				{
+					num++;
+				}
+				if (item5.WaitingForBundle)
+				{
+					bWaitingForABundle = true;
+				}
+			}
+			UnityEngine.Material[] array = new UnityEngine.Material[num];
+			int num2 = 0;
+			foreach (Garment item6 in list)
+			{
+				if (item6.ReadyToWear)
+				{
+					UnityEngine.Material[] array2 = item6.WeaveTheGarment();
+					foreach (UnityEngine.Material material in array2)
+					{
+						array[num2++] = material;
+					}
+				}
+			}
+			goAvatar.transform.FindChild(aLayerGroups[i].JsonPath).gameObject.GetComponent<Renderer>().materials = array;
+		}
+		return result;
+	}
+
+	public bool DressAvatar(int iBundle)
+	{
+		return DressAvatar(go, iBundle);
+	}
+
+	public bool DressAvatar(GameObject goAvatar, int iBundle)
+	{
+		bool result = true;
+		// Does nothing unless an earlier pass left a garment waiting. The flag is recomputed from
+		// the garments that are still waiting.
+		if (bWaitingForABundle)
+		{
+			bWaitingForABundle = false;
+			for (int i = 0; i < aLayerGroups.Length; i++)
+			{
+				List<Garment> list = alistGarments[i];
+				if (aLayerGroups[i].UsesMeshes)
+				{
+					foreach (Garment item in list)
+					{
+						if (item.NeedThisBundle(iBundle))
+						{
+							SetAppearance(goAvatar, aLayerGroups[i].Name, item, afBodyMorph, iBundle);
+						}
+						if (item.WaitingForBundle)
+						{
+							bWaitingForABundle = true;
+						}
+					}
+				}
+				else
+				{
+					int num = 0;
+					bool flag = false;
+					foreach (Garment item2 in list)
+					{
+						if (item2.NeedThisBundle(iBundle))
+						{
+							flag = true;
+						}
+						if (item2.ReadyToWear)
+						{
+							num++;
+						}
+						if (item2.WaitingForBundle)
+						{
+							bWaitingForABundle = true;
+						}
+					}
+					// The renderer's materials are rebuilt only when a garment in the group needed
+					// this bundle.
+					if (!flag)
+					{
+						continue;
+					}
+					UnityEngine.Material[] array = new UnityEngine.Material[num];
+					int num2 = 0;
+					foreach (Garment item3 in list)
+					{
+						if (item3.ReadyToWear)
+						{
+							UnityEngine.Material[] array2 = item3.WeaveTheGarment();
+							foreach (UnityEngine.Material material in array2)
+							{
+								array[num2++] = material;
+							}
+						}
+					}
+					goAvatar.transform.FindChild(aLayerGroups[i].JsonPath).gameObject.GetComponent<Renderer>().materials = array;
+				}
+			}
+		}
+		return result;
+	}
+
+	private string GetEyeTexture(string strEyeColor)
+	{
+		if (strEyeColor == null || strEyeColor == string.Empty)
+		{
+			// Empty or null colours fall back to "1".
+			strEyeColor = "1";
+		}
+		return Surreal.ExpandResourcePath("eyes/shared/eyes/textures", "eyes_shared_eyes" + strEyeColor);
+	}
+
+	private bool GetEyeColor(Json json, int iNodeEye, ref string strEyeColor)
+	{
+		int type = json.GetType(iNodeEye);
+		// Only JSON types 1 and 2 are read as an eye colour. Other node types leave strEyeColor
+		// unchanged.
+		bool result = type == 2 || type == 1;
+		if (result)
+		{
+			json.Get(iNodeEye, ref strEyeColor, string.Empty);
+		}
+		return result;
+	}
+
+	private void AddPairedFacialFeatures(GameObject goAvatar, string strLayerName, string strFirstFeature, string strSecondFeature, Color c)
+	{
+		GameObject gameObject = Surreal.FindChild(goAvatar, strFirstFeature);
+		if (gameObject != null)
+		{
+			ActorLayer actorLayer = FindLayer(strLayerName);
+			if (actorLayer != null)
+			{
+				Shader shader = Shader.Find(actorLayer.DefaultShader);
+				Material material = new Material(shader);
+				if (material == null)
+				{
+					Debug.LogWarning("cant find shader " + actorLayer.DefaultShader);
+				}
+				string strResourceName = actorLayer.BuildFullLayerTexturePath(strGender, actorLayer.DefaultTexture);
+				material.mainTexture = (Texture2D)AssetBundleLoader.Load(strResourceName);
+				material.color = c;
+				gameObject.GetComponent<Renderer>().material = material;
+				// The star in a headset does not render these features.
+				if (IsTheStar && SurrealLocationManager.IsOculusPresent())
+				{
+					gameObject.GetComponent<Renderer>().enabled = false;
+				}
+				GameObject gameObject2 = Surreal.FindChild(goAvatar, strSecondFeature);
+				if ((bool)gameObject2)
+				{
+					gameObject2.GetComponent<Renderer>().material = material;
+				}
+				if ((bool)gameObject2 && IsTheStar && SurrealLocationManager.IsOculusPresent())
+				{
+					gameObject2.GetComponent<Renderer>().enabled = false;
+				}
+			}
+		}
+	}
+
+	private void AddTeeth(GameObject goAvatar, Json json)
+	{
+		GameObject gameObject = Surreal.FindChild(goAvatar, "teeth_upper");
+		if (!(gameObject != null))
+		{
+			return;
+		}
+		ActorLayer actorLayer = FindLayer("teeth");
+		if (actorLayer != null)
+		{
+			Shader shader = Shader.Find(actorLayer.DefaultShader);
+			Material material = new Material(shader);
+			if (material == null)
+			{
+				Debug.LogWarning("cant find shader " + actorLayer.DefaultShader);
+			}
+			string strResourceName = actorLayer.BuildFullLayerTexturePath(strGender, actorLayer.DefaultTexture);
+			material.mainTexture = (Texture2D)AssetBundleLoader.Load(strResourceName);
+			material.color = new UnityEngine.Color(1f, 0.949f, 0.902f);
+			gameObject.GetComponent<Renderer>().material = material;
+			GameObject gameObject2 = Surreal.FindChild(goAvatar, "teeth_lower");
+			if ((bool)gameObject2)
+			{
+				gameObject2.GetComponent<Renderer>().material = material;
+			}
+		}
+	}
+
+	private void AddEyes(GameObject goAvatar, Json json)
+	{
+		string strEyeColor = "1";
+		string strEyeColor2 = "1";
+		int nodeIndex = 0;
+		bool flag = false;
+		// "eyes" may be one value for both eyes or an array of exactly two values, for left and
+		// right. Any other array length leaves both eyes at "1".
+		if (json != null && json.FindChild(0, "eyes", ref nodeIndex))
+		{
+			int type = json.GetType(nodeIndex);
+			if (type != 4)
+			{
+				GetEyeColor(json, nodeIndex, ref strEyeColor);
+			}
+			else if (json.GetChildCount(nodeIndex) == 2)
+			{
+				int nodeIndex2 = json.GetFirstChild(nodeIndex);
+				GetEyeColor(json, nodeIndex2, ref strEyeColor);
+				nodeIndex2 = json.GetNextSibling(nodeIndex2);
+				flag = GetEyeColor(json, nodeIndex2, ref strEyeColor2);
+			}
+		}
+		string strTexture = GetEyeTexture(strEyeColor);
+		AddEye(goAvatar, "left_eye", strTexture);
+		// The right eye uses its own colour only when the second entry was readable. Otherwise it
+		// matches the left.
+		if (flag)
+		{
+			strTexture = GetEyeTexture(strEyeColor2);
+		}
+		AddEye(goAvatar, "right_eye", strTexture);
+		AddPairedFacialFeatures(goAvatar, "eyelashes", "top_eyelashes", "bottom_eyelashes", UnityEngine.Color.black);
+	}
+
+	public void AddEye(GameObject goAvatar, string strEyeName, string strTexture)
+	{
+		
+		GameObject gameObject = goAvatar.transform.FindChild(strEyeName).gameObject;
+		UnityEngine.Material material = new UnityEngine.Material(Shader.Find("Specular"));
+		if (material == null)
+		{
+			Debug.LogWarning("cant find shader Specular");
+		}
+		material.mainTexture = (Texture2D)AssetBundleLoader.Load(strTexture);
+		material.color = new UnityEngine.Color(0.84765625f, 0.84765625f, 0.84765625f);
+		UnityEngine.Color color = new UnityEngine.Color(cfEyeSpecularColorValue, cfEyeSpecularColorValue, cfEyeSpecularColorValue, 1f);
+		material.SetColor("_SpecColor", color);
+		material.SetFloat("_Shininess", 1f);
+		gameObject.GetComponent<Renderer>().material = material;
+		if (IsTheStar && SurrealLocationManager.IsOculusPresent())
+		{
+			gameObject.GetComponent<Renderer>().enabled = false;
+		}
+	}
+
+	private void ExtractMorphRange(Json json, string strJsonPath, ref float[] afMorph, uint uiIndex)
+	{
+		ExtractMorphRange(json, strJsonPath, ref afMorph, uiIndex, uiIndex);
+	}
+
+	private void ExtractMorphRange(Json json, string strJsonPath, ref float[] afMorph, uint uiIndexLo, uint uiIndexHi)
+	{
+		float result = 0f;
+		json.Get(strJsonPath, ref result);
+		// A single-index range (Lo == Hi) ignores negatives. Zero, or values outside -100..100,
+		// leave the slot unchanged.
+		if (uiIndexLo != uiIndexHi && result >= -100f && result < 0f)
+		{
+			afMorph[uiIndexLo] = 0f - result;
+		}
+		else if (result > 0f && result <= 100f)
+		{
+			afMorph[uiIndexHi] = result;
+		}
+	}
+
+	private void ChangeMaterial(GameObject goAvatar, string strCategoryName, string strMeshName, string strBaseTexture, string strPatternTexture, Color color, int iTiling)
+	{
+		if (strMeshName == null)
+		{
+			// With no mesh name, the name is taken after the first "_" of the texture. For
+			// example, "clothing_top5" gives "top5".
+			int num = strBaseTexture.IndexOf("_");
+			strMeshName = strBaseTexture.Substring(num + 1);
+		}
+		GameObject gameObject = goAvatar.transform.FindChild(strCategoryName).gameObject;
+		if (gameObject != null)
+		{
+			GameObject gameObject2 = gameObject.transform.FindChild(strMeshName).gameObject;
+			if (gameObject2 != null)
+			{
+				string text = gameObject2.GetComponent<Renderer>().material.shader.name;
+				if (strPatternTexture == null)
+				{
+					string text2 = "Diffuse";
+					// "shoe1" uses a transparent diffuse shader. Other plain garments use Diffuse.
+					if (strMeshName == "shoe1")
+					{
+						text2 = "Transparent/Diffuse";
+					}
+					// The shader is replaced only when it differs, so an existing material is
+					// recoloured rather than recreated.
+					if (text != text2)
+					{
+						Shader shader = Shader.Find(text2);
+						Material material = new Material(shader);
+						if (material == null)
+						{
+							Debug.LogWarning("cant find shader " + text2);
+						}
+						gameObject2.GetComponent<Renderer>().material = material;
+					}
+					gameObject2.GetComponent<Renderer>().material.color = color;
+				}
+				else
+				{
+					string text3 = "Custom/AlphaTextureShader";
+					if (text != text3)
+					{
+						Shader shader2 = Shader.Find(text3);
+						// The pattern tiles iTiling times on both axes. The scale is set only when
+						// the material is created.
+						Vector2 textureScale = new Vector2(iTiling, iTiling);
+						Material material2 = new Material(shader2);
+						material2.SetTextureScale("_BlendTex", textureScale);
+						gameObject2.GetComponent<Renderer>().material = material2;
+					}
+					gameObject2.GetComponent<Renderer>().material.SetTexture("_BlendTex", (Texture2D)AssetBundleLoader.Load(strPatternTexture));
+				}
+			}
+		}
+	}
+
+
+	/// <summary>
+	/// Finds or creates the parent for the garment's layer, activates only the mesh named g.Mesh
+	/// among its layer's siblings, loads the mesh from a bundle if needed, then weaves the
+	/// materials and applies the morphs.
+	/// </summary>
+	private void SetAppearance(GameObject goAvatar, string strCategory, Garment g, float[] afProperties, int iBundle, bool bTryingOn = false)
+	{
+		string text = null;
+		string strMesh = g.Mesh;
+		string text2 = null;
+		string defaultMeshPath = g.DefaultMeshPath;
+		ActorLayer actorLayer = null;
+		bool bIsInHand = false;
+		int layer = g.Layer;
+		if (0 <= layer && layer <= aLayers.Length)
+		{
+			actorLayer = aLayers[layer];
+			int parentNumber = actorLayer.ParentNumber;
+			text = actorLayer.Name;
+			text2 = actorLayer.JsonPath;
+			if (0 <= parentNumber && parentNumber <= aLayerGroups.Length)
+			{
+				strCategory = aLayerGroups[parentNumber].JsonPath;
+			}
+		}
+		GameObject gameObject = null;
+		GameObject starter = null;
+		GameObject gameObject2 = null;
+		if (actorLayer != null)
+		{
+			if (actorLayer.ParentingBone != null && actorLayer.ParentingBone != string.Empty)
+			{
+				// Layers with a parenting bone attach under that bone in the ROOT skeleton, not
+				// under the category object.
+				starter = (gameObject = Surreal.FindChild(goAvatar, "ROOT" + EyeMovement.GetSkeletalPath(actorLayer.ParentingBone)));
+			}
+			else
+			{
+				gameObject = Surreal.FindChild(goAvatar, strCategory);
+				if (gameObject == null)
+				{
+					gameObject = new GameObject(actorLayer.ParentName);
+					gameObject.transform.parent = goAvatar.transform;
+					gameObject.transform.localPosition = Vector3.zero;
+					gameObject.transform.localScale = Vector3.one;
+				}
+			}
+		}
+		if (g.IsBeingTriedOn && !g.ReadyToWear)
+		{
+			Debug.LogError(g.strDetailedName + " cannot be worn yet wants to be!");
+		}
+		if (gameObject != null)
+		{
+			if (text == null)
+			{
+				Debug.Log("Got a null MeshPrefix for " + g.strName);
+				text = null;
+			}
+			if (text != null)
+			{
+				foreach (Transform item in gameObject.transform)
+				{
+					// Only meshes sharing this layer's name prefix are touched, so other layers in
+					// the same category stay as they are.
+					if (item.name.StartsWith(text))
+					{
+						GameObject gameObject3 = item.gameObject;
+						if (item.name == strMesh)
+						{
+							gameObject2 = gameObject3;
+						}
+						else
+						{
+							gameObject3.SetActive(false);
+						}
+					}
+				}
+			}
+			// A load is attempted when the mesh is absent or when this bundle brings its mesh.
+			if (g.ReadyToWear && (null == gameObject2 || g.NeedMeshFromThisBundle(iBundle)))
+			{
+				if (g.MeshPath != null)
+				{
+					string text3 = g.MeshPath;
+					int num = text3.LastIndexOf('/');
+					// The mesh path must contain "/" beyond its second character.
+					if (1 < num)
+					{
+						bool queueItUp = false;
+						AssetBundleLoader.ResourceAvailability avail = AssetBundleLoader.ResourceAvailability.NotAvailable;
+						string meshName = g.Mesh;
+						text3 = g.MeshPath;
+						if(!bDoneItOnce && text3.StartsWith("bundle711")){
+							bDoneItOnce = true;
+							text3 = text3.Replace("711","811");
+							queueItUp = true;
+						}
+						if (g.MeshPath.Contains("male_hats")){
+							Debug.Log("our hat!");
+						}
+						AssetBundleLoader.AddDownloadableMesh(goAvatar,this.Gender, strCategory, text2, meshName, text3, defaultMeshPath, out avail, out queueItUp, out bIsInHand,starter);
+						if(text3.StartsWith("bundle811")){
+							avail = AssetBundleLoader.ResourceAvailability.Downloading;
+							queueItUp = true;
+						}
+						if (avail == AssetBundleLoader.ResourceAvailability.Downloading)
+						{
+							// The garment is marked as waiting, so DressAvatar(int) can finish it
+							// when the bundle arrives.
+							g.MeshWaitingForBundle(queueItUp);
+						}
+						// For any availability other than the enum's zero value, the old mesh is
+						// destroyed and the new one is looked up by name.
+						if (avail != 0)
+						{
+							if (gameObject2 != null)
+							{
+								UnityEngine.Object.DestroyImmediate(gameObject2, false);
+							}
+							gameObject2 = Surreal.FindChild(gameObject, meshName);
+						}
+					}
+				}
+			}
+			if (gameObject2 != null)
+			{
+				bool readyToWear = g.ReadyToWear;
+				if (readyToWear)
+				{
+					
+					gameObject2.GetComponent<Renderer>().materials = g.WeaveTheGarment();
+					gameObject2.layer = 12;
+				}
+				// Morphs are applied even when the garment is not ready, so the hidden mesh keeps
+				// the right shape.
+				Morph.UpdateObjectMorph(gameObject2, afProperties);
+				if (readyToWear && IsTheStar && SurrealLocationManager.IsOculusPresent())
+				{
+					// For the star in a headset, head, eyes, teeth, hair, eyelashes and in-hand
+					// items are hidden from their own view.
+					if (gameObject2.name.Contains("eyelashes") || gameObject2.name == "head" || gameObject2.name == "left_eye" || gameObject2.name == "right_eye" || gameObject2.name.Contains("teeth") || gameObject2.name.Contains("hair"))
+					{
+						readyToWear = false;
+					}
+					else if (bIsInHand)
+					{
+						readyToWear = false;
+					}
+				}
+				gameObject2.GetComponent<Renderer>().enabled = readyToWear;
+				gameObject2.SetActive(readyToWear);
+			}
+		}
+	}
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Supplies the ContentRenderer that draws this content.
+/// </summary>
+public interface DialogContent
+{
+    ContentRenderer GetRenderer();
+}

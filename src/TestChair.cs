@@ -1,0 +1,20 @@
+using UnityEngine;
+
+/// <summary>
+/// Empty behaviour; attaching it adds no logic.
+/// </summary>
+public class TestChair : MonoBehaviour
+{
+
+	// Use this for initialization
+	void Start ()
+    {
+	    
+	}
+
+	// Update is called once per frame
+	void Update ()
+    {
+        
+	}
+}
