@@ -1,6 +1,6 @@
 using UnityEngine;
 using JsonFx.Json;
-using SurrealNavAgent;
+using static SurrealNavAgent;
 
 /// <summary>
 /// Wraps one optional avatar move; a null sequence means the avatar plays no billiard animation,

@@ -84,7 +84,7 @@ public class BilliardGameMaster : BilliardHallCleanUpHelper.CleanupActions {
 		return gameStates;
 	}
 
-	public void OnBilliardClientOp(string nicknameOfSender, int tableIndex, BilliardClientOperation operation, string stringParameter) {
+	public void OnBilliardClientOp(string nicknameOfSender, int tableIndex, BilliardClientOperation operation, string stringParameter = null) {
 
 		bool response = false;
 		L.i("BGM: OnBilliardClientOp: sender=@ , tableIndex=@ , op=@, stringParameter=@", nicknameOfSender, tableIndex, operation, stringParameter);

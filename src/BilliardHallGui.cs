@@ -1,6 +1,6 @@
 using UnityEngine;
 using System;
-using SurrealNavAgent;
+using static SurrealNavAgent;
 
 public class BilliardHallGui {
     public static bool isLogVisible;

@@ -1,10 +1,7 @@
 using UnityEngine;
-using Data;
 
-using SimpleJSON;
 using JsonFx.Json;
 
-using ExtensionsMap;
 using ExitGames.Client.Photon;
 
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using ExtensionsMap;
 using System;
 
 /// <summary>

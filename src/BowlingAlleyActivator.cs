@@ -524,7 +524,7 @@ public class BowlingAlleyActivator : MonoBehaviour
             fbData.levelName = "greathall";
             fbData.spawn = "Door_pindrop_greathall";
             fbData.data = "PinDropGeneral";
-            FBRouter.FBInviteFriends(false, "I'm having a Bowl on Surreal!", "Can you beat my score in Pin Drop?", null, fbData, BowlingGeneralInviteCompleted);
+            FBRouter.FBInviteFriends(false, "I'm having a Bowl on Surreal!", "Can you beat my score in Pin Drop?", (string[])null, fbData, BowlingGeneralInviteCompleted);
         }
     }
     void BowlingGameMode(MessageBox.MessageBoxLevel mbLevel, string strKey, int iChoice, string EnteredText = null)

@@ -1119,7 +1119,7 @@ public class BowlingUIManager : MonoBehaviour
                 }
             }
 
-        public void ExitGameProcessing(bool bForfeit)
+        public void ExitGameProcessing(bool bForfeit = false)
             {
             BowlingAlleyActivator baa = playersLane();
             if(baa != null)

@@ -1,4 +1,3 @@
-using LeapInternal;
 using Leap;
 
 

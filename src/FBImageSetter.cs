@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 
 using Facebook;
-using LeapInternal;
 using Leap;
 
 public class FBImageSetter : MonoBehaviour {

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using UnityEngine;
 using Hashtable = ExitGames.Client.Photon.Hashtable;
-using PelriRa.Menu;
+using static PelriRa.Menu;
 
 /// <summary>
 /// Static service calls to the hotel web service. Each request coroutine sets Hotspot.sCurrentAPI

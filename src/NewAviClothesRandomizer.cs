@@ -2,7 +2,6 @@ using System.Collections;
 using System;
 
 using UnityEngine;
-using Steerings;
 
 public class NewAviClothesRandomizer : MonoBehaviour
 {

@@ -2,7 +2,6 @@ using UnityEngine.UI;
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using Hotel;
 
 using ExitGames.Client.Photon;
 using Hashtable = ExitGames.Client.Photon.Hashtable;
@@ -11,7 +10,6 @@ using Object=UnityEngine.Object;
 using JsonFx.Json;
 using System.Linq;
 using System;
-using Spine.Unity;
 
 // SurrealNavAgent contains the entry points for actual actor movement on the Surreal scenes.
 public partial class SurrealNavAgent : MonoBehaviour
@@ -148,7 +146,7 @@ public partial class SurrealNavAgent : MonoBehaviour
 	}
 	
 	private void Goto( Vector3 point,
-					   bool bFromNetwork)
+					   bool bFromNetwork = false)
 	{
 		Goto(point, Vector3.zero, 
 			 bFromNetwork, 
@@ -162,7 +160,7 @@ public partial class SurrealNavAgent : MonoBehaviour
 					 Vector3 vPointRotation,
 					 bool bFromNetwork,
 					 ClientArrivalNotification	clientArrivalFunc,
-					 object						oUserData)
+					 object						oUserData = null)
 	{
 		bHaveDestination	= true;		
 		string				StandUpGo			= ExtractFromSpecialState(true);
@@ -396,7 +394,7 @@ public partial class SurrealNavAgent : MonoBehaviour
 	/// <summary>
 	/// Moves toward a table by casting a ray toward the click and stopping short of what it hits.
 	/// </summary>
-	private void GotoTable(Collider	tableCollider, Vector3	point, bool	bFromNetwork)
+	private void GotoTable(Collider	tableCollider, Vector3	point, bool	bFromNetwork = false)
 	{
 		Vector3		navPoint	= point;
 
@@ -449,7 +447,7 @@ public partial class SurrealNavAgent : MonoBehaviour
 	/// "bartender" on layer 24 get OnBarArrival and that bartender as user data. Plain seats notify
 	/// a GetServingPerson on the parent.
 	/// </summary>
-	private void GotoSeat(Collider seatcollider, Vector3 point, bool bFromNetwork)
+	private void GotoSeat(Collider seatcollider, Vector3 point, bool bFromNetwork = false)
 	{
 		ClientArrivalNotification	clientArrivalFunc	= null;
 		Transform					trbartender			= null;

@@ -5,8 +5,6 @@ using UnityEngine.UI;
 using PhatRobit;
 using JsonFx.Json;
 using ExitGames.Client.Photon;
-using Holoville.HOTween;
-using Holoville.HOTween.Core;
 using Leap;
 
 public partial class SurrealNavAgent : MonoBehaviour {
@@ -143,7 +141,7 @@ public partial class SurrealNavAgent : MonoBehaviour {
     /// 
     /// <param name="trDoor"></param>
     /// <param name="bFromNetwork"></param>
-    public void ProcessDoorRequest(Transform trDoor, bool bFromNetwork)
+    public void ProcessDoorRequest(Transform trDoor, bool bFromNetwork = false)
     {
         if (trDoor != null && animator != null)
         {

@@ -1,5 +1,5 @@
 using UnityEngine;
-using Surreal;
+using static Surreal;
 using PelriRa;
 using System.Linq;
 using System;

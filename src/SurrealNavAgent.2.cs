@@ -70,7 +70,7 @@ public partial class SurrealNavAgent : MonoBehaviour
     }
 
     public void UpdateNetworkedStatus(bool bSpawn, bool bSingle, ExitGames.Client.Photon.Hashtable hashProps,
-                                      List<PhotonPlayer> specificPlayers)
+                                      List<PhotonPlayer> specificPlayers = null)
     {
         if( bSingle )
         {

@@ -2,7 +2,6 @@ using UnityEngine;
 using PelriRa;
 using PelriRa.Head;
 using RootMotion.FinalIK;
-using RootMotion.Dynamics;
 using PhatRobit;
 using System;
 using System.Linq;
@@ -10,10 +9,7 @@ using System.Linq;
 using System.Collections;
 using System.Collections.Generic;
 using System.Security.Cryptography;
-using testvar;
 using ExitGames.Client.Photon;
-using CameraFacingBillboardNS;
-using FacebookList;
 
 public partial class SurrealNavAgent : MonoBehaviour {
 

@@ -5,9 +5,6 @@ using System.Linq;
 using Photon;
 using UnityEngine;
 using ExitGames.Client.Photon;
-using UI_GameBoard;
-using SurrealSchwrifty;
-using Venue;
 
 public partial class SurrealNavAgent : UnityEngine.MonoBehaviour
 {
@@ -748,7 +745,7 @@ public partial class SurrealNavAgent : UnityEngine.MonoBehaviour
 		
 	}
 
-	public void MakeBilliardMove(BilliardMoves billiardMove, Transform trCue, System.Action<string> onAnimationEnded, System.Action onAnimationEvent, float fEventPct, string sAnimID)
+	public void MakeBilliardMove(BilliardMoves billiardMove, Transform trCue, System.Action<string> onAnimationEnded = null, System.Action onAnimationEvent = null, float fEventPct = 0f, string sAnimID = null)
 	{
 		if (animator != null)
 		{

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using UnityEngine.SceneManagement;
 using PhatRobit;
 using ExitGames.Client.Photon;
-using com.ootii.Cameras;
 using Leap;
 
 public partial class SurrealNavAgent : MonoBehaviour {

@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Collections;
-using Surreal;
+using static Surreal;
 
 /// <summary>
 /// Pet that copies the player's animator Speed and Direction each frame. SaveUpdate holds the

@@ -2,7 +2,7 @@ using UnityEngine;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Hotspot;
+using static Hotspot;
 using JsonFx.Json;
 
 /// <summary>

@@ -1,5 +1,5 @@
 using UnityEngine;
-using Hotspot;
+using static Hotspot;
 
 /// <summary>
 /// Test screen: a button opens a listbox of 42 sample names, and each close logs the chosen indices

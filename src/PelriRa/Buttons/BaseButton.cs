@@ -6,6 +6,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Material = UnityEngine.Material;
 using System.Diagnostics;
+using Debug = UnityEngine.Debug;
 
 namespace PelriRa.Buttons
 {

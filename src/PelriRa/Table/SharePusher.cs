@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using System.Diagnostics;
+using Debug = UnityEngine.Debug;
 
 namespace PelriRa.Table
 {

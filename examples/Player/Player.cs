@@ -1,0 +1,97 @@
+// The start: does the Unity player's part and no more. It sets the game up (scenes, resources, service settings), loads a
+// scene, runs frames and reads the player's input as typed lines on standard input.
+using System;
+using System.Globalization;
+using System.IO;
+using UnityEngine;
+
+namespace Player
+{
+    public static class Player
+    {
+        /// <summary>A fresh player: the engine forgets everything, then the scenes and settings are registered.</summary>
+        public static void Setup()
+        {
+            Engine.Reset();
+            Scenes.Register();
+        }
+
+        /// <summary>Loads a scene (by name or build index) and runs its first frame.</summary>
+        public static void Start(string scene)
+        {
+            int index = int.TryParse(scene, out int i) ? i : Engine.SceneIndex(scene);
+            if (index < 0 || index >= Engine.Scenes.Count) throw new ArgumentException("No scene named " + scene);
+            Engine.LoadScene(index);
+            Engine.Frame();
+        }
+
+        public const string Help =
+            "screen | click <label> | tap <x> <y> | key <KeyCode> | hold <KeyCode> <frames> | type <text> | wait <frames> | quit";
+
+        /// <summary>Carries out one typed line; false when the player quits.</summary>
+        public static bool Execute(string line, TextWriter output)
+        {
+            line = line.Trim();
+            if (line.Length == 0) { Engine.Frame(); return true; }
+            int space = line.IndexOf(' ');
+            string verb = (space < 0 ? line : line.Substring(0, space)).ToLowerInvariant();
+            string rest = space < 0 ? "" : line.Substring(space + 1).Trim();
+            string[] words = rest.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            switch (verb)
+            {
+                case "quit":
+                case "exit":
+                    return false;
+                case "screen":
+                    output.Write(Engine.Screen.Length == 0 ? "(nothing drawn)\n" : Engine.Screen);
+                    return true;
+                case "click":
+                    if (!Engine.Click(rest)) { output.WriteLine("Nothing on the screen reads \"" + rest + "\"."); return true; }
+                    Engine.Run(3);
+                    return true;
+                case "tap":
+                    Engine.Tap(new Vector2(float.Parse(words[0], CultureInfo.InvariantCulture), float.Parse(words[1], CultureInfo.InvariantCulture)));
+                    Engine.Run(3);
+                    return true;
+                case "key":
+                    Engine.Press(Input.Parse(rest));
+                    Engine.Run(3);
+                    return true;
+                case "hold":
+                    int held = words.Length > 1 ? int.Parse(words[1]) : 1;
+                    Engine.Press(Input.Parse(words[0]), held);
+                    Engine.Run(held + 1);
+                    return true;
+                case "type":
+                    Engine.Type(rest);
+                    Engine.Run(1);
+                    return true;
+                case "wait":
+                    Engine.Run(words.Length > 0 ? int.Parse(words[0]) : 1);
+                    return true;
+                default:
+                    output.WriteLine(Help);
+                    return true;
+            }
+        }
+
+        public static int Main(string[] args)
+        {
+            Setup();
+            Start(args.Length > 0 ? args[0] : "0");
+            string line;
+            while (!Engine.QuitRequested && (line = Console.ReadLine()) != null)
+            {
+                try
+                {
+                    if (!Execute(line, Console.Out)) break;
+                }
+                catch (Exception e) when (e is FormatException || e is ArgumentException || e is IndexOutOfRangeException)
+                {
+                    Console.WriteLine(e.Message + "\n" + Help);
+                }
+            }
+            return 0;
+        }
+    }
+}

@@ -1,0 +1,392 @@
+// Stand-in for Unity's immediate-mode GUI (GUI, GUILayout, GUIStyle, GUISkin, GUIContent, GUIUtility, Event). Nothing is rendered:
+// each call is recorded as a line of text with its screen rect (what "print the screen" shows), and a button is pressed when the
+// left mouse button is released over its rect, as in Unity.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Text;
+
+namespace UnityEngine
+{
+    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
+    public enum TextAlignment { Left, Center, Right }
+    public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
+    public enum ScaleMode { StretchToFill, ScaleAndCrop, ScaleToFit }
+    public enum TextClipping { Overflow, Clip }
+    public enum ImagePosition { ImageLeft, ImageAbove, ImageOnly, TextOnly }
+    public enum EventType { MouseDown = 0, MouseUp = 1, MouseMove = 2, MouseDrag = 3, KeyDown = 4, KeyUp = 5, ScrollWheel = 6, Repaint = 7, Layout = 8, DragUpdated = 9, DragPerform = 10, Ignore = 11, Used = 12 }
+
+    public class Font : Object
+    {
+        public Font() { }
+        public Font(string name) { this.name = name; }
+        public Material material;
+        public int fontSize;
+    }
+
+    public class Event
+    {
+        public static Event current { get; internal set; } = new Event();
+        public EventType type = EventType.Repaint;
+        public Vector2 mousePosition;
+        public KeyCode keyCode;
+        public char character;
+        public int button;
+        public bool shift, control, alt;
+        public void Use() { type = EventType.Used; }
+    }
+
+    public class GUIContent
+    {
+        public static readonly GUIContent none = new GUIContent("");
+        public string text = "";
+        public Texture image;
+        public string tooltip = "";
+        public GUIContent() { }
+        public GUIContent(string text) { this.text = text ?? ""; }
+        public GUIContent(Texture image) { this.image = image; }
+        public GUIContent(string text, Texture image) { this.text = text ?? ""; this.image = image; }
+        public GUIContent(string text, string tooltip) { this.text = text ?? ""; this.tooltip = tooltip; }
+        public GUIContent(GUIContent src) { text = src.text; image = src.image; tooltip = src.tooltip; }
+    }
+
+    public class GUIStyleState
+    {
+        public Texture2D background;
+        public Color textColor = Color.black;
+    }
+
+    public class GUIStyle
+    {
+        public static GUIStyle none { get { return new GUIStyle(); } }
+        public string name = "";
+        public GUIStyleState normal = new GUIStyleState(), hover = new GUIStyleState(), active = new GUIStyleState(), focused = new GUIStyleState(),
+            onNormal = new GUIStyleState(), onHover = new GUIStyleState(), onActive = new GUIStyleState(), onFocused = new GUIStyleState();
+        public RectOffset border = new RectOffset(0, 0, 0, 0), margin = new RectOffset(0, 0, 0, 0), padding = new RectOffset(0, 0, 0, 0), overflow = new RectOffset(0, 0, 0, 0);
+        public Font font;
+        public int fontSize;
+        public FontStyle fontStyle;
+        public TextAnchor alignment;
+        public bool wordWrap, richText = true, stretchWidth = true, stretchHeight;
+        public TextClipping clipping;
+        public ImagePosition imagePosition;
+        public Vector2 contentOffset;
+        public float fixedWidth, fixedHeight;
+
+        public GUIStyle() { }
+        public GUIStyle(GUIStyle other)
+        {
+            name = other.name; normal = other.normal; hover = other.hover; active = other.active; focused = other.focused;
+            onNormal = other.onNormal; onHover = other.onHover; onActive = other.onActive; onFocused = other.onFocused;
+            border = other.border; margin = other.margin; padding = other.padding; overflow = other.overflow;
+            font = other.font; fontSize = other.fontSize; fontStyle = other.fontStyle; alignment = other.alignment; wordWrap = other.wordWrap;
+            richText = other.richText; clipping = other.clipping; imagePosition = other.imagePosition; contentOffset = other.contentOffset;
+            fixedWidth = other.fixedWidth; fixedHeight = other.fixedHeight; stretchWidth = other.stretchWidth; stretchHeight = other.stretchHeight;
+        }
+        public static implicit operator GUIStyle(string str) { return GUI.skin.GetStyle(str); }
+
+        float CharWidth { get { return (fontSize > 0 ? fontSize : 13) * 0.55f; } }
+        public float lineHeight { get { return (fontSize > 0 ? fontSize : 13) * 1.25f; } }
+        /// <summary>An estimate from the character count and font size (no font is rasterised here).</summary>
+        public Vector2 CalcSize(GUIContent content)
+        {
+            string[] lines = (content?.text ?? "").Split('\n');
+            float w = lines.Max(l => l.Length) * CharWidth;
+            return new Vector2(w + padding.left + padding.right, lines.Length * lineHeight + padding.top + padding.bottom);
+        }
+        public float CalcHeight(GUIContent content, float width)
+        {
+            if (!wordWrap) return CalcSize(content).y;
+            float inner = Math.Max(CharWidth, width - padding.left - padding.right);
+            int perLine = Math.Max(1, (int)(inner / CharWidth));
+            int lines = (content?.text ?? "").Split('\n').Sum(l => Math.Max(1, (l.Length + perLine - 1) / perLine));
+            return lines * lineHeight + padding.top + padding.bottom;
+        }
+        public void CalcMinMaxWidth(GUIContent content, out float minWidth, out float maxWidth)
+        {
+            maxWidth = CalcSize(content).x;
+            string[] words = (content?.text ?? "").Split(' ', '\n');
+            minWidth = words.Max(w => w.Length) * CharWidth + padding.left + padding.right;
+        }
+        public Vector2 CalcScreenSize(Vector2 contentSize) { return contentSize; }
+    }
+
+    public class GUISkin : Object
+    {
+        public Font font;
+        public GUIStyle box = new GUIStyle { name = "box" }, label = new GUIStyle { name = "label" }, button = new GUIStyle { name = "button", alignment = TextAnchor.MiddleCenter },
+            textField = new GUIStyle { name = "textfield" }, textArea = new GUIStyle { name = "textarea" }, toggle = new GUIStyle { name = "toggle" },
+            window = new GUIStyle { name = "window" }, horizontalSlider = new GUIStyle { name = "horizontalslider" }, horizontalSliderThumb = new GUIStyle { name = "horizontalsliderthumb" },
+            verticalScrollbar = new GUIStyle { name = "verticalscrollbar" }, scrollView = new GUIStyle { name = "scrollview" };
+        public GUIStyle[] customStyles = new GUIStyle[0];
+        public GUIStyle GetStyle(string styleName)
+        {
+            GUIStyle s = FindStyle(styleName);
+            if (s == null) { Debug.LogWarning("Unable to find style '" + styleName + "' in skin '" + name + "'"); return new GUIStyle(); }
+            return s;
+        }
+        public GUIStyle FindStyle(string styleName)
+        {
+            foreach (GUIStyle s in new[] { box, label, button, textField, textArea, toggle, window, horizontalSlider, horizontalSliderThumb, verticalScrollbar, scrollView }.Concat(customStyles))
+                if (s != null && string.Equals(s.name, styleName, StringComparison.OrdinalIgnoreCase)) return s;
+            return null;
+        }
+    }
+
+    public static class GUIUtility
+    {
+        public static int hotControl, keyboardControl;
+        public static void RotateAroundPivot(float angle, Vector2 pivotPoint)
+        {
+            Vector2 p = GUI.ToScreen(pivotPoint);
+            Matrix4x4 around = Matrix4x4.TRS(new Vector3(p.x, p.y, 0f), Quaternion.Euler(0f, 0f, angle), Vector3.one) * Matrix4x4.TRS(new Vector3(-p.x, -p.y, 0f), Quaternion.identity, Vector3.one);
+            GUI.matrix = around * GUI.matrix;
+        }
+        public static void ScaleAroundPivot(Vector2 scale, Vector2 pivotPoint)
+        {
+            Vector2 p = GUI.ToScreen(pivotPoint);
+            Matrix4x4 around = Matrix4x4.TRS(new Vector3(p.x, p.y, 0f), Quaternion.identity, new Vector3(scale.x, scale.y, 1f)) * Matrix4x4.TRS(new Vector3(-p.x, -p.y, 0f), Quaternion.identity, Vector3.one);
+            GUI.matrix = around * GUI.matrix;
+        }
+        public static Vector2 ScreenToGUIPoint(Vector2 screenPoint)
+        {
+            Vector3 p = GUI.matrix.inverse.MultiplyPoint3x4(new Vector3(screenPoint.x, screenPoint.y, 0f));
+            return new Vector2(p.x, p.y) - GUI.GroupOffset;
+        }
+        public static Vector2 GUIToScreenPoint(Vector2 guiPoint) { return GUI.ToScreen(guiPoint); }
+    }
+
+    public class GUILayoutOption { internal readonly string kind; internal readonly float value; internal GUILayoutOption(string kind, float value) { this.kind = kind; this.value = value; } }
+
+    public static class GUI
+    {
+        internal struct Drawn { public string Kind, Text; public Rect Rect; }
+        static List<Drawn> drawing = new List<Drawn>(), lastDrawn = new List<Drawn>();
+        static readonly Stack<Vector2> groups = new Stack<Vector2>();
+        static int textFieldIndex, focusedTextField = -1;
+        static GUISkin skinValue;
+
+        public static Color color = Color.white, backgroundColor = Color.white, contentColor = Color.white;
+        public static Matrix4x4 matrix = Matrix4x4.identity;
+        public static int depth;
+        public static bool enabled = true, changed;
+        public static string tooltip = "";
+        public static GUISkin skin { get { return skinValue ?? (skinValue = new GUISkin { name = "DefaultSkin" }); } set { skinValue = value; } }
+
+        internal static void Reset() { drawing.Clear(); lastDrawn.Clear(); focusedTextField = -1; skinValue = null; BeginCall(); }
+        internal static void BeginFrame() { drawing = new List<Drawn>(); textFieldIndex = 0; }
+        internal static void BeginCall()
+        {
+            matrix = Matrix4x4.identity; color = backgroundColor = contentColor = Color.white; enabled = true; depth = 0;
+            groups.Clear(); GUILayout.BeginCall();
+            Event.current = new Event { type = EventType.Repaint, mousePosition = Input.GuiMouse };
+        }
+        internal static void EndFrame() { lastDrawn = drawing; }
+
+        internal static Vector2 GroupOffset { get { return groups.Count == 0 ? Vector2.zero : groups.Peek(); } }
+        internal static Vector2 ToScreen(Vector2 p)
+        {
+            Vector3 s = matrix.MultiplyPoint3x4(new Vector3(p.x + GroupOffset.x, p.y + GroupOffset.y, 0f));
+            return new Vector2(s.x, s.y);
+        }
+        internal static Rect ToScreen(Rect r)
+        {
+            Vector2 a = ToScreen(new Vector2(r.xMin, r.yMin)), b = ToScreen(new Vector2(r.xMax, r.yMax));
+            Vector2 c = ToScreen(new Vector2(r.xMin, r.yMax)), d = ToScreen(new Vector2(r.xMax, r.yMin));
+            float x0 = Math.Min(Math.Min(a.x, b.x), Math.Min(c.x, d.x)), x1 = Math.Max(Math.Max(a.x, b.x), Math.Max(c.x, d.x));
+            float y0 = Math.Min(Math.Min(a.y, b.y), Math.Min(c.y, d.y)), y1 = Math.Max(Math.Max(a.y, b.y), Math.Max(c.y, d.y));
+            return Rect.MinMaxRect(x0, y0, x1, y1);
+        }
+
+        internal static Rect Record(string kind, string text, Rect rect)
+        {
+            Rect screen = ToScreen(rect);
+            drawing.Add(new Drawn { Kind = kind, Text = text ?? "", Rect = screen });
+            return screen;
+        }
+        static bool Released(Rect screen) { return enabled && Input.GetMouseButtonUp(0) && screen.Contains(Input.GuiMouse); }
+        static string Name(Texture t) { return t == null ? "" : t.name; }
+
+        /// <summary>The screen rect of the item with this text in the last frame (buttons first, then labels and images).</summary>
+        internal static Rect? FindDrawn(string text)
+        {
+            foreach (string kind in new[] { "Button", "Toggle", "Label", "Box", "Image", "TextField" })
+                foreach (Drawn d in lastDrawn)
+                    if (d.Kind == kind && string.Equals(d.Text.Trim(), text.Trim(), StringComparison.OrdinalIgnoreCase)) return d.Rect;
+            return null;
+        }
+        internal static string LastScreen
+        {
+            get
+            {
+                var sb = new StringBuilder();
+                foreach (Drawn d in lastDrawn)
+                    if (d.Kind != "Image" || d.Text.Length > 0)
+                        sb.AppendLine(string.Format(CultureInfo.InvariantCulture, "{0} \"{1}\" ({2:0},{3:0},{4:0},{5:0})", d.Kind, d.Text.Replace("\n", "\\n"), d.Rect.x, d.Rect.y, d.Rect.width, d.Rect.height));
+                return sb.ToString();
+            }
+        }
+
+        public static void Label(Rect position, string text) { Record("Label", text, position); }
+        public static void Label(Rect position, string text, GUIStyle style) { Record("Label", text, position); }
+        public static void Label(Rect position, Texture image) { Record("Image", Name(image), position); }
+        public static void Label(Rect position, Texture image, GUIStyle style) { Record("Image", Name(image), position); }
+        public static void Label(Rect position, GUIContent content) { Label(position, content, null); }
+        public static void Label(Rect position, GUIContent content, GUIStyle style) { Record(content.image != null && content.text.Length == 0 ? "Image" : "Label", content.text.Length > 0 ? content.text : Name(content.image), position); }
+        public static void Box(Rect position, string text) { Record("Box", text, position); }
+        public static void Box(Rect position, string text, GUIStyle style) { Record("Box", text, position); }
+        public static void Box(Rect position, Texture image) { Record("Image", Name(image), position); }
+        public static void Box(Rect position, GUIContent content) { Record("Box", content.text, position); }
+        public static void Box(Rect position, GUIContent content, GUIStyle style) { Record("Box", content.text, position); }
+
+        public static bool Button(Rect position, string text) { return Released(Record("Button", text, position)); }
+        public static bool Button(Rect position, string text, GUIStyle style) { return Released(Record("Button", text, position)); }
+        public static bool Button(Rect position, Texture image) { return Released(Record("Button", Name(image), position)); }
+        public static bool Button(Rect position, Texture image, GUIStyle style) { return Released(Record("Button", Name(image), position)); }
+        public static bool Button(Rect position, GUIContent content) { return Released(Record("Button", content.text.Length > 0 ? content.text : Name(content.image), position)); }
+        public static bool Button(Rect position, GUIContent content, GUIStyle style) { return Button(position, content); }
+        public static bool RepeatButton(Rect position, string text) { Rect s = Record("Button", text, position); return enabled && Input.GetMouseButton(0) && s.Contains(Input.GuiMouse); }
+
+        public static bool Toggle(Rect position, bool value, string text) { return Toggle(position, value, new GUIContent(text), null); }
+        public static bool Toggle(Rect position, bool value, string text, GUIStyle style) { return Toggle(position, value, new GUIContent(text), style); }
+        public static bool Toggle(Rect position, bool value, GUIContent content) { return Toggle(position, value, content, null); }
+        public static bool Toggle(Rect position, bool value, GUIContent content, GUIStyle style)
+        {
+            if (Released(Record("Toggle", content.text, position))) { value = !value; changed = true; }
+            return value;
+        }
+
+        public static string TextField(Rect position, string text) { return TextField(position, text, -1, null); }
+        public static string TextField(Rect position, string text, int maxLength) { return TextField(position, text, maxLength, null); }
+        public static string TextField(Rect position, string text, GUIStyle style) { return TextField(position, text, -1, style); }
+        public static string TextField(Rect position, string text, int maxLength, GUIStyle style)
+        {
+            int index = textFieldIndex++;
+            Rect screen = ToScreen(position);
+            if (Released(screen)) focusedTextField = index;
+            text = text ?? "";
+            if (Input.inputString.Length > 0 && (focusedTextField == index || (focusedTextField < 0 && index == 0)))
+            {
+                foreach (char ch in Input.inputString)
+                    text = ch == '\b' ? (text.Length > 0 ? text.Substring(0, text.Length - 1) : text) : (ch == '\n' || ch == '\r' ? text : text + ch);
+                if (maxLength >= 0 && text.Length > maxLength) text = text.Substring(0, maxLength);
+                changed = true;
+            }
+            drawing.Add(new Drawn { Kind = "TextField", Text = text, Rect = screen });
+            return text;
+        }
+        public static string TextArea(Rect position, string text) { return TextField(position, text); }
+        public static string PasswordField(Rect position, string password, char maskChar) { return TextField(position, password); }
+
+        public static float HorizontalSlider(Rect position, float value, float leftValue, float rightValue) { Record("Slider", value.ToString(CultureInfo.InvariantCulture), position); return value; }
+        public static float VerticalSlider(Rect position, float value, float topValue, float bottomValue) { Record("Slider", value.ToString(CultureInfo.InvariantCulture), position); return value; }
+
+        public static void DrawTexture(Rect position, Texture image) { Record("Image", Name(image), position); }
+        public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode) { Record("Image", Name(image), position); }
+        public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode, bool alphaBlend) { Record("Image", Name(image), position); }
+        public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode, bool alphaBlend, float imageAspect) { Record("Image", Name(image), position); }
+        public static void DrawTextureWithTexCoords(Rect position, Texture image, Rect texCoords) { Record("Image", Name(image), position); }
+        public static void DrawTextureWithTexCoords(Rect position, Texture image, Rect texCoords, bool alphaBlend) { Record("Image", Name(image), position); }
+
+        public static void BeginGroup(Rect position) { groups.Push(GroupOffset + new Vector2(position.x, position.y)); }
+        public static void BeginGroup(Rect position, GUIStyle style) { BeginGroup(position); }
+        public static void BeginGroup(Rect position, string text) { Record("Box", text, position); BeginGroup(position); }
+        public static void EndGroup() { if (groups.Count > 0) groups.Pop(); }
+        public static void FocusControl(string name) { }
+        public static void SetNextControlName(string name) { }
+        public static string GetNameOfFocusedControl() { return ""; }
+        public static void DragWindow() { }
+        public static void DragWindow(Rect position) { }
+        public delegate void WindowFunction(int id);
+        public static Rect Window(int id, Rect clientRect, WindowFunction func, string text)
+        {
+            Record("Box", text, clientRect);
+            BeginGroup(clientRect);
+            try { func(id); } finally { EndGroup(); }
+            return clientRect;
+        }
+    }
+
+    /// <summary>GUILayout places each control below the last one (or beside it in a horizontal group), a line at a time.</summary>
+    public static class GUILayout
+    {
+        class Area { public Rect rect; public float x, y, lineHeight; public bool horizontal; public float savedY; }
+        static readonly Stack<Area> areas = new Stack<Area>();
+        const float LineHeight = 22f, Gap = 4f;
+
+        internal static void BeginCall() { areas.Clear(); areas.Push(new Area { rect = new Rect(0, 0, Screen.width, Screen.height) }); }
+        static Area Current { get { if (areas.Count == 0) BeginCall(); return areas.Peek(); } }
+
+        static Rect Next(string text, GUIStyle style, GUILayoutOption[] options)
+        {
+            Area a = Current;
+            float w = (style ?? GUI.skin.label).CalcSize(new GUIContent(text)).x + 12f, h = LineHeight;
+            if (!a.horizontal) w = a.rect.width - a.x;
+            foreach (GUILayoutOption o in options ?? new GUILayoutOption[0])
+            {
+                if (o.kind == "width") w = o.value;
+                if (o.kind == "height") h = o.value;
+            }
+            var r = new Rect(a.rect.x + a.x, a.rect.y + a.y, w, h);
+            if (a.horizontal) { a.x += w + Gap; a.lineHeight = Math.Max(a.lineHeight, h); }
+            else a.y += h + Gap;
+            return r;
+        }
+
+        public static GUILayoutOption Width(float width) { return new GUILayoutOption("width", width); }
+        public static GUILayoutOption Height(float height) { return new GUILayoutOption("height", height); }
+        public static GUILayoutOption MinWidth(float minWidth) { return new GUILayoutOption("minwidth", minWidth); }
+        public static GUILayoutOption MaxWidth(float maxWidth) { return new GUILayoutOption("maxwidth", maxWidth); }
+        public static GUILayoutOption MinHeight(float minHeight) { return new GUILayoutOption("minheight", minHeight); }
+        public static GUILayoutOption MaxHeight(float maxHeight) { return new GUILayoutOption("maxheight", maxHeight); }
+        public static GUILayoutOption ExpandWidth(bool expand) { return new GUILayoutOption("expandwidth", expand ? 1 : 0); }
+        public static GUILayoutOption ExpandHeight(bool expand) { return new GUILayoutOption("expandheight", expand ? 1 : 0); }
+
+        public static void BeginArea(Rect screenRect) { areas.Push(new Area { rect = new Rect(Current.rect.x + screenRect.x, Current.rect.y + screenRect.y, screenRect.width, screenRect.height) }); }
+        public static void BeginArea(Rect screenRect, GUIStyle style) { BeginArea(screenRect); }
+        public static void BeginArea(Rect screenRect, string text) { BeginArea(screenRect); }
+        public static void EndArea() { if (areas.Count > 1) areas.Pop(); }
+        public static void BeginHorizontal(params GUILayoutOption[] options) { Area a = Current; areas.Push(new Area { rect = new Rect(a.rect.x + a.x, a.rect.y + a.y, a.rect.width - a.x, a.rect.height - a.y), horizontal = true }); }
+        public static void BeginHorizontal(GUIStyle style, params GUILayoutOption[] options) { BeginHorizontal(options); }
+        public static void EndHorizontal() { EndGroup(); }
+        public static void BeginVertical(params GUILayoutOption[] options) { Area a = Current; areas.Push(new Area { rect = new Rect(a.rect.x + a.x, a.rect.y + a.y, a.horizontal ? 200f : a.rect.width - a.x, a.rect.height - a.y) }); }
+        public static void BeginVertical(GUIStyle style, params GUILayoutOption[] options) { BeginVertical(options); }
+        public static void EndVertical() { EndGroup(); }
+        static void EndGroup()
+        {
+            if (areas.Count <= 1) return;
+            Area inner = areas.Pop(), outer = Current;
+            float w = inner.horizontal ? inner.x : inner.rect.width, h = inner.horizontal ? inner.lineHeight : inner.y;
+            if (outer.horizontal) { outer.x += w + Gap; outer.lineHeight = Math.Max(outer.lineHeight, h); }
+            else outer.y += h + Gap;
+        }
+        public static void Space(float pixels) { Area a = Current; if (a.horizontal) a.x += pixels; else a.y += pixels; }
+        public static void FlexibleSpace() { }
+
+        public static void Label(string text, params GUILayoutOption[] options) { GUI.Label(Next(text, null, options), text); }
+        public static void Label(string text, GUIStyle style, params GUILayoutOption[] options) { GUI.Label(Next(text, style, options), text, style); }
+        public static void Label(Texture image, params GUILayoutOption[] options) { GUI.Label(Next("", null, options), image); }
+        public static void Box(string text, params GUILayoutOption[] options) { GUI.Box(Next(text, null, options), text); }
+        public static void Box(string text, GUIStyle style, params GUILayoutOption[] options) { GUI.Box(Next(text, style, options), text); }
+        public static bool Button(string text, params GUILayoutOption[] options) { return GUI.Button(Next(text, GUI.skin.button, options), text); }
+        public static bool Button(string text, GUIStyle style, params GUILayoutOption[] options) { return GUI.Button(Next(text, style, options), text); }
+        public static bool Button(Texture image, params GUILayoutOption[] options) { return GUI.Button(Next("", null, options), image); }
+        public static bool Button(GUIContent content, params GUILayoutOption[] options) { return GUI.Button(Next(content.text, null, options), content); }
+        public static bool Toggle(bool value, string text, params GUILayoutOption[] options) { return GUI.Toggle(Next(text, null, options), value, text); }
+        public static string TextField(string text, params GUILayoutOption[] options) { return GUI.TextField(Next(text, null, options), text); }
+        public static string TextField(string text, int maxLength, params GUILayoutOption[] options) { return GUI.TextField(Next(text, null, options), text, maxLength); }
+        public static string TextField(string text, GUIStyle style, params GUILayoutOption[] options) { return GUI.TextField(Next(text, style, options), text, style); }
+        public static string TextArea(string text, params GUILayoutOption[] options) { return GUI.TextField(Next(text, null, options), text); }
+        public static float HorizontalSlider(float value, float leftValue, float rightValue, params GUILayoutOption[] options) { return GUI.HorizontalSlider(Next("", null, options), value, leftValue, rightValue); }
+        public static Vector2 BeginScrollView(Vector2 scrollPosition, params GUILayoutOption[] options) { BeginVertical(options); return scrollPosition; }
+        public static void EndScrollView() { EndVertical(); }
+        public static Rect Window(int id, Rect screenRect, GUI.WindowFunction func, string text, params GUILayoutOption[] options)
+        {
+            GUI.Box(screenRect, text);
+            BeginArea(new Rect(screenRect.x, screenRect.y + LineHeight, screenRect.width, screenRect.height - LineHeight));
+            try { func(id); } finally { EndArea(); }
+            return screenRect;
+        }
+    }
+}

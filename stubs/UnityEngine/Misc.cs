@@ -1,0 +1,47 @@
+// Stand-in for UnityEngine's TextAsset and Caching, UnityEngine.VR (no headset), UnityEngine.EventSystems' pointer handler
+// interfaces, and the namespaces UnityEngine.UI, .SceneManagement and .Serialization (imported by src, no type used).
+namespace UnityEngine
+{
+    public class TextAsset : Object
+    {
+        /// <summary>Made by the Player for what Resources.Load answers.</summary>
+        public TextAsset(string text) { this.text = text ?? ""; }
+        public string text { get; private set; }
+    }
+
+    /// <summary>No asset bundle is ever cached here.</summary>
+    public static class Caching
+    {
+        public static bool IsVersionCached(string url, int version) { return false; }
+        public static long spaceFree { get { return 4L << 30; } }
+        public static long spaceOccupied { get { return 0L; } }
+        public static long spaceAvailable { get { return spaceFree; } }
+    }
+}
+
+namespace UnityEngine.VR
+{
+    public enum VRNode { Head = 3 }
+
+    public static class VRSettings { public static bool enabled { get { return false; } } }
+    public static class VRDevice { public static string family { get { return ""; } } }
+    public static class InputTracking
+    {
+        public static Vector3 GetLocalPosition(VRNode node) { return Vector3.zero; }
+        public static Quaternion GetLocalRotation(VRNode node) { return Quaternion.identity; }
+    }
+}
+
+namespace UnityEngine.EventSystems
+{
+    public interface IEventSystemHandler { }
+    public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
+    public interface IPointerEnterHandler : IEventSystemHandler { void OnPointerEnter(PointerEventData eventData); }
+    public interface IPointerExitHandler : IEventSystemHandler { void OnPointerExit(PointerEventData eventData); }
+    public class BaseEventData { }
+    public class PointerEventData : BaseEventData { }
+}
+
+namespace UnityEngine.UI { }
+namespace UnityEngine.SceneManagement { }
+namespace UnityEngine.Serialization { }

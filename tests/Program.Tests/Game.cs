@@ -1,0 +1,33 @@
+// Runs the game as the Player joins it: a fresh player, a scene loaded through its builder, typed input, the log captured.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Program.Tests
+{
+    public class Game
+    {
+        public readonly List<string> Log = new List<string>();
+
+        public Game(string scene)
+        {
+            global::Player.Player.Setup();
+            Engine.Log = Log.Add;
+            global::Player.Player.Start(scene);
+        }
+
+        /// <summary>Types a line as the player would; returns what the Player printed.</summary>
+        public string Do(string line)
+        {
+            var output = new StringWriter();
+            Assert.True(global::Player.Player.Execute(line, output));
+            return output.ToString();
+        }
+
+        public string Screen { get { return Engine.Screen; } }
+    }
+}
