@@ -1402,7 +1402,7 @@ public class Actor
 			{
 				// Layers with a parenting bone attach under that bone in the ROOT skeleton, not
 				// under the category object.
-				starter = (gameObject = Surreal.FindChild(goAvatar, "ROOT" + EyeMovement.GetSkeletalPath(actorLayer.ParentingBone)));
+				starter = (gameObject = Surreal.FindChild(goAvatar, Movement.GetSkeletalPath(actorLayer.ParentingBone)));
 			}
 			else
 			{

@@ -28,9 +28,9 @@ public class BallDisplay {
         this.iconSlices = iconSlices;
 
         // Player one's tray is centred at 30% of the screen width, player two's at 70%.
-        if(perspective == BilliardGameState.PlayerPerspective._1){
+        if(perspective == BilliardGameState.PlayerPerspective.self){
             this.relativePositionOfBallDisplay = 0.3f;
-        } else { // == BilliardGameState.PlayerPerspective._2 
+        } else { // == BilliardGameState.PlayerPerspective.opponent 
             this.relativePositionOfBallDisplay = 0.7f;
         }
 

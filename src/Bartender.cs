@@ -275,7 +275,7 @@ public class Bartender : MonoBehaviour {
         bool bIdle = false;
         bool bNonBartenderAction = false;
         bIdle = animator.GetFloat("Speed") == 0 && animator.GetFloat("Direction") == 0;
-        bNonBartenderAction = animator.GetInteger("idleexpression") == (int)SurrealNavAgent.IdleExpressions.idle_not;
+        bNonBartenderAction = animator.GetInteger("idleexpression") == (int)SurrealNavAgent.IdleExpressions.no_expression;
         return bIdle && bNonBartenderAction;
     }
     /// <summary>

@@ -75,7 +75,7 @@ public class BilliardActorAnimation {
     /// </summary>
     public float GetDistance(Gender gender) {
         float delta = DebugDirectInput.theOne.y;
-        if (gender == Gender.Male) {
+        if (gender == Gender.male) {
             if (sequence != null) {
                 switch ((BilliardMoves)sequence) {
                 case BilliardMoves.blrd_shooting1: return delta + 0.99f;
@@ -106,7 +106,7 @@ public class BilliardActorAnimation {
     /// </summary>
     public float GetPerpendicularCorrection(Gender gender) {
         float delta = DebugDirectInput.theOne.x;
-        if (gender == Gender.Male) {
+        if (gender == Gender.male) {
             if (sequence != null) {
                 switch ((BilliardMoves)sequence) {
                 case BilliardMoves.blrd_shooting1: return 0.160f;

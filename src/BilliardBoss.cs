@@ -492,7 +492,7 @@ public class BilliardBoss
         // end-of-session check and queued animations see the new displayed state.
         int iGameSenderStep = gameState.step - 1;
         ApplyGameState(gameState);
-        if (gameState.status == BilliardGameState.Status.endOfSession || gameState.status == BilliardGameState.Status.deadGame) 
+        if (gameState.status == BilliardGameState.Status.emptyTable || gameState.status == BilliardGameState.Status.deadGame) 
         {
             billiardTable.EndKickPlayerOutOfGame();
         }

@@ -217,7 +217,7 @@ public class BilliardGameMaster : BilliardHallCleanUpHelper.CleanupActions {
 	}
 
 	private static Scores.Category GetScoresCategoryFromBilliardsGameType(BilliardsGameResults results) {
-		return (Scores.Category) (results.gameType == BilliardGameState.GameType.pool8ball ? 0 : 1);
+		return (Scores.Category) (results.gameType == BilliardGameState.GameType.eightball ? 0 : 1);
 	}
 
 	/// <summary>
@@ -375,7 +375,7 @@ public class BilliardGameMaster : BilliardHallCleanUpHelper.CleanupActions {
 		int indexOfEmptyTable = -1;
 		for (int i = 0; i < tableGameStates.Length; i++) {
 			var state = tableGameStates[i];
-			if (state.mode == BilliardGameState.GameMode.free) {
+			if (state.mode == BilliardGameState.Mode.open) {
 				if (indexOfEmptyTable == -1) {
 					indexOfEmptyTable = i;
 				}

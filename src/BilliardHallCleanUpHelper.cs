@@ -89,7 +89,7 @@ public class BilliardHallCleanUpHelper  {
     /// states are reset when idle five minutes or dead for over 15 seconds.
     /// </summary>
     private void MaybeCleanupBilliardTable(int tableIndex, BilliardGameState gameState) {
-        if ( gameState.status != BilliardGameState.Status.uninited ) {
+        if ( gameState.status != BilliardGameState.Status.emptyTable ) {
             if ( gameState.IsGameInProgress() ||
                  gameState.status == BilliardGameState.Status.gameOver  ) {
                 AddDisconnectedPlayersToBucket( gameState );
@@ -108,7 +108,7 @@ public class BilliardHallCleanUpHelper  {
         if( gameState.status == BilliardGameState.Status.gameOver &&
             gameState.GetSecondsSinceLastChange(PhotonNetwork.time) > SECONDS_BEFORE_AUTO_REJECTING_A_REMATCH ) {
             foreach( BilliardGameState.Player player in gameState.players ) {
-                if ( player.rematchRequest == BilliardGameState.RematchRequest.nopeRematch ) {
+                if ( player.rematchRequest == BilliardGameState.RematchRequest.undefined ) {
                     cleanupActions.RejectRematch( tableIndex, player.name );
                 }
             }
@@ -160,7 +160,7 @@ public class BilliardHallCleanUpHelper  {
             } else 
             if ( gameState.status == BilliardGameState.Status.gameOver ) {
                 BilliardGameState.Player player = gameState.GetPlayer ( nickname );
-                if( player.rematchRequest == BilliardGameState.RematchRequest.nopeRematch ) {
+                if( player.rematchRequest == BilliardGameState.RematchRequest.undefined ) {
                     cleanupActions.RejectRematch( tableIndex, nickname );
                 }
             }
@@ -171,7 +171,7 @@ public class BilliardHallCleanUpHelper  {
     /// Matching is by nickname, so two players sharing a name count as connected while either
     /// remains.
     /// </summary>
-    private bool IsPlayerConnected( string nickname ) {
+    internal static bool IsPlayerConnected( string nickname ) {
         foreach( PhotonPlayer photonPlayer in PhotonNetwork.playerList ) {
             if ( photonPlayer.name == nickname ) {
                 return true;

@@ -2,7 +2,7 @@ using UnityEngine;
 
 public class BilliardHallConstants  {
     public const int MAX_PLAYER_COUNT = 10;
-    public const int BILLIARD_TABLES_IN_HALL_COUNT = 4;
+    public const int NUM_BILLIARD_TABLES = 4;
     public const string BILLIARD_HALL_SCENE_NAME = "Breakers";
     public const string KEY_GAME_STATE = "billiardGame";
     /// <summary>

@@ -134,7 +134,7 @@ public class BilliardHallGui {
             }
         } else {
             // Player isn't playing in a game
-            if ( gameState.IsGameDead() || gameState.mode == BilliardGameState.Mode.unset ) {
+            if ( gameState.IsGameDead() || gameState.mode == BilliardGameState.Mode.open ) {
                 string sChoices = "Eight-Ball, Three-Ball, Three-Ball: Challenge a facebook friend, Cancel";
                 Surreal.ShowMessageBox( PickGameType, "Pick game type:", "", table.tableIndex.ToString(), null,
                          MessageBox.MessageBoxType.Freeform, MessageBox.MessageBoxLevel.Normal, MessageBox.MessageBoxIcon.Question, sChoices, "#736c40", null);

@@ -284,7 +284,7 @@ public class BilliardTable
 			RollingBall ball = gameState.balls[i];
 			Vector3 worldPosition = this.rootGameObject.transform.TransformPoint(ball.localPosition);
 
-			if ((i != 0 && ball.status == RollingBall.Status.sitting) || (i == 0 && !gameState.isBallInHand))
+			if ((i != 0 && ball.status == RollingBall.Status.inGame) || (i == 0 && !gameState.isBallInHand))
 			{
 				// place
 				this.billiardsPhysics.PlaceBall(i, worldPosition);

@@ -438,7 +438,7 @@ public class BilliardTables
 
         // Only a finished, dead or missing game sends every listed player's avatar out of billiard
         // moves.
-        if (billiardGameState.status == BilliardGameState.Status.deadGame || billiardGameState.status == BilliardGameState.Status.none || billiardGameState.status == BilliardGameState.Status.gameOver)
+        if (billiardGameState.status == BilliardGameState.Status.deadGame || billiardGameState.status == BilliardGameState.Status.emptyTable || billiardGameState.status == BilliardGameState.Status.gameOver)
 		{
 			foreach (BilliardGameState.Player player in billiardGameState.players)
 			{

@@ -43,7 +43,7 @@ public class BilliardsActor
         try
         {
             SurrealNavAgent.BilliardMoves animation = (SurrealNavAgent.BilliardMoves)((int)(oUserData));
-            if (animation != SurrealNavAgent.BilliardMoves.NONE)
+            if (animation != SurrealNavAgent.BilliardMoves.no_billiard)
             {
 
                 // The shot camera switches in only for a non-idle move, on the local player's

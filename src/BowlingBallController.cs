@@ -79,7 +79,7 @@ public class BowlingBallController : UsableObjectHandler {
 	
 	public enum BowlingBallState{
 		ComingBack, InMachine, BeingDelivered, ReadyForPickup, InHands
-		, StartAiming, BeingAimed, BeingThrown, Thrown, Rolling,
+		, StartAiming, BeingAimed, BeingThrown, Thrown, Rolling, OutOfRange,
 	}
 	
 

@@ -181,7 +181,7 @@ public class BowlingScoreDisplay : MonoBehaviour {
 				Scores.Score winLoss = new Scores.Score( bowlingScore.playerName, stWinOrLoss );
 		        playerScores.Add( winLoss );
 
-		        Scores.Category category = bBumpersOn ? Scores.Category.Bumpers : Scores.Category.None;
+		        Scores.Category category = bBumpersOn ? Scores.Category.bumpers : Scores.Category.nobumpers;
 		        Scores.UploadScore( Scores.Game.bowling, category, playerScores );
 			}
 		}

@@ -244,7 +244,7 @@ public class CueController {
         L.i("GetplayerActionAndHideTheCue  force=@", force);
 		// The shot vector is the cue direction scaled by the force percentage; the break-shot type
 		// comes only from status _1breakshot.
-		return new BilliardsPlayerAction(cueForceOrigin.forward.normalized * force, hitpointPosition, gameState.status == BilliardGameState.Status._1breakshot? BilliardsPlayerAction.ShotType.breakShot : BilliardsPlayerAction.ShotType.normal, gameState.step, gender);
+		return new BilliardsPlayerAction(cueForceOrigin.forward.normalized * force, hitpointPosition, gameState.status == BilliardGameState.Status._1breakshot? BilliardsPlayerAction.ShotType.breakShot : BilliardsPlayerAction.ShotType.regularShot, gameState.step, gender);
     }
 
     public Vector3 GetForwardVector()

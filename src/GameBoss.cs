@@ -517,7 +517,7 @@ public class GameBoss :  Photon.MonoBehaviour
     {
         BilliardActorAnimation billiardAnimation = BilliardActorAnimation.Decode(billiardAnimationSequence);
         
-        BilliardGameState.Slot slot = (player == 1) ? BilliardGameState.Slot.northSide : BilliardGameState.Slot.southSide;
+        BilliardGameState.Slot slot = (player == 1) ? BilliardGameState.Slot._1 : BilliardGameState.Slot._2;
         L.i("OnRPC_SendActorDestination =>  fromStep=@ tableId=@ player=@ animation=@ shotType=@",
             fromStep,
             tableId,

@@ -351,6 +351,11 @@ public class Json
 		return false;
 	}
 
+	public bool Get(string strPath, ref float fValue)
+	{
+		return Get(0, strPath, ref fValue);
+	}
+
 	public bool Get(int iNode, string strPath, ref float fValue)
 	{
 		int iTarget;

@@ -7,6 +7,11 @@ public class PointingInput
 	public const int EventMove = 2;
 	public const int EventUp = 3;
 	public const int EventDoubleClick = 5;
+	public const int iNOEVENT = EventNonevent;
+	public const int iDOWN = EventDown;
+	public const int iUPDATE = EventMove;
+	public const int iUP = EventUp;
+	public enum Events { MouseUp = EventUp, DoubleClick = EventDoubleClick };
 	//
 	public int iEventType = EventUp;									// the last type of event
 	public int iEventFrame;								// the frame number of the last event

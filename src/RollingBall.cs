@@ -162,7 +162,7 @@ public class RollingBall {
             if(this.number == 0 || this.number == 8) {
                 return null;
             }
-            return IsSolid()?BilliardGameState.Suit.solid:BilliardGameState.Suit.stripe;    
+            return IsSolid()?BilliardGameState.Suit.solid:BilliardGameState.Suit.striped;    
         }
     }
 

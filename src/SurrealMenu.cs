@@ -12,6 +12,18 @@ public class SurrealMenu
 	private const float fPixelHeight = 64;
 	public static string MenuLabelString = string.Empty;
 	//***CONSTANTS
+	/// <summary>
+	/// Atlas indices of the bowling menu icons; Invalid (-1) ends a row in an option array.
+	/// </summary>
+	public enum MenuIndex
+	{
+		Invalid = -1,
+		StepAwayFromGame = 0,
+		EndGame = 1,
+		BowlingHighCameraView = 2,
+		BowlingLowCameraView = 3,
+		BowlingScoreboard = 4
+	};
 	private enum MenuState
 	{
 		Closed,

@@ -603,6 +603,15 @@ public partial class SurrealNavAgent : MonoBehaviour
         }
     }
 
+    /// <summary>
+    /// Lands the jump on the off-mesh link's end, facing along the link, while the animation's
+    /// "rootmatchstart" curve is set.
+    /// </summary>
+    void MatchOurTargets(OffMeshLinkData offdata)
+    {
+        MatchOurTarget(AvatarTarget.Root, offdata.endPos, OffMeshLinkRotation, new MatchTargetWeightMask(Vector3.one, 1f));
+    }
+
     public IEnumerator ExecuteOffMeshLinkAfterJump(string initialcondition, string statecheck)
     {
         AnimatorStateInfo state = animator.GetCurrentAnimatorStateInfo(0);

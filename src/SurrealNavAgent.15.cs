@@ -233,7 +233,10 @@ public partial class SurrealNavAgent : MonoBehaviour
         searching,
         cursing,
         laugh,
-        conversation
+        conversation,
+
+        idle_rock_back_and_forth,
+        idle_face_palm
     }
 
     public enum PoseStates
@@ -335,20 +338,19 @@ public partial class SurrealNavAgent : MonoBehaviour
 
     }
 
-    /// <summary>
-    /// Value 6 and value 9 are not assigned.
-    /// </summary>
-    public enum SpecialCommands
+    public enum SpecialStates
     {
-        picture = 0, // used to toggle a picture state
-        exitgame = 1, // used to exit back to vr menu
-        stateroomteleport = 2, // used to teleport around stateroom
-        bankcheck = 3, // used to grab a bank check from inventory
-        closetteleport = 4, // used to go from closet to cabine
+        snapper = 0, // used to toggle a picture state
+        exit = 1, // used to exit back to vr menu
+        teleporthome = 2, // used to teleport around stateroom
+        getbalance = 3, // used to grab a bank check from inventory
+        teleportcloset = 4, // used to go from closet to cabine
         backgroundaudio = 5, 
-        dropitem = 7, // used to take an item out of the avatar's hand and drop it
-        flipcontrol = 8,
-        invitefriends = 10,
+        backgroundaudiodefault = 6,
+        throwaway = 7, // used to take an item out of the avatar's hand and drop it
+        flipcontrols = 8,
+        flipcontrolsdefault = 9,
+        inviteallfriends = 10,
     }
 
     public enum AppearanceCheck

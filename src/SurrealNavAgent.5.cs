@@ -185,7 +185,7 @@ public partial class SurrealNavAgent : UnityEngine.MonoBehaviour
 		{
 			
 			UsableObjectHandler usi = goObjectToBePickedUp.GetComponent<UsableObjectHandler>();
-			if (pickupMode != PickupObjectMode.NotBimanual)
+			if (pickupMode != PickupObjectMode.NoHands)
 			{
 				// The object's path hash tells the hold layers which object they are grasping.
 				int iHandObjHash = Animator.StringToHash(GetPath(goObjectToBePickedUp.transform));
@@ -244,7 +244,7 @@ public partial class SurrealNavAgent : UnityEngine.MonoBehaviour
 				}
 				
 				// The holding pose must also have started before the object is moved to the hand.
-				while (HoldingPoseState == HoldingPoseStates.NotStarted)
+				while (HoldingPoseState == HoldingPoseStates.no_pose)
 				{
 					yield return new WaitForFixedUpdate();
 				}
@@ -778,7 +778,7 @@ public partial class SurrealNavAgent : UnityEngine.MonoBehaviour
 				
 					// Stopping destroys the cue prop right away. Other moves copy the billiards
 					// value to the cue's own animator so the cue stays in step.
-					if (billiardMove == BilliardMoves.stop)
+					if (billiardMove == BilliardMoves.no_billiard)
 					{
 						DestroyImmediate(trCue.gameObject);
 					}

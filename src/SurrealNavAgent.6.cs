@@ -108,7 +108,7 @@ public partial class SurrealNavAgent : MonoBehaviour
                 animatorOther = trGymApparatus.gameObject.GetComponent<Animator>();
             }
             
-            if(trGymApparatus != null && trGymApparatus.name.Contains("gymmat") && gymMove == GymMove.none )
+            if(trGymApparatus != null && trGymApparatus.name.Contains("gymmat") && gymMove == GymMove.no_gym )
             {
                 AnimatorStateInfo astate = animator.GetCurrentAnimatorStateInfo(0);
                 if (astate.IsTag("gym_yoga_loop"))
@@ -820,7 +820,7 @@ public partial class SurrealNavAgent : MonoBehaviour
     {
         // Integer range excludes 4, so sit poses 0 to 3 are chosen.
         int iPose = UnityEngine.Random.Range(0, 4);
-        Hotspot.Router.RPC("SetInteger", PhotonTargets.All, new object[] { SurrealNavAgent.GetPath(this.transform), "poses", iPose } );
+        Hotspot.Router.RPC("SetInteger", PhotonTargets.All, new object[] { GetPath(this.transform), "poses", iPose } );
     }
 
     private void MakeRandomDanceMove()
@@ -920,7 +920,7 @@ public partial class SurrealNavAgent : MonoBehaviour
                         {
                             if (surre.SpawnCollider != null)
                             {
-                                string ApparatusPath = SurrealNavAgent.GetPath(surre.SpawnCollider);
+                                string ApparatusPath = GetPath(surre.SpawnCollider);
                                 Hotspot.Router.RPC("GymNPCMoveBroadcast", PhotonTargets.All, new object[] { ApparatusPath, iGymMode, this.name });
                             }
                         }

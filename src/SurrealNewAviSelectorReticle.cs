@@ -172,8 +172,8 @@ public class SurrealNewAviSelectorReticle : MonoBehaviour {
 					Debug.LogWarning ("ending scaling " + rch.collider.transform.name + " at " + System.DateTime.Now);
 					
 					// pre-selected VRAvi string set
-					Surreal.Actor.PreselectedVRAvi = rch.collider.transform.name;
-					Surreal.AssetLoaderOptions.TestUserGenderStatic = Surreal.Actor.PreselectedVRAvi.ToLower().Contains("_female") ? "female" : "male";
+					Actor.PreselectedVRAvi = rch.collider.transform.name;
+					AssetLoaderOptions.TestUserGenderStatic = Actor.PreselectedVRAvi.ToLower().Contains("_female") ? "female" : "male";
 					bAvatarSelected = true;					
 					
 					Application.LoadLevel("LogoPlayer");
@@ -211,8 +211,8 @@ public class SurrealNewAviSelectorReticle : MonoBehaviour {
 				if (rch2.collider.transform.localScale.x > 19.0f)
 				{
 					// pre-selected VRAvi string set
-					Surreal.Actor.PreselectedVRAvi = rch2.collider.transform.name;
-					Surreal.AssetLoaderOptions.TestUserGenderStatic = Surreal.Actor.PreselectedVRAvi.ToLower().Contains("_female") ? "female" : "male";
+					Actor.PreselectedVRAvi = rch2.collider.transform.name;
+					AssetLoaderOptions.TestUserGenderStatic = Actor.PreselectedVRAvi.ToLower().Contains("_female") ? "female" : "male";
 					bAvatarSelected = true;					
 					
 					Application.LoadLevel("LogoPlayer");

@@ -8,7 +8,7 @@ public class UsableObjectHandler : MonoBehaviour
     /// Set through goObjectOwner; nothing in this class reads it.
     /// </summary>
     private GameObject m_myOwner;
-    public GameObject goObjectOwner
+    public virtual GameObject goObjectOwner
     {
         get { return m_myOwner; }
         set { m_myOwner = value; }
@@ -35,6 +35,11 @@ public class UsableObjectHandler : MonoBehaviour
     private void Update() {
 	
 	}
+
+    // Overridden by subclasses that wire them to the delegates above.
+    public virtual void OnUsableObjectSync(ExitGames.Client.Photon.Hashtable hashUsableObjectProps) { }
+    public virtual void OnOwnerObjectDestroyed() { }
+    public virtual void OnObjectPickup(bool bWalkToBowlingSpot) { }
 
     public void OnSurrealClick(GameObject goTarget)
     {

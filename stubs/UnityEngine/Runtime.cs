@@ -128,6 +128,7 @@ namespace UnityEngine
         public static void DrawRay(Vector3 start, Vector3 dir) { }
         public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
         public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration) { }
+        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration, bool depthTest) { }
         public static void Break() { }
         public static void DebugBreak() { }
         public static bool isDebugBuild { get { return true; } }
@@ -158,6 +159,7 @@ namespace UnityEngine
         public static T Load<T>(string path) where T : Object { return Load(path) as T; }
         public static Object[] LoadAll(string path) { return Engine.Resources.Where(p => p.Key.StartsWith(path.TrimEnd('/') + "/", StringComparison.OrdinalIgnoreCase)).Select(p => p.Value).ToArray(); }
         public static Object[] FindObjectsOfTypeAll(Type type) { return Object.FindObjectsOfType(type); }
+        public static T[] FindObjectsOfTypeAll<T>() where T : Object { return FindObjectsOfTypeAll(typeof(T)).Cast<T>().ToArray(); }
         public static AsyncOperation UnloadUnusedAssets() { return new AsyncOperation { done = true }; }
         public static void UnloadAsset(Object assetToUnload) { }
     }

@@ -96,6 +96,9 @@ namespace UnityEngine
         /// <summary>A new texture read from the bytes by Texture2D.LoadImage (a blank 8x8 one when they are not an image).</summary>
         public Texture2D texture { get { var t = new Texture2D(2, 2); t.LoadImage(bytes); return t; } }
         public Texture2D textureNonReadable { get { return texture; } }
+        AssetBundle bundle;
+        /// <summary>An empty placeholder bundle (the art is missing) when the download succeeded, else null; the same one each time.</summary>
+        public AssetBundle assetBundle { get { return isDone && failure == null ? bundle ?? (bundle = AssetBundle.Placeholder(url)) : null; } }
         public void Dispose() { }
 
         public static string EscapeURL(string s) { return Uri.EscapeDataString(s).Replace("%20", "+"); }
