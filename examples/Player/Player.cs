@@ -9,10 +9,23 @@ namespace Player
 {
     public static class Player
     {
-        /// <summary>A fresh player: the engine forgets everything, then the scenes and settings are registered.</summary>
+        /// <summary>
+        /// A fresh player: the engine forgets everything, the game-server stand-in is started on loopback (once a process)
+        /// and emptied, the code's service settings point at it, and the scenes are registered.
+        /// </summary>
         public static void Setup()
         {
             Engine.Reset();
+            string server = GameServer.Start().TrimEnd('/');
+            GameServer.Reset();
+            HotelServices.ServiceDomainURL = server + "/Hotel";
+            HotelServices.ScreenshotsS3URL = server + "/screenshots/";
+            Billing.ServiceDomainURL = server + "/Billing";
+            Inventory.ServiceDomainURL = server + "/Inventory";
+            Scores.ServiceDomainURL = server + "/Scores";
+            Hotspot.ChatServiceURL = server + "/Chat/Chat.asmx";
+            // The one constant address in the code (animation bundles) reaches the stand-in through the WWW host mapping.
+            Engine.HostMap["assets.example"] = new Uri(server).Authority;
             Scenes.Register();
         }
 
@@ -79,6 +92,7 @@ namespace Player
         {
             Setup();
             Start(args.Length > 0 ? args[0] : "0");
+            Console.WriteLine(Help);
             string line;
             while (!Engine.QuitRequested && (line = Console.ReadLine()) != null)
             {

@@ -1,0 +1,31 @@
+// Objects that many scenes hold: the game's hub and a camera. Missing art is a blank placeholder registered by path.
+using UnityEngine;
+
+namespace Player
+{
+    public static partial class Scenes
+    {
+        /// <summary>The Surreal hub (it keeps itself across level loads, so it is made once).</summary>
+        public static void Hub()
+        {
+            if (Object.FindObjectOfType<Surreal>() == null)
+                new GameObject("Surreal").AddComponent<Surreal>();
+        }
+
+        /// <summary>A camera tagged MainCamera at a position, looking along +z.</summary>
+        public static Camera MainCamera(Vector3 position)
+        {
+            var go = new GameObject("Main Camera") { tag = "MainCamera" };
+            go.transform.position = position;
+            return go.AddComponent<Camera>();
+        }
+
+        /// <summary>Registers blank placeholder textures (missing art) under these resource paths, unless something is there.</summary>
+        public static void Art(params string[] paths)
+        {
+            foreach (string path in paths)
+                if (!Engine.Resources.ContainsKey(path))
+                    Engine.Resources[path] = new Texture2D(8, 8) { name = path.Substring(path.LastIndexOf('/') + 1) };
+        }
+    }
+}
