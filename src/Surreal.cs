@@ -44,7 +44,7 @@ public class Surreal : MonoBehaviour
 
 	// Actors
 	public static Actor			Star;
-	static readonly Dictionary<string, Actor>	actors = new Dictionary<string, Actor>();
+	static Dictionary<string, Actor>	actors = new Dictionary<string, Actor>();
 
 	void Awake()
 	{
@@ -276,7 +276,7 @@ public class Surreal : MonoBehaviour
 
 	// ---------------------------------------------------------------- colours
 
-	static readonly Dictionary<string, string> colorNames = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
+	static Dictionary<string, string> colorNames = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
 	{
 		{ "black", "#000000" }, { "white", "#FFFFFF" }, { "red", "#FF0000" }, { "green", "#00FF00" }, { "blue", "#0000FF" },
 		{ "yellow", "#FFFF00" }, { "cyan", "#00FFFF" }, { "magenta", "#FF00FF" }, { "gray", "#808080" }, { "grey", "#808080" },

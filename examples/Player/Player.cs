@@ -3,6 +3,9 @@
 using System;
 using System.Globalization;
 using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
 using UnityEngine;
 
 namespace Player
@@ -16,6 +19,7 @@ namespace Player
         public static void Setup()
         {
             Engine.Reset();
+            ResetScriptStatics();
             string server = GameServer.Start().TrimEnd('/');
             GameServer.Reset();
             HotelServices.ServiceDomainURL = server + "/Hotel";
@@ -27,6 +31,30 @@ namespace Player
             // The one constant address in the code (animation bundles) reaches the stand-in through the WWW host mapping.
             Engine.HostMap["assets.example"] = new Uri(server).Authority;
             Scenes.Register();
+        }
+
+        /// <summary>
+        /// The scripts' static fields go back to their first values, as in a new process (tests run many players in one):
+        /// each field is cleared and the type's initialiser runs again. The engine stand-in (it resets itself), the game
+        /// server, compiler-made types and types holding a readonly mutable object are left alone.
+        /// </summary>
+        static unsafe void ResetScriptStatics()
+        {
+            const BindingFlags statics = BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+            foreach (Type type in typeof(global::Surreal).Assembly.GetTypes())
+            {
+                if ((type.Namespace ?? "").StartsWith("UnityEngine") || type == typeof(GameServer) || type.IsGenericTypeDefinition
+                    || type.IsEnum || type.IsDefined(typeof(CompilerGeneratedAttribute), false)
+                    || type.FullName.Contains("<"))
+                    continue;
+                FieldInfo[] fields = type.GetFields(statics).Where(f => !f.IsLiteral).ToArray();
+                if (fields.Any(f => f.IsInitOnly && !f.FieldType.IsValueType && f.FieldType != typeof(string) && !f.FieldType.IsArray))
+                    continue;
+                foreach (FieldInfo f in fields)
+                    if (!f.IsInitOnly) f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
+                // Reflection won't run a type initialiser twice; its code is called directly.
+                if (type.TypeInitializer != null) ((delegate*<void>)type.TypeInitializer.MethodHandle.GetFunctionPointer())();
+            }
         }
 
         /// <summary>Loads a scene (by name or build index) and runs its first frame.</summary>

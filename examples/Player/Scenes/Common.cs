@@ -12,6 +12,16 @@ namespace Player
                 new GameObject("Surreal").AddComponent<Surreal>();
         }
 
+        /// <summary>The networking hub Hotspot with its PhotonView (it keeps itself across level loads, so it is made once).</summary>
+        public static Hotspot Network()
+        {
+            Hotspot hotspot = Object.FindObjectOfType<Hotspot>();
+            if (hotspot != null) return hotspot;
+            var go = new GameObject("Hotspot");
+            go.AddComponent<PhotonView>();
+            return go.AddComponent<Hotspot>();
+        }
+
         /// <summary>A camera tagged MainCamera at a position, looking along +z.</summary>
         public static Camera MainCamera(Vector3 position)
         {
