@@ -341,31 +341,31 @@ public class DialogsController
             case BilliardGameState.WinReason.resignation:
                 if (winner != null && local.name == winner.name)
                 {
-                    return "{0} resigned.\nGame Over!\n YOU : {0}\n{1} : {2}\n".F(opponent.name, local.shotCount, opponent.shotCount);
+                    return "{0} resigned.\nGame Over!\n YOU : {1}\n{0} : {2}\n".F(opponent.name, local.shotCount, opponent.shotCount);
                 }
-                return "You resigned.\nGame Over!\n YOU : {0}\n{1} : {2}\n".F(opponent.name, local.shotCount, opponent.shotCount);
+                return "You resigned.\nGame Over!\n YOU : {1}\n{0} : {2}\n".F(opponent.name, local.shotCount, opponent.shotCount);
             case BilliardGameState.WinReason.timeout:
                 if (winner != null && local.name == winner.name)
                 {
-                    return "{0} timed out.\nGame Over!\n YOU : {0}\n{1} : {2}\n".F(opponent.name, local.shotCount, opponent.shotCount);
+                    return "{0} timed out.\nGame Over!\n YOU : {1}\n{0} : {2}\n".F(opponent.name, local.shotCount, opponent.shotCount);
                 }
 
-                return "You timed out.\nGame Over!\n YOU : {0}\n{1} : {2}\n".F(opponent.name, local.shotCount, opponent.shotCount);
+                return "You timed out.\nGame Over!\n YOU : {1}\n{0} : {2}\n".F(opponent.name, local.shotCount, opponent.shotCount);
         }
 
         // Fewer shots wins in three-ball; for example 5 against 7 shows "You won!", and equal
         // counts are a tie.
         if (local.shotCount < opponent.shotCount)
         {
-            return "Game Over!{3}\n\n YOU : {0}\n{1} : {2}\n You won!".F(opponent.name, local.shotCount, opponent.shotCount, suffix);
+            return "Game Over!{3}\n\n YOU : {1}\n{0} : {2}\n You won!".F(opponent.name, local.shotCount, opponent.shotCount, suffix);
         }
         else if (local.shotCount > opponent.shotCount)
         {
-            return "Game Over!{3}\n\n YOU : {0}\n{1} : {2}\n You lost!".F(opponent.name, local.shotCount, opponent.shotCount, suffix);
+            return "Game Over!{3}\n\n YOU : {1}\n{0} : {2}\n You lost!".F(opponent.name, local.shotCount, opponent.shotCount, suffix);
         }
         else
         {
-            return "Game Over!{3}\n\n YOU : {0}\n{1} : {2}\n Game tied!".F(opponent.name, local.shotCount, opponent.shotCount, suffix);
+            return "Game Over!{3}\n\n YOU : {1}\n{0} : {2}\n Game tied!".F(opponent.name, local.shotCount, opponent.shotCount, suffix);
         }
     }
 

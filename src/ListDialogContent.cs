@@ -235,9 +235,8 @@ public class ListDialogContent : DialogContent {
                 foreach (RectWithIndex rect in this.itemsToDraw) {
                     Rect listItemBounds = new Rect(rect.rect);
                     // Item rects are group-relative, so they are offset here into screen space.
-                    // This uses boundsRect, which is 5 pixels off from the group origin.
-                    listItemBounds.x += boundsRect.x;
-                    listItemBounds.y += boundsRect.y;
+                    listItemBounds.x += listBoundsRect.x;
+                    listItemBounds.y += listBoundsRect.y;
                     if (listItemBounds.Contains(position)) {
                         itemWhereTouchStarted = new RectWithIndex(listItemBounds, rect.index);
                         return true;

@@ -57,11 +57,11 @@ public class MessageBox {
 	void FindBoxWithFocus() {
 		iBoxWithFocus = -1;
 		iBoxesVisible = 0;
-		for( int ii = boxes.Length; --ii >= 0;) {
+		for( int ii = 0; ii < boxes.Length; ii++) {
 			if( boxes[ii] != null) {
 				iBoxesVisible++;
-				// Scanning downwards, the last assignment is the lowest open slot; Show instead
-				// focuses the highest new level.
+				// Scanning upwards, the last assignment is the highest open slot, as Show focuses the
+				// highest new level.
 				if( !boxes[ii].IsClosing()) {
 					iBoxWithFocus = ii;
 				}

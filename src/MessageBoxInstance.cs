@@ -260,7 +260,7 @@ public class MessageBoxInstance {
 			arButtons[ ii].width = iButtonWidth + afLabelWidths[ ii];
 			x -= (arButtons[ii].width + fMargin);
 			arButtons[ ii].x = x;
-			arButtons[ ii].y = fButtonY;
+			arButtons[ ii].y = fButtonY + ( bIsTextPrompt ? 48f : 0f);	// Buttons drop below the prompt field, which sits under the message
 			arButtons[ ii].height = h;
 		}
 		fDialogHeight += h + fMargin + 18;	// 18 accounts for the top bar of the dialog
@@ -445,10 +445,6 @@ public class MessageBoxInstance {
 						             arButtons[ ii].y * fCurrentPct,
 									 arButtons[ ii].width * fCurrentPct,
 									 arButtons[ ii].height * fCurrentPct);
-			if( bIsTextPrompt) {
-				// Buttons drop below the prompt field, which sits under the message.
-				rButton.y += 48f;
-			}
 			
 			if( Event.current.type == EventType.Repaint) {	// non-native requires scaling UI (default) shader
 				if( bIsFreeform) {
@@ -479,9 +475,6 @@ public class MessageBoxInstance {
 	// Check for a successful button hit
 	public bool ManageInput( PointingInput opi) {
 		bool bInbounds = rWindow.Contains( opi.v2Current);
-		// The counter rises on every input call, so after a few calls any in-bounds press starts
-		// closing the box without notifying.
-		iDesperate++;// A way to close a box while developing...
 		if( bInbounds) {
 			for( int ii = astrOptions.Length; --ii >= 0;) {
 				if( opi.Button( rWindow, arButtons[ ii]) || ( iDesperate > 3)) {

@@ -505,6 +505,7 @@ public class SurrealListbox {
             abSelected[iSelectedItem] = false; // unselect prior
             iSelectedItem = i + iTopmostItem;
             abSelected[iSelectedItem] = true;
+            iSelectedCount = 1;
           }
         }
         rListRect.y += rListRect.height;

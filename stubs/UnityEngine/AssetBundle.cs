@@ -1,5 +1,6 @@
-// Stand-in for UnityEngine.AssetBundle: the game's art is missing, so a loaded bundle is an empty placeholder (LoadAsset answers
-// null, LoadAllAssets an empty array). LoadFromFile answers null when the file does not exist, as Unity does.
+// Stand-in for UnityEngine.AssetBundle: the game's art is missing, so a loaded bundle is a placeholder (LoadAsset answers the blank
+// placeholder art the Player registered under the bundle's paths, else null; LoadAllAssets an empty array). LoadFromFile answers
+// null when the file does not exist, as Unity does.
 using System;
 using System.IO;
 
@@ -27,7 +28,12 @@ namespace UnityEngine
             return path != null && File.Exists(path) ? Placeholder(path) : null;
         }
 
-        public Object LoadAsset(string name) { return null; }
+        /// <summary>The placeholder art the Player registered (Engine.Resources) under a path in this bundle, else nothing.</summary>
+        public Object LoadAsset(string name)
+        {
+            Object art;
+            return name != null && name.StartsWith(this.name + "/", StringComparison.OrdinalIgnoreCase) && Engine.Resources.TryGetValue(name, out art) ? art : null;
+        }
         public Object[] LoadAllAssets() { return new Object[0]; }
         public Object[] LoadAllAssets(Type type) { return new Object[0]; }
 

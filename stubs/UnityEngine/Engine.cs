@@ -29,6 +29,8 @@ namespace UnityEngine
         public static void AddScene(string name, Action build) { Scenes.Add(new Scene { Name = name, Build = build }); }
         public static int SceneIndex(string name) { return Scenes.FindIndex(s => string.Equals(s.Name, name, StringComparison.OrdinalIgnoreCase)); }
 
+        /// <summary>A loaded placeholder bundle, as a download of this file gives (a scene reached after start-up finds its bundles so).</summary>
+        public static AssetBundle Bundle(string file) { return AssetBundle.Placeholder(file); }
         /// <summary>Builds a prefab or other asset: the objects created inside are not in the scene and are not awoken.</summary>
         public static GameObject MakeAsset(string name, Action<GameObject> build)
         {
@@ -380,12 +382,12 @@ namespace UnityEngine
         public static void Run(int frames) { for (int i = 0; i < frames && !quitRequested; i++) Frame(); }
 
         // ---- the player's input ----
-        /// <summary>Clicks what the last frame drew with this text (a button or a label): a mouse press and release at its centre.</summary>
+        /// <summary>Clicks what the last frame drew with this text (a button or a label): a mouse press and release at its centre (a label's: its text's).</summary>
         public static bool Click(string label)
         {
-            Rect? r = GUI.FindDrawn(label);
-            if (r == null) return false;
-            Tap(r.Value.center);
+            Vector2? at = GUI.FindDrawn(label);
+            if (at == null) return false;
+            Tap(at.Value);
             return true;
         }
         /// <summary>Presses and releases the left mouse button at a point in GUI coordinates (origin top left), over the next two frames.</summary>

@@ -122,7 +122,7 @@ namespace UnityEngine
         public GUIStyle[] customStyles = new GUIStyle[0];
         public GUIStyle GetStyle(string styleName)
         {
-            GUIStyle s = FindStyle(styleName);
+            GUIStyle s = styleName.Length == 0 ? GUIStyle.none : FindStyle(styleName);
             if (s == null) { Debug.LogWarning("Unable to find style '" + styleName + "' in skin '" + name + "'"); return new GUIStyle(); }
             return s;
         }
@@ -161,7 +161,7 @@ namespace UnityEngine
 
     public static class GUI
     {
-        internal struct Drawn { public string Kind, Text; public Rect Rect; }
+        internal struct Drawn { public string Kind, Text; public Rect Rect; public Vector2 At; }
         static List<Drawn> drawing = new List<Drawn>(), lastDrawn = new List<Drawn>();
         static readonly Stack<Vector2> groups = new Stack<Vector2>();
         static int textFieldIndex, focusedTextField = -1;
@@ -199,21 +199,30 @@ namespace UnityEngine
             return Rect.MinMaxRect(x0, y0, x1, y1);
         }
 
-        internal static Rect Record(string kind, string text, Rect rect)
+        internal static Rect Record(string kind, string text, Rect rect, GUIStyle textStyle = null)
         {
             Rect screen = ToScreen(rect);
-            drawing.Add(new Drawn { Kind = kind, Text = text ?? "", Rect = screen });
+            drawing.Add(new Drawn { Kind = kind, Text = text ?? "", Rect = screen, At = textStyle == null ? screen.center : ToScreen(TextCentre(rect, text ?? "", textStyle)) });
             return screen;
+        }
+        /// <summary>Where a label's text shows in its rect (what the player clicks on): the style's alignment places it, at the
+        /// upper left for Unity's labels.</summary>
+        static Vector2 TextCentre(Rect r, string text, GUIStyle style)
+        {
+            Vector2 size = style.CalcSize(new GUIContent(text));
+            if (style.wordWrap) size = new Vector2(Math.Min(size.x, r.width), style.CalcHeight(new GUIContent(text), r.width));
+            int a = (int)style.alignment;
+            return new Vector2(r.x + (r.width - size.x) * (a % 3) / 2f + size.x / 2f, r.y + (r.height - size.y) * (a / 3) / 2f + size.y / 2f);
         }
         static bool Released(Rect screen) { return enabled && Input.GetMouseButtonUp(0) && screen.Contains(Input.GuiMouse); }
         static string Name(Texture t) { return t == null ? "" : t.name; }
 
-        /// <summary>The screen rect of the item with this text in the last frame (buttons first, then labels and images).</summary>
-        internal static Rect? FindDrawn(string text)
+        /// <summary>The screen point to click on the item with this text in the last frame (buttons first, then labels and images).</summary>
+        internal static Vector2? FindDrawn(string text)
         {
             foreach (string kind in new[] { "Button", "Toggle", "Label", "Box", "Image", "TextField" })
                 foreach (Drawn d in lastDrawn)
-                    if (d.Kind == kind && string.Equals(d.Text.Trim(), text.Trim(), StringComparison.OrdinalIgnoreCase)) return d.Rect;
+                    if (d.Kind == kind && string.Equals(d.Text.Trim(), text.Trim(), StringComparison.OrdinalIgnoreCase)) return d.At;
             return null;
         }
         internal static string LastScreen
@@ -228,12 +237,12 @@ namespace UnityEngine
             }
         }
 
-        public static void Label(Rect position, string text) { Record("Label", text, position); }
-        public static void Label(Rect position, string text, GUIStyle style) { Record("Label", text, position); }
+        public static void Label(Rect position, string text) { Record("Label", text, position, skin.label); }
+        public static void Label(Rect position, string text, GUIStyle style) { Record("Label", text, position, style ?? skin.label); }
         public static void Label(Rect position, Texture image) { Record("Image", Name(image), position); }
         public static void Label(Rect position, Texture image, GUIStyle style) { Record("Image", Name(image), position); }
         public static void Label(Rect position, GUIContent content) { Label(position, content, null); }
-        public static void Label(Rect position, GUIContent content, GUIStyle style) { Record(content.image != null && content.text.Length == 0 ? "Image" : "Label", content.text.Length > 0 ? content.text : Name(content.image), position); }
+        public static void Label(Rect position, GUIContent content, GUIStyle style) { if (content.text.Length > 0) Record("Label", content.text, position, style ?? skin.label); else Record(content.image != null ? "Image" : "Label", Name(content.image), position); }
         public static void Box(Rect position, string text) { Record("Box", text, position); }
         public static void Box(Rect position, string text, GUIStyle style) { Record("Box", text, position); }
         public static void Box(Rect position, Texture image) { Record("Image", Name(image), position); }

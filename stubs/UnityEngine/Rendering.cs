@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine's rendering types: Texture2D with real pixels, Camera with real projection math; materials, meshes,
-// renderers, lights, particles, GL/Graphics/Gizmos drawing are plain (they hold values, nothing is drawn).
+// renderers, lights, particles, GL/Gizmos drawing are plain (they hold values, nothing is drawn); Graphics.DrawTexture from OnGUI is
+// recorded with what the GUI drew.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -413,11 +414,12 @@ namespace UnityEngine
         public static void Vertex3(float x, float y, float z) { }
     }
 
+    /// <summary>A texture drawn from OnGUI shows on the screen as GUI.DrawTexture's does, and is recorded the same way.</summary>
     public static class Graphics
     {
-        public static void DrawTexture(Rect screenRect, Texture texture) { }
-        public static void DrawTexture(Rect screenRect, Texture texture, int leftBorder, int rightBorder, int topBorder, int bottomBorder) { }
-        public static void DrawTexture(Rect screenRect, Texture texture, Rect sourceRect, int leftBorder, int rightBorder, int topBorder, int bottomBorder) { }
-        public static void DrawTexture(Rect screenRect, Texture texture, Rect sourceRect, int leftBorder, int rightBorder, int topBorder, int bottomBorder, Color color) { }
+        public static void DrawTexture(Rect screenRect, Texture texture) { GUI.DrawTexture(screenRect, texture); }
+        public static void DrawTexture(Rect screenRect, Texture texture, int leftBorder, int rightBorder, int topBorder, int bottomBorder) { GUI.DrawTexture(screenRect, texture); }
+        public static void DrawTexture(Rect screenRect, Texture texture, Rect sourceRect, int leftBorder, int rightBorder, int topBorder, int bottomBorder) { GUI.DrawTexture(screenRect, texture); }
+        public static void DrawTexture(Rect screenRect, Texture texture, Rect sourceRect, int leftBorder, int rightBorder, int topBorder, int bottomBorder, Color color) { GUI.DrawTexture(screenRect, texture); }
     }
 }

@@ -1,0 +1,27 @@
+// Test scenes of the dialogs: TestScene (a button opening the friends listbox) and DialogTest (the modal list dialog).
+using UnityEngine;
+
+namespace Player
+{
+    public static partial class Scenes
+    {
+        [Scene("TestScene", 110)]
+        static void TestScene()
+        {
+            Hub();
+            Art("bundle0/ui/DialogButton0");
+            Art(512, 512, "bundle0/ui/ExampleFriendsAtlas.64");   // the 42 friends' pictures in 64-pixel cells
+            new GameObject("TestScene").AddComponent<global::TestScene>();
+        }
+
+        [Scene("DialogTest", 111)]
+        static void DialogTest()
+        {
+            // The dialog's art comes from bundle0, which start-up has loaded by the time the game reaches a scene.
+            if (!AssetBundleLoader.IsBundleAvailable("bundle0"))
+                AssetBundleLoader.ourbundles["bundle0"] = new AssetBundleLoader.ProcessedBundle { assetBundle = Engine.Bundle("bundle0.unity3d"), ra = AssetBundleLoader.ResourceAvailability.Available };
+            Art("bundle0/UI/modalDialog", "bundle0/ui/white");
+            new GameObject("DialogTest").AddComponent<global::DialogTest>();
+        }
+    }
+}
