@@ -7,11 +7,11 @@ using System.Text;
 /// The project's JSON reader: the text is parsed once into a flat array of JsonNode records (node 0 is the root)
 /// and values are read by node index or by a dotted path of keys. A path's last part may be a pseudo-function:
 /// "node()" (the node's index), "first()" (its first child), "next()" (its next sibling), "name()" (its key) or
-/// "type()" (its NodeType).
+/// "type()" (its NodeType). Objects and arrays have their own types: callers take 4 for an array.
 /// </summary>
 public class Json
 {
-	public enum NodeType { eNone = 0, eString = 1, eNumber = 2, eLabel = 3, eTable = 4, eTrue = 5, eFalse = 6, eNull = 7 };
+	public enum NodeType { eNone = 0, eString = 1, eNumber = 2, eTable = 3, eArray = 4, eTrue = 5, eFalse = 6, eNull = 7 };
 
 	public string strJson;
 	List<JsonNode> nodes = new List<JsonNode>();
@@ -76,7 +76,7 @@ public class Json
 		char c = strJson[iPos];
 		if (c == '{' || c == '[')
 		{
-			int iNode = AddNode(iParent, iLabel, iLevel, NodeType.eTable);
+			int iNode = AddNode(iParent, iLabel, iLevel, c == '{' ? NodeType.eTable : NodeType.eArray);
 			nodes[iNode].iStartChar = iPos;
 			char cClose = c == '{' ? '}' : ']';
 			iPos++;
@@ -230,7 +230,7 @@ public class Json
 		int iCurrent = iNode;
 		foreach (string strKey in strPath.Split('.'))
 		{
-			if (!NodeIsValid(iCurrent) || nodes[iCurrent].iType != (int)NodeType.eTable)
+			if (!NodeIsValid(iCurrent) || (nodes[iCurrent].iType != (int)NodeType.eTable && nodes[iCurrent].iType != (int)NodeType.eArray))
 				return false;
 			int iFound = -1;
 			int iIndex;

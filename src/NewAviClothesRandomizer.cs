@@ -15,6 +15,7 @@ public class NewAviClothesRandomizer : MonoBehaviour
 		// Seeding from the object name plus the clock gives each background character a different
 		// sequence.
 		UnityEngine.Random.seed = (int)(Animator.StringToHash(name) + System.DateTime.Now.Ticks);
+		StartCoroutine(ClothesRandomizer());
 	}
 
 	/// <summary>
@@ -106,9 +107,7 @@ public class NewAviClothesRandomizer : MonoBehaviour
 				
 				foreach(Transform trClothingOption in trBodyPart)
 				{
-					// Shoe options are matched against the "shows" prefix, unlike "bottom" and
-					// "top".
-					if(trClothingOption.name == "shows" + iRandomPick)
+					if(trClothingOption.name == "shoes" + iRandomPick)
 					{
 						trClothingOption.gameObject.SetActive(true);
 					}

@@ -152,7 +152,7 @@ public class SurrealHairDialog : MonoBehaviour
 		int iNode = 0;
 		iHairStyleCount = 0;
 
-		if (json.FindChild(iNode, "styles", ref iNode) && json.GetType(iNode) == (int)Json.NodeType.eTable)
+		if (json.FindChild(iNode, "styles", ref iNode) && json.GetType(iNode) == (int)Json.NodeType.eArray)
 		{
 			int iItemNumber = 0;
 			int iChildCount = json.GetChildCount(iNode);

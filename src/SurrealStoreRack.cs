@@ -847,7 +847,7 @@ public class SurrealStoreRack : MonoBehaviour
 		
 		if (json.FindChild(iNode, "items", ref iItems))
 		{
-	        if (json.GetType(iItems) == (int)Json.NodeType.eTable)
+	        if (json.GetType(iItems) == (int)Json.NodeType.eArray)
 	        {
 	            int iTmp;
 				int iv = 0;

@@ -297,7 +297,7 @@ public class SurrealTattooDialog : MonoBehaviour
 		
 		if (json.FindChild(iNode, "styles", ref iNode))
 		{
-			if (json.GetType(iNode) == (int)Json.NodeType.eTable)
+			if (json.GetType(iNode) == (int)Json.NodeType.eArray)
 			{
 				int iItemNumber = 0;
 				iTattooStyleCount = 0;
@@ -426,7 +426,7 @@ public class SurrealTattooDialog : MonoBehaviour
 		// lets load the inventory from an array definition
 		if (json.FindChild(iNode, "colors", ref iNode))
 		{
-			if (json.GetType(iNode) == (int)Json.NodeType.eTable)
+			if (json.GetType(iNode) == (int)Json.NodeType.eArray)
 			{
 				int iItemNumber = 0;
 				iTattooColorCount = 0;

@@ -153,8 +153,8 @@ namespace UnityEngine
 
     public static class Resources
     {
-        /// <summary>Answers what the Player registered under this path (Engine.Resources); null where nothing is.</summary>
-        public static Object Load(string path) { return Engine.Resources.TryGetValue(path, out Object o) ? o : null; }
+        /// <summary>Answers what the Player registered under this path (Engine.Resources); null where nothing is (or for no path).</summary>
+        public static Object Load(string path) { return path != null && Engine.Resources.TryGetValue(path, out Object o) ? o : null; }
         public static Object Load(string path, Type systemTypeInstance) { Object o = Load(path); return systemTypeInstance.IsInstanceOfType(o) ? o : null; }
         public static T Load<T>(string path) where T : Object { return Load(path) as T; }
         public static Object[] LoadAll(string path) { return Engine.Resources.Where(p => p.Key.StartsWith(path.TrimEnd('/') + "/", StringComparison.OrdinalIgnoreCase)).Select(p => p.Value).ToArray(); }
