@@ -1208,8 +1208,7 @@ public class HotelServices : MonoBehaviour
     }
 
     /// <summary>
-    /// This method calls the SetAvatarSceneGroup endpoint with the same parameters as
-    /// SetAvatarSceneGroup and only logs the reply.
+    /// This method sends the same parameters as SetAvatarSceneGroup and only logs the reply.
     /// </summary>
     public static IEnumerator GetSceneGroups(string SceneGroupName)
     {
@@ -1218,7 +1217,7 @@ public class HotelServices : MonoBehaviour
         Hotspot.bServerTalkInProgress = true;
         if (FBRouter.fbAuth.authResponse != null && FBRouter.fbAuth.authResponse.userID != string.Empty)
         {
-            string sURL = ServiceDomainURL + "/" + ServiceName + "/SetAvatarSceneGroup?AuthToken=" + FBRouter.fbAuth.authResponse.accessToken + "&FBUserID=" + FBRouter.fbAuth.authResponse.userID + "&SceneGroupName=" + SceneGroupName;
+            string sURL = ServiceDomainURL + "/" + ServiceName + "/GetSceneGroups?AuthToken=" + FBRouter.fbAuth.authResponse.accessToken + "&FBUserID=" + FBRouter.fbAuth.authResponse.userID + "&SceneGroupName=" + SceneGroupName;
             WWW w = new WWW(sURL);
             yield return w;
             if (w.text != string.Empty)

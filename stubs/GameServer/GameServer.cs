@@ -40,6 +40,7 @@ public static class GameServer
     static string baseUrl;
 
     static readonly List<Request> requests = new List<Request>();
+    static readonly Dictionary<string, Answer> forced = new Dictionary<string, Answer>(StringComparer.OrdinalIgnoreCase);  // endpoint -> answer
     static readonly Dictionary<string, string> avatars = new Dictionary<string, string>();                // FBUserID -> AvatarDescriptor
     static readonly Dictionary<string, List<JsonObject>> decks = new Dictionary<string, List<JsonObject>>(); // DeckID -> rooms (Lodging)
     static readonly Dictionary<string, string> deckOf = new Dictionary<string, string>();                  // FBUserID -> DeckID
@@ -101,7 +102,7 @@ public static class GameServer
         {
             requests.Clear(); avatars.Clear(); decks.Clear(); deckOf.Clear(); sessions.Clear(); sceneGroups.Clear();
             activities.Clear(); demoChars.Clear(); screenshots.Clear(); chat.Clear(); scores.Clear(); balances.Clear();
-            journals.Clear(); purchaseTokens.Clear(); counter = 0;
+            journals.Clear(); purchaseTokens.Clear(); forced.Clear(); counter = 0;
         }
     }
 
@@ -113,6 +114,13 @@ public static class GameServer
             balances[fbUserId] = Balance(fbUserId) + reals;
             Journal(fbUserId, "Credit", reals, "", "");
         }
+    }
+
+    /// <summary>The stand-in's control for tests: from now on (until Reset) an endpoint, e.g. "GetAvatar", answers this
+    /// HTTP status and text (an empty answer, a server error, an answer that is not JSON).</summary>
+    public static void AnswerWith(string endpoint, int status, string text)
+    {
+        lock (gate) { Answer answer = Text(text); answer.Status = status; forced[endpoint] = answer; }
     }
 
     /// <summary>A copy of the requests received since the start or the last Reset.</summary>
@@ -170,6 +178,7 @@ public static class GameServer
             int service = Array.FindIndex(segments, s => s.EndsWith(".asmx", StringComparison.OrdinalIgnoreCase));
             if (service >= 0 && service == segments.Length - 2)
             {
+                if (forced.TryGetValue(segments[service + 1], out Answer answerForced)) return answerForced;
                 string name = segments[service].Substring(0, segments[service].Length - 5).ToLowerInvariant();
                 Func<string, string> a = key => args.TryGetValue(key, out string v) ? v : "";
                 Answer answer = name == "hotel" ? Hotel(segments[service + 1], a, files)
@@ -198,8 +207,19 @@ public static class GameServer
         switch (endpoint)
         {
             case "SetAvatar":
+            {
+                // The avatar keeps the room reserved for it, else is given the lowest free number on its deck.
                 avatars[a("FBUserID")] = a("AvatarDescriptor");
-                return Json(DeckJson(DeckFor(a("FBUserID"), true)));
+                string deck = DeckFor(a("FBUserID"), true);
+                if (!decks[deck].Any(r => Str(r, "FBUserID") == a("FBUserID")))
+                {
+                    int number = 1;
+                    while (decks[deck].Any(r => int.TryParse(Str(r, "RoomNumber"), out int n) && n == number)) number++;
+                    string name = ParseJson(a("AvatarDescriptor")) is JsonObject descriptor ? Str(descriptor, "name") : null;
+                    decks[deck].Add(Room(a("FBUserID"), number.ToString(), name ?? a("FBUserID"), null));
+                }
+                return Json(DeckJson(deck));
+            }
             case "GetAvatar":
                 return Text(avatars.TryGetValue(a("FBUserID"), out string avatar) ? avatar : "");
             case "GetAvatarDeck":
@@ -211,7 +231,7 @@ public static class GameServer
             {
                 if (!decks.TryGetValue(a("DeckID"), out List<JsonObject> rooms)) decks[a("DeckID")] = rooms = new List<JsonObject>();
                 rooms.RemoveAll(r => Str(r, "FBUserID") == a("FBFriendID"));
-                rooms.Add(new JsonObject { ["FBUserID"] = a("FBFriendID"), ["AvatarName"] = a("AvatarName"), ["RoomNumber"] = a("RoomNumber"), ["FBInviterUserID"] = a("FBUserID") });
+                rooms.Add(Room(a("FBFriendID"), a("RoomNumber"), a("AvatarName"), a("FBUserID")));
                 return Text("true");
             }
             case "CancelRoomForFriend":
@@ -279,6 +299,9 @@ public static class GameServer
             case "SetAvatarSceneGroup":
                 sceneGroups[a("FBUserID")] = a("SceneGroupName");
                 return Text("true");
+            case "GetSceneGroups":
+                // Nothing in src parses this answer (it is logged): the avatars in the scene group, a JSON array.
+                return Json(new JsonArray(sceneGroups.Where(g => g.Value == a("SceneGroupName")).Select(g => (System.Text.Json.Nodes.JsonNode)g.Key).ToArray()));
             case "UpdateAvatarSessionActivity":
                 activities.RemoveAll(s => Str(s, "Avatar") == a("FBUserID") && Same(Str(s, "SessionType"), a("SessionType")));
                 activities.Add(new JsonObject { ["SessionType"] = a("SessionType"), ["Avatar"] = a("FBUserID"), ["ActivityType"] = a("ActivityType"), ["ParticipatingPlayers"] = a("ParticipatingPlayers") });
@@ -305,11 +328,12 @@ public static class GameServer
     }
 
     /// <summary>The player's deck: the one they were given, else the one holding a room reserved for them, else (when
-    /// asked) a new one.</summary>
+    /// asked) the first deck with a free room (RoomsOnDeck, 40, a deck), else a new one.</summary>
     static string DeckFor(string user, bool create)
     {
         if (deckOf.TryGetValue(user, out string id)) return id;
         id = decks.Where(d => d.Value.Any(r => Str(r, "FBUserID") == user)).Select(d => d.Key).FirstOrDefault();
+        if (id == null && create) id = decks.Where(d => d.Value.Count < 40).Select(d => d.Key).FirstOrDefault();
         if (id == null && create)
         {
             id = (++counter).ToString();
@@ -320,9 +344,17 @@ public static class GameServer
         return id;
     }
 
+    /// <summary>Every deck is a promenade deck (the elite decks need an upgrade, SurrealNavAgent.10), named as its scene.</summary>
     static JsonObject DeckJson(string id)
     {
-        return new JsonObject { ["DeckID"] = id, ["deckDetail"] = new JsonObject { ["DeckType"] = null, ["Rooms"] = ListOf(decks[id]) } };
+        return new JsonObject { ["DeckID"] = id, ["deckDetail"] = new JsonObject { ["DeckType"] = "PromenadeCorridorAft", ["Rooms"] = ListOf(decks[id]) } };
+    }
+
+    /// <summary>A room (Lodging) of the one stateroom type that promenade decks hold, named as its scene; no details yet.</summary>
+    static JsonObject Room(string user, string number, string avatarName, string inviter)
+    {
+        return new JsonObject { ["FBUserID"] = user, ["Owners"] = new JsonArray(user), ["Visitors"] = new JsonArray(), ["AvatarName"] = avatarName,
+            ["RoomState"] = null, ["RoomType"] = "StateroomSingleInteriorPromenade", ["RoomNumber"] = number, ["FBInviterUserID"] = inviter, ["RoomDetail"] = new JsonObject() };
     }
 
     static JsonObject DemoChar(string key)

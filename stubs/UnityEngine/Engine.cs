@@ -348,7 +348,7 @@ namespace UnityEngine
         }
 
         // ---- the frame ----
-        /// <summary>Runs one frame: Start, FixedUpdate, physics, Update, Invoke, coroutines, LateUpdate, OnGUI, end of frame, destroy, level load.</summary>
+        /// <summary>Runs one frame: Start, FixedUpdate, physics, OnMouseDown, Update, Invoke, coroutines, LateUpdate, OnGUI, end of frame, destroy, level load.</summary>
         public static void Frame()
         {
             frameCount++;
@@ -360,6 +360,7 @@ namespace UnityEngine
             RunCoroutines(Phase.Fixed);
             fixedPhase = false;
             CallStarts();
+            if (Input.GetMouseButtonDown(0)) MouseDown();
             CallAll("Update");
             RunInvokes();
             RunCoroutines(Phase.Update);
@@ -375,6 +376,14 @@ namespace UnityEngine
                 if (frameCount >= op.readyFrame && op.allowSceneActivation) { asyncOperations.Remove(op); op.onDone?.Invoke(); op.done = true; }
             if (pendingLevel >= 0) LoadScene(pendingLevel);
             time += FrameTime * Time.timeScale;
+        }
+
+        /// <summary>As Unity does on a click: OnMouseDown goes to the collider under the mouse, seen from the main camera.</summary>
+        static void MouseDown()
+        {
+            Camera camera = Camera.main;
+            if (camera != null && Physics.Raycast(camera.ScreenPointToRay(Input.mousePosition), out RaycastHit hit))
+                Message(hit.collider.gameObject, "OnMouseDown", null);
         }
 
         public static void Run(int frames) { for (int i = 0; i < frames && !quitRequested; i++) Frame(); }

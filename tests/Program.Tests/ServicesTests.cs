@@ -1,0 +1,208 @@
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+namespace Program.Tests
+{
+    public class ServicesTests
+    {
+        const string Avatar = "{\"name\":\"tess\",\"gender\":\"female\",\"role\":\"Player\"}";
+
+        /// <summary>Runs one of the game's service coroutines as the game does (on a live script) until it is done.</summary>
+        static void Run(Game game, IEnumerator routine)
+        {
+            Object.FindObjectOfType<FBRouter>().StartCoroutine(routine);
+            game.Do("wait 20");
+        }
+
+        static string[] Endpoints() { return GameServer.Requests.Select(r => r.Path.Substring(r.Path.LastIndexOf('/') + 1)).ToArray(); }
+
+        [Fact]
+        public void ClickingTheSamplePurchaseIsRefusedUnpaidAndBuyingRealsIsCancelled()
+        {
+            var game = new Game("samplepurchase");
+
+            game.Do("tap 300 540");
+            game.Do("wait 2");
+
+            Assert.Contains("DebitUserBySKU -1", game.Log);
+            Assert.Contains("Warning: DebitUserBySKU failed!  Trying to get more Reals", game.Log);
+            Assert.Contains(game.Log, l => l.StartsWith("Warning: error on FB Buy User canceled the order"));
+            Assert.Equal(new[] { "DebitUserBySKU", "GetPurchaseToken" }, Endpoints());
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
+        public void TheAvatarsBalanceCommandShowsTheBalanceAndOffersReals()
+        {
+            var game = new Game("samplepurchase");
+            var avatar = GameObject.Find("Avatars/" + global::Player.Scenes.TestUser).GetComponent<SurrealNavAgent>();
+
+            avatar.PerformSpecialCommand((int)SurrealNavAgent.SpecialStates.getbalance);
+            game.Do("wait 30");
+
+            Assert.Contains("Label \"Current Balance: 0 Reals\"", game.Screen);
+            Assert.Contains("Label \"Buy 100 More Reals\"", game.Screen);
+            Assert.Equal(new[] { "GetActivitySummary" }, Endpoints());
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
+        public void AnEmptyBalanceAnswerShowsTheCodesOwnApology()
+        {
+            var game = new Game("samplepurchase");
+            GameServer.AnswerWith("GetActivitySummary", 200, string.Empty);
+
+            GameObject.Find("Avatars/" + global::Player.Scenes.TestUser).GetComponent<SurrealNavAgent>().PerformSpecialCommand((int)SurrealNavAgent.SpecialStates.getbalance);
+            game.Do("wait 30");
+
+            Assert.Contains("Label \"Unable To Retrieve Balance\"", game.Screen);
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
+        public void OnlyATestsCreditLetsADebitThroughAndTheStatementListsBoth()
+        {
+            var game = new Game("samplepurchase");
+            var results = new List<string>();
+            Hotspot.ServerRequestCompleted done = (result, args) => results.Add(result);
+
+            Run(game, Billing.DebitUserByAmount(4, "haircut", done));
+            GameServer.Credit(global::Player.Scenes.TestUser, 10);
+            Run(game, Billing.DebitUserByAmount(4, "haircut", done));
+            Run(game, Billing.DebitUserBySKU("hat", "#FFFFFF", "cloth3", "", done));
+            Run(game, Billing.GetActivitySummary(done));
+
+            Assert.Equal(new[] { Billing.INSUFFICIENT_BALANCE, Billing.CHARGE_SUCCEEDED, Billing.CHARGE_SUCCEEDED }, results.Take(3));
+            var summary = new JsonFx.Json.JsonReader(results[3]).Deserialize<Billing.Statements.ActivitySummary>();
+            Assert.Equal(5, summary.CurrentBalance.RealsBalance);
+            Assert.Equal(new[] { "Credit 10 ", "Debit -4 haircut", "Debit -1 hat" },
+                summary.ActivityDetails.Select(d => d.JournalEntryType + " " + d.JournalEntryAmount + " " + d.ReasonCode + d.SKUName));
+        }
+
+        [Fact]
+        public void TheAvatarIsStoredAndReadBackAndGivenARoomOnADeck()
+        {
+            var game = new Game("samplepurchase");
+
+            Run(game, HotelServices.SetAvatar(Avatar));
+            HotelServices.AvatarJson = string.Empty;
+            Run(game, HotelServices.GetAvatarJson(null));
+            Run(game, HotelServices.GetOtherAvatarRoom(global::Player.Scenes.TestUser, null));
+
+            Assert.Equal(Avatar, HotelServices.AvatarJson);
+            Assert.Equal("PromenadeCorridorAft", HotelServices.myDeck.deckDetail.DeckType);
+            Assert.Equal(new[] { "tess" }, HotelServices.myDeck.deckDetail.Rooms.Select(r => r.AvatarName));
+            Assert.Equal("1", HotelServices.myRoom.RoomNumber);
+            Assert.Equal("stateroomsingleinteriorpromenade", AssetLoaderOptions.FirstLevelNameStatic);
+            Assert.Equal("stateroomsingleinteriorpromenade", AssetBundleLoader.FirstSceneName);
+            Assert.Equal("1", HotelServices.myVisitingRoom.RoomNumber);
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
+        public void TheNpcRosterSessionsAndSceneGroupsRoundTrip()
+        {
+            var game = new Game("samplepurchase");
+            FBRouter.fbAuth.authResponse.userID = "npc_bartender_001";
+            Run(game, HotelServices.SetAvatar("{\"name\":\"barry\",\"gender\":\"male\",\"role\":\"Bartender\"}"));
+            FBRouter.fbAuth.authResponse.userID = global::Player.Scenes.TestUser;
+
+            Run(game, HotelServices.GetNPCs(null));
+            Run(game, HotelServices.SetAvatarSessionName("breakers", "breakers_1"));
+            Run(game, HotelServices.GetAvatarsInSessionType("breakers"));
+            var joined = HotelServices.AvatarsInTheseSessions.Select(s => s.Avatar + " " + s.SessionName).ToArray();
+            Run(game, HotelServices.DeleteAvatarSessionName("breakers_1"));
+            Run(game, HotelServices.GetAvatarsInSessionType("breakers"));
+            Run(game, HotelServices.SetAvatarSceneGroup("promenade"));
+            Run(game, HotelServices.GetSceneGroups("promenade"));
+
+            Assert.Equal(new[] { "barry" }, SurrealLocationManager.NPC_Bartenders.Select(n => n.name));
+            Assert.Empty(SurrealLocationManager.NPC_Male_Players);
+            Assert.Equal(new[] { "testuser breakers_1" }, joined);
+            Assert.Empty(HotelServices.AvatarsInTheseSessions);
+            Assert.Equal("SetAvatarSceneGroup GetSceneGroups", string.Join(" ", Endpoints().Skip(Endpoints().Length - 2)));
+            Assert.Contains("Get scene groups [\"testuser\"]", game.Log);
+        }
+
+        static List<Scores.Score> Played(params (string avatar, Scores.ScoreType type)[] results)
+        {
+            return results.Select(r => new Scores.Score(r.avatar, r.type)).ToList();
+        }
+
+        static string Board(string board, string text)
+        {
+            return GameObject.Find(board).transform.Find(text).GetComponent<TextMesh>().text;
+        }
+
+        [Fact]
+        public void UploadedScoresComeBackFromTheServerBestFirstOnTheirCategorysBoard()
+        {
+            var game = new Game("leaderboards");
+            Scores.UploadScore(Scores.Game.billiards, Scores.Category.eightball, Played(("anna", Scores.ScoreType.Wins), ("bob", Scores.ScoreType.Losses)));
+            Scores.UploadScore(Scores.Game.billiards, Scores.Category.eightball, Played(("bob", Scores.ScoreType.Wins), ("anna", Scores.ScoreType.Losses)));
+            Scores.UploadScore(Scores.Game.billiards, Scores.Category.eightball, Played(("bob", Scores.ScoreType.Wins)));
+            Scores.UploadScore(Scores.Game.billiards, Scores.Category.threeball, Played(("carl", Scores.ScoreType.Wins)));
+            game.Do("wait 5");
+
+            Run(game, Scores.GetScores(Object.FindObjectOfType<Scores>(), string.Empty));
+
+            Assert.Equal(new[] { "billiards", "billiards.eightball", "billiards.threeball" }, Scores.highScores.Keys);
+            Assert.Equal("1.\n2.", Board("EightballTop10", "ListText_Rank"));
+            Assert.Equal("BOB\nANNA", Board("EightballTop10", "ListText_Name"));
+            Assert.Equal("2\n1", Board("EightballTop10", "ListText_Score"));
+            Assert.Equal("CARL", Board("ThreeballTop10", "ListText_Name"));
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
+        public void AServerErrorOnFetchingScoresKeepsTheBoards()
+        {
+            var game = new Game("leaderboards");
+            Scores.UploadScore(Scores.Game.billiards, Scores.Category.eightball, Played(("anna", Scores.ScoreType.Wins)));
+            game.Do("wait 5");
+            GameServer.AnswerWith("GetScores", 500, "Server was unable to process request.");
+
+            Run(game, Scores.GetScores(Object.FindObjectOfType<Scores>(), string.Empty));
+
+            Assert.Equal(new[] { "billiards.eightball" }, Scores.highScores.Keys);
+            Assert.Equal("ANNA", Board("EightballTop10", "ListText_Name"));
+            Assert.Contains("GetScores", Endpoints());
+        }
+
+        [Fact]
+        public void TheLobbyBoardListsWhoIsPlayingInTheHall()
+        {
+            var game = new Game("leaderboards");
+            Run(game, HotelServices.UpdateAvatarSessionActivity("breakers", "Billiards.8ball", "bob"));
+
+            game.Do("wait 3000");
+
+            var board = GameObject.Find("LobbyScores").transform;
+            Assert.Equal("1 playing 8ball right now", board.Find("8ball").GetComponent<TextMesh>().text);
+            Assert.Equal("0 playing 3ball right now", board.Find("3ball").GetComponent<TextMesh>().text);
+            Assert.Equal("0 are just hanging out", board.Find("inhall").GetComponent<TextMesh>().text);
+            Assert.Equal("testuser bob", board.Find("Player1").GetComponent<TextMesh>().text + " " + board.Find("Opponent1").GetComponent<TextMesh>().text);
+            Assert.Equal("", board.Find("Player2").GetComponent<TextMesh>().text);
+        }
+
+        [Theory]
+        [InlineData(200, "")]
+        [InlineData(500, "{\"error\":\"down\"}")]
+        [InlineData(200, "no such avatar")]
+        public void TheAvatarJsonIsKeptWhenTheAnswerIsEmptyAnErrorOrNotJson(int status, string answer)
+        {
+            var game = new Game("samplepurchase");
+            Run(game, HotelServices.SetAvatar(Avatar));
+            GameServer.AnswerWith("GetAvatar", status, answer);
+
+            Run(game, HotelServices.GetAvatarJson(null));
+
+            Assert.Equal(Avatar, HotelServices.AvatarJson);
+            Assert.True(HotelServices.bAvatarRequestComplete);
+            Assert.Contains("Warning: Did not get Avatar Json", game.Log);
+        }
+    }
+}
