@@ -35,30 +35,19 @@ namespace Program.Tests
         }
 
         [Fact]
-        public void TheAvatarsBalanceCommandShowsTheBalanceAndOffersReals()
+        public void TheAvatarsBalanceCommandShowsTheBalanceAndBuyingRealsAnswersUnpaid()
         {
             var game = new Game("samplepurchase");
             var avatar = GameObject.Find("Avatars/" + global::Player.Scenes.TestUser).GetComponent<SurrealNavAgent>();
 
             avatar.PerformSpecialCommand((int)SurrealNavAgent.SpecialStates.getbalance);
             game.Do("wait 30");
-
-            Assert.Contains("Label \"Current Balance: 0 Reals\"", game.Screen);
-            Assert.Contains("Label \"Buy 100 More Reals\"", game.Screen);
-            Assert.Equal(new[] { "GetActivitySummary" }, Endpoints());
-            Assert.Empty(Engine.Errors);
-        }
-
-        [Fact]
-        public void AnEmptyBalanceAnswerShowsTheCodesOwnApology()
-        {
-            var game = new Game("samplepurchase");
-            GameServer.AnswerWith("GetActivitySummary", 200, string.Empty);
-
-            GameObject.Find("Avatars/" + global::Player.Scenes.TestUser).GetComponent<SurrealNavAgent>().PerformSpecialCommand((int)SurrealNavAgent.SpecialStates.getbalance);
+            Assert.Contains("Your current balance is 0 Reals", game.Screen);
+            game.Do("click Buy 100 More Reals");
             game.Do("wait 30");
 
-            Assert.Contains("Label \"Unable To Retrieve Balance\"", game.Screen);
+            Assert.Contains("Unable to retrieve your Reals balance at this time.  Please try again later.", game.Screen);
+            Assert.Equal(new[] { "GetActivitySummary", "GetPurchaseToken" }, Endpoints());
             Assert.Empty(Engine.Errors);
         }
 

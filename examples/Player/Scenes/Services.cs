@@ -14,7 +14,6 @@ namespace Player
         static void SamplePurchase()
         {
             Hub();
-            Art("bundle0/UI/DialogsAtlas");
             SignedIn();
             MainCamera(new Vector3(0f, 1f, -5f));
             GameObject item = GameObject.CreatePrimitive(PrimitiveType.Cube);
