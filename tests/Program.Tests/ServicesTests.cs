@@ -168,13 +168,15 @@ namespace Program.Tests
             Run(game, HotelServices.UpdateAvatarSessionActivity("breakers", "Billiards.8ball", "bob"));
 
             game.Do("wait 3000");
-
             var board = GameObject.Find("LobbyScores").transform;
-            Assert.Equal("1 playing 8ball right now", board.Find("8ball").GetComponent<TextMesh>().text);
-            Assert.Equal("0 playing 3ball right now", board.Find("3ball").GetComponent<TextMesh>().text);
-            Assert.Equal("0 are just hanging out", board.Find("inhall").GetComponent<TextMesh>().text);
+            board.SendMessage("OnSurrealClick");
+            game.Do("wait 30");
+
+            Assert.Contains("Label \"1 playing 8ball right now\\n0 playing 3ball right now\\n0 are just hanging out\\n", game.Screen);
+            Assert.Contains("Label \"testuser\"", game.Screen);
             Assert.Equal("testuser bob", board.Find("Player1").GetComponent<TextMesh>().text + " " + board.Find("Opponent1").GetComponent<TextMesh>().text);
             Assert.Equal("", board.Find("Player2").GetComponent<TextMesh>().text);
+            Assert.Empty(Engine.Errors);
         }
 
         [Theory]
