@@ -150,9 +150,9 @@ namespace Program.Tests
         public void AServerErrorOnFetchingScoresKeepsTheBoards()
         {
             var game = new Game("leaderboards");
+            GameServer.AnswerWith("GetScores", 500, "Server was unable to process request.");
             Scores.UploadScore(Scores.Game.billiards, Scores.Category.eightball, Played(("anna", Scores.ScoreType.Wins)));
             game.Do("wait 5");
-            GameServer.AnswerWith("GetScores", 500, "Server was unable to process request.");
 
             Run(game, Scores.GetScores(Object.FindObjectOfType<Scores>(), string.Empty));
 
