@@ -1217,7 +1217,7 @@ public class SurrealStoreRack : MonoBehaviour
 		Surreal.CloseMessageBox(ProceedToBuy,mbLevel);
 
 		if (iChoice==0) {
-			ChargeUser(strKey);
+			StartCoroutine(Billing.BuyReals(this, FBRouter.FBReals100, strKey, ChargeResults));
 		}
 	}
 	

@@ -452,14 +452,14 @@ public class TattooArtist : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Choice 0 retries the charge, with the SKU carried in strKey. Any other choice ends service
+	/// Choice 0 buys more Reals, with the SKU carried in strKey. Any other choice ends service
 	/// with a comment.
 	/// </summary>
 	void ProceedToBuy(MessageBox.MessageBoxLevel mbLevel, string strKey, int iChoice, string EnteredText = null) {
 		Surreal.CloseMessageBox(ProceedToBuy, mbLevel);
 
 		if (iChoice == 0) {
-			ChargeUser(strKey);
+			StartCoroutine(Billing.BuyReals(this, FBRouter.FBReals100, strKey, ChargeResults));
 		}
 		else {
 			GameObject go = GameObject.Find("Avatars/" + PhotonNetwork.player.name);

@@ -259,7 +259,7 @@ public class Textile {
 				int i = strPattern.IndexOf('#');
 				if (i >= 1)
 				{
-					str = strPattern.Substring(0,i-1);
+					str = strPattern.Substring(0,i);
 				}
 				string strPatherToLoad = Surreal.ExpandResourcePath("patterns", str, ref iPatternBundle);
 

@@ -1,0 +1,102 @@
+// The ship's shops: a clothing store (racks of garments to dye, try on and buy) and the closet (what the player owns, to wear
+// and redye). The signed-in player's avatar comes from the JSON start-up fetched; the store's inventory file and the art
+// are missing (blank placeholders); prices come from the web-services stand-in.
+using System.Linq;
+using UnityEngine;
+
+namespace Player
+{
+    public static partial class Scenes
+    {
+        // The men's clothing store: a rack of tops (hung on its bar) and a table of bottoms, each item in colours and patterns.
+        [Scene("storebristolfashion", 140)]
+        static void StoreBristolFashion()
+        {
+            StoreShip("male");
+            Engine.Resources["bundle0/Storebristolfashion"] = new TextAsset("{\"inventory\":{\"category\":\"clothing\",\"gender\":\"male\",\"displays\":[" +
+                "{\"name\":\"TopRack\",\"layer\":\"top\",\"gender\":\"male\",\"items\":[" + StoreItem("Polo", "top", 2, "#c02020", "#20a040", "stripes") + "," +
+                StoreItem("Tee", "top", 3, "#ffffff", "flowers#2") + "]}," +
+                "{\"name\":\"BottomTable\",\"layer\":\"bottom\",\"gender\":\"male\",\"items\":[" + StoreItem("Chinos", "bottom", 2, "#806040", "denim") + "]}]}}");
+            var store = new GameObject("SurrealStore").AddComponent<SurrealStore>();
+            store.strStoreName = "bristolfashion";
+            Transform shop = new GameObject("Store").transform;
+            StoreDisplay(shop, "TopRack", new Vector3(-2f, 1.4f, 3f), true);
+            StoreDisplay(shop, "BottomTable", new Vector3(2f, 0.8f, 3f), false);
+        }
+
+        /// <summary>A store item of the inventory file: a garment (mesh, cut-out texture, hanger) in colours at 25 Reals, or 40
+        /// for a pattern.</summary>
+        static string StoreItem(string name, string layer, int style, params string[] colors)
+        {
+            return "{\"name\":\"" + name + "\",\"layer\":\"" + layer + "\",\"gender\":\"male\",\"m\":\"male_" + layer + "s/" + layer + style + "\",\"t\":\"" +
+                AvatarTexture("clothing", "male", layer, style) + "\",\"hanger\":\"hangers/hanger\",\"prefab_layer\":\"displays/" + layer + style + "\"," +
+                "\"colors\":[" + string.Join(",", colors.Select(c => "{\"c\":\"" + c + "\",\"p\":" + (c.StartsWith("#") ? 25 : 40) + "}")) + "]}";
+        }
+
+        /// <summary>A display the racks are set up on (the store's collider): a rack whose garments hang on its bar, or a table
+        /// they are folded on.</summary>
+        static void StoreDisplay(Transform shop, string name, Vector3 position, bool rack)
+        {
+            var display = new GameObject(name);
+            display.transform.parent = shop;
+            display.transform.position = position;
+            display.AddComponent<BoxCollider>().size = rack ? new Vector3(1.6f, 0.2f, 0.4f) : new Vector3(1.6f, 0.1f, 0.8f);
+            if (!rack)
+            {
+                display.AddComponent<MeshFilter>().mesh = StoreBox(new Vector3(1.6f, 0.1f, 0.8f));
+                return;
+            }
+            var bar = new GameObject("Bar_1");
+            bar.transform.parent = display.transform;
+            bar.transform.localPosition = Vector3.zero;
+            bar.transform.right = Vector3.right;
+            bar.AddComponent<BoxCollider>().size = new Vector3(1.6f, 0.05f, 0.05f);
+        }
+
+        static Mesh StoreBox(Vector3 size)
+        {
+            var mesh = new Mesh();
+            mesh.vertices = new[] { -size / 2, size / 2 };
+            mesh.RecalculateBounds();
+            return mesh;
+        }
+
+        /// <summary>
+        /// What every shop holds: the signed-in player (start-up's state) and their avatar under Avatars, the hubs, the
+        /// inventory service client, a camera and the shops' art: the dialog background and store atlases, the picker buttons,
+        /// the try-on aura, and the hangers and folded garments the displays are stocked with.
+        /// </summary>
+        static void StoreShip(string gender)
+        {
+            AvatarPlayer(gender);
+            Hub();
+            SignedIn();
+            AvatarArt();
+            Network();
+            MainCamera(new Vector3(0f, 1.6f, -3f));
+            new GameObject("Avatars");
+            new GameObject("Inventory").AddComponent<Inventory>();
+            Art(64, 64, "bundle0/ui/DialogBackgroundDark");
+            Art(512, 512, "bundle0/ui/store/StoreAtlas", "bundle0/ui/store/StoreOverlayAtlas");
+            Art(512, 128, "bundle0/ui/store/LeftCornerAtlas");
+            Art(64, 64, "bundle0/ui/buttons/arrow_left", "bundle0/ui/buttons/arrow_right", "bundle0/ui/thumbnails/thumb_selected", "bundle0/ui/thumbnails/none",
+                "bundle0/ui/thumbnails/white", "bundle0/ui/thumbnails/colorpicker_gradient");
+            if (Engine.Resources.ContainsKey("bundle0/stores/cuts/hangers")) return;
+            Engine.Resources["bundle0/ui/selection/auraprefab"] = Engine.MakeAsset("auraprefab", go => go.AddComponent<MeshRenderer>());
+            Engine.Resources["bundle0/stores/cuts/hangers"] = Engine.MakeAsset("hangers", go => StorePiece(go, "hanger", new Vector3(0.4f, 0.2f, 0.05f)));
+            Engine.Resources["bundle0/stores/cuts/displays"] = Engine.MakeAsset("displays", go =>
+            {
+                foreach (string layer in new[] { "top", "bottom", "shoes" })
+                    for (int i = 1; i <= 4; i++)
+                        StorePiece(go, layer + i, new Vector3(0.4f, 0.1f, 0.3f));
+            });
+        }
+
+        static void StorePiece(GameObject parent, string name, Vector3 size)
+        {
+            Transform piece = AvatarChild(parent.transform, name);
+            piece.gameObject.AddComponent<MeshFilter>().mesh = StoreBox(size);
+            piece.gameObject.AddComponent<MeshRenderer>();
+        }
+    }
+}

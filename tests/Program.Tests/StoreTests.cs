@@ -1,0 +1,97 @@
+using System.Linq;
+using System.Text.RegularExpressions;
+using UnityEngine;
+using Xunit;
+
+namespace Program.Tests
+{
+    public class StoreTests
+    {
+        /// <summary>The images of that name the last frame drew, as rects.</summary>
+        static Rect[] Images(Game game, string name)
+        {
+            return Regex.Matches(game.Screen, "Image \"" + name + "\" \\((-?\\d+),(-?\\d+),(\\d+),(\\d+)\\)")
+                .Select(m => new Rect(float.Parse(m.Groups[1].Value), float.Parse(m.Groups[2].Value), float.Parse(m.Groups[3].Value), float.Parse(m.Groups[4].Value))).ToArray();
+        }
+
+        static string Tap(Rect r, float dx = 0f) { return "tap " + (r.center.x + dx) + " " + r.center.y; }
+
+        /// <summary>The star walked up to a display: its click handler opens the rack.</summary>
+        static void Browse(Game game, string display)
+        {
+            GameObject.Find(display).GetComponent<Interactor>().OnClick(null);
+            game.Do("wait 30");
+        }
+
+        /// <summary>The clothing store, its rack of tops open.</summary>
+        static Game AtTheTopRack()
+        {
+            Game game = AtTheTopRack();
+            return game;
+        }
+
+        static Material Worn(string path) { return Surreal.FindChild(Surreal.Star.go, path).GetComponent<Renderer>().sharedMaterial; }
+
+        [Fact]
+        public void ClothingStoreTriesOnBuysAndPutsOn()
+        {
+            Game game = AtTheTopRack();
+            // The swatch left of the centre one (the first colour) is the item's pattern; TRY (the last atlas button) shows it.
+            Rect first = Images(game, "white").OrderByDescending(r => r.width).First();
+            game.Do(Tap(first, -first.width / 2f - 5f));
+            game.Do(Tap(Images(game, "StoreAtlas").Last()));
+            game.Do("wait 30");
+            Assert.True(Surreal.FindChild(Surreal.Star.go, "clothing/top2").activeSelf);
+            Assert.False(Surreal.FindChild(Surreal.Star.go, "clothing/top1").activeSelf);
+            Assert.Equal("stripes", Worn("clothing/top2").GetTexture("_Detail").name);
+
+            // Buying (the corner's second button while trying on) is refused: the account holds no Reals.
+            game.Do(Tap(Images(game, "LeftCornerAtlas")[1]));
+            game.Do("wait 30");
+            Assert.Contains("Label \"Let's Get Reals\"", game.Screen);
+            game.Do("click Cancel");
+
+            // Credited, bought from the rack and put on.
+            GameServer.Credit(global::Player.Scenes.AvatarPlayerName, 100);
+            Browse(game, "TopRack");
+            Assert.False(Surreal.FindChild(Surreal.Star.go, "clothing/top2").activeSelf);   // the try-on is over
+            game.Do(Tap(Images(game, "StoreAtlas").Reverse().Skip(1).First()));
+            game.Do("wait 30");
+            Assert.Contains("Label \"Put It On?\"", game.Screen);
+            game.Do("click Yes");
+            game.Do("wait 30");
+            Assert.True(Surreal.FindChild(Surreal.Star.go, "clothing/top2").activeSelf);
+            Assert.Equal("stripes", Worn("clothing/top2").GetTexture("_Detail").name);
+            Assert.Contains(GameServer.Requests, r => r.Path.EndsWith("DebitUserBySKU") && r.Form["SKUName"] == "clothing_male_top2");
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
+        public void PatternNamedWithAHashIsWoven()
+        {
+            Game game = AtTheTopRack();
+            // The next item (right of the selected one), the Tee: white, or the pattern "flowers#2".
+            Rect item = Images(game, "thumb_selected").OrderByDescending(r => r.width).First();
+            game.Do(Tap(item, item.width / 2f + 20f));
+            Rect first = Images(game, "white").OrderByDescending(r => r.width).First();
+            game.Do(Tap(first, first.width / 2f + 5f));
+            game.Do(Tap(Images(game, "StoreAtlas").Last()));
+            game.Do("wait 30");
+            Assert.Equal("flowers", Worn("clothing/top3").GetTexture("_Detail").name);
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
+        public void BuyMoreRealsBuysReals()
+        {
+            Game game = AtTheTopRack();
+            game.Do(Tap(Images(game, "StoreAtlas").Reverse().Skip(1).First()));
+            game.Do("wait 30");
+            game.Do("click Buy More Reals");
+            game.Do("wait 30");
+            Assert.Single(GameServer.Requests, r => r.Path.EndsWith("DebitUserBySKU"));
+            Assert.Contains(GameServer.Requests, r => r.Path.EndsWith("GetPurchaseToken"));
+            Assert.Empty(Engine.Errors);
+        }
+    }
+}
