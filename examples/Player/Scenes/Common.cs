@@ -12,14 +12,43 @@ namespace Player
                 new GameObject("Surreal").AddComponent<Surreal>();
         }
 
-        /// <summary>The networking hub Hotspot with its PhotonView (it keeps itself across level loads, so it is made once).</summary>
+        /// <summary>
+        /// The networking hub Hotspot with its PhotonView (it keeps itself across level loads, so it is made once), what each
+        /// scene gives it (the location manager, the VR menu the avatars look up, the prefabs it makes in a room), and, made
+        /// once as well, the avatar holder "Avatars" with the local player's avatar, built from the avatar JSON as the start-up
+        /// left it (a test player's when a scene is started by itself).
+        /// </summary>
         public static Hotspot Network()
         {
             Hotspot hotspot = Object.FindObjectOfType<Hotspot>();
-            if (hotspot != null) return hotspot;
-            var go = new GameObject("Hotspot");
-            go.AddComponent<PhotonView>();
-            return go.AddComponent<Hotspot>();
+            if (hotspot == null)
+            {
+                var go = new GameObject("Hotspot");
+                go.AddComponent<PhotonView>();
+                hotspot = go.AddComponent<Hotspot>();
+            }
+            // The start-up scenes and the avatar creation scene hold the hub only (the player's avatar is not settled yet).
+            string level = Application.loadedLevelName.ToLower();
+            if (level == "logoplayer" || level == "assetloader" || level == "creation") return hotspot;
+            Art("bundle0/ui/chat/ChatBar", "bundle0/ui/chat/ChatBg1", "bundle0/ui/chat/ChatBg2", "bundle0/ui/chat/ChatBgEdit",
+                "bundle0/ui/chat/ChatBgLine", "bundle0/ui/chat/ChatInputButton");
+            new GameObject("LocationManager").AddComponent<SurrealLocationManager>();
+            SceneVRUI();
+            NetworkPrefabs();
+            // The avatar holder and the local player's avatar stay from scene to scene (the avatar starts again in each).
+            if (GameObject.Find("Avatars") != null) return hotspot;
+            Object.DontDestroyOnLoad(new GameObject("Avatars"));
+            if (string.IsNullOrEmpty(HotelServices.AvatarJson))
+                HotelServices.AvatarJson = "{\"name\":\"tester1\",\"gender\":\"male\",\"role\":\"Player\",\"heritage\":\"base\"}";
+            if (string.IsNullOrEmpty(FBRouter.SuggestedAvatarName))
+                FBRouter.SuggestedAvatarName = new Json(HotelServices.AvatarJson).Get("name", string.Empty);
+            PhotonNetwork.playerName = FBRouter.SuggestedAvatarName;
+            if (!Engine.Resources.ContainsKey("json/AvatarLayerDefinitions"))
+                Engine.Resources["json/AvatarLayerDefinitions"] = new TextAsset("{\"avatar\":[{\"name\":\"body\",\"layers\":[{\"name\":\"skin\"}]}]}");
+            AvatarPrefab("bundle0/characters/male_highpoly_fbx");
+            AvatarPrefab("bundle0/characters/female_highpoly_fbx");
+            Surreal.OnNewActor(HotelServices.AvatarJson);
+            return hotspot;
         }
 
         /// <summary>A camera tagged MainCamera at a position, looking along +z.</summary>

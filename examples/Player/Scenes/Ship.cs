@@ -1,4 +1,5 @@
-// The ship's shared public scene, where start-up arrives and players meet (networking hub, avatars, chat).
+// The ship's shared public scene, where start-up arrives and players meet (networking hub, avatars, chat), and the objects
+// that Network() (Common.cs) gives every scene with the game's networking.
 using UnityEngine;
 
 namespace Player
@@ -10,6 +11,86 @@ namespace Player
         {
             Hub();
             Network();
+            // A crew member whose avatar the scene names: the master client announces it to the room as the NPC roster.
+            var crew = new GameObject("crew").AddComponent<SurrealNPCRoleSelector>();
+            crew.Role = SurrealNPCRoleSelector.NPCRoles.Crew;
+            crew.NPCName = "crew1";
+            crew.gender = "female";
+            crew.Json = "{\"name\":\"crew1\",\"gender\":\"female\",\"role\":\"Crew\",\"heritage\":\"base\"}";
+        }
+
+        /// <summary>The prefabs that Hotspot makes for the local player once in a room (missing art): the voice echo with
+        /// its talk box, the two hand streams, the footsteps, and the auras of avatars coming and going.</summary>
+        static void NetworkPrefabs()
+        {
+            if (Engine.Resources.ContainsKey("PhotonVoiceEcho")) return;
+            foreach (string aura in new[] { "bundle0/ui/selection/auraprefab", "bundle0/ui/selection/redauraprefab" })
+                Engine.Resources[aura] = Engine.MakeAsset(aura.Substring(aura.LastIndexOf('/') + 1), null);
+            Engine.Resources["PhotonVoiceEcho"] = Engine.MakeAsset("PhotonVoiceEcho", go =>
+            {
+                go.AddComponent<PhotonView>();
+                go.AddComponent<PhotonVoiceRecorder>();
+                go.AddComponent<PhotonVoiceSpeaker>();
+                var echo = go.AddComponent<PhotonVoiceEchoManager>();
+                echo.talkBox = Child<MeshRenderer>(go, "talkbox").transform;
+                echo.talkBoxRenderer = echo.talkBox.GetComponent<Renderer>();
+                echo.talkBoxRenderer.enabled = false;
+                echo.TalkingTexture = new Texture2D(8, 8) { name = "talking" };
+                echo.MutedTexture = new Texture2D(8, 8) { name = "muted" };
+                echo.SilentTalkture = new Texture2D(8, 8) { name = "silent" };
+            });
+            Engine.Resources["PhotonHandLeaper"] = Engine.MakeAsset("PhotonHandLeaper", go =>
+            {
+                go.AddComponent<PhotonView>();
+                go.AddComponent<HandCoordinator>();
+            });
+            Engine.Resources["Prefabs/MyFootSteps"] = Engine.MakeAsset("MyFootSteps", go =>
+            {
+                go.AddComponent<AudioSource>();
+                go.AddComponent<EchoMyFootsteps>();
+            });
+        }
+
+        /// <summary>The hand-gesture menu of the scene (the avatars look it up): the buttons and panels it finds by name.</summary>
+        static void SceneVRUI()
+        {
+            var ui = new GameObject("SceneVRUI");
+            foreach (string b in new[] { "social", "club", "dinos", "exit" }) Child<PelriRa.Buttons.MenuButton>(ui, b);
+            foreach (string b in new[] { "leftarrow_base", "rightarrow_base" }) Child<PelriRa.Buttons.ArrowButton>(ui, b);
+            foreach (string b in new[] { "moveleft", "moveright", "moveforward", "movebackwards" }) Child<PelriRa.Buttons.NavButton>(ui, b);
+            Child<PelriRa.Buttons.BackButton>(ui, "menuback");
+            foreach (string p in new[] { "backimage", "backpanel", "leftsidebar", "rightsidebar" }) Child<MeshRenderer>(ui, p);
+            Child<PelriRa.Table.SocialPhone>(ui, "phone");
+            Child<PelriRa.Table.ShopScroller>(ui, "shop");
+            Child<PelriRa.Table.ShareItem>(Child<PelriRa.Table.SharePusher>(ui, "share").gameObject, "shareitem");
+            ui.AddComponent<Animation>();
+            ui.AddComponent<PelriRa.Gestures.OpenMenuGesture>();
+            ui.AddComponent<PelriRa.Gestures.SwipeShopGesture>();
+            var menu = ui.AddComponent<PelriRa.Menu>();
+            menu.OpenSelectClose = ui.AddComponent<AudioSource>();
+            menu.ScrollItem = menu.OpenSelectClose;
+        }
+
+        static T Child<T>(GameObject parent, string name) where T : Component
+        {
+            var go = new GameObject(name);
+            go.transform.parent = parent.transform;
+            if (typeof(PelriRa.Buttons.BaseButton).IsAssignableFrom(typeof(T))) go.AddComponent<MeshRenderer>();
+            return go.GetComponent<T>() ?? go.AddComponent<T>();
+        }
+
+        /// <summary>An avatar model (missing art): the parts and components that Actor and SurrealNavAgent look up.</summary>
+        static void AvatarPrefab(string path)
+        {
+            if (Engine.Resources.ContainsKey(path)) return;
+            Engine.Resources[path] = Engine.MakeAsset(path.Substring(path.LastIndexOf('/') + 1), go =>
+            {
+                foreach (string part in new[] { "head", "body", "Head", "left_eye", "right_eye" })
+                    new GameObject(part).AddComponent<MeshRenderer>().transform.parent = go.transform;
+                go.AddComponent<Animator>();
+                go.AddComponent<NavMeshAgent>();
+                go.AddComponent<SurrealNavAgent>();
+            });
         }
     }
 }
