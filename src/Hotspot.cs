@@ -1038,6 +1038,7 @@ public class Hotspot : Photon.MonoBehaviour, ExitGames.Client.Photon.Chat.IChatC
         if (PhotonNetwork.room != null && PhotonNetwork.connectionStateDetailed != PeerState.Joined) {
             PhotonNetwork.LeaveRoom();
         }
+        ConnectToChat();
     }
 
     void OnDisconnectedFromPhoton() {

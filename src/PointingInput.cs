@@ -115,6 +115,10 @@ public class PointingInput
 			AddEvent(EventMove, Input.mousePosition);
 		}
 		
+		if (Input.GetKeyDown(KeyCode.Return) || Input.GetKeyDown(KeyCode.KeypadEnter))
+		{
+			bEnter = true;
+		}
 		// Handle alternate inputs
 		if (Input.touchCount == 1)
 		{

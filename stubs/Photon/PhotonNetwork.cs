@@ -2,7 +2,7 @@
 // PhotonTargets, PhotonLogLevel, PeerState, DisconnectCause, and PUN's global Extensions class. A game server on this
 // machine only: connecting, the lobby and rooms succeed at once (the callbacks come on the next frame, or at once in
 // offlineMode), the local player is the master client of its room, and PUN's callbacks are sent to every MonoBehaviour.
-// The stand-in's own controls (not PUN API): PhotonNetwork.AddRemotePlayer / RemoveRemotePlayer, PhotonView.ReceiveRpc.
+// The stand-in's own controls (not PUN API): PhotonNetwork.AddRemotePlayer / RemoveRemotePlayer / SentRpcs, PhotonView.ReceiveRpc.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -129,7 +129,7 @@ public static class PhotonNetwork
 
     static void Clear()
     {
-        pending.Clear(); rooms.Clear(); instantiated.Clear();
+        pending.Clear(); rooms.Clear(); instantiated.Clear(); SentRpcs.Clear();
         state = ConnectionState.Disconnected; detailed = PeerState.PeerCreated;
         current = null; offline = false; lastViewId = 0;
         logLevel = PhotonLogLevel.ErrorsOnly; MaxResendsBeforeDisconnect = 5; isMessageQueueRunning = true;
@@ -368,6 +368,15 @@ public static class PhotonNetwork
     }
 
     // ---- the stand-in's own controls (not PUN API) ----
+    /// <summary>Stand-in control: an RPC that went to other players (to = null: to every other player in the room).</summary>
+    public class SentRpc
+    {
+        public readonly PhotonView view; public readonly string method; public readonly PhotonPlayer to; public readonly object[] args;
+        internal SentRpc(PhotonView view, string method, PhotonPlayer to, object[] args) { this.view = view; this.method = method; this.to = to; this.args = args ?? new object[0]; }
+    }
+    /// <summary>Stand-in control: the RPCs sent to other players, oldest first.</summary>
+    public static readonly List<SentRpc> SentRpcs = new List<SentRpc>();
+
     /// <summary>Stand-in control: a remote player joins the local player's room; raises OnPhotonPlayerConnected.</summary>
     public static PhotonPlayer AddRemotePlayer(string name)
     {

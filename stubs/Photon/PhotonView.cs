@@ -1,6 +1,7 @@
 // Stand-in for Photon PUN classic 1.7x's PhotonView, Photon.MonoBehaviour, the PunRPC attribute, PhotonMessageInfo and
 // PhotonStream. RPCs whose targets include the local player run at once on the view's GameObject; nothing leaves this
-// machine. The stand-in's own control (not PUN API): PhotonView.ReceiveRpc delivers an RPC from another player.
+// machine; what would go to other players is recorded. The stand-in's own controls (not PUN API): PhotonView.ReceiveRpc delivers
+// an RPC from another player, PhotonNetwork.SentRpcs lists the RPCs sent to others.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -44,6 +45,7 @@ public class PhotonView : Photon.MonoBehaviour
     public void RPC(string methodName, PhotonTargets target, params object[] parameters)
     {
         if (!PhotonNetwork.inRoom) { NotInRoom(methodName); return; }
+        if (target != PhotonTargets.MasterClient) PhotonNetwork.SentRpcs.Add(new PhotonNetwork.SentRpc(this, methodName, null, parameters));
         if (target != PhotonTargets.Others && target != PhotonTargets.OthersBuffered) Execute(methodName, PhotonNetwork.player, parameters);
     }
 
@@ -52,6 +54,7 @@ public class PhotonView : Photon.MonoBehaviour
         if (!PhotonNetwork.inRoom) { NotInRoom(methodName); return; }
         if (targetPlayer == null) { Debug.LogError("RPC(" + methodName + ") can't be sent to a null PhotonPlayer."); return; }
         if (targetPlayer.isLocal) Execute(methodName, PhotonNetwork.player, parameters);
+        else PhotonNetwork.SentRpcs.Add(new PhotonNetwork.SentRpc(this, methodName, targetPlayer, parameters));
     }
 
     /// <summary>Stand-in control (not PUN API): an RPC arrives from another player (a remote one from PhotonNetwork.AddRemotePlayer).</summary>

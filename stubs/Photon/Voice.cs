@@ -1,6 +1,7 @@
 // Stand-in for Photon Voice (PUN add-on, early 1.x): PhotonVoiceNetwork, PhotonVoiceRecorder, PhotonVoiceSpeaker, and the
-// LoadBalancing ClientState they report. Plain: there is no microphone and no voice arrives. Connect() connects to the voice
-// master server at once; from the next frame the voice client is in PUN's room whenever PUN is (Joined), and leaves with it.
+// LoadBalancing ClientState they report. Plain: no sound is recorded or played and no voice arrives; a recorder in transmit mode
+// counts as transmitting (no voice detection). Connect() connects to the voice master server at once; from the next frame the
+// voice client is in PUN's room whenever PUN is (Joined), and leaves with it.
 using ExitGames.Client.Photon.LoadBalancing;
 using UnityEngine;
 
@@ -40,8 +41,8 @@ public static class PhotonVoiceNetwork
 public class PhotonVoiceRecorder : MonoBehaviour
 {
     public bool Transmit;
-    /// <summary>No microphone: nothing is ever sent.</summary>
-    public bool IsTransmitting { get { return false; } }
+    /// <summary>Without voice detection the recorder sends whenever transmit mode is on.</summary>
+    public bool IsTransmitting { get { return Transmit; } }
 
     public void Awake() { }
     public void SetTransmitMode(bool transmit) { Transmit = transmit; }

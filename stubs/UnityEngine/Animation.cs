@@ -1,6 +1,8 @@
 // Stand-in for UnityEngine's animation types: the legacy Animation (a clip plays for its length in game time, queued clips, clip
 // events), AnimationCurve (real Hermite evaluation) and the Animator (parameters; the current state of each layer with its
-// normalized time; IK, look-at and bone look-ups; StateMachineBehaviour enter/exit when a layer's state changes). Nothing is posed.
+// normalized time; IK, look-at and bone look-ups; StateMachineBehaviour enter/exit when a layer's state changes; OnAnimatorMove and
+// OnAnimatorIK sent to the scripts beside it; root motion where DefineRootMotion says what the controller's motions give). Nothing
+// is posed.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -263,13 +265,14 @@ namespace UnityEngine
             internal Dictionary<int, State> current = new Dictionary<int, State>(), entered = new Dictionary<int, State>();
             internal Dictionary<string, KeyValuePair<float, string>> defined = new Dictionary<string, KeyValuePair<float, string>>();
             internal List<StateMachineBehaviour> behaviours = new List<StateMachineBehaviour>();
+            internal Func<Animator, Vector3> rootVelocity;
             internal Data Clone()
             {
                 return new Data
                 {
                     parameters = new Dictionary<int, object>(parameters), layers = new List<string>(layers), weights = new Dictionary<int, float>(weights),
                     current = current.ToDictionary(p => p.Key, p => p.Value.Copy()), entered = entered.ToDictionary(p => p.Key, p => p.Value.Copy()),
-                    defined = new Dictionary<string, KeyValuePair<float, string>>(defined),
+                    defined = new Dictionary<string, KeyValuePair<float, string>>(defined), rootVelocity = rootVelocity,
                     behaviours = behaviours.Select(b => (StateMachineBehaviour)Instantiate(b)).ToList()
                 };
             }
@@ -290,6 +293,9 @@ namespace UnityEngine
         public void SetLayers(params string[] names) { D.layers = names.ToList(); }
         /// <summary>A state's length in seconds (default 1) and tag (default none) (stand-in control).</summary>
         public void DefineState(string name, float length, string tag = null) { D.defined[name] = new KeyValuePair<float, string>(length, tag); }
+        /// <summary>The root's velocity that the controller's motions give for its parameters (stand-in control; default none). With
+        /// applyRootMotion the root moves so each update: deltaPosition and rootPosition, or the transform when no script takes OnAnimatorMove.</summary>
+        public void DefineRootMotion(Func<Animator, Vector3> velocity) { D.rootVelocity = velocity; }
 
         // ---- parameters, by name or by hash ----
         static readonly Dictionary<int, string> names = new Dictionary<int, string>();
@@ -389,6 +395,7 @@ namespace UnityEngine
         void Step(float dt)
         {
             bodyPos = null; bodyRot = null;
+            delta = applyRootMotion && D.rootVelocity != null ? D.rootVelocity(this) * dt : Vector3.zero;
             foreach (int layer in D.current.Keys.ToArray())
             {
                 State cur = D.current[layer];
@@ -401,6 +408,12 @@ namespace UnityEngine
                 }
             }
             foreach (State s in D.current.Values) s.time += dt * speed / s.length;
+            // The scripts beside the animator hear of its update as in Unity: OnAnimatorMove, then OnAnimatorIK for each layer.
+            MonoBehaviour[] scripts = GetComponents<MonoBehaviour>().Where(mb => mb.isActiveAndEnabled).ToArray();
+            foreach (MonoBehaviour mb in scripts) Engine.CallMethod(mb, "OnAnimatorMove", new object[0]);
+            if (!scripts.Any(mb => Engine.HasMethod(mb, "OnAnimatorMove", 0))) transform.position += delta;
+            for (int layer = 0; layer < layerCount; layer++)
+                foreach (MonoBehaviour mb in scripts) Engine.CallMethod(mb, "OnAnimatorIK", new object[] { layer });
         }
         void Tell(bool enter, State s, int layer)
         {
@@ -412,7 +425,8 @@ namespace UnityEngine
         }
 
         // ---- root, body, bones, IK: no pose is computed; set values hold for the frame ----
-        public Vector3 rootPosition { get { return transform.position; } set { transform.position = value; } }
+        public Vector3 rootPosition { get { return transform.position + delta; } set { transform.position = value; } }
+        Vector3 delta;
         public Quaternion rootRotation { get { return transform.rotation; } set { transform.rotation = value; } }
         Vector3? bodyPos; Quaternion? bodyRot;
         // The hips bone if there is one, else a metre above the root.
@@ -422,7 +436,7 @@ namespace UnityEngine
             set { bodyPos = value; }
         }
         public Quaternion bodyRotation { get { return bodyRot ?? transform.rotation; } set { bodyRot = value; } }
-        public Vector3 deltaPosition { get { return Vector3.zero; } }
+        public Vector3 deltaPosition { get { return delta; } }
 
         // A descendant named after the bone (case-insensitive), else one whose name contains it.
         public Transform GetBoneTransform(HumanBodyBones humanBoneId)

@@ -95,7 +95,9 @@ namespace UnityEngine
         }
         internal static void ScheduleKey(int frame, KeyCode key, int frames)
         {
-            scheduled.Add(new KeyValuePair<int, Action>(frame, () => { down.Add(key); held.Add(key); releaseFrame[key] = frame + Math.Max(1, frames); }));
+            // As in Unity, Return and Enter put "\n" in inputString, and Backspace "\b".
+            string text = key == KeyCode.Return || key == KeyCode.KeypadEnter ? "\n" : key == KeyCode.Backspace ? "\b" : "";
+            scheduled.Add(new KeyValuePair<int, Action>(frame, () => { down.Add(key); held.Add(key); releaseFrame[key] = frame + Math.Max(1, frames); typed += text; }));
         }
         internal static void ScheduleText(int frame, string text)
         {

@@ -1,3 +1,4 @@
+using System.Linq;
 using ExitGames.Client.Photon;
 using UnityEngine;
 using Xunit;
@@ -37,6 +38,66 @@ namespace Program.Tests
             PhotonNetwork.RemoveRemotePlayer(remote);
             game.Do("wait 100");
             Assert.Null(GameObject.Find("/Avatars/tester2"));
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
+        public void TypedChatShowsInThePanelWithItsKeywordsTakenOut()
+        {
+            var game = Arrive();
+            game.Do("type hi *wave there");
+            Assert.Contains("\"hi *wave there|\"", game.Screen);
+
+            game.Do("key Return");
+            Assert.Contains("Label \"tester1: \"", game.Screen);
+            Assert.Contains("Label \"hi  there\"", game.Screen);
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
+        public void TheTalkBoxFollowsTheRecorder()
+        {
+            var game = Arrive();
+            var echo = GameObject.Find("tester1-echo").GetComponent<PhotonVoiceEchoManager>();
+            var recorder = echo.GetComponent<PhotonVoiceRecorder>();
+            Animator animator = Hotspot.hotSunavi.animator;
+
+            recorder.SetTransmitMode(true);
+            game.Do("wait 2");
+            Assert.Same(echo.TalkingTexture, echo.talkBoxRenderer.material.mainTexture);
+            Assert.True(animator.GetCurrentAnimatorStateInfo(6).IsTag("talk"));
+
+            recorder.SetTransmitMode(false);
+            game.Do("wait 2");
+            Assert.Same(echo.SilentTalkture, echo.talkBoxRenderer.material.mainTexture);
+            Assert.True(animator.GetCurrentAnimatorStateInfo(6).IsTag("donttalk"));
+
+            // No headset: the room hears that this player is muted, and the talk box says so.
+            game.Do("wait 300");
+            Assert.Same(echo.MutedTexture, echo.talkBoxRenderer.material.mainTexture);
+            Assert.Contains(PhotonNetwork.SentRpcs, r => r.method == "MuteUnmuteMe" && (bool)r.args[0] == false);
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
+        public void ArrowKeysWalkTheAvatarAndTellTheRoom()
+        {
+            var game = Arrive();
+            Transform avatar = Hotspot.hotSunavi.transform;
+            Vector3 start = avatar.position;
+
+            game.Do("hold UpArrow 30");
+            Assert.True(Vector3.Distance(start, avatar.position) > 1f);
+            PhotonNetwork.SentRpc[] moves = PhotonNetwork.SentRpcs.Where(r => r.method == "SetWASD").ToArray();
+            Assert.Equal("/Avatars/tester1", moves[0].args[0]);
+            Assert.Equal(1f, moves[0].args[2]);
+            Assert.Null(moves[0].to);
+            Assert.Equal(0f, moves.Last().args[2]);
+
+            Vector3 stop = avatar.position;
+            game.Do("wait 10");
+            Assert.Equal(stop, avatar.position);
+            Assert.Equal(0f, Hotspot.hotSunavi.animator.GetFloat("Speed"));
             Assert.Empty(Engine.Errors);
         }
     }

@@ -26,6 +26,11 @@ namespace Player
                 var go = new GameObject("Hotspot");
                 go.AddComponent<PhotonView>();
                 hotspot = go.AddComponent<Hotspot>();
+                // Its inspector values: the sign asking for a headset, and the marker of where the avatar is sent.
+                Child<MeshRenderer>(go, "HeadphoneRequirement").enabled = false;
+                hotspot.HeadphoneRequirement = go.transform.Find("HeadphoneRequirement");
+                hotspot.GotoObject = Child<DestinationTarget>(go, "GotoObject").transform;
+                Child<MeshRenderer>(hotspot.GotoObject.gameObject, "marker");
             }
             // The start-up scenes and the avatar creation scene hold the hub only (the player's avatar is not settled yet).
             string level = Application.loadedLevelName.ToLower();

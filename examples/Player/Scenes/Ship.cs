@@ -85,9 +85,18 @@ namespace Player
             if (Engine.Resources.ContainsKey(path)) return;
             Engine.Resources[path] = Engine.MakeAsset(path.Substring(path.LastIndexOf('/') + 1), go =>
             {
-                foreach (string part in new[] { "head", "body", "Head", "left_eye", "right_eye" })
+                foreach (string part in new[] { "head", "body", "left_eye", "right_eye" })
                     new GameObject(part).AddComponent<MeshRenderer>().transform.parent = go.transform;
-                go.AddComponent<Animator>();
+                foreach (string bone in new[] { "Head", "LeftUpperLeg", "LeftLowerLeg", "LeftFoot", "LeftToes", "RightUpperLeg", "RightLowerLeg",
+                    "RightFoot", "LeftLowerArm", "LeftHand", "RightHand" })
+                    new GameObject(bone).transform.parent = go.transform;
+                // What the missing controller gives: walking moves the root forward at the "Speed" parameter; the talk layer
+                // (6) starts silent.
+                Animator animator = go.AddComponent<Animator>();
+                animator.DefineRootMotion(a => a.transform.forward * a.GetFloat("Speed"));
+                animator.DefineState("talk0", 1f, "donttalk");
+                foreach (string talk in new[] { "talk1", "talk2", "talk3" }) animator.DefineState(talk, 1f, "talk");
+                animator.Play("talk0", 6);
                 go.AddComponent<NavMeshAgent>();
                 go.AddComponent<SurrealNavAgent>();
             });
