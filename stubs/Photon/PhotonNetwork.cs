@@ -1,8 +1,9 @@
 // Stand-in for Photon PUN classic 1.7x's PhotonNetwork, PhotonPlayer, RoomInfo/Room, RoomOptions, TypedLobby, the enums
 // PhotonTargets, PhotonLogLevel, PeerState, DisconnectCause, and PUN's global Extensions class. A game server on this
 // machine only: connecting, the lobby and rooms succeed at once (the callbacks come on the next frame, or at once in
-// offlineMode), the local player is the master client of its room, and PUN's callbacks are sent to every MonoBehaviour.
-// The stand-in's own controls (not PUN API): PhotonNetwork.AddRemotePlayer / RemoveRemotePlayer / SentRpcs, PhotonView.ReceiveRpc.
+// offlineMode), the player who made a room is its master client until it leaves (then the one who joined first), and PUN's
+// callbacks are sent to every MonoBehaviour. The stand-in's own controls (not PUN API): PhotonNetwork.AddRemoteRoom /
+// AddRemotePlayer / RemoveRemotePlayer / SentRpcs, PhotonView.ReceiveRpc.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -35,6 +36,7 @@ public class RoomInfo
     internal readonly List<PhotonPlayer> players = new List<PhotonPlayer>();
     internal readonly Hashtable properties = new Hashtable();
     internal int lastActorNumber;
+    internal PhotonPlayer master;
 
     internal RoomInfo(string name, int maxPlayers) { this.name = name; this.maxPlayers = maxPlayers; }
 
@@ -222,8 +224,8 @@ public static class PhotonNetwork
     // ---- rooms ----
     public static Room room { get { return current; } }
     public static bool inRoom { get { return current != null && connectionStateDetailed == PeerState.Joined; } }
-    public static PhotonPlayer masterClient { get { return isMasterClient ? player : null; } }
-    public static bool isMasterClient { get { return offline || current != null; } }
+    public static PhotonPlayer masterClient { get { return offline ? player : current?.master; } }
+    public static bool isMasterClient { get { return offline || (current != null && current.master == player); } }
     public static PhotonPlayer[] playerList { get { return current != null ? current.players.ToArray() : new PhotonPlayer[0]; } }
     public static PhotonPlayer[] otherPlayers { get { return current != null ? current.players.Where(p => !p.isLocal).ToArray() : new PhotonPlayer[0]; } }
     public static string playerName { get { return player.name; } set { player.name = value; } }
@@ -279,6 +281,7 @@ public static class PhotonNetwork
     {
         player.ID = ++target.lastActorNumber;
         target.players.Add(player);
+        if (target.master == null) target.master = player;
         current = target;
         detailed = PeerState.Joined;
         if (created) Engine.Broadcast("OnCreatedRoom");
@@ -307,6 +310,7 @@ public static class PhotonNetwork
         instantiated.Clear();
         current.players.Remove(player);
         if (current.playerCount == 0) rooms.Remove(current);
+        if (current.master == player) current.master = current.players.OrderBy(p => p.ID).FirstOrDefault();
         current = null;
         player.ID = -1;
         if (!offline) detailed = PeerState.ConnectedToMaster;
@@ -387,11 +391,28 @@ public static class PhotonNetwork
         return remote;
     }
 
-    /// <summary>Stand-in control: a remote player leaves the room; raises OnPhotonPlayerDisconnected.</summary>
+    /// <summary>Stand-in control: a remote player leaves the room; raises OnPhotonPlayerDisconnected. As in PUN, when the master
+    /// client leaves, the one who joined first after it is made master (OnMasterClientSwitched) before that.</summary>
     public static void RemoveRemotePlayer(PhotonPlayer remote)
     {
-        if (current == null || remote == null || remote.isLocal || !current.players.Remove(remote)) return;
+        if (current == null || remote == null || remote.isLocal || !current.players.Contains(remote)) return;
+        if (current.master == remote)
+        {
+            current.master = current.players.Where(p => p != remote).OrderBy(p => p.ID).First();
+            Engine.Broadcast("OnMasterClientSwitched", current.master);
+        }
+        current.players.Remove(remote);
         Engine.Broadcast("OnPhotonPlayerDisconnected", remote);
+    }
+
+    /// <summary>Stand-in control: a room that other players made, listed in the lobby; the first of them is its master client.</summary>
+    public static Room AddRemoteRoom(string name, int maxPlayers, params string[] playerNames)
+    {
+        var made = new Room(name, new RoomOptions { maxPlayers = (byte)maxPlayers });
+        foreach (string playerName in playerNames) made.players.Add(new PhotonPlayer(false, ++made.lastActorNumber, playerName));
+        made.master = made.players.FirstOrDefault();
+        rooms.Add(made);
+        return made;
     }
 }
 

@@ -35,18 +35,21 @@ public class PhotonMessageInfo
 public class PhotonView : Photon.MonoBehaviour
 {
     public int viewID;
-    /// <summary>The owning player's ID; 0 for scene objects (the master client's, so the local player's).</summary>
+    /// <summary>The owning player's ID; 0 for scene objects (the master client's).</summary>
     public int ownerId;
     public object[] instantiationData;
 
     public PhotonPlayer owner { get { return ownerId == 0 ? null : PhotonNetwork.FindPlayer(ownerId); } }
-    public bool isMine { get { return ownerId == 0 || ownerId == PhotonNetwork.player.ID; } }
+    public bool isMine { get { return ownerId == 0 ? PhotonNetwork.isMasterClient : ownerId == PhotonNetwork.player.ID; } }
 
     public void RPC(string methodName, PhotonTargets target, params object[] parameters)
     {
         if (!PhotonNetwork.inRoom) { NotInRoom(methodName); return; }
-        if (target != PhotonTargets.MasterClient) PhotonNetwork.SentRpcs.Add(new PhotonNetwork.SentRpc(this, methodName, null, parameters));
-        if (target != PhotonTargets.Others && target != PhotonTargets.OthersBuffered) Execute(methodName, PhotonNetwork.player, parameters);
+        bool toMaster = target == PhotonTargets.MasterClient;
+        if (!toMaster || !PhotonNetwork.isMasterClient)
+            PhotonNetwork.SentRpcs.Add(new PhotonNetwork.SentRpc(this, methodName, toMaster ? PhotonNetwork.masterClient : null, parameters));
+        if (toMaster ? PhotonNetwork.isMasterClient : target != PhotonTargets.Others && target != PhotonTargets.OthersBuffered)
+            Execute(methodName, PhotonNetwork.player, parameters);
     }
 
     public void RPC(string methodName, PhotonPlayer targetPlayer, params object[] parameters)

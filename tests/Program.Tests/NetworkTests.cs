@@ -55,6 +55,24 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void AKnockFromARemotePlayerIsAnsweredBackToThem()
+        {
+            var game = Arrive();
+            PhotonPlayer remote = PhotonNetwork.AddRemotePlayer("tester2");
+            Hotspot.Router.ReceiveRpc("RemoteShowMessageBox", remote, "You Have a Visitor", "tester2 asked to visit your room.",
+                (int)MessageBox.MessageBoxType.Freeform, (int)MessageBox.MessageBoxLevel.Confirm, (int)MessageBox.MessageBoxIcon.Question,
+                "Let tester2 In,Don't Let Them In");
+            game.Do("wait 50");
+            Assert.Contains("tester2 asked to visit your room.", game.Screen);
+
+            game.Do("click Let tester2 In");
+            PhotonNetwork.SentRpc answer = PhotonNetwork.SentRpcs.Single(r => r.method == "RemoteShowMessageBoxResponseReceiver");
+            Assert.Same(remote, answer.to);
+            Assert.Equal(new object[] { "tester2|tester1", Hotspot.REMOTE_MESSAGE_BOX_ACCEPT }, answer.args);
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
         public void TheTalkBoxFollowsTheRecorder()
         {
             var game = Arrive();
@@ -98,6 +116,41 @@ namespace Program.Tests
             game.Do("wait 10");
             Assert.Equal(stop, avatar.position);
             Assert.Equal(0f, Hotspot.hotSunavi.animator.GetFloat("Speed"));
+            Assert.Empty(Engine.Errors);
+        }
+
+        static Hashtable Npc(string name)
+        {
+            return new Hashtable
+            {
+                { "avi", "{\"name\":\"" + name + "\",\"gender\":\"female\",\"role\":\"Crew\",\"heritage\":\"base\"}" },
+                { "basegamecontrolstate", 0 }, { "basegamecontroltime", 0f }, { "time", 0.0 }
+            };
+        }
+
+        [Fact]
+        public void ARoomWithSpaceIsJoinedAndFollowsItsMasterUntilTheMasterLeaves()
+        {
+            global::Player.Player.Setup();
+            PhotonNetwork.AddRemoteRoom("greathall_0001", 4, "a1", "a2", "a3", "a4");
+            Room open = PhotonNetwork.AddRemoteRoom("greathall_0002", 4, "tester2");
+            open.SetCustomProperties(new Hashtable { { "npcs", "crew1" }, { "crew1", Npc("crew1") } });
+            global::Player.Player.Start("greathall");
+            Engine.Run(320);
+            Assert.Same(open, PhotonNetwork.room);
+            Assert.False(PhotonNetwork.isMasterClient);
+            Assert.NotNull(GameObject.Find("/Avatars/crew1"));
+
+            // The master adds an NPC to the roster: this client makes its avatar.
+            open.SetCustomProperties(new Hashtable { { "npcs", "crew1,crew2" }, { "crew2", Npc("crew2") } });
+            Engine.Run(50);
+            Assert.NotNull(GameObject.Find("/Avatars/crew2"));
+
+            // The master leaves: this client is master before it hears of the leaving, so it frees the leaver's avatar slot.
+            PhotonNetwork.RemoveRemotePlayer(PhotonNetwork.masterClient);
+            Engine.Run(5);
+            Assert.True(PhotonNetwork.isMasterClient);
+            Assert.Equal("NO", open.customProperties["C7"]);
             Assert.Empty(Engine.Errors);
         }
     }
