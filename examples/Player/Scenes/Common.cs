@@ -42,8 +42,8 @@ namespace Player
             if (level == "logoplayer" || level == "assetloader" || level == "creation") return hotspot;
             Art("bundle0/ui/chat/ChatBar", "bundle0/ui/chat/ChatBg1", "bundle0/ui/chat/ChatBg2", "bundle0/ui/chat/ChatBgEdit",
                 "bundle0/ui/chat/ChatBgLine", "bundle0/ui/chat/ChatInputButton");
-            new GameObject("LocationManager").AddComponent<SurrealLocationManager>();
-            SceneVRUI();
+            if (GameObject.Find("LocationManager") == null) new GameObject("LocationManager").AddComponent<SurrealLocationManager>();
+            if (GameObject.Find("SceneVRUI") == null) SceneVRUI();
             NetworkPrefabs();
             // The avatar holder and the local player's avatar stay from scene to scene (the avatar starts again in each).
             if (GameObject.Find("Avatars") != null) return hotspot;
