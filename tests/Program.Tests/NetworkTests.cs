@@ -73,6 +73,24 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void APlayerWhoseBoxWasIgnoredGetsNoMoreBoxes()
+        {
+            var game = Arrive();
+            PhotonPlayer remote = PhotonNetwork.AddRemotePlayer("tester2");
+            for (int i = 0; i < 2; i++)
+            {
+                Hotspot.Router.ReceiveRpc("RemoteShowMessageBox", remote, "Bowling?", "tester2 asks you to bowl.",
+                    (int)MessageBox.MessageBoxType.Freeform, (int)MessageBox.MessageBoxLevel.Confirm, (int)MessageBox.MessageBoxIcon.Question, "Yes,No,Ignore");
+                game.Do("wait 50");
+                game.Do("click Ignore");
+            }
+            Assert.Equal(new[] { Hotspot.REMOTE_MESSAGE_BOX_IGNORE, Hotspot.REMOTE_MESSAGE_BOX_IGNORE_HARRASSMENT },
+                PhotonNetwork.SentRpcs.Where(r => r.method == "RemoteShowMessageBoxResponseReceiver" && r.to == remote).Select(r => (int)r.args[1]));
+            Assert.DoesNotContain("tester2 asks you to bowl.", game.Screen);
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
         public void TheTalkBoxFollowsTheRecorder()
         {
             var game = Arrive();
