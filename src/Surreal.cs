@@ -89,16 +89,6 @@ public class Surreal : MonoBehaviour
 	void OnLevelWasLoaded(int iLevel)
 	{
 		goAvatarHolder = GameObject.Find("Avatars");
-		// The last scene's actors went with it; the player's own avatar is built anew from the JSON start-up fetched.
-		foreach (string strName in new List<string>(actors.Keys))
-		{
-			if (actors[strName].go == null)
-				actors.Remove(strName);
-		}
-		if (Star != null && Star.go == null)
-			Star = null;
-		if (goAvatarHolder != null && Star == null && !string.IsNullOrEmpty(HotelServices.AvatarJson))
-			NewActor(HotelServices.AvatarJson, true);
 	}
 
 	// ---------------------------------------------------------------- resources
@@ -162,18 +152,15 @@ public class Surreal : MonoBehaviour
 
 	// ---------------------------------------------------------------- actors
 
-	/// <summary>Creates the actor an avatar's JSON describes under the avatar holder and registers it by name.</summary>
+	/// <summary>Creates the actor an avatar's JSON describes under the avatar holder and registers it by name; its name label
+	/// follows it on the main camera's view.</summary>
 	public static Actor OnNewActor(string strJson)
-	{
-		string strName = new Json(strJson).Get("name", string.Empty);
-		return NewActor(strJson, Star == null && strName != string.Empty && strName == PhotonNetwork.playerName);
-	}
-
-	/// <summary>Builds and registers an actor; its name label follows it on the main camera's view.</summary>
-	static Actor NewActor(string strJson, bool bIsTheStar)
 	{
 		if (goAvatarHolder == null)
 			goAvatarHolder = GameObject.Find("Avatars") ?? new GameObject("Avatars");
+		Json json = new Json(strJson);
+		string strName = json.Get("name", string.Empty);
+		bool bIsTheStar = Star == null && strName != string.Empty && strName == PhotonNetwork.playerName;
 		Actor actor = new Actor(goAvatarHolder, strJson, bIsTheStar);
 		if (actor.go == null)
 			return null;

@@ -37,7 +37,7 @@ namespace Program.Tests
             Assert.False(Surreal.FindChild(star.go, "clothing/top1").activeSelf);
 
             // The name label follows the avatar on the camera's view.
-            Transform label = GameObject.Find("labeltestuser").transform;
+            Transform label = GameObject.Find("labeltester1").transform;
             Vector3 before = label.position;
             star.go.transform.position += Vector3.right;
             game.Do("wait 1");

@@ -26,7 +26,9 @@ namespace Program.Tests
         /// <summary>The clothing store, its rack of tops open.</summary>
         static Game AtTheTopRack()
         {
-            Game game = AtTheTopRack();
+            var game = new Game("storebristolfashion");
+            game.Do("wait 50");
+            Browse(game, "TopRack");
             return game;
         }
 
@@ -52,7 +54,7 @@ namespace Program.Tests
             game.Do("click Cancel");
 
             // Credited, bought from the rack and put on.
-            GameServer.Credit(global::Player.Scenes.AvatarPlayerName, 100);
+            GameServer.Credit(global::Player.Scenes.TestUser, 100);
             Browse(game, "TopRack");
             Assert.False(Surreal.FindChild(Surreal.Star.go, "clothing/top2").activeSelf);   // the try-on is over
             game.Do(Tap(Images(game, "StoreAtlas").Reverse().Skip(1).First()));

@@ -8,8 +8,8 @@ namespace Player
 {
     public static partial class Scenes
     {
-        /// <summary>The signed-in player of the avatar and store scenes, when start-up has named none.</summary>
-        public const string AvatarPlayerName = "testuser";
+        /// <summary>The player's avatar in the avatar and store scenes, when start-up has named none (avatar names end in a digit).</summary>
+        public const string AvatarPlayerName = "tester1";
 
         /// <summary>The avatar's layer groups and layers (Resources json/AvatarLayerDefinitions, read by ActorLayerGroup and
         /// ActorLayer): the body's materials (skin, tattoo), the hair mesh and the clothing meshes.</summary>
@@ -49,7 +49,8 @@ namespace Player
         }
 
         /// <summary>What an avatar is built from: the layer definitions, a character of each gender (head and body meshes with
-        /// their blend shapes, eyes, a skeleton), the garment cuts (hair, tops, bottoms, shoes), patterns and the clear texture.</summary>
+        /// their blend shapes, eyes, a skeleton, the animator, navigation agent and nav agent the avatar loader leaves on it), the
+        /// garment cuts (hair, tops, bottoms, shoes), patterns and the clear texture.</summary>
         public static void AvatarArt()
         {
             if (Engine.Resources.ContainsKey("json/AvatarLayerDefinitions")) return;
@@ -58,13 +59,24 @@ namespace Player
             {
                 Engine.Resources["bundle0/characters/" + gender + "_highpoly_fbx"] = Engine.MakeAsset(gender + "_highpoly_fbx", go =>
                 {
-                    go.AddComponent<Animator>();
                     AvatarPart(go, "head", HeadShapes.Select(s => "Base Mesh.Head_" + s + "_Mesh").ToArray());
                     AvatarPart(go, "body", BodyShapes.Select(s => "Base Mesh.Body_" + s + "_Mesh").ToArray());
                     foreach (string eye in new[] { "left_eye", "right_eye" })
                         AvatarChild(go.transform, eye).gameObject.AddComponent<MeshRenderer>();
                     Transform spine = AvatarChild(AvatarChild(AvatarChild(go.transform, "ROOT"), "Hips"), "Spine");
                     AvatarChild(AvatarChild(spine, "Neck"), "Head");
+                    foreach (string bone in new[] { "LeftUpperLeg", "LeftLowerLeg", "LeftFoot", "LeftToes", "RightUpperLeg", "RightLowerLeg", "RightFoot",
+                        "LeftLowerArm", "LeftHand", "RightHand" })
+                        AvatarChild(go.transform, bone);
+                    // What the missing controller gives: walking moves the root forward at the "Speed" parameter; the talk layer
+                    // (6) starts silent.
+                    Animator animator = go.AddComponent<Animator>();
+                    animator.DefineRootMotion(a => a.transform.forward * a.GetFloat("Speed"));
+                    animator.DefineState("talk0", 1f, "donttalk");
+                    foreach (string talk in new[] { "talk1", "talk2", "talk3" }) animator.DefineState(talk, 1f, "talk");
+                    animator.Play("talk0", 6);
+                    go.AddComponent<NavMeshAgent>();
+                    go.AddComponent<SurrealNavAgent>();
                 });
                 AvatarCuts("hair", gender, "hair", gender + "_hair", 4);
                 AvatarCuts("clothing", gender, "top", gender + "_tops", 4);
@@ -120,9 +132,8 @@ namespace Player
         {
             AvatarPlayer("male");
             Hub();
-            AvatarArt();
             MainCamera(new Vector3(0f, 1.5f, -4f));
-            new GameObject("Avatars");
+            Network();
             var rig = new GameObject("OVRCameraRig").AddComponent<OVRCameraRig>();
             var demo = new GameObject("vr_demo_character");
             demo.transform.position = new Vector3(2f, 0f, 0f);

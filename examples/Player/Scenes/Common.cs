@@ -53,10 +53,7 @@ namespace Player
             if (string.IsNullOrEmpty(FBRouter.SuggestedAvatarName))
                 FBRouter.SuggestedAvatarName = new Json(HotelServices.AvatarJson).Get("name", string.Empty);
             PhotonNetwork.playerName = FBRouter.SuggestedAvatarName;
-            if (!Engine.Resources.ContainsKey("json/AvatarLayerDefinitions"))
-                Engine.Resources["json/AvatarLayerDefinitions"] = new TextAsset("{\"avatar\":[{\"name\":\"body\",\"layers\":[{\"name\":\"skin\"}]}]}");
-            AvatarPrefab("bundle0/characters/male_highpoly_fbx");
-            AvatarPrefab("bundle0/characters/female_highpoly_fbx");
+            AvatarArt();
             Surreal.OnNewActor(HotelServices.AvatarJson);
             return hotspot;
         }

@@ -72,9 +72,8 @@ namespace Player
             Hub();
             SignedIn();
             AvatarArt();
-            Network();
             MainCamera(new Vector3(0f, 1.6f, -3f));
-            new GameObject("Avatars");
+            Network();
             new GameObject("Inventory").AddComponent<Inventory>();
             Art(64, 64, "bundle0/ui/DialogBackgroundDark");
             Art(512, 512, "bundle0/ui/store/StoreAtlas", "bundle0/ui/store/StoreOverlayAtlas");
