@@ -289,10 +289,14 @@ public class Json
 		return Get(0, strPath, strDefault);
 	}
 
+	/// <summary>The value at the path as text; the default where there is none, null where the value is null.</summary>
 	public string Get(int iNode, string strPath, string strDefault)
 	{
 		string strValue = strDefault;
-		Get(iNode, strPath, ref strValue, strDefault);
+		int iTarget;
+		string strFunction;
+		if (!Get(iNode, strPath, ref strValue, strDefault) && Resolve(iNode, strPath, out iTarget, out strFunction) && strFunction == null)
+			return GetType(iTarget) == (int)NodeType.eNull ? null : strValue;
 		return strValue;
 	}
 

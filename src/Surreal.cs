@@ -381,8 +381,9 @@ public class Surreal : MonoBehaviour
 		int iCell = 64;
 		foreach (Texture2D t2d in at2d)
 			iCell = Mathf.Max(iCell, Mathf.Max(t2d.width, t2d.height));
-		int iPerRow = FindSquare(Mathf.Max(1, iCount));
-		iSize = Mathf.NextPowerOfTwo(iPerRow * iCell);
+		iSize = Mathf.NextPowerOfTwo(FindSquare(Mathf.Max(1, iCount)) * iCell);
+		// The pickers read an atlas as rows of (width / cell) cells.
+		int iPerRow = iSize / iCell;
 		Texture2D t2dAtlas = new Texture2D(iSize, iSize, TextureFormat.ARGB32, false);
 		for (int i = 0; i < iCount; i++)
 		{

@@ -54,6 +54,7 @@ public static class GameServer
         new Dictionary<string, Dictionary<string, Dictionary<string, int>>>();                             // "game.category" -> table -> avatar -> score
     static readonly Dictionary<string, int> balances = new Dictionary<string, int>();
     static readonly Dictionary<string, List<JsonObject>> journals = new Dictionary<string, List<JsonObject>>();
+    static readonly Dictionary<string, List<JsonObject>> owned = new Dictionary<string, List<JsonObject>>();             // AvatarName -> SKUs bought
     static readonly Dictionary<string, string[]> purchaseTokens = new Dictionary<string, string[]>();
     static int counter;
 
@@ -102,7 +103,7 @@ public static class GameServer
         {
             requests.Clear(); avatars.Clear(); decks.Clear(); deckOf.Clear(); sessions.Clear(); sceneGroups.Clear();
             activities.Clear(); demoChars.Clear(); screenshots.Clear(); chat.Clear(); scores.Clear(); balances.Clear();
-            journals.Clear(); purchaseTokens.Clear(); forced.Clear(); counter = 0;
+            journals.Clear(); purchaseTokens.Clear(); forced.Clear(); owned.Clear(); counter = 0;
         }
     }
 
@@ -183,7 +184,7 @@ public static class GameServer
                 Func<string, string> a = key => args.TryGetValue(key, out string v) ? v : "";
                 Answer answer = name == "hotel" ? Hotel(segments[service + 1], a, files)
                     : name == "billing" ? Billing(segments[service + 1], a)
-                    : name == "inventory" ? Inventory(segments[service + 1])
+                    : name == "inventory" ? Inventory(segments[service + 1], a)
                     : name == "scores" ? Scores(segments[service + 1], a)
                     : name == "chat" ? Chat(segments[service + 1], a) : null;
                 return answer ?? NotFound();
@@ -387,8 +388,17 @@ public static class GameServer
                     ["ActivityDetails"] = ListOf(journals.TryGetValue(user, out List<JsonObject> journal) ? journal : new List<JsonObject>()),
                 });
             case "DebitUserBySKU":
-                // The SKU catalogue is empty (Inventory.asmx), so no SKU has a price here: a SKU debit takes 1 Real.
-                return Text(Debit(user, 1, a("SKUName"), ""));
+            {
+                // The SKU catalogue is empty (Inventory.asmx), so no SKU has a price here: a SKU debit takes 1 Real. What is
+                // bought is the player's, with the JSON the code sent for it.
+                string result = Debit(user, 1, a("SKUName"), "");
+                if (result == "0")
+                {
+                    if (!owned.TryGetValue(user, out List<JsonObject> items)) owned[user] = items = new List<JsonObject>();
+                    items.Add(new JsonObject { ["SKUName"] = a("SKUName"), ["json"] = a("SKUJson") });
+                }
+                return Text(result);
+            }
             case "DebitUserByAmount":
                 return Text(int.TryParse(a("sRealsDebit"), out int amount) && amount >= 0 ? Debit(user, amount, "", a("sReason")) : "");
         }
@@ -416,12 +426,16 @@ public static class GameServer
 
     // ---------------------------------------------------------------- Inventory.asmx: the catalogue is empty
 
-    static Answer Inventory(string endpoint)
+    /// <summary>The catalogue is empty; asked for a player's clothes (the closet), the SKUs they bought.</summary>
+    static Answer Inventory(string endpoint, Func<string, string> a)
     {
         switch (endpoint)
         {
-            case "GetSceneSpecificSKUs":
             case "GetClothes":
+                if (a("AvatarName") != "" && owned.TryGetValue(a("AvatarName"), out List<JsonObject> items))
+                    return Json(new JsonObject { ["skulist"] = ListOf(items) });
+                return Json(new JsonObject { ["skulist"] = new JsonArray() });
+            case "GetSceneSpecificSKUs":
                 return Json(new JsonObject { ["skulist"] = new JsonArray() });
             case "GetPatternData":
             case "GetShaderData":

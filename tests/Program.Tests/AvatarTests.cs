@@ -73,7 +73,7 @@ namespace Program.Tests
             var json = new Json("{\"a\":{\"b\":[10,{\"c\":\"x\\\"y\"}],\"n\":null,\"f\":1.5},\"t\":true}");
             Assert.Equal("x\"y", json.Get("a.b.1.c", "none"));
             Assert.Equal("none", json.Get("a.missing", "none"));
-            Assert.Equal("none", json.Get("a.n", "none"));
+            Assert.Null(json.Get("a.n", "none"));                       // a null reads as null (a garment's "mats": null is none)
             int number = 0, node = 0, next = 0;
             float f = 0f;
             Assert.True(json.Get("a.b.0", ref number) && number == 10);

@@ -34,6 +34,8 @@ namespace Program.Tests
 
         static Material Worn(string path) { return Surreal.FindChild(Surreal.Star.go, path).GetComponent<Renderer>().sharedMaterial; }
 
+        static bool Wears(string path) { GameObject go = Surreal.FindChild(Surreal.Star.go, path); return go != null && go.activeSelf; }
+
         [Fact]
         public void ClothingStoreTriesOnBuysAndPutsOn()
         {
@@ -43,8 +45,8 @@ namespace Program.Tests
             game.Do(Tap(first, -first.width / 2f - 5f));
             game.Do(Tap(Images(game, "StoreAtlas").Last()));
             game.Do("wait 30");
-            Assert.True(Surreal.FindChild(Surreal.Star.go, "clothing/top2").activeSelf);
-            Assert.False(Surreal.FindChild(Surreal.Star.go, "clothing/top1").activeSelf);
+            Assert.True(Wears("clothing/top2"));
+            Assert.False(Wears("clothing/top1"));
             Assert.Equal("stripes", Worn("clothing/top2").GetTexture("_Detail").name);
 
             // Buying (the corner's second button while trying on) is refused: the account holds no Reals.
@@ -54,15 +56,15 @@ namespace Program.Tests
             game.Do("click Cancel");
 
             // Credited, bought from the rack and put on.
-            GameServer.Credit(global::Player.Scenes.TestUser, 100);
+            GameServer.Credit(global::Player.Scenes.AvatarPlayerName, 100);
             Browse(game, "TopRack");
-            Assert.False(Surreal.FindChild(Surreal.Star.go, "clothing/top2").activeSelf);   // the try-on is over
+            Assert.False(Wears("clothing/top2"));   // the try-on is over
             game.Do(Tap(Images(game, "StoreAtlas").Reverse().Skip(1).First()));
             game.Do("wait 30");
             Assert.Contains("Label \"Put It On?\"", game.Screen);
             game.Do("click Yes");
             game.Do("wait 30");
-            Assert.True(Surreal.FindChild(Surreal.Star.go, "clothing/top2").activeSelf);
+            Assert.True(Wears("clothing/top2"));
             Assert.Equal("stripes", Worn("clothing/top2").GetTexture("_Detail").name);
             Assert.Contains(GameServer.Requests, r => r.Path.EndsWith("DebitUserBySKU") && r.Form["SKUName"] == "clothing_male_top2");
             Assert.Empty(Engine.Errors);
@@ -93,6 +95,42 @@ namespace Program.Tests
             game.Do("wait 30");
             Assert.Single(GameServer.Requests, r => r.Path.EndsWith("DebitUserBySKU"));
             Assert.Contains(GameServer.Requests, r => r.Path.EndsWith("GetPurchaseToken"));
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
+        public void ClosetWearsWhatWasBoughtAndGoesBack()
+        {
+            // Bought in the store (credited) and not put on there.
+            Game game = AtTheTopRack();
+            GameServer.Credit(global::Player.Scenes.AvatarPlayerName, 100);
+            Rect first = Images(game, "white").OrderByDescending(r => r.width).First();
+            game.Do(Tap(first, -first.width / 2f - 5f));
+            game.Do(Tap(Images(game, "StoreAtlas").Reverse().Skip(1).First()));
+            game.Do("wait 30");
+            game.Do("click No");
+            Assert.False(Wears("clothing/top2"));
+
+            // To the closet (the avatar's menu command), where the shelf of tops holds it, in its pattern, to wear.
+            Hotspot.hotSunavi.PerformSpecialCommand((int)SurrealNavAgent.SpecialStates.teleportcloset);
+            game.Do("wait 30");
+            game.Do("click Yes");
+            game.Do("wait 200");
+            Assert.Equal("closet", Application.loadedLevelName);
+            Browse(game, "TopShelf");
+            game.Do("tap 640 351");   // its colour row's one swatch (the pattern it was bought in): without it, it would be dyed green
+            game.Do(Tap(Images(game, "StoreAtlas").Last()));
+            game.Do("wait 30");
+            Assert.True(Wears("clothing/top2"));
+            Assert.Equal("stripes", Worn("clothing/top2").GetTexture("_Detail").name);
+            Assert.Equal("clothing_male_top2", Worn("clothing/top2").mainTexture.name);
+
+            // The corner button goes back where the player came from.
+            game.Do(Tap(Images(game, "LeftCornerAtlas")[0]));
+            game.Do("wait 30");
+            game.Do("click Yes");
+            game.Do("wait 200");
+            Assert.Equal("storebristolfashion", Application.loadedLevelName);
             Assert.Empty(Engine.Errors);
         }
     }

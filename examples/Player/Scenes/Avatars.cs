@@ -101,8 +101,10 @@ namespace Player
                     AvatarPart(go, layer + i, BodyShapes.Select(s => "Base Mesh." + layer + "_" + s + "_Mesh").ToArray());
             });
             for (int i = 1; i <= count; i++)
-                Art("bundle0/" + group + "/" + gender + "/" + layer + "/textures/" + AvatarTexture(group, gender, layer, i),
-                    "bundle0/" + group + "/" + gender + "/" + layer + "/thumbs/" + AvatarTexture(group, gender, layer, i));
+            {
+                Art("bundle0/" + group + "/" + gender + "/" + layer + "/textures/" + AvatarTexture(group, gender, layer, i));
+                Art(128, 128, "bundle0/" + group + "/" + gender + "/" + layer + "/thumbs/" + AvatarTexture(group, gender, layer, i));   // the stores' 128-pixel cells
+            }
         }
 
         /// <summary>A garment's texture (its cut-out) as an avatar's JSON names it: "clothing_male_top1".</summary>

@@ -24,6 +24,29 @@ namespace Player
             StoreDisplay(shop, "BottomTable", new Vector3(2f, 0.8f, 3f), false);
         }
 
+        // The player's closet: shelves of what they bought (tops, bottoms, shoes) to wear and redye; a corner button goes back
+        // to where they came from (their cabin, when the closet is started by itself).
+        [Scene("closet", 141)]
+        static void Closet()
+        {
+            StoreShip("male");
+            if (HotelServices.myRoom == null) HotelServices.myRoom = new HotelServices.Lodging { RoomType = "StateroomSingleInteriorPromenade", RoomNumber = "1" };
+            Engine.Resources["bundle0/Storecloset"] = new TextAsset("{" + string.Join(",", new[] { "male", "female" }.Select(g => "\"" + g +
+                "inventory\":{\"category\":\"clothing\",\"gender\":\"" + g + "\",\"displays\":[" + ClosetShelf("TopShelf", "top", g) + "," +
+                ClosetShelf("BottomShelf", "bottom", g) + "," + ClosetShelf("ShoeShelf", "shoes", g) + "]}")) + "}");
+            var store = new GameObject("SurrealStore").AddComponent<SurrealStore>();
+            store.strStoreName = "closet";
+            Transform closet = new GameObject("Store").transform;
+            StoreDisplay(closet, "TopShelf", new Vector3(-2f, 1.4f, 3f), true);
+            StoreDisplay(closet, "BottomShelf", new Vector3(0f, 0.8f, 3f), false);
+            StoreDisplay(closet, "ShoeShelf", new Vector3(2f, 0.4f, 3f), false);
+        }
+
+        static string ClosetShelf(string name, string layer, string gender)
+        {
+            return "{\"name\":\"" + name + "\",\"layer\":\"" + layer + "\",\"gender\":\"" + gender + "\",\"hanger\":\"hangers/hanger\",\"prefabprefix\":\"displays/\",\"stack\":2}";
+        }
+
         /// <summary>A store item of the inventory file: a garment (mesh, cut-out texture, hanger) in colours at 25 Reals, or 40
         /// for a pattern.</summary>
         static string StoreItem(string name, string layer, int style, params string[] colors)
@@ -69,8 +92,11 @@ namespace Player
         static void StoreShip(string gender)
         {
             AvatarPlayer(gender);
+            if (string.IsNullOrEmpty(AssetLoaderOptions.TestUserGenderStatic)) AssetLoaderOptions.TestUserGenderStatic = gender;
             Hub();
-            SignedIn();
+            // Signed in as the player whose avatar it is (FBRouter's own login bypass takes the name the loader options give).
+            if (Object.FindObjectOfType<FBRouter>() == null) new GameObject("FBRouter").AddComponent<FBRouter>();
+            new GameObject("AssetLoaderOptions").AddComponent<AssetLoaderOptions>().TestUser = FBRouter.SuggestedAvatarName;
             AvatarArt();
             MainCamera(new Vector3(0f, 1.6f, -3f));
             Network();
