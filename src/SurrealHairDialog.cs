@@ -4,8 +4,8 @@ using System.Collections;
 
 /// <summary>
 /// Store dialog for hair styles, the salon counterpart of SurrealTattooDialog. It animates through
-/// the same six rack states, draws with IMGUI on repaint only, and hands purchase work to the
-/// delegates assigned from outside (the Hairdresser).
+/// the same six rack states, draws with IMGUI on repaint only, shows a style tried on the star, and
+/// hands purchase work to the delegates assigned from outside (the Hairdresser).
 /// </summary>
 public class SurrealHairDialog : MonoBehaviour
 {
@@ -87,6 +87,7 @@ public class SurrealHairDialog : MonoBehaviour
 
 	private int					  	  iCurrentItem = -1;
 	private int					  	  iRackState = ciDialogStateClosed;
+	private bool					  bTryingItOn = false;		// the star wears the style on trial
 	private float				  	  fWindowEventStartTime;	// time a animation started
 	private Rect					  rWindow = new Rect();		// Current window as computed by ComputeWindowRect
 	private	float					  fStartPct;				// Starting percentage
@@ -339,6 +340,27 @@ public class SurrealHairDialog : MonoBehaviour
 		return null;
 	}
 
+	/// <summary>The selected style as a garment of the star's hair layer.</summary>
+	private Garment HairStyleGarment()
+	{
+		return new Garment(new Json("{" + RenderNewJson() + "}"), 0, Actor.FindLayer("hair"), Surreal.Star.Gender);
+	}
+
+	/// <summary>Shows the selected style on the star, in place of the one tried before.</summary>
+	private void TryItOn()
+	{
+		if(bTryingItOn)
+		{
+			Surreal.Star.TakeItOff();
+		}
+		Surreal.Star.TryItOn(HairStyleGarment());
+		bTryingItOn = true;
+		if(fnTry != null)
+		{
+			fnTry( astrAvailableHairStyleSKUs[iCurrentItem], astrAvailableHairStyleNames[iCurrentItem]);
+		}
+	}
+
 	private void TryPurchase()
 	{
 		if(fnCheckPurchase != null)
@@ -363,6 +385,14 @@ public class SurrealHairDialog : MonoBehaviour
 		}
 
 		StartCoroutine(HotelServices.SetAvatar(strNewAvatarJson));
+
+		// The star keeps the new style.
+		if(bTryingItOn)
+		{
+			Surreal.Star.TakeItOff();
+			bTryingItOn = false;
+		}
+		Surreal.Star.TryItOn(HairStyleGarment(), true);
 	}
 
 	//-------------------------------------------------------------------------
@@ -473,6 +503,12 @@ public class SurrealHairDialog : MonoBehaviour
 
 				if(Surreal.opi.Button(rStop))
 				{
+					// The style tried on comes off again.
+					if(bTryingItOn)
+					{
+						Surreal.Star.TakeItOff();
+						bTryingItOn = false;
+					}
 					if(fnNoAction != null)
 					{
 						fnNoAction();
@@ -512,6 +548,18 @@ public class SurrealHairDialog : MonoBehaviour
 					{
 						CloseTheRack();
 						TryPurchase();
+					}
+
+					// ----------------------------------------------------------------
+					// TRY, left of BUY: the star wears the style while the rack stays open
+					// ----------------------------------------------------------------
+					Rect rTry = new Rect(rBuy.x - fButtonWidth - fStepSize, rBuy.y, fButtonWidth, fButtonHeight);
+					Surreal.ComputeAtlasRect(ref rAtlas, 0, 128, cfNumericFieldWidth, cfButtonHeight, t2dStoreAtlas);
+					GUI.DrawTextureWithTexCoords(rTry, t2dStoreAtlas, rAtlas );
+
+					if(Surreal.opi.Button(rTry))
+					{
+						TryItOn();
 					}
 				}
 

@@ -112,7 +112,7 @@ public class DramaticCostumeChange
 	
 	/// <summary>
 	/// Returns true once the full duration has passed, after destroying the booth; the caller must
-	/// then drop this change.
+	/// then drop this change. A change whose setup failed (no booth, actor or garment) only waits.
 	/// </summary>
 	public bool Advance(bool bPuttingOn)
 	{
@@ -124,7 +124,7 @@ public class DramaticCostumeChange
 			bCompleted = true;
 			GameObject.Destroy(goChangingBooth);
 		}
-		else
+		else if(actor != null && (bItsAlreadyOnTheActor || garment != null))
 		{
 			//Swap the garments at the halfway point
 			if(bHitTheHalfwayPoint == false && fElapsed*2 >= cfTotalDuration )

@@ -1,7 +1,7 @@
 // Stand-in for the game's web services (a game's server: a plain stand-in on 127.0.0.1): Hotel.asmx, Billing.asmx,
 // Inventory.asmx, Scores.asmx, the chat service's Chat.asmx, asset bundle downloads and screenshot uploads, answered in the
 // formats that src parses (plain JSON or plain text, no XML wrapper). State is built only from what the code sent; nothing
-// is canned beyond the empty start. Billing answers unpaid: a balance of zero and every debit refused ("-1") until a
+// is canned beyond the empty start but the shops' catalogues, missing content the Player's shop scenes stock. Billing answers unpaid: a balance of zero and every debit refused ("-1") until a
 // test's own Credit call. Asset bundles are missing art: an empty body. An unknown endpoint answers 404.
 using System;
 using System.Collections.Generic;
@@ -55,6 +55,7 @@ public static class GameServer
     static readonly Dictionary<string, int> balances = new Dictionary<string, int>();
     static readonly Dictionary<string, List<JsonObject>> journals = new Dictionary<string, List<JsonObject>>();
     static readonly Dictionary<string, List<JsonObject>> owned = new Dictionary<string, List<JsonObject>>();             // AvatarName -> SKUs bought
+    static readonly Dictionary<string, JsonArray> catalogues = new Dictionary<string, JsonArray>(StringComparer.OrdinalIgnoreCase);  // scene -> SKUs
     static readonly Dictionary<string, string[]> purchaseTokens = new Dictionary<string, string[]>();
     static int counter;
 
@@ -103,7 +104,7 @@ public static class GameServer
         {
             requests.Clear(); avatars.Clear(); decks.Clear(); deckOf.Clear(); sessions.Clear(); sceneGroups.Clear();
             activities.Clear(); demoChars.Clear(); screenshots.Clear(); chat.Clear(); scores.Clear(); balances.Clear();
-            journals.Clear(); purchaseTokens.Clear(); forced.Clear(); owned.Clear(); counter = 0;
+            journals.Clear(); purchaseTokens.Clear(); forced.Clear(); owned.Clear(); catalogues.Clear(); counter = 0;
         }
     }
 
@@ -122,6 +123,13 @@ public static class GameServer
     public static void AnswerWith(string endpoint, int status, string text)
     {
         lock (gate) { Answer answer = Text(text); answer.Status = status; forced[endpoint] = answer; }
+    }
+
+    /// <summary>The stand-in's control for a shop's catalogue (missing content, which the Player's shop scenes give): the SKUs
+    /// (SKUName and RealsPrice) GetSceneSpecificSKUs answers for that scene.</summary>
+    public static void Stock(string scene, params (string sku, int price)[] skus)
+    {
+        lock (gate) catalogues[scene] = new JsonArray(skus.Select(k => (System.Text.Json.Nodes.JsonNode)new JsonObject { ["SKUName"] = k.sku, ["RealsPrice"] = k.price }).ToArray());
     }
 
     /// <summary>A copy of the requests received since the start or the last Reset.</summary>
@@ -424,9 +432,10 @@ public static class GameServer
             ["JournalEntryType"] = type, ["JournalEntryAmount"] = amount, ["PaymentTransactionID"] = 0, ["SKUID"] = 0, ["SKUName"] = sku, ["ReasonCode"] = reason });
     }
 
-    // ---------------------------------------------------------------- Inventory.asmx: the catalogue is empty
+    // ---------------------------------------------------------------- Inventory.asmx
 
-    /// <summary>The catalogue is empty; asked for a player's clothes (the closet), the SKUs they bought.</summary>
+    /// <summary>The catalogue is empty but for what a shop scene stocked; asked for a player's clothes (the closet), the SKUs they
+    /// bought.</summary>
     static Answer Inventory(string endpoint, Func<string, string> a)
     {
         switch (endpoint)
@@ -436,7 +445,7 @@ public static class GameServer
                     return Json(new JsonObject { ["skulist"] = ListOf(items) });
                 return Json(new JsonObject { ["skulist"] = new JsonArray() });
             case "GetSceneSpecificSKUs":
-                return Json(new JsonObject { ["skulist"] = new JsonArray() });
+                return Json(new JsonObject { ["skulist"] = catalogues.TryGetValue(a("ApplicableScene"), out JsonArray skus) ? skus.DeepClone() : new JsonArray() });
             case "GetPatternData":
             case "GetShaderData":
             case "GetColorData":

@@ -133,5 +133,16 @@ namespace Program.Tests
             Assert.Equal("storebristolfashion", Application.loadedLevelName);
             Assert.Empty(Engine.Errors);
         }
+
+        [Fact]
+        public void CostumeChangeOfAnAvatarNotHereFinishesQuietly()
+        {
+            // A player who just came in (their avatar not made yet) tries something on: the room hears of it.
+            Game game = AtTheTopRack();
+            PhotonPlayer newcomer = PhotonNetwork.AddRemotePlayer("tester2");
+            Hotspot.Router.ReceiveRpc("BroadcastDramaticCostumeChange", newcomer, 0, 0, 0, -1, -1, false);
+            game.Do("wait 40");
+            Assert.Empty(Engine.Errors);
+        }
     }
 }

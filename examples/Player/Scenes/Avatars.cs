@@ -25,9 +25,9 @@ namespace Player
         public static readonly string[] AvatarPatterns = { "denim", "stripes", "flowers" };
 
         /// <summary>An avatar's JSON: a top in a colour, bottoms in a pattern, shoes, short hair, a face morph, eyes, skin and no tattoo.</summary>
-        public static string AvatarJson(string name, string gender)
+        public static string AvatarJson(string name, string gender, string role = "Player")
         {
-            return "{\"name\":\"" + name + "\",\"gender\":\"" + gender + "\",\"role\":\"Player\",\"heritage\":\"european\",\"complexion\":3," +
+            return "{\"name\":\"" + name + "\",\"gender\":\"" + gender + "\",\"role\":\"" + role + "\",\"heritage\":\"european\",\"complexion\":3," +
                 "\"facemorph\":40,\"eyes\":\"2\",\"body\":{\"skin\":\"#c89070\",\"tattoo\":{\"t\":\"0\"}}," +
                 "\"hair\":{\"hair\":" + AvatarGarment("hair", gender, "hair", 1, "#3a2410") + "}," +
                 "\"clothing\":{\"top\":" + AvatarGarment("clothing", gender, "top", 1, "#2040c0") + ",\"bottom\":" +

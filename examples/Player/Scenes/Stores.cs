@@ -42,6 +42,56 @@ namespace Player
             StoreDisplay(closet, "ShoeShelf", new Vector3(2f, 0.4f, 3f), false);
         }
 
+        // The men's hair salon: a chair to sit in, the hairdresser who comes over from her seat, and her rack of styles (the
+        // salon's catalogue is stocked in the web-services stand-in).
+        [Scene("storecutaways", 142)]
+        static void StoreCutaways()
+        {
+            StoreShip("male");
+            GameServer.Stock("storecutaways", ("hair.crop", 30), ("hair.spikes", 45));
+            Engine.Resources["bundle0/storecutaways"] = new TextAsset("{\"styles\":[" + HairStyle("hair.crop", "Crop", 2, 30) + "," +
+                HairStyle("hair.spikes", "Spikes", 3, 45) + "]}");
+            Art(512, 512, "bundle0/ui/thumbnails/hair/StoreOverlayAtlas");
+            ServingPlace("Cutaways", SurrealNPCRoleSelector.NPCRoles.Hairdresser, "hairdresser_1").AddComponent<SurrealHairDialog>().strStoreName = "cutaways";
+        }
+
+        static string HairStyle(string sku, string name, int style, int price)
+        {
+            return "{\"sku\":\"" + sku + "\",\"n\":\"" + name + "\",\"m\":\"male_hair/hair" + style + "\",\"t\":\"" + AvatarTexture("hair", "male", "hair", style) +
+                "\",\"p\":" + price + "}";
+        }
+
+        /// <summary>
+        /// A place with a serving person (GetServingPerson): a chair for the customer on the seat layer, the serving point by
+        /// it (chair_1 and point_1, numbered alike), the seat the serving person waits on, and the serving person, an NPC
+        /// whose avatar JSON is set on its role selector (the room's master client makes it).
+        /// </summary>
+        static GameObject ServingPlace(string name, SurrealNPCRoleSelector.NPCRoles role, string npc)
+        {
+            var place = new GameObject(name);
+            var server = place.AddComponent<GetServingPerson>();
+            server.Role = role;
+            GameObject chair = AvatarChild(place.transform, "chair_1").gameObject;
+            chair.layer = SurrealNavAgent.ciLayerSeat;
+            chair.transform.position = new Vector3(-2f, 0.25f, 2f);
+            chair.AddComponent<BoxCollider>().size = new Vector3(0.6f, 0.5f, 0.6f);
+            Transform point = AvatarChild(place.transform, "point_1");
+            point.position = new Vector3(-2f, 0f, 1.2f);
+            server.trServingPersonSeats = AvatarChild(place.transform, "servingseats");
+            Transform seat = AvatarChild(server.trServingPersonSeats, "seat_1");
+            seat.position = new Vector3(3f, 0f, 3f);
+            server.ServingPoints = new System.Collections.Generic.List<Transform> { point };
+            server.ServingChairs = new System.Collections.Generic.List<Transform> { chair.transform };
+            var selector = new GameObject(npc).AddComponent<SurrealNPCRoleSelector>();
+            selector.transform.position = seat.position;
+            selector.Role = role;
+            selector.gender = "female";
+            selector.NPCName = npc;
+            selector.InitialStateName = selector.PrefabName = selector.OverrideDressCode = string.Empty;
+            selector.Json = AvatarJson(npc, "female", role.ToString());
+            return place;
+        }
+
         static string ClosetShelf(string name, string layer, string gender)
         {
             return "{\"name\":\"" + name + "\",\"layer\":\"" + layer + "\",\"gender\":\"" + gender + "\",\"hanger\":\"hangers/hanger\",\"prefabprefix\":\"displays/\",\"stack\":2}";
