@@ -440,13 +440,13 @@ public class ChessBoardHandler : MonoBehaviour {
 					if (secondPieceToMove != null) {
 						bNeedToKeepMoving = bNeedToKeepMoving || (secondPieceToMove.position != vNewSecondPiecePosition);
 					}
-					if (!bInit && pieceToBeTaken != null) {
+					if (!bInit && pieceToBeTaken != null && bLifeSize) {
 						bNeedToKeepMoving = bNeedToKeepMoving || (pieceToBeTaken.position != vNewTakenPiecePosition);
 					}
 				} while (bNeedToKeepMoving);
 
 				Debug.LogWarning(pieceToMove.name+" arrived at "+vNewPosition+" and "+pieceToMove.position);
-				if (pieceToBeTaken != null) {
+				if (!bInit && pieceToBeTaken != null) {
 					Debug.LogWarning("taking "+pieceToBeTaken.name+" at "+ DateTime.Now);
 					// When pieces are not life size, a captured piece is hidden at its square
 					// instead of sliding off the board.
@@ -517,8 +517,12 @@ public class ChessBoardHandler : MonoBehaviour {
 					string sMove = ChessAIPlayer.GetNextMoveAsString(chessGameState.getBoardState(), DemoAIStrength);
 					Debug.LogWarning("Move was "+sMove+" piece was "+ChessPieceAtChessPosition(sMove)+"  at "+DateTime.Now);
 					
-					StartCoroutine(MoveChessPieceOnChessBoard(null, sMove, false));
-					chessGameState.ProcessMove(sMove, string.Empty);
+					// No move when the side to move has none (the player ended the game); the AI
+					// promotes to a queen, as its move names no piece.
+					if (sMove != string.Empty) {
+						StartCoroutine(MoveChessPieceOnChessBoard(null, sMove, false));
+						chessGameState.ProcessMove(sMove, "q");
+					}
 					
 					if (chessGameState.IsGameOver() && chessGameState._iTurnNumber > 0) {
 						chessGameState = new ChessGameState(true);
@@ -584,11 +588,10 @@ public class ChessBoardHandler : MonoBehaviour {
 		Transform trPieceEnPassant = null;
 		int iEnPassantRank = 0;
 		if (pawnName.Contains("white")) {
-			// Convert.ToInt32 on a char gives its character code, not the digit, so this adds one
-			// to the code of the rank character.
-			iEnPassantRank = Convert.ToInt32(sMoveTo[1])+1;
+			// The pawn taken stands one rank behind the target square, as seen by the pawn taking it.
+			iEnPassantRank = Convert.ToInt32(sMoveTo.Substring(1,1))-1;
 		} else {
-			iEnPassantRank = Convert.ToInt32(sMoveTo[1])-1;
+			iEnPassantRank = Convert.ToInt32(sMoveTo.Substring(1,1))+1;
 		}
 		string sMoveWithEnPassantRank = sMoveTo[0]+iEnPassantRank.ToString();
 		trPieceEnPassant = ChessPieceAtChessPosition(sMoveWithEnPassantRank);

@@ -292,7 +292,7 @@ public class ChessGameState
 
 	public bool FiftyPawnMoves()
 	{
-		return (_iHalfMoveClock >= 50);
+		return (_iHalfMoveClock >= 100);
 	}	
 	
 	public bool ThreePeat()
@@ -815,7 +815,7 @@ public class ChessGameState
 					// If the move is not a capture, and not a pawn move
 					if( bWasCapture == false && iPieceMoving != PAWN )
 					{
-						++_iHalfMoveClock; // This is counted 50 times irl before game can end
+						++_iHalfMoveClock; // This is counted 100 times (50 moves each) before game can end
 					}
 					else
 					{
@@ -1091,7 +1091,7 @@ public class ChessGameState
 				_sHelper = "Stalemate";
 			}
 		}
-		else if( _iHalfMoveClock >= 50 )
+		else if( _iHalfMoveClock >= 100 )
 		{
 			_bGameOver = true;
 			_sHelper = "50 non-pawn moves with no pieces captured.";

@@ -30,6 +30,10 @@ public int iFile;
 		if(transform.parent!=null) {
 			myBoard=transform.parent.GetComponent<ChessBoardHandler>();
 		}
+		Interactor myInteractor=GetComponent<Interactor>();
+		if(myInteractor!=null) {
+			myInteractor.ClickHandlerCallback=OnSurrealClick;
+		}
 		defaultRenderer=GetComponentInChildren<Renderer>();
 			defaultMaterial=defaultRenderer.material;
 

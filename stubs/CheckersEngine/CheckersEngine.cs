@@ -99,7 +99,8 @@ public class CheckersEngine
     }
 
     /// <summary>Follows every jump of `piece` (lifted off the board) from `at`; a sequence ends where it can't jump again or
-    /// where a man is crowned.</summary>
+    /// where a man is crowned. A king's ring of jumps back to its own square is left out: the caller reads a move from the
+    /// squares that changed, and that one leaves the mover's square as it was.</summary>
     static void Jumps(char[] cells, int from, int at, char piece, char side, bool jumped, List<Play> plays)
     {
         bool more = false;
@@ -121,7 +122,7 @@ public class CheckersEngine
             else Jumps(cells, from, r2 * 8 + c2, piece, side, true, plays);
             cells[r * 8 + c] = over;
         }
-        if (!more && jumped)
+        if (!more && jumped && at != from)
         {
             cells[at] = piece;
             plays.Add(new Play { from = from, to = at, board = new string(cells) });

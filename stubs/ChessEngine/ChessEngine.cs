@@ -27,7 +27,7 @@ public class ChessEngine
             TextWriter input = stockfish.StandardInput;
             input.WriteLine("uci");
             input.WriteLine("setoption name Skill Level value " + Math.Max(0, Math.Min(20, strength)));
-            input.WriteLine("position fen " + fen);
+            input.WriteLine("position fen " + Castling(fen));
             input.WriteLine("go movetime " + MoveTimeMs);
             input.Flush();
             string move = string.Empty;
@@ -44,6 +44,34 @@ public class ChessEngine
             if (!stockfish.WaitForExit(5000)) stockfish.Kill();
             return move;
         }
+    }
+
+    /// <summary>
+    /// The FEN with the castling rights whose rook has left its corner taken out. ChessGameState keeps a right when the rook
+    /// is captured at home; Stockfish crashes on a right whose rook it can't find.
+    /// </summary>
+    static string Castling(string fen)
+    {
+        string[] fields = fen.Split(' ');
+        if (fields.Length < 3) return fen;
+        string[] ranks = fields[0].Split('/');
+        Func<int, int, char> at = (rank, file) =>
+        {
+            int f = 0;
+            foreach (char c in ranks[8 - rank])
+            {
+                if (char.IsDigit(c)) { f += c - '0'; if (f > file) return ' '; }
+                else if (f++ == file) return c;
+            }
+            return ' ';
+        };
+        string rights = "";
+        if (fields[2].Contains("K") && at(1, 7) == 'R') rights += "K";
+        if (fields[2].Contains("Q") && at(1, 0) == 'R') rights += "Q";
+        if (fields[2].Contains("k") && at(8, 7) == 'r') rights += "k";
+        if (fields[2].Contains("q") && at(8, 0) == 'r') rights += "q";
+        fields[2] = rights.Length > 0 ? rights : "-";
+        return string.Join(" ", fields);
     }
 
     /// <summary>`stockfish` on the PATH, else Debian's /usr/games/stockfish.</summary>
