@@ -217,7 +217,7 @@ public class BilliardGameMaster : BilliardHallCleanUpHelper.CleanupActions {
 	}
 
 	private static Scores.Category GetScoresCategoryFromBilliardsGameType(BilliardsGameResults results) {
-		return (Scores.Category) (results.gameType == BilliardGameState.GameType.eightball ? 0 : 1);
+		return results.gameType == BilliardGameState.GameType.eightball ? Scores.Category.eightball : Scores.Category.threeball;
 	}
 
 	/// <summary>

@@ -1298,18 +1298,18 @@ public class BilliardGameState {
 	}
 
 	/// <summary>
-	/// Higher shot counts win, and ties make every tied player a winner. For example, counts of 4
-	/// and 7 make slot 2 win, while 5 and 5 give two wins.
+	/// Fewer shots win, and ties make every tied player a winner. For example, counts of 4
+	/// and 7 make slot 1 win, while 5 and 5 give two wins.
 	/// </summary>
 	void Threeball_SetWinnersByLookingAtScores()
 	{
-		int highestScoreYet = 0;
+		int highestScoreYet = int.MaxValue;
 		List<Slot> slotsWithHighestScore = new List<Slot> ();
 		foreach (Player player in players) {
 			int shotCount = player.threeballShotCount;
 			if (shotCount == highestScoreYet) {
 				slotsWithHighestScore.Add (player.slot);
-			} else if (shotCount > highestScoreYet) {
+			} else if (shotCount < highestScoreYet) {
 				highestScoreYet = shotCount;
 				slotsWithHighestScore.Clear ();
 				slotsWithHighestScore.Add (player.slot);

@@ -610,12 +610,12 @@ public class BilliardsPhysics
     }
 
     /// <summary>
-    /// Constant deceleration opposite the velocity, mu times g times fTime; velocity magnitude is
-    /// never zero here because only moving balls reach this.
+    /// Constant deceleration opposite the velocity, mu times g times fTime, at most down to rest;
+    /// velocity magnitude is never zero here because only moving balls reach this.
     /// </summary>
     void ReduceBallVelocityDueToFriction(int iBall, float fTime)
     {
-        av2BallVelocity[iBall] -= cfCoefficientOfRollingFriction * cfGravity * fTime * av2BallVelocity[iBall] / av2BallVelocity[iBall].magnitude;
+        av2BallVelocity[iBall] -= Mathf.Min(cfCoefficientOfRollingFriction * cfGravity * fTime, av2BallVelocity[iBall].magnitude) * av2BallVelocity[iBall] / av2BallVelocity[iBall].magnitude;
 
         CheckWhetherBallIsMoving(iBall);
     }

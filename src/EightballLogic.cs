@@ -111,9 +111,8 @@ public class EightballLogic : TurnEventsRecorder.GameTypeSpecificLogic {
 				turnEvents.OnGameEvent(GameTextOutput.GameEvent.FIRST_BALL_SUNK_STRIPED);
 			}
 		}
-		// Set on every non-eight pocketing, so with several balls in one shot the last ball
-		// pocketed decides sunkAValidBall.
-		turnEvents.sunkAValidBall = (ball.suit==thisPlayer.suit);
+		// Any ball of the shooter's suit pocketed in the shot makes it valid.
+		turnEvents.sunkAValidBall = turnEvents.sunkAValidBall || (ball.suit==thisPlayer.suit);
 	}
 	
 	public void OnSunkObjectBall (BilliardGameState gameState, int pocketedBallIndex)

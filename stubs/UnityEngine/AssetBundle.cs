@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.AssetBundle: the game's art is missing, so a loaded bundle is an empty placeholder (LoadAsset answers
-// null, LoadAllAssets an empty array). LoadFromFile answers null when the file does not exist, as Unity does.
+// what the Player registered for the missing art, else null; LoadAllAssets an empty array). LoadFromFile answers null when the
+// file does not exist, as Unity does.
 using System;
 using System.IO;
 
@@ -27,7 +28,8 @@ namespace UnityEngine
             return path != null && File.Exists(path) ? Placeholder(path) : null;
         }
 
-        public Object LoadAsset(string name) { return null; }
+        /// <summary>The placeholder the Player registered for this missing art (Engine.Resources, by its full name), else null.</summary>
+        public Object LoadAsset(string name) { return Engine.Resources.TryGetValue(name, out Object asset) ? asset : null; }
         public Object[] LoadAllAssets() { return new Object[0]; }
         public Object[] LoadAllAssets(Type type) { return new Object[0]; }
 

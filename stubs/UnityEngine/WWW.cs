@@ -27,7 +27,9 @@ namespace UnityEngine
             this.url = url;
             startFrame = Time.frameCount;
             string target = Target(url);
-            if (target == null) { failure = "Cannot resolve destination host"; task = Task.CompletedTask; }
+            // A local file is read; a missing local asset bundle is missing art: an empty placeholder.
+            if (url.StartsWith("file://")) task = Task.Run(() => ReadFile(url.Substring("file://".Length)));
+            else if (target == null) { failure = "Cannot resolve destination host"; task = Task.CompletedTask; }
             else task = Task.Run(() => Send(target, postData, headers));
         }
 
@@ -44,6 +46,12 @@ namespace UnityEngine
             if (host.LastIndexOf(':') > host.LastIndexOf(']')) host = host.Substring(0, host.LastIndexOf(':'));
             if (Engine.HostMap.TryGetValue(host, out string mapped)) return "http://" + mapped + url.Substring(end);
             return host == "127.0.0.1" || host == "[::1]" || host.Equals("localhost", StringComparison.OrdinalIgnoreCase) ? url : null;
+        }
+
+        void ReadFile(string path)
+        {
+            if (File.Exists(path)) body = File.ReadAllBytes(path);
+            else if (!path.EndsWith(".unity3d")) failure = "Couldn't open file " + path;
         }
 
         async Task Send(string target, byte[] postData, Dictionary<string, string> headers)

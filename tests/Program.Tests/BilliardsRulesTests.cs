@@ -1,0 +1,331 @@
+// Billiards rules, physics and replays (issue 9), through the classes as the hall uses them: a game is started and its
+// shots are applied by the hall's master (GameBoss.billiardGameMaster, reached by the RPCs clients send), the balls move on
+// the hall's table 1 (a BilliardTable, as BilliardTables makes it), and the shooter's TurnEventsRecorder hears the pockets
+// and contacts the way BilliardBoss passes them on. Table 1 sits at x = 5; positions below are the table's own (x along
+// its length, the kitchen at +x).
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+namespace Program.Tests
+{
+    public class BilliardsRulesTests
+    {
+        /// <summary>The hall, with table 1 played by Ann and Bob as their clients play it.</summary>
+        sealed class Hall
+        {
+            public readonly Game Game = new Game("breakers");
+            public readonly GameBoss Boss;
+            public readonly BilliardTable Table;
+            BilliardGameState shot;
+            TurnEventsRecorder recorder;
+            bool stopped;
+            /// <summary>Called on every frame of a shot.</summary>
+            public System.Action OnFrame = () => { };
+
+            public Hall()
+            {
+                Game.Do("wait 20");
+                PhotonNetwork.AddRemotePlayer("Ann");
+                PhotonNetwork.AddRemotePlayer("Bob");
+                Boss = Object.FindObjectOfType<GameBoss>();
+                Table = new BilliardTable(null, "BilliardTable1", 1, new BilliardGameState());
+                Table.SetPhysicsCallbacks(() => stopped = true, ball => recorder?.OnBallSunk(shot, ball), (ball, pocket) => { },
+                    (a, b, strength) => { if (recorder != null && (a == 0 || b == 0)) recorder.OnWhiteballHitObjectball(shot, a + b); });
+            }
+
+            /// <summary>The table's state as the master keeps it in the room's properties.</summary>
+            public BilliardGameState State
+            {
+                get { return BilliardGameState.FromJson((string)PhotonNetwork.room.customProperties["billiardGame1"]); }
+            }
+
+            public void Op(string nickname, BilliardClientOperation op, string parameter = null)
+            {
+                Boss.rpc.CallRPC_SendBilliardClientOpWithStringParam(1, nickname, op, parameter);
+            }
+
+            /// <summary>Ann starts a game; Bob asks to join and she accepts.</summary>
+            public void Start(BilliardGameState.GameType type, bool withBob = true)
+            {
+                Boss.rpc.CallRPC_StartSinglePlayerGame(1, "Ann", type, null);
+                if (!withBob) return;
+                Op("Bob", BilliardClientOperation.tryToJoinGame);
+                Op("Ann", BilliardClientOperation.acceptOpponent, "Bob");
+            }
+
+            /// <summary>The player in hand places the white ball at a table position (BilliardBoss.OnWhiteballPlaced, CompletePlacement).</summary>
+            public void PlaceWhite(string nickname, float x, float z)
+            {
+                Table.PlaceBall(0, Table.GetRootGameObject().transform.TransformPoint(new Vector3(x, 0f, z)));
+                Op(nickname, BilliardClientOperation.whiteballPlacement, new BilliardsWhiteballPlacement(State.step, new Vector3(x, 0f, z)).Encode());
+            }
+
+            /// <summary>The balls as the state has them (the table takes the new state); with balls given, those at table positions.</summary>
+            public void Set(params float[] ballXZ)
+            {
+                Table.OnGameStateChanged(State);
+                for (int i = 1; i < 16 && ballXZ.Length > 0; i++)
+                    Table.DisableBall(i);
+                for (int i = 0; i + 2 < ballXZ.Length; i += 3)
+                    Table.PlaceBall((int)ballXZ[i], Table.GetRootGameObject().transform.TransformPoint(new Vector3(ballXZ[i + 1], 0f, ballXZ[i + 2])));
+            }
+
+            /// <summary>A shot whose events (the pockets and contacts BilliardBoss passes on) are given, sent to the master.</summary>
+            public void Shot(string nickname, params int[] firstHitThenSunk)
+            {
+                shot = State;
+                recorder = new TurnEventsRecorder(shot, new GameTextOutput(new ChatManager(), () => false).CreateEvent);
+                recorder.OnWhiteballHitObjectball(shot, firstHitThenSunk[0]);
+                foreach (int ball in firstHitThenSunk.Skip(1))
+                    recorder.OnBallSunk(shot, ball);
+                Op(nickname, BilliardClientOperation.applyShot, new BilliardsShot(shot.step, shot.balls, recorder.turnEvents).Encode());
+                recorder = null;
+            }
+
+            /// <summary>
+            /// A shot along the cue (its length is the force, 0..1) with spin: the table moves the balls until they stop, then
+            /// the shot is sent to the master as the shooter's client sends it. Answers the turn's rating.
+            /// </summary>
+            public TurnEventsRecorder.TurnRating Shoot(string nickname, float x, float z, float force, Vector2 spin = default(Vector2))
+            {
+                shot = State;
+                var text = new GameTextOutput(new ChatManager(), () => shot.mode == BilliardGameState.Mode.singlePlayer);
+                recorder = new TurnEventsRecorder(shot, text.CreateEvent);
+                var type = shot.status == BilliardGameState.Status._1breakshot ? BilliardsPlayerAction.ShotType.breakShot : BilliardsPlayerAction.ShotType.regularShot;
+                Engine.CallMethod(Table, "Shoot", new object[] { new BilliardsPlayerAction(new Vector3(x, 0f, z).normalized * force, spin, type, shot.step, Gender.female) });
+                stopped = false;
+                for (int frame = 0; frame < 3000 && !stopped; frame++)
+                {
+                    Table.UpdatePhysics(false);
+                    Engine.Frame();
+                    OnFrame();
+                }
+                Assert.True(stopped);
+                shot.ReadPositionAndRotationFromScene(Table.GetBallGameObjects(), Table.GetRootGameObject().transform);
+                Op(nickname, BilliardClientOperation.applyShot, new BilliardsShot(shot.step, shot.balls, recorder.turnEvents).Encode());
+                TurnEventsRecorder.TurnRating rating;
+                recorder.ApplyToGameState(new BilliardGameState(shot), out rating, null);
+                recorder = null;
+                return rating;
+            }
+        }
+
+        [Fact]
+        public void EightballBreakSuitsFoulsAndTheEightball()
+        {
+            var hall = new Hall();
+            hall.Start(BilliardGameState.GameType.eightball);
+            hall.PlaceWhite("Ann", 0.8f, 0f);
+            hall.Set();
+            // The break pockets the 15: Ann has the stripes and shoots again.
+            Assert.Equal(TurnEventsRecorder.TurnRating.good, hall.Shoot("Ann", -1f, 0f, 1f));
+            BilliardGameState state = hall.State;
+            Assert.Equal(BilliardGameState.Suit.striped, state.players[0].suit);
+            Assert.Equal(BilliardGameState.Suit.solid, state.players[1].suit);
+            Assert.Equal(BilliardGameState.Status._1turn, state.status);
+            Assert.Contains(R.GetString(R.String.LOCAL_FIRST_BALL_SUNK_STRIPED), hall.Game.Screen);
+
+            // Ann's cue ball hits a solid first: a foul, Bob has the ball in hand.
+            hall.Set(0, 0f, 0f, 1, -0.5f, 0f);
+            hall.Shoot("Ann", -1f, 0f, 0.5f);
+            state = hall.State;
+            Assert.Equal(BilliardGameState.Status._2turn, state.status);
+            Assert.True(state.isBallInHand);
+            Assert.Contains(R.GetString(R.String.LOCAL_OPPONENTS_BALL_HIT_AS_FIRST_BALL), hall.Game.Screen);
+
+            // Bob sinks the eight-ball before his solids: he loses, Ann wins, and the result goes to the scores service.
+            hall.PlaceWhite("Bob", 0.819f, 0.2503f);
+            hall.Set(0, 0.819f, 0.2503f, 8, 1.05f, 0.4417f);
+            hall.Shoot("Bob", 0.770f, 0.638f, 0.3f);
+            state = hall.State;
+            Assert.Equal(BilliardGameState.Status.gameOver, state.status);
+            Assert.Equal(BilliardGameState.Player.GameResult.win, state.players[0].gameResult);
+            Assert.Equal(BilliardGameState.Player.GameResult.loss, state.players[1].gameResult);
+            Assert.Contains(R.GetString(R.String.LOCAL_GAME_OVER_LOST), hall.Game.Screen);
+            hall.Game.Do("wait 5");
+            Assert.Contains(GameServer.Requests, r => r.Path.EndsWith("UpdateScore") && r.Query["Type"] == "eightball");
+            Assert.Empty(Engine.Errors);
+        }
+
+        // A ball pocketed in the +x +z corner: white, ball and pocket on one line.
+        static readonly float[] pot = { 0.819f, 0.2503f, 1.05f, 0.4417f, 0.770f, 0.638f, 0.3f };
+
+        [Fact]
+        public void ThreeballCountsShotsAndTheFewerWin()
+        {
+            var hall = new Hall();
+            hall.Start(BilliardGameState.GameType.threeball);
+            hall.PlaceWhite("Ann", pot[0], pot[1]);
+            foreach (int ball in new[] { 1, 2, 3 })
+            {
+                hall.Set(0, pot[0], pot[1], ball, pot[2], pot[3]);
+                hall.Shoot("Ann", pot[4], pot[5], pot[6]);
+            }
+            BilliardGameState state = hall.State;
+            Assert.Equal(BilliardGameState.Status._2turn, state.status);
+            Assert.Equal(3, state.players[0].threeballShotCount);
+
+            // Bob's turn runs out: 20 shots are added, his half and the game are over.
+            hall.Op("Bob", BilliardClientOperation.endTurnForTimeout);
+            state = hall.State;
+            Assert.Equal(BilliardGameState.Status.gameOver, state.status);
+            Assert.Equal(21, state.players[1].threeballShotCount);
+            Assert.Equal(BilliardGameState.Player.GameResult.win, state.players[0].gameResult);
+            Assert.Equal(BilliardGameState.Player.GameResult.loss, state.players[1].gameResult);
+            Assert.Empty(Engine.Errors);
+        }
+    
+        [Fact]
+        public void RecordedGameIsReadBackAndReplayed()
+        {
+            var hall = new Hall();
+            var recorder = new Recorder();
+            Engine.CallMethod(recorder, "StartRecording", new object[] { 1 });
+            System.Action record = () => Engine.CallMethod(recorder, "OnPropertiesUpdated",
+                new object[] { new System.Collections.Hashtable { { "billiardGame1", PhotonNetwork.room.customProperties["billiardGame1"] } } });
+            hall.Start(BilliardGameState.GameType.eightball, withBob: false);
+            hall.PlaceWhite("Ann", 0.8f, 0f);
+            record();
+            hall.Set();
+            // The shooter's avatar target as the actor RPC brings it, and every frame of the balls' movement.
+            var target = new BilliardActorDestination(new Vector3(2.1f, 0f, 0.2f), Vector3.left,
+                new BilliardActorAnimation(SurrealNavAgent.BilliardMoves.blrd_shooting2), new BilliardsPlayerAction(Vector3.left, Vector2.zero, BilliardsPlayerAction.ShotType.regularShot, 1, Gender.female));
+            recorder.OnRPC_SendActorDestination("Ann", 1, BilliardGameState.Slot._1, target);
+            GameObject[] balls = hall.Table.GetBallGameObjects();
+            float start = Time.time;
+            hall.OnFrame = () => recorder.OnRPC_BallKeyframes(new BallKeyFrames(1, 1,
+                balls.Select((ball, i) => new BallKeyFrame(i, Time.time - start, ball.transform.localPosition, ball.transform.rotation)).ToList()));
+            hall.Shoot("Ann", -1f, 0f, 1f);
+            record();
+            // Her reaction afterwards, a target without a player action.
+            var reaction = new BilliardActorDestination(new Vector3(2.1f, 0f, 0.2f), Vector3.left,
+                new BilliardActorAnimation(SurrealNavAgent.BilliardMoves.blrd_good1), null);
+            recorder.OnRPC_SendActorDestination("Ann", 1, BilliardGameState.Slot._1, reaction);
+            Vector3[] after = balls.Select(ball => ball.transform.position).ToArray();
+            string[] files = { "tape_gamestates.json", "tape_targets.txt", "tape_ballanimations.txt", "recorded.txt" };
+            foreach (string file in files)
+                System.IO.File.Delete(file);
+            Engine.CallMethod(new TapeWriter(recorder.tape), "WriteToDisk", new object[0]);
+
+            var tape = (Tape)Engine.CallMethod(new TapeReader(), "ReadFromDisk", new object[] { 1, "." });
+            foreach (string file in files)
+                System.IO.File.Delete(file);
+            Assert.Equal(new[] { 1, 2 }, tape.gameStates.Keys.OrderBy(k => k));
+            Target[] read = tape.playerTargets.OrderBy(t => t.Key).Select(t => t.Value).ToArray();
+            Assert.Equal(2, read.Length);
+            Assert.All(read, t => Assert.Equal(BilliardGameState.Slot._1, t.player));
+            Assert.True(read[0].actorPose.AlmostEquals(target) && read[1].actorPose.AlmostEquals(reaction));
+            // Replayed, the balls go back through the recorded frames to where they stopped.
+            hall.Set();
+            var receiver = new BallMovementReceiver(balls);
+            foreach (BallKeyFrames frames in tape.ballAnimations[1].ballsSnapshot.Values)
+                receiver.AddKeyFrames(frames);
+            var player = new BallAnimationPlayer(balls, receiver, step => { });
+            player.StartPlayback(1);
+            for (int frame = 0; frame < 3000; frame++)
+            {
+                Engine.Frame();
+                player.Update();
+            }
+            for (int i = 0; i < balls.Length; i++)
+                Assert.True(Vector3.Distance(after[i], balls[i].transform.position) < 0.001f, "ball " + i);
+            Assert.Empty(Engine.Errors);
+        }
+    
+        [Fact]
+        public void RoomStateIsParsedIntoTheFourTables()
+        {
+            var hall = new Hall();
+            hall.Start(BilliardGameState.GameType.eightball);
+            string json = "{\"roomName\":\"" + PhotonNetwork.room.name + "\",\"tableGameStates\":{\"billiardGame1\":"
+                + PhotonNetwork.room.customProperties["billiardGame1"] + "}}";
+            Dictionary<string, BilliardGameState> tables = null;
+            string error = null;
+            var loader = new RoomStateLoader(hall.Boss).SetCallbacks(states => tables = states, e => error = e);
+            Engine.CallMethod(loader, "OnHttpGetResultReturned", new object[] { json });
+
+            Assert.Equal(new[] { "billiardGame0", "billiardGame1", "billiardGame2", "billiardGame3" }, tables.Keys.OrderBy(k => k));
+            Assert.Equal(new[] { "Ann", "Bob" }, tables["billiardGame1"].players.Select(p => p.name));
+            Assert.Equal(BilliardGameState.Status._1breakshot, tables["billiardGame1"].status);
+            Assert.Equal(BilliardGameState.Mode.open, tables["billiardGame0"].mode);
+            Engine.CallMethod(loader, "OnHttpGetResultReturned", new object[] { "{\"tableGameStates\":" });
+            Assert.StartsWith("Could not download billiard hall gamestate", error);
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
+        public void FoulsTheBreakAndTheLastBall()
+        {
+            var hall = new Hall();
+            hall.Start(BilliardGameState.GameType.eightball);
+            // The eight-ball pocketed on the break: the break is repeated.
+            hall.Shot("Ann", 1, 8);
+            BilliardGameState state = hall.State;
+            Assert.Equal(BilliardGameState.Status._1breakshot, state.status);
+            Assert.False(state.balls[8].IsSunk());
+            // A stripe on the break; then Ann scratches: Bob has the ball in hand.
+            hall.Shot("Ann", 1, 9);
+            hall.PlaceWhite("Ann", 0.9f, -0.3f);
+            hall.Set(0, 0.9f, -0.3f);
+            hall.Shoot("Ann", 1f, -0.97f, 0.3f);
+            state = hall.State;
+            Assert.Equal(BilliardGameState.Status._2turn, state.status);
+            Assert.True(state.isBallInHand && state.balls[0].IsSunk());
+            Assert.Contains(R.GetString(R.String.LOCAL_SCRATCHED), hall.Game.Screen);
+            // Bob pockets his last solids and then the eight-ball: he wins.
+            hall.Shot("Bob", 1, 1, 2, 3, 4, 5, 6, 7, 8);
+            state = hall.State;
+            Assert.Equal(BilliardGameState.Status.gameOver, state.status);
+            Assert.Equal(BilliardGameState.Player.GameResult.win, state.players[1].gameResult);
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
+        public void PocketingAnOwnBallThenAnOpponentsKeepsTheTurn()
+        {
+            var hall = new Hall();
+            hall.Start(BilliardGameState.GameType.eightball);
+            hall.Shot("Ann", 1, 9);
+            hall.Shot("Ann", 10, 10, 1);
+            Assert.Equal(BilliardGameState.Status._1turn, hall.State.status);
+        }
+
+        [Fact]
+        public void RematchRequests()
+        {
+            var hall = new Hall();
+            hall.Start(BilliardGameState.GameType.eightball);
+            hall.Op("Bob", BilliardClientOperation.resign);
+            hall.Op("Ann", BilliardClientOperation.requestRematch);
+            hall.Op("Bob", BilliardClientOperation.requestRematch);
+            BilliardGameState state = hall.State;
+            Assert.Equal(BilliardGameState.Status._1breakshot, state.status);
+            Assert.Equal(new[] { "Bob", "Ann" }, state.players.Select(p => p.name));
+            hall.Op("Ann", BilliardClientOperation.resign);
+            hall.Op("Bob", BilliardClientOperation.requestRematch);
+            hall.Op("Ann", BilliardClientOperation.rejectRematch);
+            Assert.Equal(BilliardGameState.Status.deadGame, hall.State.status);
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
+        public void RailsPocketsAndBallContacts()
+        {
+            var hall = new Hall();
+            hall.Start(BilliardGameState.GameType.eightball, withBob: false);
+            hall.PlaceWhite("Ann", 0.6f, 0f);
+            // The white ball hit straight into the 9 stops and the 9 runs on; off the rail it comes back and hits the
+            // white ball away.
+            hall.Set(0, 0.6f, 0f, 9, 0.6f, 0.2f);
+            hall.Shoot("Ann", 0f, 1f, 0.25f);
+            Transform root = hall.Table.GetRootGameObject().transform;
+            Vector3 white = root.InverseTransformPoint(hall.Table.GetBallPosition(0)), nine = root.InverseTransformPoint(hall.Table.GetBallPosition(9));
+            Assert.InRange(nine.z, 0.19f, 0.21f);
+            Assert.InRange(white.z, -0.6f, -0.3f);
+            Assert.Equal(new[] { "Ann" }, hall.State.players.Select(p => p.name));
+            Assert.Empty(Engine.Errors);
+        }
+    }
+}
