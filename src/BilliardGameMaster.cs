@@ -76,7 +76,7 @@ public class BilliardGameMaster : BilliardHallCleanUpHelper.CleanupActions {
 		ExitGames.Client.Photon.Hashtable prop = PhotonNetwork.room.customProperties;
 		for (int i = 0; i < numTables; i++) {
 			string tableKey = BilliardHallConstants.GetKeyForBilliardTable(i);
-			BilliardGameState gameState = prop[tableKey] as BilliardGameState;
+			BilliardGameState gameState = BilliardGameState.FromJson(prop[tableKey] as string);
 			if (gameState != null) {
 				gameStates[i] = new BilliardGameState(gameState);
 			}

@@ -127,10 +127,10 @@ public class BilliardHallCleanUpHelper  {
             if ( IsPlayerConnected( nickname ) ) {
                 keysToRemove.Add( nickname );
             } else {
-                // True while the stored time is still in the future; only then are actions applied
-                // and the entry dropped, while expired entries stay until the player reconnects.
+                // True while the stored time is still in the future; once it has passed the actions
+                // are applied and the entry dropped.
                 bool stillInTimeoutPeriod = ( timeoutValue > PhotonNetwork.time );
-                if ( stillInTimeoutPeriod ) {
+                if ( !stillInTimeoutPeriod ) {
                     BilliardGameState[] gameStates = getGameStates();
                     for( int i = 0; i < gameStates.Length; i++ ) {
                         ApplyAutomaticTimeoutActions( i, gameStates[i], nickname );

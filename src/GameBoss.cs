@@ -164,7 +164,7 @@ public class GameBoss :  Photon.MonoBehaviour
             if (roomProperties.ContainsKey("billiardcount"))
             {
                 int iBilliardCount = (int)roomProperties["billiardcount"];
-                if (iBilliardCount < billiardGameMaster.iCurrentUpdateCounter)
+                if (iBilliardCount >= billiardGameMaster.iCurrentUpdateCounter)
                 {
                     // some clients might be updated before the master updates the last "updatecounter",
                     // if so we want to wait until we receive the updated counter properly

@@ -67,7 +67,7 @@ namespace Player
         }
 
         public const string Help =
-            "screen | click <label> | tap <x> <y> | key <KeyCode> | hold <KeyCode> <frames> | type <text> | wait <frames> | quit";
+            "screen | click <label> | tap <x> <y> | drag/rdrag <x1> <y1> <x2> <y2> [frames] | scroll <amount> | key <KeyCode> | hold <KeyCode> <frames> | type <text> | wait <frames> | quit";
 
         /// <summary>Carries out one typed line; false when the player quits.</summary>
         public static bool Execute(string line, TextWriter output)
@@ -93,6 +93,17 @@ namespace Player
                 case "tap":
                     Engine.Tap(new Vector2(float.Parse(words[0], CultureInfo.InvariantCulture), float.Parse(words[1], CultureInfo.InvariantCulture)));
                     Engine.Run(3);
+                    return true;
+                case "drag":
+                case "rdrag":
+                    int steps = words.Length > 4 ? int.Parse(words[4]) : 10;
+                    Engine.Drag(new Vector2(float.Parse(words[0], CultureInfo.InvariantCulture), float.Parse(words[1], CultureInfo.InvariantCulture)),
+                        new Vector2(float.Parse(words[2], CultureInfo.InvariantCulture), float.Parse(words[3], CultureInfo.InvariantCulture)), steps, verb == "drag" ? 0 : 1);
+                    Engine.Run(steps + 3);
+                    return true;
+                case "scroll":
+                    Engine.Scroll(float.Parse(rest, CultureInfo.InvariantCulture));
+                    Engine.Run(2);
                     return true;
                 case "key":
                     Engine.Press(Input.Parse(rest));

@@ -390,6 +390,10 @@ namespace UnityEngine
         }
         /// <summary>Presses and releases the left mouse button at a point in GUI coordinates (origin top left), over the next two frames.</summary>
         public static void Tap(Vector2 guiPoint) { Input.ScheduleTap(frameCount + 1, guiPoint); }
+        /// <summary>Presses a mouse button (0 left, 1 right) at one point, moves it to the other over the frames, and releases it.</summary>
+        public static void Drag(Vector2 fromGui, Vector2 toGui, int frames, int button = 0) { Input.ScheduleDrag(frameCount + 1, fromGui, toGui, frames, button); }
+        /// <summary>Turns the mouse wheel for one frame (Input.GetAxis("Mouse ScrollWheel")).</summary>
+        public static void Scroll(float amount) { Input.ScheduleScroll(frameCount + 1, amount); }
         public static void Press(KeyCode key, int frames = 1) { Input.ScheduleKey(frameCount + 1, key, frames); }
         public static void Type(string text) { Input.ScheduleText(frameCount + 1, text); }
         /// <summary>What OnGUI drew in the last frame, a line per item.</summary>

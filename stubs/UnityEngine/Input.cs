@@ -1,4 +1,5 @@
-// Stand-in for UnityEngine.Input, driven by the Player's typed input (Engine.Tap, Engine.Press, Engine.Type) a frame at a time.
+// Stand-in for UnityEngine.Input, driven by the Player's typed input (Engine.Tap, Engine.Drag, Engine.Scroll, Engine.Press,
+// Engine.Type) a frame at a time.
 using System;
 using System.Collections.Generic;
 
@@ -23,6 +24,7 @@ namespace UnityEngine
         static readonly List<KeyValuePair<int, Action>> scheduled = new List<KeyValuePair<int, Action>>();
         static readonly bool[] mouseHeld = new bool[3], mouseDown = new bool[3], mouseUp = new bool[3];
         static string typed = "";
+        static float scroll;
 
         public static Vector3 mousePosition { get; private set; }
         public static string inputString { get { return typed; } }
@@ -59,6 +61,7 @@ namespace UnityEngine
             {
                 case "Horizontal": return (GetKey(KeyCode.RightArrow) || GetKey(KeyCode.D) ? 1f : 0f) - (GetKey(KeyCode.LeftArrow) || GetKey(KeyCode.A) ? 1f : 0f);
                 case "Vertical": return (GetKey(KeyCode.UpArrow) || GetKey(KeyCode.W) ? 1f : 0f) - (GetKey(KeyCode.DownArrow) || GetKey(KeyCode.S) ? 1f : 0f);
+                case "Mouse ScrollWheel": return scroll;
                 default: return 0f;
             }
         }
@@ -74,12 +77,12 @@ namespace UnityEngine
         {
             held.Clear(); down.Clear(); up.Clear(); releaseFrame.Clear(); scheduled.Clear();
             Array.Clear(mouseHeld, 0, 3); Array.Clear(mouseDown, 0, 3); Array.Clear(mouseUp, 0, 3);
-            typed = ""; mousePosition = Vector3.zero;
+            typed = ""; scroll = 0f; mousePosition = Vector3.zero;
         }
 
         internal static void BeginFrame(int frame)
         {
-            down.Clear(); up.Clear(); typed = "";
+            down.Clear(); up.Clear(); typed = ""; scroll = 0f;
             Array.Clear(mouseDown, 0, 3); Array.Clear(mouseUp, 0, 3);
             foreach (var k in new List<KeyValuePair<KeyCode, int>>(releaseFrame))
                 if (k.Value <= frame) { releaseFrame.Remove(k.Key); held.Remove(k.Key); up.Add(k.Key); }
@@ -92,6 +95,26 @@ namespace UnityEngine
             var screen = new Vector3(guiPoint.x, Screen.height - guiPoint.y, 0f);
             scheduled.Add(new KeyValuePair<int, Action>(frame, () => { mousePosition = screen; mouseDown[0] = mouseHeld[0] = true; }));
             scheduled.Add(new KeyValuePair<int, Action>(frame + 1, () => { mousePosition = screen; mouseHeld[0] = false; mouseUp[0] = true; }));
+        }
+        /// <summary>A mouse button pressed at one point, moved in a straight line over the frames and released at the other.</summary>
+        internal static void ScheduleDrag(int frame, Vector2 fromGui, Vector2 toGui, int frames, int button)
+        {
+            for (int i = 0; i <= frames + 1; i++)
+            {
+                int step = i;
+                Vector2 at = Vector2.Lerp(fromGui, toGui, Mathf.Clamp01(step / (float)frames));
+                var screen = new Vector3(at.x, Screen.height - at.y, 0f);
+                scheduled.Add(new KeyValuePair<int, Action>(frame + step, () =>
+                {
+                    mousePosition = screen;
+                    if (step == 0) mouseDown[button] = mouseHeld[button] = true;
+                    else if (step > frames) { mouseHeld[button] = false; mouseUp[button] = true; }
+                }));
+            }
+        }
+        internal static void ScheduleScroll(int frame, float amount)
+        {
+            scheduled.Add(new KeyValuePair<int, Action>(frame, () => { scroll = amount; }));
         }
         internal static void ScheduleKey(int frame, KeyCode key, int frames)
         {

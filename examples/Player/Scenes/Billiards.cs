@@ -23,14 +23,18 @@ namespace Player
             Art("bundle0/ui/chat/ChatBar", "bundle0/ui/chat/ChatBg1", "bundle0/ui/chat/ChatBg2", "bundle0/ui/chat/ChatBgEdit",
                 "bundle0/ui/chat/ChatBgLine", "bundle0/ui/chat/ChatInputButton");
             Hub();
-            Network();
-            // The asset loader's own fallback when the scene is entered without it (AssetBundleLoader.LoadResourceObjectFromBundle).
+            // The walk-to marker of the hub (Hotspot.GotoObject), shown where the avatar walks to.
+            Network().GotoObject = new GameObject("DestinationTarget").AddComponent<DestinationTarget>().transform;
+            // The asset loader's own fallback when the scene is entered without it (LoadResourceObjectFromBundle).
             if (!Engine.Resources.ContainsKey("_Prefabs/BundleLoader"))
                 Engine.Resources["_Prefabs/BundleLoader"] = Engine.MakeAsset("BundleLoader", go => go.AddComponent<AssetBundleLoader>());
-            Art("bundle0/ui/Billiard/Textures/billiard_gui", "bundle0/UI/modalDialog", "bundle0/UI/Menu/BilliardsAtlas", "bundle0/UI/DialogsAtlas");
+            // The corner menu cuts 128-pixel icons from its atlas: four in a row, two rows.
+            if (!Engine.Resources.ContainsKey("bundle0/UI/Menu/BilliardsAtlas"))
+                Engine.Resources["bundle0/UI/Menu/BilliardsAtlas"] = new Texture2D(512, 256) { name = "BilliardsAtlas" };
+            Art("bundle0/ui/Billiard/Textures/billiard_gui", "bundle0/UI/modalDialog", "bundle0/UI/DialogsAtlas");
             new GameObject("Avatars");
             LocalAvatar();
-            var debug = new GameObject("DebugDirectInput").AddComponent<DebugDirectInput>();
+            new GameObject("DebugDirectInput").AddComponent<DebugDirectInput>();
 
             var ballModel = new GameObject("billiards_balls_multires");
             ballModel.transform.position = new Vector3(0f, -10f, 0f);
@@ -64,17 +68,34 @@ namespace Player
         }
 
         /// <summary>
-        /// What start-up brings to a scene: a signed-in player (the test user when none) and her avatar under Avatars.
+        /// What start-up brings to a scene: a signed-in player (the test user when none) and her avatar, made as the hub makes
+        /// every actor (Surreal.OnNewActor) from the placeholder avatar model: an animator standing idle (the missing
+        /// controller's idle state), a navigation agent, head, body and eyes. The scene holds what the avatar looks up (its
+        /// location manager and VR UI root) and the hub's voice and footstep prefabs it instantiates.
         /// </summary>
         static void LocalAvatar()
         {
             if (string.IsNullOrEmpty(FBRouter.SuggestedAvatarName)) FBRouter.SuggestedAvatarName = "Player1";
-            var avatar = new GameObject(FBRouter.SuggestedAvatarName);
-            avatar.transform.SetParent(GameObject.Find("Avatars").transform, false);
-            avatar.transform.position = new Vector3(7.5f, 0f, -4f);
-            avatar.AddComponent<Animator>();
-            avatar.AddComponent<NavMeshAgent>();
-            avatar.AddComponent<SurrealNavAgent>().enabled = false;
+            foreach (string prefab in new[] { "PhotonVoiceEcho", "Prefabs/MyFootSteps" })
+                if (!Engine.Resources.ContainsKey(prefab)) Engine.Resources[prefab] = Engine.MakeAsset(prefab, null);
+            if (!Engine.Resources.ContainsKey("json/AvatarLayerDefinitions"))
+                Engine.Resources["json/AvatarLayerDefinitions"] = new TextAsset("{\"avatar\":{\"body\":{\"name\":\"body\",\"layers\":{\"skin\":{\"name\":\"skin\"}}}}}");
+            foreach (string gender in new[] { "female", "male" })
+                if (!Engine.Resources.ContainsKey("bundle0/characters/" + gender + "_highpoly_fbx"))
+                    Engine.Resources["bundle0/characters/" + gender + "_highpoly_fbx"] = Engine.MakeAsset(gender, go =>
+                    {
+                        var animator = go.AddComponent<Animator>();
+                        animator.DefineState("Idle", 1f, "LocomotionComplete");
+                        animator.Play("Idle");
+                        go.AddComponent<NavMeshAgent>();
+                        go.AddComponent<SurrealNavAgent>();
+                        foreach (string part in new[] { "head", "body", "left_eye", "right_eye" })
+                            Part(go, part, Vector3.zero, Vector3.one, Shape.Renderer);
+                    });
+            if (GameObject.Find("SceneVRUI") == null) new GameObject("SceneVRUI");
+            if (GameObject.Find("LocationManager") == null) new GameObject("LocationManager").AddComponent<SurrealLocationManager>();
+            Actor star = Surreal.OnNewActor("{\"name\":\"" + FBRouter.SuggestedAvatarName + "\",\"gender\":\"female\",\"heritage\":\"base\"}");
+            star.go.transform.position = new Vector3(7.5f, 0f, -4f);
         }
 
         /// <summary>The detailed table, its cue, cameras and markers, in the table's own coordinates.</summary>

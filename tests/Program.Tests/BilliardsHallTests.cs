@@ -1,0 +1,230 @@
+// The billiards hall (issue 10) as the Player runs it: the hall scene "breakers", typed input, and remote players through
+// the Photon stand-in (their clients' RPCs arrive on the hall's GameBoss view). The local player is Player1; the hall's
+// first-person camera sees table 1 at (355, 306) on the screen. Until the message boxes and the corner menu take clicks
+// (the dialogs issue), a choice is made the way their click makes it: by calling the delegate the game gave them.
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+namespace Program.Tests
+{
+    public class BilliardsHallTests
+    {
+        const BindingFlags Field = BindingFlags.NonPublic | BindingFlags.Instance;
+
+        sealed class Hall
+        {
+            public readonly Game Game = new Game("breakers");
+            public readonly GameBoss Boss;
+
+            public Hall()
+            {
+                Game.Do("wait 20");
+                Boss = Object.FindObjectOfType<GameBoss>();
+                // The hub's chat, which the game's messages to an opponent go through (nothing in the scripts connects it).
+                Object.FindObjectOfType<Hotspot>().ConnectToChat();
+            }
+
+            public BilliardGameState State(int table = 1)
+            {
+                return BilliardGameState.FromJson((string)PhotonNetwork.room.customProperties["billiardGame" + table]);
+            }
+
+            /// <summary>The choice on the open message box, as clicking its button makes it.</summary>
+            public void Choose(int choice)
+            {
+                object box = ((object[])typeof(MessageBox).GetField("boxes", Field).GetValue(Surreal.messageBox)).Last(b => b != null);
+                var notify = (MessageBox.MessageBoxDelegate)box.GetType().GetField("fnNotify", Field).GetValue(box);
+                notify((MessageBox.MessageBoxLevel)box.GetType().GetField("mbLevel", Field).GetValue(box), (string)box.GetType().GetField("strKey", Field).GetValue(box), choice);
+                Game.Do("wait 3");
+            }
+
+            /// <summary>A button of the open corner menu, as clicking it makes it.</summary>
+            public void Menu(BillardCornerMenu.ButtonAtlasPositions button)
+            {
+                var menu = Surreal.menu;
+                var click = (SurrealMenu.Del)typeof(SurrealMenu).GetField("delCallback", Field).GetValue(menu);
+                click((GameObject)typeof(SurrealMenu).GetField("goMenuFocus", Field).GetValue(menu), (int)button);
+                Game.Do("wait 10");
+            }
+
+            /// <summary>An RPC from a remote player's client, arriving on the hall's view.</summary>
+            public void From(PhotonPlayer player, string rpc, params object[] args)
+            {
+                Boss.photonView.ReceiveRpc(rpc, player, args);
+                Game.Do("wait 3");
+            }
+
+            public void Op(PhotonPlayer player, BilliardClientOperation op, string parameter = null)
+            {
+                From(player, "OnRPC_SendBilliardClientOpWithStringParam", 1, player.name, op.ToString(), parameter);
+            }
+
+            /// <summary>The local player takes table 1: clicks it and picks the game on the box that opens.</summary>
+            public void Take(int gameChoice)
+            {
+                Game.Do("tap 355 306");
+                Assert.Contains("Label \"Eight-Ball\"", Game.Screen);
+                Choose(gameChoice);
+                Game.Do("wait 30");
+            }
+
+            public Vector3 OnScreen(string name) { return Camera.main.WorldToScreenPoint(GameObject.Find(name).transform.position); }
+            public bool Shown(string name) { return GameObject.Find(name).GetComponent<Renderer>().enabled; }
+        }
+
+        [Fact]
+        public void TakeATableAloneAndPlaceTheBallInHand()
+        {
+            var hall = new Hall();
+            hall.Take(0);
+            BilliardGameState state = hall.State();
+            Assert.Equal(BilliardGameState.Mode.singlePlayer, state.mode);
+            Assert.Equal(BilliardGameState.GameType.eightball, state.gameType);
+            Assert.Equal("Player1", state.players[0].name);
+            Assert.Contains("Label \"[GAME] " + R.GetString(R.String.LOCAL_YOUR_TURN_WITH_BALL_IN_HAND) + "\"", hall.Game.Screen);
+            // The free camera looks at the white ball in hand in the middle of the screen; dragged in the kitchen it may be placed.
+            Assert.Equal("FreeCamera", Camera.main.name);
+            Assert.True(Vector2.Distance(new Vector2(640f, 400f), hall.OnScreen("BallInHandMarker")) < 1f);
+            hall.Game.Do("drag 640 400 600 420 10");
+            Assert.True(hall.Shown("valid"));
+            // Not into a pocket: the marker stays on the table (in the kitchen) and shows it can't be placed there.
+            hall.Game.Do("drag 600 420 1279 799 20");
+            Assert.True(hall.Shown("invalid") && !hall.Shown("valid"));
+            Transform root = GameObject.Find("BilliardGameTable").transform;
+            Vector3 marker = root.InverseTransformPoint(GameObject.Find("BallInHandMarker").transform.position);
+            Assert.InRange(marker.x, 0.6f, 1.27f);
+            Assert.InRange(Mathf.Abs(marker.z), 0f, 0.635f);
+            Assert.Empty(Engine.Errors);
+        }
+    
+        [Fact]
+        public void CamerasSwitchAndFollowDragAndZoom()
+        {
+            var hall = new Hall();
+            hall.Take(0);
+            Transform center = GameObject.Find("FreeCamCenter").transform;
+            System.Func<float> distance = () => Vector3.Distance(Camera.main.transform.position, center.position);
+            float far = distance(), yaw = Camera.main.transform.eulerAngles.y;
+            // The wheel zooms the free camera in; the right button held and dragged turns it about its centre.
+            hall.Game.Do("scroll 1");
+            Assert.True(distance() < far - 0.3f);
+            hall.Game.Do("rdrag 200 300 400 300 10");
+            Assert.True(Mathf.Abs(Mathf.DeltaAngle(yaw, Camera.main.transform.eulerAngles.y)) > 5f);
+            // The corner menu's top view, and back to the free camera.
+            hall.Game.Do("tap 1234 43");
+            hall.Game.Do("wait 30");
+            Assert.Contains("Button \"\" (1202,213,64,64)", hall.Game.Screen);
+            hall.Menu(BillardCornerMenu.ButtonAtlasPositions.birdsEye);
+            Assert.Equal("TopCamera", Camera.main.name);
+            hall.Game.Do("tap 1234 43");
+            hall.Menu(BillardCornerMenu.ButtonAtlasPositions.free);
+            Assert.Equal("FreeCamera", Camera.main.name);
+            Assert.Empty(Engine.Errors);
+        }
+    
+        /// <summary>What a shot's client sends when its shot is over: the balls where they lie (as the state has them) and nothing hit.</summary>
+        static string Miss(BilliardGameState state)
+        {
+            return new BilliardsShot(state.step, state.balls, new TurnEvents()).Encode();
+        }
+
+        [Fact]
+        public void PlayAnotherPlayerTurnsTimeoutAndRematch()
+        {
+            var hall = new Hall();
+            PhotonPlayer bob = PhotonNetwork.AddRemotePlayer("Bob3");
+            hall.Take(0);
+            // Bob3 clicks the table and asks to join; Player1 allows it.
+            hall.From(bob, "OnRPC_SendBilliardClientOp", 1, "Bob3", "tryToJoinGame");
+            Assert.Contains("Label \"Allow\\nBob3\\nto join the game?\"", hall.Game.Screen);
+            hall.Choose(0);
+            BilliardGameState state = hall.State();
+            Assert.Equal(BilliardGameState.Mode.multiPlayer, state.mode);
+            Assert.Equal(new[] { "Player1", "Bob3" }, state.players.Select(p => p.name));
+
+            // Player1's break runs out of time (2:10): Bob3 has the turn with the ball in hand.
+            hall.Game.Do("wait " + (int)(TimeoutController.TIME_LIMIT_PER_TURN_IN_SECONDS / Engine.FrameTime + 10));
+            state = hall.State();
+            Assert.Equal(BilliardGameState.Status._2turn, state.status);
+            Assert.True(state.isBallInHand);
+            Assert.Contains(R.GetString(R.String.LOCAL_OPPONENTS_TURN_WITH_BALL_IN_HAND), hall.Game.Screen);
+            // Bob3 places the white ball and misses: the turn comes back to Player1.
+            hall.Op(bob, BilliardClientOperation.whiteballPlacement, new BilliardsWhiteballPlacement(state.step, new Vector3(0.8f, 0f, 0f)).Encode());
+            hall.Op(bob, BilliardClientOperation.applyShot, Miss(hall.State()));
+            Assert.Equal(BilliardGameState.Status._1turn, hall.State().status);
+            Assert.Contains(R.GetString(R.String.LOCAL_YOUR_TURN_STANDARD), hall.Game.Screen);
+
+            // Bob3 resigns; Player1 is offered a rematch and takes it, so does Bob3: Bob3 breaks the new game.
+            hall.Op(bob, BilliardClientOperation.resign);
+            Assert.Contains("Do you want a rematch?", hall.Game.Screen);
+            hall.Choose(0);
+            hall.Op(bob, BilliardClientOperation.requestRematch);
+            state = hall.State();
+            Assert.Equal(BilliardGameState.Status._1breakshot, state.status);
+            Assert.Equal(new[] { "Bob3", "Player1" }, state.players.Select(p => p.name));
+            Assert.Empty(Engine.Errors);
+        }
+    
+        /// <summary>Player1 takes table 1, Bob3 joins, and Player1's break is over (a miss, as her client sends it): Bob3's turn.</summary>
+        static PhotonPlayer BobsTurn(Hall hall)
+        {
+            PhotonPlayer bob = PhotonNetwork.AddRemotePlayer("Bob3");
+            hall.Take(0);
+            hall.From(bob, "OnRPC_SendBilliardClientOp", 1, "Bob3", "tryToJoinGame");
+            hall.Choose(0);
+            hall.Boss.rpc.CallRPC_SendBilliardClientOpWithStringParam(1, "Player1", BilliardClientOperation.whiteballPlacement,
+                new BilliardsWhiteballPlacement(hall.State().step, new Vector3(0.8f, 0f, 0f)).Encode());
+            hall.Boss.rpc.CallRPC_SendBilliardClientOpWithStringParam(1, "Player1", BilliardClientOperation.applyShot, Miss(hall.State()));
+            Assert.Equal(BilliardGameState.Status._2turn, hall.State().status);
+            return bob;
+        }
+
+        [Fact]
+        public void APlayerWhoLeavesIsTimedOutAfterTheGracePeriod()
+        {
+            var hall = new Hall();
+            PhotonPlayer bob = BobsTurn(hall);
+            PhotonNetwork.RemoveRemotePlayer(bob);
+            // Within the 15 s grace period (plus the 15 s and 5 s sweeps) nothing happens to Bob3's turn...
+            hall.Game.Do("wait " + (int)(15f / Engine.FrameTime));
+            Assert.Equal(BilliardGameState.Status._2turn, hall.State().status);
+            // ...after it, his turn is timed out: Player1 plays with the ball in hand.
+            hall.Game.Do("wait " + (int)(25f / Engine.FrameTime));
+            BilliardGameState state = hall.State();
+            Assert.Equal(BilliardGameState.Status._1turn, state.status);
+            Assert.True(state.isBallInHand);
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
+        public void ANewMasterClientGoesOnWithTheTables()
+        {
+            var hall = new Hall();
+            PhotonPlayer bob = PhotonNetwork.AddRemotePlayer("Bob3");
+            hall.Take(0);
+            // The master client left and Photon made Player1 the master: she reads the tables from the room's properties.
+            Engine.Broadcast("OnMasterClientSwitched", PhotonNetwork.player);
+            hall.From(bob, "OnRPC_SendBilliardClientOp", 1, "Bob3", "tryToJoinGame");
+            Assert.Equal(new[] { "Bob3" }, hall.State().requesters);
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
+        public void ARejectedJoinIsToldToThePlayer()
+        {
+            var hall = new Hall();
+            PhotonPlayer bob = PhotonNetwork.AddRemotePlayer("Bob3");
+            hall.From(bob, "OnRPC_StartSinglePlayerGame", 1, "Bob3", "eightball", null);
+            hall.Game.Do("tap 355 306");
+            Assert.Contains("Play a game of billiards with Bob3?", hall.Game.Screen);
+            hall.Choose(0);
+            Assert.Equal(new[] { "Player1" }, hall.State().requesters);
+            hall.Op(bob, BilliardClientOperation.rejectOpponent, "Player1");
+            Assert.Equal(new[] { "Player1" }, hall.State().bannedPlayers);
+            Assert.Contains("Bob3 has rejected your request to join the game", hall.Game.Screen);
+            Assert.Empty(Engine.Errors);
+        }
+    }
+}
