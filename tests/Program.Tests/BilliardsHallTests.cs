@@ -40,6 +40,15 @@ namespace Program.Tests
                 Game.Do("wait 3");
             }
 
+            /// <summary>The choice on the open list box, as picking its item and confirming makes it.</summary>
+            public void Pick(int item)
+            {
+                var box = Surreal.listBox;
+                var notify = (SurrealListbox.ListboxDelegate)typeof(SurrealListbox).GetField("fnNotify", Field).GetValue(box);
+                notify((string)typeof(SurrealListbox).GetField("strKey", Field).GetValue(box), 1, new[] { item });
+                Game.Do("wait 3");
+            }
+
             /// <summary>A button of the open corner menu, as clicking it makes it.</summary>
             public void Menu(BillardCornerMenu.ButtonAtlasPositions button)
             {
@@ -224,6 +233,49 @@ namespace Program.Tests
             hall.Op(bob, BilliardClientOperation.rejectOpponent, "Player1");
             Assert.Equal(new[] { "Player1" }, hall.State().bannedPlayers);
             Assert.Contains("Bob3 has rejected your request to join the game", hall.Game.Screen);
+            Assert.Empty(Engine.Errors);
+        }
+    
+        /// <summary>A three-ball run as the player's client reports it: three shots, each pocketing the next ball.</summary>
+        static void ThreeballRun(Hall hall, System.Action<BilliardClientOperation, string> op, int table)
+        {
+            foreach (int ball in new[] { 1, 2, 3 })
+            {
+                BilliardGameState state = hall.State(table);
+                state.SinkBall(ball);
+                op(BilliardClientOperation.applyShot, new BilliardsShot(state.step, state.balls, new TurnEvents()).Encode());
+            }
+        }
+
+        [Fact]
+        public void ChallengeAFacebookFriendToThreeball()
+        {
+            var hall = new Hall();
+            FB.StandIn.UserId = "1001";
+            FB.StandIn.Friends.Add(new FB.StandIn.Friend { Id = "Zoe4", Name = "Zoe" });
+            Object.FindObjectOfType<FBRouter>().GetFBFriends();
+            UserDoorSigns.FriendDoorImages["Zoe4"] = new Texture2D(64, 64);
+            hall.Take(2);
+            Assert.Contains("Challenge a friend to a game of pool!", hall.Game.Screen);
+            hall.Pick(0);
+            ThreeballChallenge challenge = hall.State().threeballChallenge;
+            Assert.Equal("Player1", challenge.challengerId);
+            Assert.Equal("Zoe4", challenge.inviteeId);
+            // Player1 clears the table in three shots and sends the challenge to Zoe.
+            ThreeballRun(hall, (op, parameter) => hall.Boss.rpc.CallRPC_SendBilliardClientOpWithStringParam(1, "Player1", op, parameter), 1);
+            Assert.Equal(3, hall.State().threeballChallenge.challengerShotCount);
+            hall.Choose(0);
+            Assert.Equal(new[] { "Zoe4" }, FBRouter.FBOutgoingAppRequestList.to);
+
+            // Zoe takes it up at the hall: her game is set up on an open table; she needs 3 shots too.
+            PhotonPlayer zoe = PhotonNetwork.AddRemotePlayer("Zoe4");
+            hall.From(zoe, "OnRPC_CreateChallengeResponseGame", "Zoe4", hall.State().threeballChallenge.ToJson());
+            Assert.Equal("Zoe4", hall.State(0).players[0].name);
+            ThreeballRun(hall, (op, parameter) => hall.From(zoe, "OnRPC_SendBilliardClientOpWithStringParam", 0, "Zoe4", op.ToString(), parameter), 0);
+            // The result goes to Player1 on Facebook and in the scores: a draw.
+            Assert.Equal(new[] { "Player1" }, FBRouter.FBOutgoingAppRequestList.to);
+            hall.Game.Do("wait 5");
+            Assert.Contains(GameServer.Requests, r => r.Path.EndsWith("UpdateScore") && r.Query["Type"] == "threeball" && r.Query["PlayersJson"].Contains("Zoe4"));
             Assert.Empty(Engine.Errors);
         }
     }

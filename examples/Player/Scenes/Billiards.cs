@@ -31,7 +31,7 @@ namespace Player
             // The corner menu cuts 128-pixel icons from its atlas: four in a row, two rows.
             if (!Engine.Resources.ContainsKey("bundle0/UI/Menu/BilliardsAtlas"))
                 Engine.Resources["bundle0/UI/Menu/BilliardsAtlas"] = new Texture2D(512, 256) { name = "BilliardsAtlas" };
-            Art("bundle0/ui/Billiard/Textures/billiard_gui", "bundle0/UI/modalDialog", "bundle0/UI/DialogsAtlas");
+            Art("bundle0/ui/Billiard/Textures/billiard_gui", "bundle0/UI/modalDialog", "bundle0/UI/DialogsAtlas", "bundle0/ui/ListboxAtlas");
             new GameObject("Avatars");
             LocalAvatar();
             new GameObject("DebugDirectInput").AddComponent<DebugDirectInput>();
@@ -57,6 +57,8 @@ namespace Player
             GameTable();
 
             new GameObject("Scores").AddComponent<Scores>().game = Scores.Game.billiards;
+            // Facebook invitations go out through it (FBRouter.FBInviteFriends).
+            if (GameObject.Find("FBRouter") == null) new GameObject("FBRouter").AddComponent<FBRouter>();
             var boss = new GameObject("GameBoss");
             boss.AddComponent<PhotonView>();
             var gameBoss = boss.AddComponent<GameBoss>();
