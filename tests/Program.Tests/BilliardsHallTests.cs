@@ -1,9 +1,7 @@
 // The billiards hall (issue 10) as the Player runs it: the hall scene "breakers", typed input, and remote players through
-// the Photon stand-in (their clients' RPCs arrive on the hall's GameBoss view). The local player is Player1; the hall's
-// first-person camera sees table 1 at (355, 306) on the screen. Until the message boxes and the corner menu take clicks
-// (the dialogs issue), a choice is made the way their click makes it: by calling the delegate the game gave them.
+// the Photon stand-in (their clients' RPCs arrive on the hall's GameBoss view). The local player is tester1; the hall's
+// first-person camera sees table 1 at (355, 306) on the screen.
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -11,8 +9,6 @@ namespace Program.Tests
 {
     public class BilliardsHallTests
     {
-        const BindingFlags Field = BindingFlags.NonPublic | BindingFlags.Instance;
-
         sealed class Hall
         {
             public readonly Game Game = new Game("breakers");
@@ -20,10 +16,9 @@ namespace Program.Tests
 
             public Hall()
             {
-                Game.Do("wait 20");
+                // Arrival: connected, in the hall's room, the avatar placed (about 6 seconds).
+                Game.Do("wait 320");
                 Boss = Object.FindObjectOfType<GameBoss>();
-                // The hub's chat, which the game's messages to an opponent go through (nothing in the scripts connects it).
-                Object.FindObjectOfType<Hotspot>().ConnectToChat();
             }
 
             public BilliardGameState State(int table = 1)
@@ -31,31 +26,12 @@ namespace Program.Tests
                 return BilliardGameState.FromJson((string)PhotonNetwork.room.customProperties["billiardGame" + table]);
             }
 
-            /// <summary>The choice on the open message box, as clicking its button makes it.</summary>
-            public void Choose(int choice)
+            /// <summary>Clicks a button of the box that has opened (once it is fully open).</summary>
+            public void Click(string button)
             {
-                object box = ((object[])typeof(MessageBox).GetField("boxes", Field).GetValue(Surreal.messageBox)).Last(b => b != null);
-                var notify = (MessageBox.MessageBoxDelegate)box.GetType().GetField("fnNotify", Field).GetValue(box);
-                notify((MessageBox.MessageBoxLevel)box.GetType().GetField("mbLevel", Field).GetValue(box), (string)box.GetType().GetField("strKey", Field).GetValue(box), choice);
+                Game.Do("wait 20");
+                Assert.Equal("", Game.Do("click " + button));
                 Game.Do("wait 3");
-            }
-
-            /// <summary>The choice on the open list box, as picking its item and confirming makes it.</summary>
-            public void Pick(int item)
-            {
-                var box = Surreal.listBox;
-                var notify = (SurrealListbox.ListboxDelegate)typeof(SurrealListbox).GetField("fnNotify", Field).GetValue(box);
-                notify((string)typeof(SurrealListbox).GetField("strKey", Field).GetValue(box), 1, new[] { item });
-                Game.Do("wait 3");
-            }
-
-            /// <summary>A button of the open corner menu, as clicking it makes it.</summary>
-            public void Menu(BillardCornerMenu.ButtonAtlasPositions button)
-            {
-                var menu = Surreal.menu;
-                var click = (SurrealMenu.Del)typeof(SurrealMenu).GetField("delCallback", Field).GetValue(menu);
-                click((GameObject)typeof(SurrealMenu).GetField("goMenuFocus", Field).GetValue(menu), (int)button);
-                Game.Do("wait 10");
             }
 
             /// <summary>An RPC from a remote player's client, arriving on the hall's view.</summary>
@@ -71,11 +47,11 @@ namespace Program.Tests
             }
 
             /// <summary>The local player takes table 1: clicks it and picks the game on the box that opens.</summary>
-            public void Take(int gameChoice)
+            public void Take(string game)
             {
                 Game.Do("tap 355 306");
-                Assert.Contains("Label \"Eight-Ball\"", Game.Screen);
-                Choose(gameChoice);
+                Game.Do("wait 20");
+                Assert.Equal("", Game.Do("click " + game));
                 Game.Do("wait 30");
             }
 
@@ -87,11 +63,11 @@ namespace Program.Tests
         public void TakeATableAloneAndPlaceTheBallInHand()
         {
             var hall = new Hall();
-            hall.Take(0);
+            hall.Take("Eight-Ball");
             BilliardGameState state = hall.State();
             Assert.Equal(BilliardGameState.Mode.singlePlayer, state.mode);
             Assert.Equal(BilliardGameState.GameType.eightball, state.gameType);
-            Assert.Equal("Player1", state.players[0].name);
+            Assert.Equal("tester1", state.players[0].name);
             Assert.Contains("Label \"[GAME] " + R.GetString(R.String.LOCAL_YOUR_TURN_WITH_BALL_IN_HAND) + "\"", hall.Game.Screen);
             // The free camera looks at the white ball in hand in the middle of the screen; dragged in the kitchen it may be placed.
             Assert.Equal("FreeCamera", Camera.main.name);
@@ -112,7 +88,7 @@ namespace Program.Tests
         public void CamerasSwitchAndFollowDragAndZoom()
         {
             var hall = new Hall();
-            hall.Take(0);
+            hall.Take("Eight-Ball");
             Transform center = GameObject.Find("FreeCamCenter").transform;
             System.Func<float> distance = () => Vector3.Distance(Camera.main.transform.position, center.position);
             float far = distance(), yaw = Camera.main.transform.eulerAngles.y;
@@ -121,14 +97,17 @@ namespace Program.Tests
             Assert.True(distance() < far - 0.3f);
             hall.Game.Do("rdrag 200 300 400 300 10");
             Assert.True(Mathf.Abs(Mathf.DeltaAngle(yaw, Camera.main.transform.eulerAngles.y)) > 5f);
-            // The corner menu's top view, and back to the free camera.
+            // The corner menu (with the ball in hand: walk away and resign above, top view and free camera below): the top view, and back.
             hall.Game.Do("tap 1234 43");
-            hall.Game.Do("wait 30");
-            Assert.Contains("Button \"\" (1202,213,64,64)", hall.Game.Screen);
-            hall.Menu(BillardCornerMenu.ButtonAtlasPositions.birdsEye);
+            hall.Game.Do("wait 50");
+            Assert.Equal(4, hall.Game.Screen.Split('\n').Count(line => line.StartsWith("Button \"\"")));
+            hall.Game.Do("tap 1170 245");   // (the menu takes clicks only on the right part of the left icon)
+            hall.Game.Do("wait 50");
             Assert.Equal("TopCamera", Camera.main.name);
             hall.Game.Do("tap 1234 43");
-            hall.Menu(BillardCornerMenu.ButtonAtlasPositions.free);
+            hall.Game.Do("wait 50");
+            hall.Game.Do("tap 1234 245");
+            hall.Game.Do("wait 50");
             Assert.Equal("FreeCamera", Camera.main.name);
             Assert.Empty(Engine.Errors);
         }
@@ -144,48 +123,48 @@ namespace Program.Tests
         {
             var hall = new Hall();
             PhotonPlayer bob = PhotonNetwork.AddRemotePlayer("Bob3");
-            hall.Take(0);
-            // Bob3 clicks the table and asks to join; Player1 allows it.
+            hall.Take("Eight-Ball");
+            // Bob3 clicks the table and asks to join; tester1 allows it.
             hall.From(bob, "OnRPC_SendBilliardClientOp", 1, "Bob3", "tryToJoinGame");
             Assert.Contains("Label \"Allow\\nBob3\\nto join the game?\"", hall.Game.Screen);
-            hall.Choose(0);
+            hall.Click("Allow");
             BilliardGameState state = hall.State();
             Assert.Equal(BilliardGameState.Mode.multiPlayer, state.mode);
-            Assert.Equal(new[] { "Player1", "Bob3" }, state.players.Select(p => p.name));
+            Assert.Equal(new[] { "tester1", "Bob3" }, state.players.Select(p => p.name));
 
-            // Player1's break runs out of time (2:10): Bob3 has the turn with the ball in hand.
+            // tester1's break runs out of time (2:10): Bob3 has the turn with the ball in hand.
             hall.Game.Do("wait " + (int)(TimeoutController.TIME_LIMIT_PER_TURN_IN_SECONDS / Engine.FrameTime + 10));
             state = hall.State();
             Assert.Equal(BilliardGameState.Status._2turn, state.status);
             Assert.True(state.isBallInHand);
             Assert.Contains(R.GetString(R.String.LOCAL_OPPONENTS_TURN_WITH_BALL_IN_HAND), hall.Game.Screen);
-            // Bob3 places the white ball and misses: the turn comes back to Player1.
+            // Bob3 places the white ball and misses: the turn comes back to tester1.
             hall.Op(bob, BilliardClientOperation.whiteballPlacement, new BilliardsWhiteballPlacement(state.step, new Vector3(0.8f, 0f, 0f)).Encode());
             hall.Op(bob, BilliardClientOperation.applyShot, Miss(hall.State()));
             Assert.Equal(BilliardGameState.Status._1turn, hall.State().status);
             Assert.Contains(R.GetString(R.String.LOCAL_YOUR_TURN_STANDARD), hall.Game.Screen);
 
-            // Bob3 resigns; Player1 is offered a rematch and takes it, so does Bob3: Bob3 breaks the new game.
+            // Bob3 resigns; tester1 is offered a rematch and takes it, so does Bob3: Bob3 breaks the new game.
             hall.Op(bob, BilliardClientOperation.resign);
             Assert.Contains("Do you want a rematch?", hall.Game.Screen);
-            hall.Choose(0);
+            hall.Click("Rematch!");
             hall.Op(bob, BilliardClientOperation.requestRematch);
             state = hall.State();
             Assert.Equal(BilliardGameState.Status._1breakshot, state.status);
-            Assert.Equal(new[] { "Bob3", "Player1" }, state.players.Select(p => p.name));
+            Assert.Equal(new[] { "Bob3", "tester1" }, state.players.Select(p => p.name));
             Assert.Empty(Engine.Errors);
         }
     
-        /// <summary>Player1 takes table 1, Bob3 joins, and Player1's break is over (a miss, as her client sends it): Bob3's turn.</summary>
+        /// <summary>tester1 takes table 1, Bob3 joins, and tester1's break is over (a miss, as her client sends it): Bob3's turn.</summary>
         static PhotonPlayer BobsTurn(Hall hall)
         {
             PhotonPlayer bob = PhotonNetwork.AddRemotePlayer("Bob3");
-            hall.Take(0);
+            hall.Take("Eight-Ball");
             hall.From(bob, "OnRPC_SendBilliardClientOp", 1, "Bob3", "tryToJoinGame");
-            hall.Choose(0);
-            hall.Boss.rpc.CallRPC_SendBilliardClientOpWithStringParam(1, "Player1", BilliardClientOperation.whiteballPlacement,
+            hall.Click("Allow");
+            hall.Boss.rpc.CallRPC_SendBilliardClientOpWithStringParam(1, "tester1", BilliardClientOperation.whiteballPlacement,
                 new BilliardsWhiteballPlacement(hall.State().step, new Vector3(0.8f, 0f, 0f)).Encode());
-            hall.Boss.rpc.CallRPC_SendBilliardClientOpWithStringParam(1, "Player1", BilliardClientOperation.applyShot, Miss(hall.State()));
+            hall.Boss.rpc.CallRPC_SendBilliardClientOpWithStringParam(1, "tester1", BilliardClientOperation.applyShot, Miss(hall.State()));
             Assert.Equal(BilliardGameState.Status._2turn, hall.State().status);
             return bob;
         }
@@ -199,7 +178,7 @@ namespace Program.Tests
             // Within the 15 s grace period (plus the 15 s and 5 s sweeps) nothing happens to Bob3's turn...
             hall.Game.Do("wait " + (int)(15f / Engine.FrameTime));
             Assert.Equal(BilliardGameState.Status._2turn, hall.State().status);
-            // ...after it, his turn is timed out: Player1 plays with the ball in hand.
+            // ...after it, his turn is timed out: tester1 plays with the ball in hand.
             hall.Game.Do("wait " + (int)(25f / Engine.FrameTime));
             BilliardGameState state = hall.State();
             Assert.Equal(BilliardGameState.Status._1turn, state.status);
@@ -212,8 +191,8 @@ namespace Program.Tests
         {
             var hall = new Hall();
             PhotonPlayer bob = PhotonNetwork.AddRemotePlayer("Bob3");
-            hall.Take(0);
-            // The master client left and Photon made Player1 the master: she reads the tables from the room's properties.
+            hall.Take("Eight-Ball");
+            // The master client left and Photon made tester1 the master: she reads the tables from the room's properties.
             Engine.Broadcast("OnMasterClientSwitched", PhotonNetwork.player);
             hall.From(bob, "OnRPC_SendBilliardClientOp", 1, "Bob3", "tryToJoinGame");
             Assert.Equal(new[] { "Bob3" }, hall.State().requesters);
@@ -228,10 +207,10 @@ namespace Program.Tests
             hall.From(bob, "OnRPC_StartSinglePlayerGame", 1, "Bob3", "eightball", null);
             hall.Game.Do("tap 355 306");
             Assert.Contains("Play a game of billiards with Bob3?", hall.Game.Screen);
-            hall.Choose(0);
-            Assert.Equal(new[] { "Player1" }, hall.State().requesters);
-            hall.Op(bob, BilliardClientOperation.rejectOpponent, "Player1");
-            Assert.Equal(new[] { "Player1" }, hall.State().bannedPlayers);
+            hall.Click("Yes");
+            Assert.Equal(new[] { "tester1" }, hall.State().requesters);
+            hall.Op(bob, BilliardClientOperation.rejectOpponent, "tester1");
+            Assert.Equal(new[] { "tester1" }, hall.State().bannedPlayers);
             Assert.Contains("Bob3 has rejected your request to join the game", hall.Game.Screen);
             Assert.Empty(Engine.Errors);
         }
@@ -255,16 +234,18 @@ namespace Program.Tests
             FB.StandIn.Friends.Add(new FB.StandIn.Friend { Id = "Zoe4", Name = "Zoe" });
             Object.FindObjectOfType<FBRouter>().GetFBFriends();
             UserDoorSigns.FriendDoorImages["Zoe4"] = new Texture2D(64, 64);
-            hall.Take(2);
+            hall.Take("Three-Ball: Challenge a facebook friend");
             Assert.Contains("Challenge a friend to a game of pool!", hall.Game.Screen);
-            hall.Pick(0);
+            hall.Click("Zoe");
+            hall.Click("OK");
             ThreeballChallenge challenge = hall.State().threeballChallenge;
-            Assert.Equal("Player1", challenge.challengerId);
+            Assert.Equal("tester1", challenge.challengerId);
             Assert.Equal("Zoe4", challenge.inviteeId);
-            // Player1 clears the table in three shots and sends the challenge to Zoe.
-            ThreeballRun(hall, (op, parameter) => hall.Boss.rpc.CallRPC_SendBilliardClientOpWithStringParam(1, "Player1", op, parameter), 1);
+            // tester1 clears the table in three shots and sends the challenge to Zoe.
+            ThreeballRun(hall, (op, parameter) => hall.Boss.rpc.CallRPC_SendBilliardClientOpWithStringParam(1, "tester1", op, parameter), 1);
             Assert.Equal(3, hall.State().threeballChallenge.challengerShotCount);
-            hall.Choose(0);
+            hall.Game.Do("wait 20");
+            hall.Click("OK");
             Assert.Equal(new[] { "Zoe4" }, FBRouter.FBOutgoingAppRequestList.to);
 
             // Zoe takes it up at the hall: her game is set up on an open table; she needs 3 shots too.
@@ -272,8 +253,8 @@ namespace Program.Tests
             hall.From(zoe, "OnRPC_CreateChallengeResponseGame", "Zoe4", hall.State().threeballChallenge.ToJson());
             Assert.Equal("Zoe4", hall.State(0).players[0].name);
             ThreeballRun(hall, (op, parameter) => hall.From(zoe, "OnRPC_SendBilliardClientOpWithStringParam", 0, "Zoe4", op.ToString(), parameter), 0);
-            // The result goes to Player1 on Facebook and in the scores: a draw.
-            Assert.Equal(new[] { "Player1" }, FBRouter.FBOutgoingAppRequestList.to);
+            // The result goes to tester1 on Facebook and in the scores: a draw.
+            Assert.Equal(new[] { "tester1" }, FBRouter.FBOutgoingAppRequestList.to);
             hall.Game.Do("wait 5");
             Assert.Contains(GameServer.Requests, r => r.Path.EndsWith("UpdateScore") && r.Query["Type"] == "threeball" && r.Query["PlayersJson"].Contains("Zoe4"));
             Assert.Empty(Engine.Errors);

@@ -26,7 +26,8 @@ namespace Program.Tests
 
             public Hall()
             {
-                Game.Do("wait 20");
+                // Arrival: connected, in the hall's room, the avatar placed (about 6 seconds).
+                Game.Do("wait 320");
                 PhotonNetwork.AddRemotePlayer("Ann");
                 PhotonNetwork.AddRemotePlayer("Bob");
                 Boss = Object.FindObjectOfType<GameBoss>();
