@@ -104,7 +104,7 @@ public class AssetLoaderOptions : MonoBehaviour
 			FirstLevelName = string.Empty;
 		}
 
-		yield return 0;
+		yield return StartCoroutine(HotelServices.GetAvailableDemoChars(DemoCharResults, "yes"));
 	}
 
 	public class DemoRoomChar

@@ -43,7 +43,7 @@ public class CheckTutorialRequirement : MonoBehaviour
             yield return new WaitForSeconds(0.1f);
         }
         float fForwardDistance = (MonoOrStereoCardboard.iCardboardModeChosen == 0) ? 2.4f : 4f;
-        // Sets the seen key but never checks it, so the panel shows every time.
+        if (PlayerPrefs.HasKey(stutorialName)) yield break;
         PlayerPrefs.SetString(stutorialName, "true");
         this.transform.position = Hotspot.hotSunavi.transform.position + (Hotspot.hotSunavi.transform.forward * fForwardDistance) + (Hotspot.hotSunavi.transform.up * 1.9f);
         this.transform.rotation = Quaternion.LookRotation(-Hotspot.hotSunavi.transform.forward);

@@ -31,6 +31,7 @@ namespace Player
             // The one constant address in the code (animation bundles) reaches the stand-in through the WWW host mapping.
             Engine.HostMap["assets.example"] = new Uri(server).Authority;
             Scenes.Register();
+            Scenes.InstallBundles();
         }
 
         /// <summary>

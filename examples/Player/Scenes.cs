@@ -38,10 +38,22 @@ namespace Player
             new GameObject("FirstScene").AddComponent<global::FirstScene>();
         }
 
-        // Scene 1: the logo loader (filled by the start-up scripts).
+        // Scene 1: the logo loader. The bar drops, the logo movie plays (the player is switched on when the bar is gone), then
+        // the loading gears show until the asset loader has loaded the first ship scene.
         [Scene("LogoPlayer", 1)]
         static void LogoPlayer()
         {
+            MainCamera(Vector3.zero);
+            var go = new GameObject("LogoPlayer");
+            go.AddComponent<MoviePlayer>().enabled = false;
+            var logo = go.AddComponent<global::LogoPlayer>();
+            logo.txProgressBar = LoaderTexture("progressbar", 400, 20);
+            logo.t2dProgressBarPast = LoaderTexture("progressbar_past", 64, 24);
+            logo.t2dProgressBarFuture = LoaderTexture("progressbar_future", 64, 24);
+            logo.t2dProgressBarGear = LoaderTexture("progressbar_gear", 64, 64);
+            logo.t2dProgressBarBlack = LoaderTexture("progressbar_black", 8, 8);
+            logo.t2dProgressBarWhite = LoaderTexture("progressbar_white", 8, 8);
+            logo.t2dNetworkConnectionError = LoaderTexture("network_connection_error", 256, 64);
         }
     }
 }

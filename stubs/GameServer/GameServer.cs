@@ -234,7 +234,8 @@ public static class GameServer
                 return room == null ? Text("") : Json(room);
             }
             case "GetBundlesVersion":
-                return Json(new JsonObject { ["ShipVideos"] = new JsonArray(), ["LoadImages"] = new JsonObject(), ["BundlesDirectory"] = new JsonObject() });
+                // Load images are missing art (not found here); the code needs the greathall entry, every area's fallback.
+                return Json(new JsonObject { ["ShipVideos"] = new JsonArray(), ["LoadImages"] = new JsonObject { ["load_greathall"] = baseUrl + "/loadimages/greathall.jpg" }, ["BundlesDirectory"] = new JsonObject() });
             case "GetNPCAvatars":
             {
                 // The roster: the avatars stored by SetAvatar under ids that start with the key (e.g. "npc_bartender...").

@@ -23,7 +23,9 @@ namespace UnityEngine
         public static readonly List<Exception> Errors = new List<Exception>();
 
         // ---- scenes and assets ----
-        public class Scene { public string Name; public Action Build; }
+        /// <summary>A scene of the build settings, or (InBundle) one that comes in a scene bundle: Application.CanStreamedLevelBeLoaded
+        /// answers true for it only while a bundle streaming it is loaded.</summary>
+        public class Scene { public string Name; public Action Build; public bool InBundle; }
         public static readonly List<Scene> Scenes = new List<Scene>();
         public static readonly Dictionary<string, Object> Resources = new Dictionary<string, Object>(StringComparer.OrdinalIgnoreCase);
         public static void AddScene(string name, Action build) { Scenes.Add(new Scene { Name = name, Build = build }); }

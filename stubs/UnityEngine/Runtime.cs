@@ -83,9 +83,14 @@ namespace UnityEngine
         }
         public static AsyncOperation LoadLevelAsync(string name) { return LoadLevelAsync(Engine.SceneIndex(name)); }
         public static bool CanStreamedLevelBeLoaded(int index) { return index >= 0 && index < Engine.Scenes.Count; }
-        public static bool CanStreamedLevelBeLoaded(string name) { return Engine.SceneIndex(name) >= 0; }
-        public static float GetStreamProgressForLevel(int index) { return CanStreamedLevelBeLoaded(index) ? 1f : 0f; }
-        public static float GetStreamProgressForLevel(string name) { return CanStreamedLevelBeLoaded(name) ? 1f : 0f; }
+        public static bool CanStreamedLevelBeLoaded(string name)
+        {
+            int i = Engine.SceneIndex(name);
+            return i >= 0 && (!Engine.Scenes[i].InBundle || AssetBundle.Streams(Engine.Scenes[i].Name));
+        }
+        /// <summary>Outside the web player this is always 1, as in Unity.</summary>
+        public static float GetStreamProgressForLevel(int index) { return !isWebPlayer || CanStreamedLevelBeLoaded(index) ? 1f : 0f; }
+        public static float GetStreamProgressForLevel(string name) { return !isWebPlayer || CanStreamedLevelBeLoaded(name) ? 1f : 0f; }
 
         public static void Quit() { Engine.quitRequested = true; }
         public static void OpenURL(string url) { Debug.Log("OpenURL " + url); }

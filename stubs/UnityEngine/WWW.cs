@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.WWW and WWWForm: real HTTP with HttpClient. Hosts named in Engine.HostMap go to the mapped
 // loopback address; any other host that is not loopback is not reached (the request fails as on a machine without network).
+// A file:// address reads the local file, as Unity does.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -27,7 +28,8 @@ namespace UnityEngine
             this.url = url;
             startFrame = Time.frameCount;
             string target = Target(url);
-            if (target == null) { failure = "Cannot resolve destination host"; task = Task.CompletedTask; }
+            if (url.StartsWith("file://", StringComparison.OrdinalIgnoreCase)) task = Task.Run(() => Read(url.Substring(7)));
+            else if (target == null) { failure = "Cannot resolve destination host"; task = Task.CompletedTask; }
             else task = Task.Run(() => Send(target, postData, headers));
         }
 
@@ -44,6 +46,12 @@ namespace UnityEngine
             if (host.LastIndexOf(':') > host.LastIndexOf(']')) host = host.Substring(0, host.LastIndexOf(':'));
             if (Engine.HostMap.TryGetValue(host, out string mapped)) return "http://" + mapped + url.Substring(end);
             return host == "127.0.0.1" || host == "[::1]" || host.Equals("localhost", StringComparison.OrdinalIgnoreCase) ? url : null;
+        }
+
+        void Read(string path)
+        {
+            try { body = File.ReadAllBytes(path); }
+            catch (Exception) { failure = "Couldn't open file " + path; }
         }
 
         async Task Send(string target, byte[] postData, Dictionary<string, string> headers)
@@ -98,7 +106,7 @@ namespace UnityEngine
         public Texture2D textureNonReadable { get { return texture; } }
         AssetBundle bundle;
         /// <summary>An empty placeholder bundle (the art is missing) when the download succeeded, else null; the same one each time.</summary>
-        public AssetBundle assetBundle { get { return isDone && failure == null ? bundle ?? (bundle = AssetBundle.Placeholder(url)) : null; } }
+        public AssetBundle assetBundle { get { return isDone && failure == null ? bundle ?? (bundle = AssetBundle.Placeholder(url, body)) : null; } }
         public void Dispose() { }
 
         public static string EscapeURL(string s) { return Uri.EscapeDataString(s).Replace("%20", "+"); }

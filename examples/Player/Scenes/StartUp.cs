@@ -1,0 +1,136 @@
+// Start-up: the rig choice, the logo animation, the asset loader (and the game's installed asset bundles), and the travel area.
+// FirstScene (0) and LogoPlayer (1) are in Scenes.cs.
+using System;
+using System.IO;
+using UnityEngine;
+
+namespace Player
+{
+    public static partial class Scenes
+    {
+        /// <summary>A blank texture (missing art) for an inspector field.</summary>
+        static Texture2D LoaderTexture(string name, int width, int height)
+        {
+            return new Texture2D(width, height) { name = name };
+        }
+
+        // The Cardboard rig choice: a click on "mono" or "stereo" records the choice and loads the logo animation.
+        [Scene("MonoOrStereoCardboard", 100)]
+        static void MonoOrStereoCardboard()
+        {
+            MainCamera(Vector3.zero);
+            foreach (var choice in new[] { new { Name = "mono", X = -1.5f }, new { Name = "stereo", X = 1.5f } })
+            {
+                var go = new GameObject(choice.Name);
+                go.transform.position = new Vector3(choice.X, 0f, 5f);
+                go.AddComponent<BoxCollider>();
+                go.AddComponent<global::MonoOrStereoCardboard>();
+            }
+        }
+
+        // The logo animation with its gear sound; then the avatar selection scene is activated. The VR rig keeps the Oculus or
+        // the Cardboard camera rig by the choice (CardboardDecide); the logo waits for it.
+        [Scene("logo_anim", 101)]
+        static void LogoAnim()
+        {
+            var rig = new GameObject("VRRig");
+            new GameObject("OVRCameraRig").transform.parent = rig.transform;
+            var cardboard = new GameObject("CardboardMain");
+            cardboard.transform.parent = rig.transform;
+            cardboard.AddComponent<Cardboard>();
+            new GameObject("Head").AddComponent<CardboardHead>().transform.parent = cardboard.transform;
+            rig.AddComponent<CardboardDecide>();
+            var go = new GameObject("Logo");
+            go.AddComponent<AudioSource>();
+            var animation = go.AddComponent<Animation>();
+            animation.clip = new AnimationClip { name = "logo_anim", length = 3f };
+            go.AddComponent<CheckWhenLogoDone>().myanim = animation;
+        }
+
+        // The asset loader: it waits for bundle0, the loader options, the Facebook login and the avatar data, then loads the
+        // first ship scene that the options name.
+        [Scene("assetloader", 102)]
+        static void AssetLoader()
+        {
+            Hub();
+            var options = new GameObject("AssetLoaderOptions").AddComponent<AssetLoaderOptions>();
+            options.TestUser = "testuser";
+            options.TestUserGender = "male";
+            options.ourSceneName = AssetLoaderOptions.OurSceneNames.greathall;
+            new GameObject("BundleLoader").AddComponent<AssetBundleLoader>().FirstScene = "greathall";
+            new GameObject("FBRouter").AddComponent<FBRouter>();
+            // The code's test user is a returning player (the game's server held its avatar, so start-up goes on to the first
+            // ship scene, not to avatar creation, which isn't in src): its avatar as an earlier session left it.
+            if (HotelServices.AvatarJson == string.Empty)
+                HotelServices.AvatarJson = "{\"name\":\"testuser\",\"gender\":\"male\",\"role\":\"Player\",\"heritage\":\"base\"}";
+            // The loader puts a Director (the player's camera) in each area it loads that has none.
+            Engine.Resources["_Prefabs/Director"] = Engine.MakeAsset("Director", director =>
+            {
+                var camera = new GameObject("Main Camera") { tag = "MainCamera" };
+                camera.transform.parent = director.transform;
+                camera.AddComponent<Camera>();
+            });
+        }
+
+        // A ship area to travel to: its location manager (the VR rig set-up) and the first-time tutorial panels, which show in
+        // front of the local avatar once it is ready.
+        [Scene("elitedeck", 103)]
+        static void EliteDeck()
+        {
+            new GameObject("LocationManager").AddComponent<SurrealLocationManager>();
+            var tutorial = new GameObject("Tutorial");
+            tutorial.AddComponent<MeshRenderer>().enabled = false;
+            var panel = tutorial.AddComponent<CheckTutorialRequirement>();
+            panel.gear_tutorial = LoaderTexture("gear_tutorial", 512, 512);
+            panel.android_tutorial = LoaderTexture("android_tutorial", 512, 512);
+            panel.cardboard_tutorial = LoaderTexture("cardboard_tutorial", 512, 512);
+            var target = new GameObject("TargetPracticeTutorial");
+            target.AddComponent<MeshRenderer>().enabled = false;
+            target.AddComponent<CheckTargetPracticeTutorialRequirement>();
+        }
+
+        // The FBTests test script's scene: stateroom doors whose name plates show friends' Facebook photos (FBTests puts its
+        // test friends on them), and the invite dialog, which shows in a scene with staterooms. No code loads it.
+        [Scene("FBTests", 104)]
+        static void FBTests()
+        {
+            for (int i = 1; i <= 3; i++)
+            {
+                var door = new GameObject("UserDoorSign_00" + i) { tag = "stateroom_id" };
+                var plate = new GameObject("door_name_tag");
+                plate.transform.parent = door.transform;
+                plate.AddComponent<TextMesh>();
+                plate.AddComponent<FBImageSetter>();
+                var photo = new GameObject("photo");
+                photo.transform.parent = door.transform;
+                photo.AddComponent<MeshRenderer>().sharedMaterials = new[] { new Material(Shader.Find("Standard")), new Material(Shader.Find("Standard")) };
+            }
+            new GameObject("FBTests").AddComponent<global::FBTests>();
+            new GameObject("InviteDialog").AddComponent<InviteDialog>();
+        }
+
+        /// <summary>
+        /// The game's installed asset bundles, missing art: an empty bundle0 and, for each ship area the Player builds (the
+        /// code's AssetLoaderOptions.OurSceneNames), a scene bundle that streams it, where the code reads them. Those areas
+        /// are not in the build: they load once their bundle is loaded, as in the game.
+        /// </summary>
+        public static void InstallBundles()
+        {
+            string bundle0 = Application.dataPath + "/" + Application.platform.ToString().ToLower().Replace("editor", "player") + "/bundle0.unity3d";
+            Directory.CreateDirectory(Path.GetDirectoryName(bundle0));
+            if (!File.Exists(bundle0)) File.WriteAllBytes(bundle0, new byte[0]);
+            Action<string> log = Engine.Log;
+            Engine.Log = line => { };   // the path generator's own log lines
+            try
+            {
+                foreach (Engine.Scene scene in Engine.Scenes)
+                {
+                    if (!Enum.IsDefined(typeof(AssetLoaderOptions.OurSceneNames), scene.Name)) continue;
+                    scene.InBundle = true;
+                    File.WriteAllText(AssetBundleLoader.ScenePathGenerator(scene.Name), scene.Name + "\n");
+                }
+            }
+            finally { Engine.Log = log; }
+        }
+    }
+}

@@ -1,0 +1,98 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Http;
+using UnityEngine;
+using Xunit;
+
+namespace Program.Tests
+{
+    public class FacebookTests
+    {
+        [Fact]
+        public void TheTestUserWithAPartnerReadsTheFriendsInvitesThemAndHearsBack()
+        {
+            var game = StartUpTests.Started();
+            Assert.Equal("testuser", FBRouter.fbAuth.authResponse.userID);
+            Assert.Equal("TestPartner", FBRouter.FacebokIdentity.significant_other.name);
+            FB.StandIn.Friends.Add(new FB.StandIn.Friend { Id = "10000001", Name = "Sample Friend 1" });
+            FB.StandIn.Friends.Add(new FB.StandIn.Friend { Id = "10000002", Name = "Sample Friend 2", IsAppUser = false });
+            // As a stateroom door's sign asks (UserDoorSigns.Awake).
+            GameObject.Find("FBRouter").GetComponent<FBRouter>().GetFBFriends();
+            Assert.Equal(new[] { "Sample Friend 1", "Sample Friend 2" }, FBRouter.FBFriendsList.data.Select(f => f.name));
+            Assert.Equal(new[] { "10000001" }, FBRouter.FBPlayingFriendsList.data.Select(f => f.uid));
+
+            Application.LoadLevel("FBTests");
+            game.Do("wait 10");
+            Assert.Contains(game.Log, line => line.Contains("In FBINviteResponseREceiver"));
+            // As a stateroom door's lock invites the friend on its plate (RoomRoulette).
+            List<string> invited = null;
+            FBRouter.FBInviteFriends(true, "Come Sail With Us", "Join me on the ship", new[] { "10000001" },
+                new FBRouter.FBAppRequestUserData { data = "RoomInvite" }, (done, ids) => invited = ids);
+            Assert.Equal(new[] { "10000001" }, invited);
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
+        public void AnAchievementAFeedItemAScoreAndAScreenshotArePosted()
+        {
+            var game = StartUpTests.Started();
+            FBRouter.PublishAchievement("gonecruising");
+            FBRouter.PublishFeedUpdate(string.Empty, "https://apps.facebook.com/examplegames", "Cruising", "on Surreal", "At sea", "", "", "", "", "");
+            FBRouter.PublishScores(42);
+            Assert.Contains(game.Log, line => line.Contains("Publish AchievementHandler"));
+            Assert.Contains(game.Log, line => line.Contains("Publish feed handler"));
+            Assert.Contains(game.Log, line => line.Contains("Publish Scores Handler"));
+
+            // As the menu's screenshot does, then as the TV asks for the scene's screenshot.
+            var hub = Object.FindObjectOfType<Surreal>();
+            hub.StartCoroutine(HotelServices.ScreenshotUploadToAmazonS3(true, false, true));
+            game.Do("wait 5");
+            hub.StartCoroutine(HotelServices.GetS3ScreenshotURL("greathall"));
+            game.Do("wait 5");
+            Assert.StartsWith(HotelServices.ScreenshotsS3URL, HotelServices.S3URL);
+            var shot = new Texture2D(2, 2);
+            using (var client = new HttpClient())
+                Assert.True(shot.LoadImage(client.GetByteArrayAsync(HotelServices.S3URL).Result));
+            Assert.Equal(Screen.width, shot.width);
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
+        public void BuyingRealsThroughCanvasPayIsUnpaid()
+        {
+            var game = StartUpTests.Started();
+            string result = null, reason = null;
+            var hub = Object.FindObjectOfType<Surreal>();
+            hub.StartCoroutine(Billing.BuyReals(hub, FBRouter.FBReals100, "100", (r, a) => { result = r; reason = a; }));
+            game.Do("wait 10");
+
+            Assert.Equal(Billing.UNKNOWN_BILLING_ERROR, result);
+            Assert.Equal("User canceled the order", reason);
+            Assert.DoesNotContain(GameServer.Requests, r => r.Path.EndsWith("ProcessFBPayment"));
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
+        public void WithNoFriendsTheListsStayEmpty()
+        {
+            StartUpTests.Started();
+            GameObject.Find("FBRouter").GetComponent<FBRouter>().GetFBFriends();
+            Assert.Empty(FBRouter.FBFriendsList.data);
+            Assert.Empty(FBRouter.FBPlayingFriendsList.data);
+            Assert.Empty(FBRouter.FBTVPhotos);
+        }
+
+        [Fact]
+        public void DoorPlatePhotosAreNotReachedAndThePlatesKeepTheirMaterial()
+        {
+            var game = new Game("FBTests");
+            game.Do("wait 10");
+            FBImageSetter plate = GameObject.Find("UserDoorSign_001/door_name_tag").GetComponent<FBImageSetter>();
+            Assert.Equal("10000001", plate.FBImageID);
+            Assert.True(plate.bImageSet);
+            Assert.Null(plate.GetPicture());
+            Assert.Empty(UserDoorSigns.FriendDoorImages);
+            Assert.Empty(Engine.Errors);
+        }
+    }
+}

@@ -1,0 +1,165 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+namespace Program.Tests
+{
+    public class StartUpTests
+    {
+        /// <summary>Runs the game until the scene is loaded (at most 1000 frames), keeping what each tenth frame drew.</summary>
+        internal static void WaitFor(Game game, string scene, List<string> screens = null)
+        {
+            for (int i = 0; i < 100 && Application.loadedLevelName != scene; i++)
+            {
+                game.Do("wait 10");
+                screens?.Add(game.Screen);
+            }
+            Assert.Equal(scene, Application.loadedLevelName);
+        }
+
+        /// <summary>The game started from scene 0 as a player does, up to the first ship scene.</summary>
+        internal static Game Started()
+        {
+            var game = new Game("0");
+            game.Do("click Load logoloader");
+            WaitFor(game, "greathall");
+            return game;
+        }
+
+        /// <summary>The local avatar is in and ready (what the networking and navigation issues make): tutorials wait for it.</summary>
+        static void LocalAvatarReady()
+        {
+            var avatar = new GameObject("testuser");
+            avatar.SetActive(false);
+            Hotspot.hotSunavi = avatar.AddComponent<SurrealNavAgent>();
+            Hotspot.hotSunavi.bInitialized = true;
+        }
+
+        [Fact]
+        public void StartingTheGamePlaysTheLogoThenTheAssetLoaderLogsInAndLoadsTheFirstShipScene()
+        {
+            var screens = new List<string>();
+            var game = new Game("0");
+            game.Do("click Load logoloader");
+            WaitFor(game, "greathall", screens);
+
+            Assert.Contains(screens, s => s.Contains("Image \"progressbar\""));
+            Assert.Contains(screens, s => s.Contains("Label \"assetloader 1 and bundle0 progress is"));
+            string[] steps = { "allow scene load called", "Forced LoggedOnToFacebook to TRUE", "Bundle0 available", "AssetLoader variables loaded",
+                "Logged on to Facebook", "In GetAvatarJson", "going to greathall", "loading scene bundle", "greathall loaded" };
+            int[] at = steps.Select(step => game.Log.FindIndex(line => line.Contains(step))).ToArray();
+            Assert.DoesNotContain(-1, at);
+            Assert.Equal(at.OrderBy(i => i), at);
+            Assert.Single(game.Log, line => line.Contains("going to greathall"));
+            Assert.Equal("testuser", FBRouter.FacebokIdentity.id);
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
+        public void TheRigIsChosenByATapAndTheLogoAnimationThenAsksForTheAvatarSelection()
+        {
+            var game = new Game("MonoOrStereoCardboard");
+            game.Do("tap 848 400");
+            Assert.Equal(1, MonoOrStereoCardboard.iCardboardModeChosen);
+            Assert.Equal("logo_anim", Application.loadedLevelName);
+
+            game.Do("wait 200");
+            Assert.True(CardboardDecide.bCardboard);
+            Assert.Contains(game.Log, line => line.Contains("Presenting AVATAR LIST"));
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
+        public void TravelToAnotherAreaLoadsItsSceneBundleAndIsRemembered()
+        {
+            var game = Started();
+            // As a door or the menu asks (Movement.GotoNewScene): the loading background, then the load with its fade.
+            Surreal.LoadingSurrealLevel("elitedeck", true, null);
+            Object.FindObjectOfType<AssetBundleLoader>().StartCoroutine(AssetBundleLoader.LoadLevel("elitedeck", 0f, null));
+            WaitFor(game, "elitedeck");
+            game.Do("wait 10");
+
+            Assert.Contains(game.Log, line => line.Contains("loading scene bundle") && line.Contains("elitedeck"));
+            Assert.Equal("elitedeck", PlayerPrefs.GetString("testuser.lastscene"));
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
+        public void AStartGoesBackToTheAreaLastVisited()
+        {
+            var game = new Game("0");
+            PlayerPrefs.SetString("testuser.lastscene", "elitedeck");
+            game.Do("click Load logoloader");
+            WaitFor(game, "elitedeck");
+        }
+
+        [Fact]
+        public void ANewUserIsSentToAvatarCreationWhichIsNotThereAndTheCodesMessageShows()
+        {
+            var game = new Game("0");
+            game.Do("click Load logoloader");
+            WaitFor(game, "assetloader");
+            HotelServices.AvatarJson = string.Empty;
+            game.Do("wait 400");
+
+            Assert.Equal("assetloader", Application.loadedLevelName);
+            Assert.Contains("Label \"Unable to load Creation\"", game.Screen);
+            Assert.Equal(-1f, AssetBundleLoader.LevelLoadingProgress);
+        }
+
+        [Fact]
+        public void WithoutTheBundleVersionsTheStartGoesOnWithoutItsProgressBar()
+        {
+            var screens = new List<string>();
+            var game = new Game("0");
+            string services = HotelServices.ServiceDomainURL;
+            HotelServices.ServiceDomainURL = "http://127.0.0.1:9/Hotel";
+            game.Do("click Load logoloader");
+            game.Do("wait 3");
+            HotelServices.ServiceDomainURL = services;
+            WaitFor(game, "greathall", screens);
+
+            Assert.Contains("Warning: Did not get bundles versions!", game.Log);
+            Assert.DoesNotContain(screens, s => s.Contains("progressbar_past"));
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
+        public void AFirstTimeTutorialShowsOnceAndNotAgain()
+        {
+            var game = new Game("elitedeck");
+            LocalAvatarReady();
+            game.Do("wait 10");
+            Assert.True(GameObject.Find("Tutorial").GetComponent<Renderer>().enabled);
+            Assert.True(GameObject.Find("TargetPracticeTutorial").GetComponent<Renderer>().enabled);
+            game.Do("wait 500");
+            Assert.False(GameObject.Find("Tutorial").GetComponent<Renderer>().enabled);
+
+            Application.LoadLevel("elitedeck");
+            game.Do("wait 1");
+            LocalAvatarReady();
+            game.Do("wait 10");
+            Assert.False(GameObject.Find("Tutorial").GetComponent<Renderer>().enabled);
+            Assert.False(GameObject.Find("TargetPracticeTutorial").GetComponent<Renderer>().enabled);
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
+        public void TheCardboardRigHasItsOwnTutorialPanelSeenApart()
+        {
+            var game = new Game("elitedeck");
+            PlayerPrefs.SetString("TutorialSeen", "true");
+            MonoOrStereoCardboard.iCardboardModeChosen = 1;
+            Application.LoadLevel("elitedeck");
+            game.Do("wait 1");
+            LocalAvatarReady();
+            game.Do("wait 10");
+
+            var panel = GameObject.Find("Tutorial").GetComponent<Renderer>();
+            Assert.True(panel.enabled);
+            Assert.Equal("cardboard_tutorial", panel.material.mainTexture.name);
+            Assert.True(PlayerPrefs.HasKey("TutorialSeenCardboard"));
+        }
+    }
+}
