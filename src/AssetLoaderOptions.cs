@@ -92,6 +92,7 @@ public class AssetLoaderOptions : MonoBehaviour
 		}
 		AssetLoaderOptions.bCreateNPC = CreateNewAvatarForThisUser;
 		AssetLoaderOptions.TestUserStatic = TestUser;
+		AssetLoaderOptions.FirstLevelNameStatic = FirstLevelName;
 	}
 
 	IEnumerator Start()
@@ -104,7 +105,7 @@ public class AssetLoaderOptions : MonoBehaviour
 			FirstLevelName = string.Empty;
 		}
 
-		yield return StartCoroutine(HotelServices.GetAvailableDemoChars(DemoCharResults, "yes"));
+		yield return 0;
 	}
 
 	public class DemoRoomChar

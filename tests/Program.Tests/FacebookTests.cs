@@ -12,7 +12,7 @@ namespace Program.Tests
         public void TheTestUserWithAPartnerReadsTheFriendsInvitesThemAndHearsBack()
         {
             var game = StartUpTests.Started();
-            Assert.Equal("testuser", FBRouter.fbAuth.authResponse.userID);
+            Assert.Equal("tester1", FBRouter.fbAuth.authResponse.userID);
             Assert.Equal("TestPartner", FBRouter.FacebokIdentity.significant_other.name);
             FB.StandIn.Friends.Add(new FB.StandIn.Friend { Id = "10000001", Name = "Sample Friend 1" });
             FB.StandIn.Friends.Add(new FB.StandIn.Friend { Id = "10000002", Name = "Sample Friend 2", IsAppUser = false });

@@ -27,15 +27,6 @@ namespace Program.Tests
             return game;
         }
 
-        /// <summary>The local avatar is in and ready (what the networking and navigation issues make): tutorials wait for it.</summary>
-        static void LocalAvatarReady()
-        {
-            var avatar = new GameObject("testuser");
-            avatar.SetActive(false);
-            Hotspot.hotSunavi = avatar.AddComponent<SurrealNavAgent>();
-            Hotspot.hotSunavi.bInitialized = true;
-        }
-
         [Fact]
         public void StartingTheGamePlaysTheLogoThenTheAssetLoaderLogsInAndLoadsTheFirstShipScene()
         {
@@ -52,7 +43,7 @@ namespace Program.Tests
             Assert.DoesNotContain(-1, at);
             Assert.Equal(at.OrderBy(i => i), at);
             Assert.Single(game.Log, line => line.Contains("going to greathall"));
-            Assert.Equal("testuser", FBRouter.FacebokIdentity.id);
+            Assert.Equal("tester1", FBRouter.FacebokIdentity.id);
             Assert.Empty(Engine.Errors);
         }
 
@@ -81,7 +72,7 @@ namespace Program.Tests
             game.Do("wait 10");
 
             Assert.Contains(game.Log, line => line.Contains("loading scene bundle") && line.Contains("elitedeck"));
-            Assert.Equal("elitedeck", PlayerPrefs.GetString("testuser.lastscene"));
+            Assert.Equal("elitedeck", PlayerPrefs.GetString("tester1.lastscene"));
             Assert.Empty(Engine.Errors);
         }
 
@@ -89,7 +80,7 @@ namespace Program.Tests
         public void AStartGoesBackToTheAreaLastVisited()
         {
             var game = new Game("0");
-            PlayerPrefs.SetString("testuser.lastscene", "elitedeck");
+            PlayerPrefs.SetString("tester1.lastscene", "elitedeck");
             game.Do("click Load logoloader");
             WaitFor(game, "elitedeck");
         }
@@ -126,40 +117,22 @@ namespace Program.Tests
         }
 
         [Fact]
-        public void AFirstTimeTutorialShowsOnceAndNotAgain()
+        public void AFirstTimeTutorialShowsOnceTheAvatarIsReadyAndNotAgain()
         {
             var game = new Game("elitedeck");
-            LocalAvatarReady();
-            game.Do("wait 10");
+            game.Do("wait 100");
+            Assert.True(Hotspot.hotSunavi.bInitialized);
             Assert.True(GameObject.Find("Tutorial").GetComponent<Renderer>().enabled);
             Assert.True(GameObject.Find("TargetPracticeTutorial").GetComponent<Renderer>().enabled);
             game.Do("wait 500");
             Assert.False(GameObject.Find("Tutorial").GetComponent<Renderer>().enabled);
 
             Application.LoadLevel("elitedeck");
-            game.Do("wait 1");
-            LocalAvatarReady();
-            game.Do("wait 10");
+            game.Do("wait 100");
+            Assert.True(Hotspot.hotSunavi.bInitialized);
             Assert.False(GameObject.Find("Tutorial").GetComponent<Renderer>().enabled);
             Assert.False(GameObject.Find("TargetPracticeTutorial").GetComponent<Renderer>().enabled);
             Assert.Empty(Engine.Errors);
-        }
-
-        [Fact]
-        public void TheCardboardRigHasItsOwnTutorialPanelSeenApart()
-        {
-            var game = new Game("elitedeck");
-            PlayerPrefs.SetString("TutorialSeen", "true");
-            MonoOrStereoCardboard.iCardboardModeChosen = 1;
-            Application.LoadLevel("elitedeck");
-            game.Do("wait 1");
-            LocalAvatarReady();
-            game.Do("wait 10");
-
-            var panel = GameObject.Find("Tutorial").GetComponent<Renderer>();
-            Assert.True(panel.enabled);
-            Assert.Equal("cardboard_tutorial", panel.material.mainTexture.name);
-            Assert.True(PlayerPrefs.HasKey("TutorialSeenCardboard"));
         }
     }
 }

@@ -54,7 +54,7 @@ namespace Player
         {
             Hub();
             var options = new GameObject("AssetLoaderOptions").AddComponent<AssetLoaderOptions>();
-            options.TestUser = "testuser";
+            options.TestUser = "tester1";
             options.TestUserGender = "male";
             options.ourSceneName = AssetLoaderOptions.OurSceneNames.greathall;
             new GameObject("BundleLoader").AddComponent<AssetBundleLoader>().FirstScene = "greathall";
@@ -62,7 +62,7 @@ namespace Player
             // The code's test user is a returning player (the game's server held its avatar, so start-up goes on to the first
             // ship scene, not to avatar creation, which isn't in src): its avatar as an earlier session left it.
             if (HotelServices.AvatarJson == string.Empty)
-                HotelServices.AvatarJson = "{\"name\":\"testuser\",\"gender\":\"male\",\"role\":\"Player\",\"heritage\":\"base\"}";
+                HotelServices.AvatarJson = "{\"name\":\"tester1\",\"gender\":\"male\",\"role\":\"Player\",\"heritage\":\"base\"}";
             // The loader puts a Director (the player's camera) in each area it loads that has none.
             Engine.Resources["_Prefabs/Director"] = Engine.MakeAsset("Director", director =>
             {
@@ -72,12 +72,13 @@ namespace Player
             });
         }
 
-        // A ship area to travel to: its location manager (the VR rig set-up) and the first-time tutorial panels, which show in
-        // front of the local avatar once it is ready.
+        // A ship area to travel to (the networking hub gives it its location manager, which sets the VR rig up) with the
+        // first-time tutorial panels, which show in front of the local avatar once it is ready.
         [Scene("elitedeck", 103)]
         static void EliteDeck()
         {
-            new GameObject("LocationManager").AddComponent<SurrealLocationManager>();
+            Hub();
+            Network();
             var tutorial = new GameObject("Tutorial");
             tutorial.AddComponent<MeshRenderer>().enabled = false;
             var panel = tutorial.AddComponent<CheckTutorialRequirement>();
@@ -105,6 +106,8 @@ namespace Player
                 photo.transform.parent = door.transform;
                 photo.AddComponent<MeshRenderer>().sharedMaterials = new[] { new Material(Shader.Find("Standard")), new Material(Shader.Find("Standard")) };
             }
+            Hub();
+            Network();
             new GameObject("FBTests").AddComponent<global::FBTests>();
             new GameObject("InviteDialog").AddComponent<InviteDialog>();
         }
