@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Net.Http;
 using UnityEngine;
 using Xunit;
 
@@ -50,10 +49,9 @@ namespace Program.Tests
             hub.StartCoroutine(HotelServices.GetS3ScreenshotURL("greathall"));
             game.Do("wait 5");
             Assert.StartsWith(HotelServices.ScreenshotsS3URL, HotelServices.S3URL);
-            var shot = new Texture2D(2, 2);
-            using (var client = new HttpClient())
-                Assert.True(shot.LoadImage(client.GetByteArrayAsync(HotelServices.S3URL).Result));
-            Assert.Equal(Screen.width, shot.width);
+            var shot = new WWW(HotelServices.S3URL);
+            game.Do("wait 1");
+            Assert.Equal(Screen.width, shot.texture.width);
             Assert.Empty(Engine.Errors);
         }
 
