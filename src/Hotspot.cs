@@ -319,8 +319,8 @@ public class Hotspot : Photon.MonoBehaviour, ExitGames.Client.Photon.Chat.IChatC
         Vector3 vNewInnerRotation,
         Vector3 vTrackspacePosition,
         Vector3 vTrackspaceRotation,
-        Vector3 vMovementFromCenter,
         Vector3 vRotationFromCenter,
+        Vector3 vMovementFromCenter,
         bool bHandsActive,
         PhotonMessageInfo phInfo) {
         GameObject goAviClone = GameObject.Find("/Avatars/" + phInfo.sender.name);
@@ -2461,7 +2461,7 @@ public class Hotspot : Photon.MonoBehaviour, ExitGames.Client.Photon.Chat.IChatC
 
         return;
     }
-    void OnPhotonCustomRoomPropertiesChanged() {
+    void OnPhotonCustomRoomPropertiesChanged(Hashtable propertiesThatChanged) {
         bUpdatingProperties = false;
         if (!Hotspot.IsMasterClient() && PhotonNetwork.room != null) {
             StartCoroutine(NPCChangeProcessor());
@@ -2475,7 +2475,7 @@ public class Hotspot : Photon.MonoBehaviour, ExitGames.Client.Photon.Chat.IChatC
             }
         }
         if (hotSunavi != null && hotSunavi.menu != null) {
-            hotSunavi.menu.OnRoomPropertiesChanged();
+            hotSunavi.menu.OnRoomPropertiesChanged(propertiesThatChanged);
         }
 
         return;

@@ -32,9 +32,10 @@ public class SurrealAviSelectorReticle : MonoBehaviour {
 		foreach (GameObject ao in pAllPlayers)
 			AllAvatars.Add (ao.transform);
 
-		// Cleared after its inspector values are read, so Update does nothing until a caller adds
-		// at least two cameras.
+		// Cleared after its inspector values are read, then filled with the eyes' cameras.
 		CamerasFacing.Clear();
+		foreach (OVRScreenFade fade in fadescrap)
+			CamerasFacing.Add (fade.GetComponent<Camera>());
 
 		// Loads reticle_00 to reticle_11; a missing file adds a null entry, which Update skips
 		// when picking a frame.

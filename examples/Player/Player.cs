@@ -67,7 +67,7 @@ namespace Player
         }
 
         public const string Help =
-            "screen | click <label> | tap <x> <y> | key <KeyCode> | hold <KeyCode> <frames> | type <text> | wait <frames> | quit";
+            "screen | click <label> | tap <x> <y> | key <KeyCode> | hold <KeyCode> <frames> | type <text> | wait <frames> | look <yaw> <pitch> | quit";
 
         /// <summary>Carries out one typed line; false when the player quits.</summary>
         public static bool Execute(string line, TextWriter output)
@@ -105,6 +105,12 @@ namespace Player
                     return true;
                 case "type":
                     Engine.Type(rest);
+                    Engine.Run(1);
+                    return true;
+                case "look":
+                    // The head turns (degrees right and down), as the headset's sensors would report it.
+                    OVRManager.SetHeadPose(Vector3.zero, Quaternion.Euler(float.Parse(words[1], CultureInfo.InvariantCulture),
+                        float.Parse(words[0], CultureInfo.InvariantCulture), 0f));
                     Engine.Run(1);
                     return true;
                 case "wait":

@@ -318,9 +318,9 @@ namespace PelriRa
 				ScrollEm (true);
 			}
 		}
-		public void OnRoomPropertiesChanged()
+		public void OnRoomPropertiesChanged(ExitGames.Client.Photon.Hashtable h)
 		{
-			ExitGames.Client.Photon.Hashtable h = PhotonNetwork.room.customProperties;
+			// Only the properties that changed are scanned, so other room changes leave the level alone.
 			foreach (string key in h.Keys) {
 				if (key.StartsWith("BallsHitDuringGame")) {
 					int iOldLevel = CurrentGameLevel;

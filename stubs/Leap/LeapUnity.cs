@@ -1,6 +1,7 @@
 // Stand-in for the Leap Motion v2 Unity core assets (HandController, HandModel, RiggedHand, RigidHand, FingerModel,
-// LeapCameraAlignment, LeapImageRetriever, and the ToUnity/ToUnityScaled extensions of Leap.Vector): no device, no hands.
-// HandController never spawns hand models; a hand model places itself from the Leap hand it is given, through its controller.
+// LeapCameraAlignment, LeapImageRetriever, and the ToUnity/ToUnityScaled extensions of Leap.Vector): the device and its frames
+// are Leap.Controller's (no hands unless a test gives a frame). HandController never spawns hand models; a hand model places
+// itself from the Leap hand it is given, through its controller.
 using Leap;
 using UnityEngine;
 

@@ -1,14 +1,17 @@
 // Stand-in for the Oculus Utilities for Unity 0.x (OVRManager, OVRDisplay, OVRTracker, OVRCameraRig, OVRScreenFade, OVRTouchpad):
 // no headset. An OVRManager component in the scene makes OVRManager.display exist (as the rig's manager does when it wakes);
 // OVRManager.tracker always exists but reports no tracking camera, tracking off and no position. The health and safety
-// warning is never shown, tracking is never acquired or lost, and no touchpad event comes.
+// warning is never shown, tracking is never acquired or lost, and no touchpad event comes. The head's pose (what the headset's
+// sensors would give) is the stand-in's control OVRManager.SetHeadPose (a test, or the player's typed "look"); InputTracking
+// answers it, RecenterPose makes it the origin, and an OVRCameraRig puts its eye anchors there each frame.
 using System;
 using System.Collections;
 using UnityEngine;
+using UnityEngine.VR;
 
 public class OVRDisplay
 {
-    public void RecenterPose() { }
+    public void RecenterPose() { InputTracking.Recenter(); }
 }
 
 public class OVRTracker
@@ -20,7 +23,22 @@ public class OVRTracker
 
 public class OVRManager : MonoBehaviour
 {
-    static OVRManager() { Engine.ResetHooks += () => { instance = null; display = null; tracker = new OVRTracker(); TrackingAcquired = null; TrackingLost = null; }; }
+    static OVRManager()
+    {
+        Engine.ResetHooks += () =>
+        {
+            instance = null; display = null; tracker = new OVRTracker(); TrackingAcquired = null; TrackingLost = null;
+            SetHeadPose(Vector3.zero, Quaternion.identity);
+            InputTracking.originPosition = Vector3.zero; InputTracking.originRotation = Quaternion.identity;
+        };
+    }
+
+    /// <summary>Stand-in control (not OVR API): the head is at this pose, as the headset's sensors give it before recentring.</summary>
+    public static void SetHeadPose(Vector3 position, Quaternion rotation)
+    {
+        InputTracking.position = position;
+        InputTracking.rotation = rotation;
+    }
 
     public static OVRManager instance { get; private set; }
     /// <summary>Null until an OVRManager wakes in the scene.</summary>
@@ -49,7 +67,19 @@ public class OVRManager : MonoBehaviour
     }
 }
 
-public class OVRCameraRig : MonoBehaviour { }
+public class OVRCameraRig : MonoBehaviour
+{
+    void Update()
+    {
+        foreach (string anchor in new[] { "TrackingSpace/CenterEyeAnchor", "TrackingSpace/LeftEyeAnchor", "TrackingSpace/RightEyeAnchor" })
+        {
+            Transform eye = transform.Find(anchor);
+            if (eye == null) continue;
+            eye.localPosition = InputTracking.GetLocalPosition(VRNode.Head);
+            eye.localRotation = InputTracking.GetLocalRotation(VRNode.Head);
+        }
+    }
+}
 
 public class OVRScreenFade : MonoBehaviour
 {

@@ -1,5 +1,6 @@
-// Stand-in for UnityEngine's TextAsset and Caching, UnityEngine.VR (no headset), UnityEngine.EventSystems' pointer handler
-// interfaces, and the namespaces UnityEngine.UI, .SceneManagement and .Serialization (imported by src, no type used).
+// Stand-in for UnityEngine's TextAsset and Caching, UnityEngine.VR (no headset; the head pose that the Oculus stand-in gives),
+// UnityEngine.EventSystems' pointer handler interfaces, and the namespaces UnityEngine.UI, .SceneManagement and .Serialization
+// (imported by src, no type used).
 namespace UnityEngine
 {
     public class TextAsset : Object
@@ -25,10 +26,21 @@ namespace UnityEngine.VR
 
     public static class VRSettings { public static bool enabled { get { return false; } } }
     public static class VRDevice { public static string family { get { return ""; } } }
+    /// <summary>The head's pose from the origin of tracking; the Oculus stand-in sets it (OVRManager.SetHeadPose) and recentres it.</summary>
     public static class InputTracking
     {
-        public static Vector3 GetLocalPosition(VRNode node) { return Vector3.zero; }
-        public static Quaternion GetLocalRotation(VRNode node) { return Quaternion.identity; }
+        internal static Vector3 position, originPosition;
+        internal static Quaternion rotation = Quaternion.identity, originRotation = Quaternion.identity;
+
+        public static Vector3 GetLocalPosition(VRNode node) { return Quaternion.Inverse(originRotation) * (position - originPosition); }
+        public static Quaternion GetLocalRotation(VRNode node) { return Quaternion.Inverse(originRotation) * rotation; }
+
+        /// <summary>The head's place and facing (its yaw) become the origin.</summary>
+        internal static void Recenter()
+        {
+            originPosition = position;
+            originRotation = Quaternion.Euler(0f, rotation.eulerAngles.y, 0f);
+        }
     }
 }
 

@@ -13,10 +13,12 @@ namespace Program.Tests
     {
         public readonly List<string> Log = new List<string>();
 
-        public Game(string scene)
+        /// <summary>A fresh player starts the scene; setUp runs first on the fresh player (a device plugged in, say).</summary>
+        public Game(string scene, Action setUp = null)
         {
             global::Player.Player.Setup();
             Engine.Log = Log.Add;
+            setUp?.Invoke();
             global::Player.Player.Start(scene);
         }
 

@@ -55,7 +55,11 @@ namespace Player
         static void SceneVRUI()
         {
             var ui = new GameObject("SceneVRUI");
-            foreach (string b in new[] { "social", "club", "dinos", "exit" }) Child<PelriRa.Buttons.MenuButton>(ui, b);
+            // The main page's buttons and the pages they lead to.
+            string[] main = { "social", "club", "dinos", "exit" };
+            PelriRa.Menu.MenuPage[] pages =
+                { PelriRa.Menu.MenuPage.Social, PelriRa.Menu.MenuPage.Club, PelriRa.Menu.MenuPage.Dinos, PelriRa.Menu.MenuPage.None };
+            for (int i = 0; i < main.Length; i++) Child<PelriRa.Buttons.MenuButton>(ui, main[i]).GoToPage = pages[i];
             foreach (string b in new[] { "leftarrow_base", "rightarrow_base" }) Child<PelriRa.Buttons.ArrowButton>(ui, b);
             foreach (string b in new[] { "moveleft", "moveright", "moveforward", "movebackwards" }) Child<PelriRa.Buttons.NavButton>(ui, b);
             Child<PelriRa.Buttons.BackButton>(ui, "menuback");
@@ -63,12 +67,18 @@ namespace Player
             Child<PelriRa.Table.SocialPhone>(ui, "phone");
             Child<PelriRa.Table.ShopScroller>(ui, "shop");
             Child<PelriRa.Table.ShareItem>(Child<PelriRa.Table.SharePusher>(ui, "share").gameObject, "shareitem");
-            ui.AddComponent<Animation>();
+            // Its open, loop, shop, share and move clips (missing art).
+            Animation anim = ui.AddComponent<Animation>();
+            foreach (string clip in new[] { "VR_UI_open", "VR_UI_loop_noscale", "VR_UI_shop_noscale", "VR_UI_share_noscale", "VR_UI_move_noscale" })
+                anim.AddClip(new AnimationClip { name = clip }, clip);
             ui.AddComponent<PelriRa.Gestures.OpenMenuGesture>();
             ui.AddComponent<PelriRa.Gestures.SwipeShopGesture>();
             var menu = ui.AddComponent<PelriRa.Menu>();
             menu.OpenSelectClose = ui.AddComponent<AudioSource>();
             menu.ScrollItem = menu.OpenSelectClose;
+            // Its icons (missing art): the phone, pool, dinos, yes/no and one per ball type, which the menu tells apart.
+            foreach (System.Reflection.FieldInfo icon in typeof(PelriRa.Menu).GetFields())
+                if (icon.Name.StartsWith("icon_")) icon.SetValue(menu, new Texture2D(8, 8) { name = icon.Name });
         }
 
         static T Child<T>(GameObject parent, string name) where T : Component
