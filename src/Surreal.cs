@@ -69,9 +69,14 @@ public class Surreal : MonoBehaviour
 	void Update()
 	{
 		opi.DetectPointingInput();
-		// Message boxes own the input while one is open, then the listbox, then the corner menu.
-		if (!messageBox.ManageInput(opi) && !listBox.ManageInput(opi) && menu.IsOpen())
-			menu.ManageMenuInput(opi);
+		// Message boxes own the input while one is open, then the listbox, then the corner menu; the rest goes to the
+		// scene, where the local avatar walks, sits or interacts.
+		if (!messageBox.ManageInput(opi) && !listBox.ManageInput(opi) && !(menu.IsOpen() && menu.ManageMenuInput(opi)))
+		{
+			PhatRobit.SimpleRpgCamera scam = FindObjectOfType<PhatRobit.SimpleRpgCamera>();
+			if (Hotspot.hotSunavi != null && scam != null)
+				Hotspot.hotSunavi.LookForUserInput(opi, scam, FindObjectOfType<SurrealReticle>());
+		}
 	}
 
 	void OnGUI()
@@ -228,18 +233,13 @@ public class Surreal : MonoBehaviour
 
 	// ---------------------------------------------------------------- scene
 
-	/// <summary>Shows the level's loading background and starts loading it.</summary>
+	/// <summary>Shows the level's loading background (the callers load the level themselves).</summary>
 	public static void LoadingSurrealLevel(string strScene, bool bDelaySwitch, MonoBehaviour mono)
 	{
 		AssetBundleLoader meme = FindObjectOfType<AssetBundleLoader>();
 		MonoBehaviour runner = mono != null ? mono : (MonoBehaviour)meme;
-		if (runner == null)
-		{
-			Application.LoadLevel(strScene);
-			return;
-		}
-		runner.StartCoroutine(AssetBundleLoader.SetBackgroundImage(strScene, mono as LogoPlayer));
-		runner.StartCoroutine(AssetBundleLoader.LoadLevel(strScene, bDelaySwitch));
+		if (runner != null)
+			runner.StartCoroutine(AssetBundleLoader.SetBackgroundImage(strScene, mono as LogoPlayer));
 	}
 
 	// ---------------------------------------------------------------- modal UI

@@ -205,11 +205,13 @@ namespace Program.Tests
             Assert.Equal(PelriRa.Menu.MenuPage.Confirm, menu.vCurrPage);
             Assert.Equal(menu.icon_yes, menu.vMenuButtonSocial.GetComponent<Renderer>().material.mainTexture);
 
+            // Yes: the player leaves the room, the view fades and the area loads (in about 6 s), and the avatar arrives there.
             game.Do("key RightArrow");
             game.Do("key Return");
-            game.Do("wait 50");
+            game.Do("wait 400");
             Assert.Equal("ticketlostisland", Application.loadedLevelName);
             Assert.StartsWith("ticketlostisland_", PhotonNetwork.room.name);
+            Assert.True(Hotspot.hotSunavi.bInitialized);
             Assert.Empty(Engine.Errors);
         }
 

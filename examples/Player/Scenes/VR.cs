@@ -53,6 +53,8 @@ namespace Player
         static void EliteSnow()
         {
             Hub();
+            // The start-up's asset loader, which it keeps across level loads: the trips between areas go through it.
+            if (Object.FindObjectOfType<AssetBundleLoader>() == null) new GameObject("BundleLoader").AddComponent<AssetBundleLoader>();
             if (GameObject.Find("/SurrealVRSetup") == null) VRRig();
             if (string.IsNullOrEmpty(HotelServices.AvatarJson))
                 HotelServices.AvatarJson = "{\"name\":\"tester1\",\"gender\":\"male\",\"role\":\"Player\",\"heritage\":\"fuse-vr_leap_male_05\"}";
