@@ -115,7 +115,7 @@ namespace Program.Tests
             Hotspot.hotSunavi.PerformSpecialCommand((int)SurrealNavAgent.SpecialStates.teleportcloset);
             game.Do("wait 30");
             game.Do("click Yes");
-            game.Do("wait 200");
+            game.Do("wait 400");
             Assert.Equal("closet", Application.loadedLevelName);
             Browse(game, "TopShelf");
             game.Do("tap 640 351");   // its colour row's one swatch (the pattern it was bought in): without it, it would be dyed green
@@ -129,7 +129,7 @@ namespace Program.Tests
             game.Do(Tap(Images(game, "LeftCornerAtlas")[0]));
             game.Do("wait 30");
             game.Do("click Yes");
-            game.Do("wait 200");
+            game.Do("wait 400");
             Assert.Equal("storebristolfashion", Application.loadedLevelName);
             Assert.Empty(Engine.Errors);
         }

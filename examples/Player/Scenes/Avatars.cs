@@ -48,8 +48,7 @@ namespace Player
             if (string.IsNullOrEmpty(HotelServices.AvatarJson)) HotelServices.AvatarJson = AvatarJson(FBRouter.SuggestedAvatarName, gender);
         }
 
-        /// <summary>What an avatar is built from: the layer definitions, a character of each gender (head and body meshes with
-        /// their blend shapes, eyes, a skeleton, the animator, navigation agent and nav agent the avatar loader leaves on it), the
+        /// <summary>What an avatar is built from: the layer definitions, a character model of each gender (AvatarPrefab), the
         /// garment cuts (hair, tops, bottoms, shoes), patterns and the clear texture.</summary>
         public static void AvatarArt()
         {
@@ -57,27 +56,7 @@ namespace Player
             Engine.Resources["json/AvatarLayerDefinitions"] = new TextAsset(AvatarLayers);
             foreach (string gender in new[] { "male", "female" })
             {
-                Engine.Resources["bundle0/characters/" + gender + "_highpoly_fbx"] = Engine.MakeAsset(gender + "_highpoly_fbx", go =>
-                {
-                    AvatarPart(go, "head", HeadShapes.Select(s => "Base Mesh.Head_" + s + "_Mesh").ToArray());
-                    AvatarPart(go, "body", BodyShapes.Select(s => "Base Mesh.Body_" + s + "_Mesh").ToArray());
-                    foreach (string eye in new[] { "left_eye", "right_eye" })
-                        AvatarChild(go.transform, eye).gameObject.AddComponent<MeshRenderer>();
-                    Transform spine = AvatarChild(AvatarChild(AvatarChild(go.transform, "ROOT"), "Hips"), "Spine");
-                    AvatarChild(AvatarChild(spine, "Neck"), "Head");
-                    foreach (string bone in new[] { "LeftUpperLeg", "LeftLowerLeg", "LeftFoot", "LeftToes", "RightUpperLeg", "RightLowerLeg", "RightFoot",
-                        "LeftLowerArm", "LeftHand", "RightHand" })
-                        AvatarChild(go.transform, bone);
-                    // What the missing controller gives: walking moves the root forward at the "Speed" parameter; the talk layer
-                    // (6) starts silent.
-                    Animator animator = go.AddComponent<Animator>();
-                    animator.DefineRootMotion(a => a.transform.forward * a.GetFloat("Speed"));
-                    animator.DefineState("talk0", 1f, "donttalk");
-                    foreach (string talk in new[] { "talk1", "talk2", "talk3" }) animator.DefineState(talk, 1f, "talk");
-                    animator.Play("talk0", 6);
-                    go.AddComponent<NavMeshAgent>();
-                    go.AddComponent<SurrealNavAgent>();
-                });
+                AvatarPrefab("bundle0/characters/" + gender + "_highpoly_fbx");
                 AvatarCuts("hair", gender, "hair", gender + "_hair", 4);
                 AvatarCuts("clothing", gender, "top", gender + "_tops", 4);
                 AvatarCuts("clothing", gender, "bottom", gender + "_bottoms", 4);
@@ -89,6 +68,15 @@ namespace Player
             Art(Enumerable.Range(1, 4).Select(i => "bundle0/eyes/shared/eyes/textures/eyes_shared_eyes" + i).ToArray());
             if (!AssetBundleLoader.IsBundleAvailable("bundle0"))
                 AssetBundleLoader.ourbundles["bundle0"] = new AssetBundleLoader.ProcessedBundle { assetBundle = Engine.Bundle("bundle0.unity3d"), ra = AssetBundleLoader.ResourceAvailability.Available };
+        }
+
+        /// <summary>The parts of an avatar model: head and body meshes with their blend shapes, and the eyes.</summary>
+        static void AvatarParts(GameObject go)
+        {
+            AvatarPart(go, "head", HeadShapes.Select(s => "Base Mesh.Head_" + s + "_Mesh").ToArray());
+            AvatarPart(go, "body", BodyShapes.Select(s => "Base Mesh.Body_" + s + "_Mesh").ToArray());
+            foreach (string eye in new[] { "left_eye", "right_eye" })
+                AvatarChild(go.transform, eye).gameObject.AddComponent<MeshRenderer>();
         }
 
         /// <summary>A cut file: one mesh for each style, named after the layer and its number (top1, top2...).</summary>

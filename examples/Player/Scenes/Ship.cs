@@ -88,5 +88,27 @@ namespace Player
             if (typeof(PelriRa.Buttons.BaseButton).IsAssignableFrom(typeof(T))) go.AddComponent<MeshRenderer>();
             return go.GetComponent<T>() ?? go.AddComponent<T>();
         }
+
+        /// <summary>An avatar model (missing art): the parts and components that Actor and SurrealNavAgent look up.</summary>
+        static void AvatarPrefab(string path)
+        {
+            if (Engine.Resources.ContainsKey(path)) return;
+            Engine.Resources[path] = Engine.MakeAsset(path.Substring(path.LastIndexOf('/') + 1), go =>
+            {
+                AvatarParts(go);
+                foreach (string bone in new[] { "Head", "LeftUpperLeg", "LeftLowerLeg", "LeftFoot", "LeftToes", "RightUpperLeg", "RightLowerLeg",
+                    "RightFoot", "LeftLowerArm", "LeftHand", "RightHand" })
+                    new GameObject(bone).transform.parent = go.transform;
+                // What the missing controller gives: walking moves the root forward at the "Speed" parameter; the talk layer
+                // (6) starts silent.
+                Animator animator = go.AddComponent<Animator>();
+                animator.DefineRootMotion(a => a.transform.forward * a.GetFloat("Speed"));
+                animator.DefineState("talk0", 1f, "donttalk");
+                foreach (string talk in new[] { "talk1", "talk2", "talk3" }) animator.DefineState(talk, 1f, "talk");
+                animator.Play("talk0", 6);
+                go.AddComponent<NavMeshAgent>();
+                go.AddComponent<SurrealNavAgent>();
+            });
+        }
     }
 }

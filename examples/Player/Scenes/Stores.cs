@@ -55,6 +55,21 @@ namespace Player
             ServingPlace("Cutaways", SurrealNPCRoleSelector.NPCRoles.Hairdresser, "hairdresser_1").AddComponent<SurrealHairDialog>().strStoreName = "cutaways";
         }
 
+        // The tattoo parlour: a couch to lie on, the tattoo artist who comes over, and her rack of styles (a style whose SKU ends
+        // in 7 or 8 goes on the back, any other on the front).
+        [Scene("storetohu", 143)]
+        static void StoreTohu()
+        {
+            StoreShip("male");
+            GameServer.Stock("storetohu", ("tattoo.dragon1", 50), ("tattoo.rose7", 60));
+            Engine.Resources["bundle0/storetohu"] = new TextAsset("{\"styles\":[{\"sku\":\"tattoo.dragon1\",\"n\":\"Dragon\",\"t\":\"dragon\",\"p\":50}," +
+                "{\"sku\":\"tattoo.rose7\",\"n\":\"Rose\",\"t\":\"rose\",\"p\":60}]}");
+            Art(512, 512, "bundle0/ui/thumbnails/tattoos/StoreOverlayAtlas");
+            Art("bundle0/body/male/tattoo/textures/body_male_tattoo1", "bundle0/body/male/tattoo/textures/body_male_tattoo7");
+            GameObject place = ServingPlace("Tohu", SurrealNPCRoleSelector.NPCRoles.TattooArtist, "tattooartist_1", "couches");
+            place.AddComponent<SurrealTattooDialog>().strStoreName = "tohu";
+        }
+
         static string HairStyle(string sku, string name, int style, int price)
         {
             return "{\"sku\":\"" + sku + "\",\"n\":\"" + name + "\",\"m\":\"male_hair/hair" + style + "\",\"t\":\"" + AvatarTexture("hair", "male", "hair", style) +
@@ -63,15 +78,21 @@ namespace Player
 
         /// <summary>
         /// A place with a serving person (GetServingPerson): a chair for the customer on the seat layer, the serving point by
-        /// it (chair_1 and point_1, numbered alike), the seat the serving person waits on, and the serving person, an NPC
-        /// whose avatar JSON is set on its role selector (the room's master client makes it).
+        /// it (chair_1 and point_1, numbered alike; a tattoo couch in a group of couches), the seat the serving person waits on,
+        /// and the serving person, an NPC whose avatar JSON is set on its role selector (the room's master client makes it).
         /// </summary>
-        static GameObject ServingPlace(string name, SurrealNPCRoleSelector.NPCRoles role, string npc)
+        static GameObject ServingPlace(string name, SurrealNPCRoleSelector.NPCRoles role, string npc, string couches = null)
         {
             var place = new GameObject(name);
             var server = place.AddComponent<GetServingPerson>();
             server.Role = role;
-            GameObject chair = AvatarChild(place.transform, "chair_1").gameObject;
+            // A tattoo couch sits in a group of couches and tells the serving persons when it is clicked.
+            GameObject chair = AvatarChild(couches == null ? place.transform : AvatarChild(place.transform, couches), "chair_1").gameObject;
+            if (couches != null)
+            {
+                chair.AddComponent<Interactor>();
+                chair.AddComponent<TattooSeatHandler>();
+            }
             chair.layer = SurrealNavAgent.ciLayerSeat;
             chair.transform.position = new Vector3(-2f, 0.25f, 2f);
             chair.AddComponent<BoxCollider>().size = new Vector3(0.6f, 0.5f, 0.6f);
@@ -144,11 +165,14 @@ namespace Player
             AvatarPlayer(gender);
             if (string.IsNullOrEmpty(AssetLoaderOptions.TestUserGenderStatic)) AssetLoaderOptions.TestUserGenderStatic = gender;
             Hub();
+            // The start-up's asset loader, which it keeps across level loads: the trips between areas go through it.
+            if (Object.FindObjectOfType<AssetBundleLoader>() == null) new GameObject("BundleLoader").AddComponent<AssetBundleLoader>();
             // Signed in as the player whose avatar it is (FBRouter's own login bypass takes the name the loader options give).
             if (Object.FindObjectOfType<FBRouter>() == null) new GameObject("FBRouter").AddComponent<FBRouter>();
             new GameObject("AssetLoaderOptions").AddComponent<AssetLoaderOptions>().TestUser = FBRouter.SuggestedAvatarName;
             AvatarArt();
-            MainCamera(new Vector3(0f, 1.6f, -3f));
+            // The player's camera, in the Director the asset loader looks for in each area.
+            MainCamera(new Vector3(0f, 1.6f, -3f)).transform.parent = new GameObject("Director").transform;
             Network();
             new GameObject("Inventory").AddComponent<Inventory>();
             Art(64, 64, "bundle0/ui/DialogBackgroundDark");
