@@ -66,7 +66,7 @@ public class BowlingBallController : UsableObjectHandler {
 	private float fTimeToCleanupPins = 0;
 	private UsableObjectHandler usi;
 	
-	public override GameObject goObjectOwner {
+	public new GameObject goObjectOwner {
 		set {
 			base.goObjectOwner = value;
 			if (usi==null) usi = gameObject.GetComponent<UsableObjectHandler>();
@@ -79,7 +79,7 @@ public class BowlingBallController : UsableObjectHandler {
 	
 	public enum BowlingBallState{
 		ComingBack, InMachine, BeingDelivered, ReadyForPickup, InHands
-		, StartAiming, BeingAimed, BeingThrown, Thrown, Rolling, OutOfRange,
+		, StartAiming, BeingAimed, BeingThrown, Thrown, Rolling,
 	}
 	
 

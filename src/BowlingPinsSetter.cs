@@ -640,7 +640,7 @@ public class BowlingPinsSetter : MonoBehaviour
 			    pinSetterCommand == PinSetterCommand.SetStandingPins) {
 				if (MyBall != null) {
 					BowlingBallController bcState = MyBall.GetComponent<BowlingBallController>();
-					if (bcState.ballState == BowlingBallController.BowlingBallState.Rolling || (bcState.ballState == BowlingBallController.BowlingBallState.OutOfRange)) {
+					if (bcState.ballState == BowlingBallController.BowlingBallState.Rolling || (bcState.ballState == BowlingBallController.BowlingBallState.ComingBack)) {
 						MyBall.gameObject.GetComponent<Renderer>().enabled = false;
 						MyBall.GetComponent<Rigidbody>().isKinematic = true;
 						bcState.ballState = BowlingBallController.BowlingBallState.InMachine;						

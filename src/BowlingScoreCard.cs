@@ -82,7 +82,8 @@ public class BowlingScoreCard  {
 	            rolls.Add( roll );
 
                 // could go to the next frame
-                if ( roll.iKnockedPins.Count == MAX_PINS && iCurrentFrame < MAX_FRAMES - 1 ) {
+                if ( roll.iKnockedPins.Count == MAX_PINS && iCurrentFrame < MAX_FRAMES - 1 &&
+				     ( rolls.Count < 2 || rolls[rolls.Count - 2].iFramePosition != 0 || rolls[rolls.Count - 2].iKnockedPins.Count == MAX_PINS ) ) {	// ten after a gutter ball is a spare
 					iCurrentFrame++;
                 }
 
@@ -211,7 +212,7 @@ public class BowlingScoreCard  {
 				iScores[iCurrentFrame] += rolls[iRoll].iKnockedPins.Count;
 				
 				// apply bonus for frame score, calculated as you go along
-				if ( rolls[iRoll].iKnockedPins.Count == MAX_PINS ) {
+				if ( rolls[iRoll].iKnockedPins.Count == MAX_PINS && ( iRoll == 0 || rolls[iRoll - 1].iFramePosition != 0 || rolls[iRoll - 1].iKnockedPins.Count == MAX_PINS ) ) {
 					// Roll indices count throws, not frame slots, so the bonus size depends on how
 					// far into the list the roll is. Below index 19 a strike earns the next two
 					// rolls.
@@ -274,7 +275,7 @@ public class BowlingScoreCard  {
 				iScores[iCurrentFrame] += rolls[iRoll].iKnockedPins.Count;
 				
 				// apply bonus for frame score, calculated as you go along
-				if ( rolls[iRoll].iKnockedPins.Count == MAX_PINS ) {
+				if ( rolls[iRoll].iKnockedPins.Count == MAX_PINS && ( iRoll == 0 || rolls[iRoll - 1].iFramePosition != 0 || rolls[iRoll - 1].iKnockedPins.Count == MAX_PINS ) ) {
 					if ( iRoll < MAX_FRAMES * MAX_ROLLS - 1 ) {
 						iRollsBonus = 2;
 					}

@@ -218,7 +218,7 @@ public class BowlingUIManager : MonoBehaviour
         IEnumerator Start()
             {
             // in case something else is awaiting on the main camera to initialize
-            while(Hotspot.hotSunavi == null || Surreal.t2dTransitionBackground == null)
+            while(Hotspot.hotSunavi == null || Surreal.t2dTransitionBackground != null)
                 yield return new WaitForSeconds(0.1f);
 
             Hotspot.AddOnNetworkNotification(OnJoinedOrCreatedRoom);

@@ -149,7 +149,7 @@ public class HighScoreDisplay : MonoBehaviour
     /// </summary>
     void RenderScoreBoardTexture(Dictionary<string, int> scoreTypeDict)
     {
-        var loggedInName = "Player A";
+        var loggedInName = Hotspot.SurrealPlayerName;
 
         var fullScoreList = new List<NameWithScore>();
         foreach (var nameScoreKV in scoreTypeDict)

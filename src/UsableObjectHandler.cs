@@ -8,7 +8,7 @@ public class UsableObjectHandler : MonoBehaviour
     /// Set through goObjectOwner; nothing in this class reads it.
     /// </summary>
     private GameObject m_myOwner;
-    public virtual GameObject goObjectOwner
+    public GameObject goObjectOwner
     {
         get { return m_myOwner; }
         set { m_myOwner = value; }

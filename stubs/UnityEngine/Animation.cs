@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine's animation types: the legacy Animation (a clip plays for its length in game time, queued clips, clip
 // events), AnimationCurve (real Hermite evaluation) and the Animator (parameters; the current state of each layer with its
-// normalized time; IK, look-at and bone look-ups; StateMachineBehaviour enter/exit when a layer's state changes). Nothing is posed.
+// normalized time; IK, look-at and bone look-ups; StateMachineBehaviour enter/exit when a layer's state changes; the base layer's
+// IK pass, OnAnimatorIK(0), after each step). Nothing is posed.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -382,7 +383,7 @@ namespace UnityEngine
             foreach (GameObject go in Engine.AllGameObjects())
                 if (go.activeInHierarchy)
                     foreach (Animator a in go.GetComponents<Animator>())
-                        if (a.enabled) a.Step(dt);
+                        if (a.enabled) { a.Step(dt); go.SendMessage("OnAnimatorIK", 0, SendMessageOptions.DontRequireReceiver); }
         }
 
         // Behaviours hear of a layer's state change on the animator's next update; then the state's time advances.

@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.AssetBundle: the game's art is missing, so a loaded bundle is an empty placeholder (LoadAsset answers
-// null, LoadAllAssets an empty array). LoadFromFile answers null when the file does not exist, as Unity does.
+// the placeholder art the Player registered under that name in Engine.Resources, else null; LoadAllAssets an empty array).
+// LoadFromFile answers null when the file does not exist, as Unity does.
 using System;
 using System.IO;
 
@@ -10,8 +11,9 @@ namespace UnityEngine
         /// <summary>Made by a script (not loaded), a bundle has nothing behind it and compares equal to null, as in Unity.</summary>
         public AssetBundle() { destroyed = true; }
 
-        /// <summary>A loaded placeholder, named like Unity's bundles after its file (without extension, lower case).</summary>
-        internal static AssetBundle Placeholder(string path)
+        /// <summary>A loaded placeholder, named like Unity's bundles after its file (without extension, lower case). Also a stand-in
+        /// control: the Player gives it for a bundle the asset loader has loaded before a scene is entered.</summary>
+        public static AssetBundle Placeholder(string path)
         {
             string file = path;
             int cut = file.IndexOfAny(new[] { '?', '#' });
@@ -27,7 +29,7 @@ namespace UnityEngine
             return path != null && File.Exists(path) ? Placeholder(path) : null;
         }
 
-        public Object LoadAsset(string name) { return null; }
+        public Object LoadAsset(string name) { return Engine.Resources.TryGetValue(name, out Object art) ? art : null; }
         public Object[] LoadAllAssets() { return new Object[0]; }
         public Object[] LoadAllAssets(Type type) { return new Object[0]; }
 

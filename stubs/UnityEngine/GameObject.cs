@@ -136,6 +136,7 @@ namespace UnityEngine
             if (name.Contains("/"))
             {
                 string path = name.TrimStart('/');
+                if (path.EndsWith("/")) return null; // a path that names no object ("Avatars/" + an empty name)
                 int slash = path.IndexOf('/');
                 string first = slash < 0 ? path : path.Substring(0, slash);
                 foreach (GameObject root in Engine.AllGameObjects().Where(g => g.transform.parent == null && g.name == first && g.activeInHierarchy))

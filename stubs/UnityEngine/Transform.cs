@@ -56,13 +56,17 @@ namespace UnityEngine
                 foreach (Transform d in c.SelfAndDescendants()) yield return d;
         }
 
+        // A path that starts with "/" is looked up from the scene's root objects (the scripts find "/Avatars/..." so).
         public Transform Find(string name)
         {
             Transform t = this;
-            foreach (string part in name.Split('/'))
+            string[] parts = name.Split('/');
+            for (int i = 0; i < parts.Length; i++)
             {
-                if (part.Length == 0) continue;
-                t = t.children.FirstOrDefault(c => !c.destroyed && c.gameObject.name == part);
+                if (parts[i].Length == 0) continue;
+                t = i == 1 && name.StartsWith("/")
+                    ? Engine.AllGameObjects().Select(g => g.transform).FirstOrDefault(r => r.parentValue == null && r.gameObject.name == parts[i])
+                    : t.children.FirstOrDefault(c => !c.destroyed && c.gameObject.name == parts[i]);
                 if (t == null) return null;
             }
             return t;

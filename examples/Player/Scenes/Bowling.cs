@@ -1,0 +1,345 @@
+// Pin Drop, the ship's bowling alley: one lane with its ball machine, ball, ten pins, pin setter, score display, the
+// bowling UI manager, the shop kiosks and the high-score board, as the bowling scripts look them up.
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace Player
+{
+    public static partial class Scenes
+    {
+        [Scene("pindrop", 110)]
+        static void PinDrop()
+        {
+            Hub();
+            Camera main = MainCamera(new Vector3(0f, 1.7f, -3f));
+            new GameObject("LocationManager").AddComponent<SurrealLocationManager>();
+            VRMenu();
+            LocalPlayer(new Vector3(1.2f, 0f, -1f));
+
+            var ui = new GameObject("BowlingUIManager").AddComponent<BowlingUIManager>();
+            var lanes = new GameObject("BowlingLanes").transform;
+            var laneRoot = Child(lanes, "LaneActivator_1", Vector3.zero);
+            var activatorGo = Child(laneRoot, "LaneActivator", new Vector3(1.2f, 0.5f, 0.5f)).gameObject;
+            activatorGo.AddComponent<BoxCollider>();
+            activatorGo.layer = 16;
+            var interactor = activatorGo.AddComponent<Interactor>();
+            interactor.TransformIdealInteractionLocation = Child(laneRoot, "BallPickupSpot", new Vector3(1.2f, 0f, 0.2f));
+            var activator = activatorGo.AddComponent<BowlingAlleyActivator>();
+
+            var track = Child(laneRoot, "BallTrack", new Vector3(1.2f, 0.3f, 0f));
+            track.gameObject.AddComponent<BoxCollider>().size = new Vector3(0.3f, 0.2f, 2f);
+            var bumpers = Child(laneRoot, "Bumpers_1", Vector3.zero);
+            var left = Child(bumpers, "BumperLeft_1", new Vector3(-0.55f, 0.1f, 10f));
+            left.gameObject.AddComponent<MeshRenderer>();
+            var right = Child(bumpers, "BumperRight_1", new Vector3(0.55f, 0.1f, 10f));
+            right.gameObject.AddComponent<MeshRenderer>();
+            var corridor = Child(laneRoot, "CorridorRight", new Vector3(0.9f, 0f, 10.5f));
+            corridor.gameObject.AddComponent<BoxCollider>().size = new Vector3(0.3f, 0.2f, 21f);
+            var foulLine = Child(laneRoot, "FoulLine", new Vector3(0f, 0f, 1.5f));
+
+            var setter = Child(laneRoot, "PinSetter_1", new Vector3(0f, 1f, 20f));
+            setter.gameObject.AddComponent<Animator>();
+            var pinsSetter = setter.gameObject.AddComponent<BowlingPinsSetter>();
+            var pinGroup = Child(setter, "PinGroup_1", Vector3.zero);
+
+            // The ball is a root object (its usable-object name is "/" + its name).
+            var ballGo = new GameObject("ball_1");
+            ballGo.transform.position = new Vector3(0f, 0.11f, 2f);
+            ballGo.AddComponent<SphereCollider>().radius = 0.11f;
+            ballGo.AddComponent<MeshRenderer>();
+            var ballBody = ballGo.AddComponent<Rigidbody>();
+            ballBody.useGravity = false;
+            ballBody.isKinematic = true;
+            var ball = ballGo.AddComponent<BowlingBallController>();
+
+            for (int i = 0; i < 10; i++)
+            {
+                var pin = Child(pinGroup, "pin_" + i, PinSpot(i));
+                pin.gameObject.AddComponent<CapsuleCollider>().radius = 0.06f;
+                pin.gameObject.AddComponent<MeshRenderer>();
+                pin.gameObject.AddComponent<Rigidbody>().useGravity = false;
+                pin.gameObject.AddComponent<BowlingPinController>().BowlingBall = ballGo.transform;
+            }
+
+            var display = Child(laneRoot, "ScoreDisplay_1", new Vector3(0f, 2.5f, 1f)).gameObject;
+            display.AddComponent<BoxCollider>();
+            display.layer = 16;
+            display.AddComponent<Interactor>();
+            var scoreDisplay = display.AddComponent<BowlingScoreDisplay>();
+            scoreDisplay.MyPinSetter = setter;
+            scoreDisplay.trBowlingUIManager = ui.transform;
+
+            activator.trBowlingUIManager = ui.transform;
+            activator.trLaneBall = ballGo.transform;
+            activator.trLanePinSetter = setter;
+            activator.trBallTrack = track;
+
+            pinsSetter.PinGroup = pinGroup;
+            pinsSetter.MySweeper = Child(setter, "Sweeper", new Vector3(0f, 0f, -1f));
+            pinsSetter.MyBall = ballGo.transform;
+            pinsSetter.MyScoreDisplay = display.transform;
+            pinsSetter.MyLane = activatorGo.transform;
+
+            ball.trBowlingUIManager = ui.transform;
+            ball.trMyPinSetter = setter;
+            ball.trMyMachineBallTrack = track;
+            ball.trMyLane = activatorGo.transform;
+            ball.trMyTakeBallPosition = foulLine;
+            ball.trMyLeftBumper = left;
+            ball.trMyRightBumper = right;
+            ball.trMyRightCorridor = corridor;
+            ball.Velocity = new Vector3(0f, 0f, 8f);
+            ball.ballState = BowlingBallController.BowlingBallState.InMachine;
+            ballGo.AddComponent<BallReturnStop>().Track = track;
+            setter.gameObject.AddComponent<PinSetterClip>();
+            pinGroup.gameObject.AddComponent<PinDeck>().Ball = ballGo.transform;
+            // Missing art: the bowling atlas at its size (the UI cuts its slices and menu icons from it), the score card.
+            if (!Engine.Resources.ContainsKey("bundle0/ui/Bowling/bowling_ui_map"))
+                Engine.Resources["bundle0/ui/Bowling/bowling_ui_map"] = new Texture2D(1024, 1024) { name = "bowling_ui_map" };
+            Art("bundle0/ui/Bowling/bowling_scorecard");
+            if (!Engine.Resources.ContainsKey("bundle0/ui/Fonts/Acme-Regular"))
+                Engine.Resources["bundle0/ui/Fonts/Acme-Regular"] = new Font("Acme-Regular");
+
+            new GameObject("Scores").AddComponent<Scores>().game = Scores.Game.bowling;
+            HighScoreBoard(HighScoreDisplay.ScoreBoardId.bowling_nobumpers, new Vector3(-3f, 2f, 1f));
+            HighScoreBoard(HighScoreDisplay.ScoreBoardId.bowling_bumpers, new Vector3(-3f, 2f, 3f));
+            Kiosk("BallKiosk", BowlingCustomBallStore.BowlingStoreType.ShowBalls, new Vector3(-2f, 1f, -1f));
+            Kiosk("ShoeKiosk", BowlingCustomBallStore.BowlingStoreType.ShowShoes, new Vector3(-2f, 1f, -2f));
+
+            ui.Bumpers = new List<Transform> { left, right };
+            ui.GameModeCameras = new List<Camera> { LaneCamera(laneRoot, "Camera_1", 3f), LaneCamera(laneRoot, "Camera_1_low", 0.5f) };
+        }
+
+        public const string PlayerName = "Tester1";
+
+        /// <summary>The VR menu every scene holds; without a headset it stays inactive (it is one of the location's VR UIs).</summary>
+        static void VRMenu()
+        {
+            var go = new GameObject("SceneVRUI");
+            go.SetActive(false);
+            go.AddComponent<PelriRa.Menu>();
+        }
+
+        /// <summary>What arriving from the ship leaves behind: the player logged in (the code's own bypass, FBRouter.Start) and the
+        /// player's avatar under Avatars.</summary>
+        static GameObject LocalPlayer(Vector3 position)
+        {
+            if (FBRouter.SuggestedAvatarName == string.Empty)
+            {
+                FBRouter.SuggestedAvatarName = PlayerName;
+                FBRouter.fbAuth.authResponse = new FBRouter.AuthResponse { userID = PlayerName, accessToken = "emptytoken" };
+            }
+            // The networked objects the hub makes for the player (voice echo, hands, footsteps): missing art, blank prefabs.
+            foreach (string prefab in new[] { "PhotonVoiceEcho", "PhotonHandLeaper", "Prefabs/MyFootSteps" })
+                if (!Engine.Resources.ContainsKey(prefab))
+                    Engine.Resources[prefab] = Engine.MakeAsset(prefab.Substring(prefab.LastIndexOf('/') + 1), null);
+            // The chat window's art (missing: blank placeholders).
+            Art("bundle0/ui/chat/ChatBar", "bundle0/ui/chat/ChatBg1", "bundle0/ui/chat/ChatBg2", "bundle0/ui/chat/ChatBgEdit",
+                "bundle0/ui/chat/ChatBgLine", "bundle0/ui/chat/ChatInputButton");
+            // The dialogs' atlas (missing art) at its size: the message boxes lay their buttons out from it.
+            if (!Engine.Resources.ContainsKey("bundle0/UI/DialogsAtlas"))
+                Engine.Resources["bundle0/UI/DialogsAtlas"] = new Texture2D(512, 512) { name = "DialogsAtlas" };
+            // The asset loader has loaded the first bundle before any scene is entered (missing art: a placeholder).
+            if (!AssetBundleLoader.ourbundles.ContainsKey("bundle0"))
+                AssetBundleLoader.ourbundles["bundle0"] = new AssetBundleLoader.ProcessedBundle { assetBundle = AssetBundle.Placeholder("bundle0"), ra = AssetBundleLoader.ResourceAvailability.Available };
+            // The marker the player's walks show (the hub keeps it, as it keeps itself).
+            Hotspot hotspot = Network();
+            if (hotspot.GotoObject == null)
+            {
+                hotspot.GotoObject = new GameObject("DestinationTarget").transform;
+                hotspot.GotoObject.gameObject.AddComponent<DestinationTarget>();
+            }
+            return Avatar(FBRouter.SuggestedAvatarName, position, true, "Player");
+        }
+
+        static readonly string[] Limbs = {
+            "Hips", "Hips/Spine", "Hips/Spine/Chest", "Hips/Spine/Chest/Neck", "Hips/Spine/Chest/Neck/Head",
+            "Hips/Spine/Chest/LeftShoulder/LeftUpperArm/LeftLowerArm/LeftHand/leftthumb1_joint/leftthumb2_joint/leftthumb3_joint/leftthumb4_joint",
+            "Hips/Spine/Chest/LeftShoulder/LeftUpperArm/LeftLowerArm/LeftHand/leftringfinger1_joint",
+            "Hips/Spine/Chest/RightShoulder/RightUpperArm/RightLowerArm/RightHand/rightthumb1_joint/rightthumb2_joint/rightthumb3_joint/rightthumb4_joint",
+            "Hips/Spine/Chest/RightShoulder/RightUpperArm/RightLowerArm/RightHand/rightringfinger1_joint",
+            "Hips/LeftUpperLeg/LeftLowerLeg/LeftFoot/LeftToes", "Hips/RightUpperLeg/RightLowerLeg/RightFoot/RightToes" };
+
+        /// <summary>An avatar as the avatar loader leaves it: a humanoid skeleton under Avatars with its animator and agent.</summary>
+        static GameObject Avatar(string name, Vector3 position, bool star, string role)
+        {
+            GameObject holder = GameObject.Find("Avatars") ?? new GameObject("Avatars");
+            var go = Child(holder.transform, name, position).gameObject;
+            go.layer = 12;
+            foreach (string limb in Limbs)
+            {
+                Transform t = go.transform;
+                foreach (string bone in limb.Split('/'))
+                    t = t.Find(bone) ?? Child(t, bone, new Vector3(0f, bone == "Hips" ? 1f : 0.1f, 0f));
+            }
+            var animator = go.AddComponent<Animator>();
+            animator.SetLayers("Base Layer", "1", "2", "3", "4", "AUX");
+            // The game-control states of the AUX layer, tagged with their names (IsInGameControlState reads the tags).
+            foreach (string state in new[] { "notplaying", "pickupball", "putdownball", "bowl", "betweenrolls", "walking" })
+                animator.DefineState(state, 1f, state);
+            go.AddComponent<AvatarClips>();
+            var sunavi = go.AddComponent<SurrealNavAgent>();
+            sunavi.bIsStar = star;
+            sunavi.strRole = role;
+            return go;
+        }
+
+        /// <summary>A high-score board: its text meshes, the camera that renders them and the quad showing the result.</summary>
+        static void HighScoreBoard(HighScoreDisplay.ScoreBoardId board, Vector3 position)
+        {
+            var go = new GameObject("HighScores_" + board);
+            go.transform.position = position;
+            foreach (string text in new[] { "TitleText", "ListText_Rank", "ListText_Name", "ListText_Score", "ListTextHilite_Rank", "ListTextHilite_Name", "ListTextHilite_Score" })
+                Child(go.transform, text, Vector3.zero).gameObject.AddComponent<TextMesh>();
+            Child(go.transform, "BackgroundForRendering", Vector3.zero);
+            Child(go.transform, "Camera", Vector3.back).gameObject.AddComponent<Camera>().enabled = false;
+            Child(go.transform, "BackgroundForGeneratedTexture", Vector3.zero).gameObject.AddComponent<MeshRenderer>();
+            var display = go.AddComponent<HighScoreDisplay>();
+            display.scoreBoardId = board;
+            display.scoreType = Scores.ScoreType.HighScore;
+        }
+
+        static void Kiosk(string name, BowlingCustomBallStore.BowlingStoreType type, Vector3 position)
+        {
+            var go = new GameObject(name) { layer = 16 };
+            go.transform.position = position;
+            go.AddComponent<BoxCollider>();
+            go.AddComponent<Interactor>();
+            go.AddComponent<BowlingCustomBallStore>().bowlingStoreType = type;
+        }
+
+        static Camera LaneCamera(Transform lane, string name, float height)
+        {
+            var go = Child(lane, name, new Vector3(0f, height, -1f)).gameObject;
+            go.SetActive(false);
+            return go.AddComponent<Camera>();
+        }
+
+        // The pin triangle: the head pin nearest the bowler, rows 0.26 apart, pins 0.3 apart in a row.
+        static Vector3 PinSpot(int i)
+        {
+            int row = i < 1 ? 0 : i < 3 ? 1 : i < 6 ? 2 : 3;
+            int first = row * (row + 1) / 2;
+            return new Vector3((i - first) * 0.3f - row * 0.15f, 0.19f - 1f, row * 0.26f);
+        }
+
+        static Transform Child(Transform parent, string name, Vector3 localPosition)
+        {
+            var t = new GameObject(name).transform;
+            t.parent = parent;
+            t.localPosition = localPosition;
+            return t;
+        }
+    }
+
+    // ---- what the missing art would do: animator controllers' clip events and the collisions the physics stand-in leaves out ----
+
+    /// <summary>The pin setter's animator controller: the "setpins" trigger plays the clip whose events call OnHandlePins with
+    /// the pin setter's commands in order (lift the standing pins, sweep the fallen ones away, set the standing pins again).</summary>
+    public class PinSetterClip : MonoBehaviour
+    {
+        public float FirstEvent = 1f, EventSpacing = 0.3f;
+        Animator animator;
+        int next;
+        float at;
+
+        void Update()
+        {
+            if (animator == null) animator = GetComponent<Animator>();
+            if (next == 0 && animator.GetBool("setpins"))
+            {
+                animator.SetBool("setpins", false);
+                next = 1;
+                at = Time.time + FirstEvent;
+            }
+            if (next > 0 && Time.time >= at)
+            {
+                SendMessage("OnHandlePins", next);
+                next = next == 4 ? 0 : next + 1;
+                at = Time.time + EventSpacing;
+            }
+        }
+    }
+
+    /// <summary>An avatar's animator controller, for the bowling clips: the pick-up clip lifts the ball into the right hand
+    /// (PickupBowlingBall), the throw clips swing it down to its aimed spot and let it go (ReleaseBowlingBall), the put-down clip
+    /// sets it back (PutDownBowlingBall);
+    /// each event comes when its clip has played.</summary>
+    public class AvatarClips : MonoBehaviour
+    {
+        public float ClipLength = 0.5f;
+        Animator animator;
+        SurrealNavAgent sunavi;
+        int playing;
+        float at;
+
+        void Update()
+        {
+            if (animator == null) { animator = GetComponent<Animator>(); sunavi = GetComponent<SurrealNavAgent>(); }
+            int move = animator.GetBool("bowlingballpickup") ? 2 : animator.GetInteger("bowling");
+            if (move != playing) { playing = move; at = Time.time + ClipLength; }
+            if (playing < 2 || Time.time < at) return;
+            playing = 0;
+            if (move == 2)
+            {
+                animator.SetBool("bowlingballpickup", false);
+                animator.SetInteger("bowling", 1);
+                animator.Play("holdingball", (int)AnimatorControllerLayers.AUX);
+                sunavi.PickupBowlingBall(null);
+            }
+            else if (move == 3) sunavi.PutDownBowlingBall(null);
+            else
+            {
+                // The throw swings the held ball down to the spot it was aimed from, where it is let go.
+                var ball = animator.GetBoneTransform(HumanBodyBones.RightHand).GetComponentInChildren<BowlingBallController>();
+                if (ball != null) ball.transform.position = ball.LastAimPosition;
+                sunavi.ReleaseBowlingBall();
+            }
+        }
+    }
+
+    /// <summary>The end of the ball return: a ball rolled out of the machine stops there (the physics stand-in has no collisions).</summary>
+    public class BallReturnStop : MonoBehaviour
+    {
+        public Transform Track;
+
+        void Update()
+        {
+            var body = GetComponent<Rigidbody>();
+            float end = Track.GetComponent<Collider>().bounds.max.z + 0.5f;
+            if (!body.isKinematic && Mathf.Abs(transform.position.x - Track.position.x) < 0.5f && transform.position.z > end)
+            {
+                transform.position = new Vector3(transform.position.x, transform.position.y, end);
+                body.Sleep();
+            }
+        }
+    }
+
+    /// <summary>The pin deck (the physics stand-in has no collisions): a ball rolling through the pins tips each pin it passes
+    /// within reach, and a tipped pin tips the pins of the row behind it within reach.</summary>
+    public class PinDeck : MonoBehaviour
+    {
+        public Transform Ball;
+        public float BallReach = 0.17f, PinReach = 0.2f;
+
+        void Update()
+        {
+            foreach (Transform pin in transform)
+            {
+                if (!pin.gameObject.activeSelf || Fallen(pin) || Ball.position.z < pin.position.z || Ball.position.z > pin.position.z + 0.5f) continue;
+                if (Mathf.Abs(Ball.position.x - pin.position.x) < BallReach) Tip(pin);
+            }
+        }
+
+        static bool Fallen(Transform pin) { return Vector3.Angle(pin.up, Vector3.up) > 45f; }
+
+        void Tip(Transform pin)
+        {
+            pin.rotation = Quaternion.Euler(90f, 0f, 0f) * pin.rotation;
+            foreach (Transform behind in transform)
+                if (behind.gameObject.activeSelf && !Fallen(behind) && behind.position.z > pin.position.z + 0.1f && behind.position.z < pin.position.z + 0.4f
+                    && Mathf.Abs(behind.position.x - pin.position.x) < PinReach)
+                    Tip(behind);
+        }
+    }
+}
