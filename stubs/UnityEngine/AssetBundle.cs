@@ -1,6 +1,6 @@
-// Stand-in for UnityEngine.AssetBundle: the game's art is missing, so a loaded bundle is an empty placeholder (LoadAsset answers
-// the placeholder art the Player registered under that name in Engine.Resources, else null; LoadAllAssets an empty array).
-// LoadFromFile answers null when the file does not exist, as Unity does.
+// Stand-in for UnityEngine.AssetBundle: the game's art is missing, so a loaded bundle is a placeholder (LoadAsset answers the blank
+// placeholder art the Player registered under the bundle's paths, else null; LoadAllAssets an empty array). LoadFromFile answers
+// null when the file does not exist, as Unity does.
 using System;
 using System.IO;
 
@@ -11,9 +11,8 @@ namespace UnityEngine
         /// <summary>Made by a script (not loaded), a bundle has nothing behind it and compares equal to null, as in Unity.</summary>
         public AssetBundle() { destroyed = true; }
 
-        /// <summary>A loaded placeholder, named like Unity's bundles after its file (without extension, lower case). Also a stand-in
-        /// control: the Player gives it for a bundle the asset loader has loaded before a scene is entered.</summary>
-        public static AssetBundle Placeholder(string path)
+        /// <summary>A loaded placeholder, named like Unity's bundles after its file (without extension, lower case).</summary>
+        internal static AssetBundle Placeholder(string path)
         {
             string file = path;
             int cut = file.IndexOfAny(new[] { '?', '#' });
@@ -29,7 +28,12 @@ namespace UnityEngine
             return path != null && File.Exists(path) ? Placeholder(path) : null;
         }
 
-        public Object LoadAsset(string name) { return Engine.Resources.TryGetValue(name, out Object art) ? art : null; }
+        /// <summary>The placeholder art the Player registered (Engine.Resources) under a path in this bundle, else nothing.</summary>
+        public Object LoadAsset(string name)
+        {
+            Object art;
+            return name != null && name.StartsWith(this.name + "/", StringComparison.OrdinalIgnoreCase) && Engine.Resources.TryGetValue(name, out art) ? art : null;
+        }
         public Object[] LoadAllAssets() { return new Object[0]; }
         public Object[] LoadAllAssets(Type type) { return new Object[0]; }
 

@@ -56,17 +56,15 @@ namespace UnityEngine
                 foreach (Transform d in c.SelfAndDescendants()) yield return d;
         }
 
-        // A path that starts with "/" is looked up from the scene's root objects (the scripts find "/Avatars/..." so).
         public Transform Find(string name)
         {
+            // A path that starts with "/" is looked up from the scene's roots.
+            if (name.StartsWith("/")) { GameObject found = GameObject.Find(name); return found == null ? null : found.transform; }
             Transform t = this;
-            string[] parts = name.Split('/');
-            for (int i = 0; i < parts.Length; i++)
+            foreach (string part in name.Split('/'))
             {
-                if (parts[i].Length == 0) continue;
-                t = i == 1 && name.StartsWith("/")
-                    ? Engine.AllGameObjects().Select(g => g.transform).FirstOrDefault(r => r.parentValue == null && r.gameObject.name == parts[i])
-                    : t.children.FirstOrDefault(c => !c.destroyed && c.gameObject.name == parts[i]);
+                if (part.Length == 0) continue;
+                t = t.children.FirstOrDefault(c => !c.destroyed && c.gameObject.name == part);
                 if (t == null) return null;
             }
             return t;

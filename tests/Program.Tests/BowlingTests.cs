@@ -82,7 +82,7 @@ namespace Program.Tests
         /// the frame position of the roll before it).</summary>
         static BowlingScoreCard.BowlingScore Rolled(params int[] counts)
         {
-            var score = new BowlingScoreCard("LaneActivator_1", "Tester1", "").bowlingScores["Tester1"];
+            var score = new BowlingScoreCard("LaneActivator_1", "tester1", "").bowlingScores["tester1"];
             foreach (int count in counts)
                 score.AddRoll(new BowlingScoreCard.Roll(score.rolls.Count == 0 ? 0 : score.rolls[score.rolls.Count - 1].iFramePosition)
                     { iKnockedPins = Enumerable.Range(0, count).ToList() });
@@ -148,7 +148,7 @@ namespace Program.Tests
             Assert.Contains("Label \"You bowled 272, play again?\"", lane.Game.Screen);
             Assert.Matches("Label \"X\"(.|\n)*Label \"7\"(.|\n)*Label \"/\"(.|\n)*Label \"5\"(.|\n)*Label \"272\"", lane.Game.Screen);
             Assert.Contains(GameServer.Requests, r => r.Path.EndsWith("/UpdateScore") && r.Query["Game"] == "bowling" && r.Query["Type"] == "nobumpers"
-                && r.Query["PlayersJson"].Contains("\"Avatar\":\"Tester1\",\"score\":272"));
+                && r.Query["PlayersJson"].Contains("\"Avatar\":\"tester1\",\"score\":272"));
             var board = GameObject.Find("HighScores_bowling_nobumpers").transform;
             Assert.True(lane.Until(() => board.Find("ListTextHilite_Score").GetComponent<TextMesh>().text == "272"));
             Assert.Equal("TESTER1", board.Find("ListTextHilite_Name").GetComponent<TextMesh>().text);

@@ -11,10 +11,18 @@ namespace Player
         static void PinDrop()
         {
             Hub();
-            Camera main = MainCamera(new Vector3(0f, 1.7f, -3f));
-            new GameObject("LocationManager").AddComponent<SurrealLocationManager>();
-            VRMenu();
-            LocalPlayer(new Vector3(1.2f, 0f, -1f));
+            Network();
+            SignedIn();
+            Bowler();
+            MainCamera(new Vector3(0f, 1.7f, -3f));
+            // Start-up has loaded bundle0 by the time the game reaches a scene; the bowling art in it is missing: the atlas at
+            // its size (the UI cuts its slices and menu icons from it), the score card and its font.
+            if (!AssetBundleLoader.IsBundleAvailable("bundle0"))
+                AssetBundleLoader.ourbundles["bundle0"] = new AssetBundleLoader.ProcessedBundle { assetBundle = Engine.Bundle("bundle0.unity3d"), ra = AssetBundleLoader.ResourceAvailability.Available };
+            Art(1024, 1024, "bundle0/ui/Bowling/bowling_ui_map");
+            Art("bundle0/ui/Bowling/bowling_scorecard");
+            if (!Engine.Resources.ContainsKey("bundle0/ui/Fonts/Acme-Regular"))
+                Engine.Resources["bundle0/ui/Fonts/Acme-Regular"] = new Font("Acme-Regular");
 
             var ui = new GameObject("BowlingUIManager").AddComponent<BowlingUIManager>();
             var lanes = new GameObject("BowlingLanes").transform;
@@ -93,16 +101,14 @@ namespace Player
             ballGo.AddComponent<BallReturnStop>().Track = track;
             setter.gameObject.AddComponent<PinSetterClip>();
             pinGroup.gameObject.AddComponent<PinDeck>().Ball = ballGo.transform;
-            // Missing art: the bowling atlas at its size (the UI cuts its slices and menu icons from it), the score card.
-            if (!Engine.Resources.ContainsKey("bundle0/ui/Bowling/bowling_ui_map"))
-                Engine.Resources["bundle0/ui/Bowling/bowling_ui_map"] = new Texture2D(1024, 1024) { name = "bowling_ui_map" };
-            Art("bundle0/ui/Bowling/bowling_scorecard");
-            if (!Engine.Resources.ContainsKey("bundle0/ui/Fonts/Acme-Regular"))
-                Engine.Resources["bundle0/ui/Fonts/Acme-Regular"] = new Font("Acme-Regular");
+
 
             new GameObject("Scores").AddComponent<Scores>().game = Scores.Game.bowling;
-            HighScoreBoard(HighScoreDisplay.ScoreBoardId.bowling_nobumpers, new Vector3(-3f, 2f, 1f));
-            HighScoreBoard(HighScoreDisplay.ScoreBoardId.bowling_bumpers, new Vector3(-3f, 2f, 3f));
+            foreach (var board in new[] { HighScoreDisplay.ScoreBoardId.bowling_nobumpers, HighScoreDisplay.ScoreBoardId.bowling_bumpers })
+            {
+                ScoreBoard("HighScores_" + board, board);
+                GameObject.Find("HighScores_" + board).GetComponent<HighScoreDisplay>().scoreType = Scores.ScoreType.HighScore;
+            }
             Kiosk("BallKiosk", BowlingCustomBallStore.BowlingStoreType.ShowBalls, new Vector3(-2f, 1f, -1f));
             Kiosk("ShoeKiosk", BowlingCustomBallStore.BowlingStoreType.ShowShoes, new Vector3(-2f, 1f, -2f));
 
@@ -110,93 +116,25 @@ namespace Player
             ui.GameModeCameras = new List<Camera> { LaneCamera(laneRoot, "Camera_1", 3f), LaneCamera(laneRoot, "Camera_1_low", 0.5f) };
         }
 
-        public const string PlayerName = "Tester1";
-
-        /// <summary>The VR menu every scene holds; without a headset it stays inactive (it is one of the location's VR UIs).</summary>
-        static void VRMenu()
+        /// <summary>The player's avatar as the bowling clips need it (missing art): the joints of its hands (a hand with more than
+        /// eight children holds something), the game-control states of the AUX layer tagged with their names
+        /// (IsInGameControlState reads the tags) and the clip events of AvatarClips. Made once, as the avatar is.</summary>
+        static void Bowler()
         {
-            var go = new GameObject("SceneVRUI");
-            go.SetActive(false);
-            go.AddComponent<PelriRa.Menu>();
-        }
-
-        /// <summary>What arriving from the ship leaves behind: the player logged in (the code's own bypass, FBRouter.Start) and the
-        /// player's avatar under Avatars.</summary>
-        static GameObject LocalPlayer(Vector3 position)
-        {
-            if (FBRouter.SuggestedAvatarName == string.Empty)
+            GameObject me = GameObject.Find("Avatars/" + FBRouter.SuggestedAvatarName);
+            if (me == null || me.GetComponent<AvatarClips>() != null) return;
+            foreach (string side in new[] { "left", "right" })
             {
-                FBRouter.SuggestedAvatarName = PlayerName;
-                FBRouter.fbAuth.authResponse = new FBRouter.AuthResponse { userID = PlayerName, accessToken = "emptytoken" };
+                Transform hand = me.transform.Find(side == "left" ? "LeftHand" : "RightHand");
+                Transform thumb = hand;
+                for (int i = 1; i <= 4; i++) thumb = Child(thumb, side + "thumb" + i + "_joint", Vector3.zero);
+                foreach (string joint in new[] { "indexfinger1", "middlefinger1", "ringfinger1", "pinkyfinger1", "cup1", "cup2", "palm" })
+                    Child(hand, side + joint + "_joint", Vector3.zero);
             }
-            // The networked objects the hub makes for the player (voice echo, hands, footsteps): missing art, blank prefabs.
-            foreach (string prefab in new[] { "PhotonVoiceEcho", "PhotonHandLeaper", "Prefabs/MyFootSteps" })
-                if (!Engine.Resources.ContainsKey(prefab))
-                    Engine.Resources[prefab] = Engine.MakeAsset(prefab.Substring(prefab.LastIndexOf('/') + 1), null);
-            // The chat window's art (missing: blank placeholders).
-            Art("bundle0/ui/chat/ChatBar", "bundle0/ui/chat/ChatBg1", "bundle0/ui/chat/ChatBg2", "bundle0/ui/chat/ChatBgEdit",
-                "bundle0/ui/chat/ChatBgLine", "bundle0/ui/chat/ChatInputButton");
-            // The dialogs' atlas (missing art) at its size: the message boxes lay their buttons out from it.
-            if (!Engine.Resources.ContainsKey("bundle0/UI/DialogsAtlas"))
-                Engine.Resources["bundle0/UI/DialogsAtlas"] = new Texture2D(512, 512) { name = "DialogsAtlas" };
-            // The asset loader has loaded the first bundle before any scene is entered (missing art: a placeholder).
-            if (!AssetBundleLoader.ourbundles.ContainsKey("bundle0"))
-                AssetBundleLoader.ourbundles["bundle0"] = new AssetBundleLoader.ProcessedBundle { assetBundle = AssetBundle.Placeholder("bundle0"), ra = AssetBundleLoader.ResourceAvailability.Available };
-            // The marker the player's walks show (the hub keeps it, as it keeps itself).
-            Hotspot hotspot = Network();
-            if (hotspot.GotoObject == null)
-            {
-                hotspot.GotoObject = new GameObject("DestinationTarget").transform;
-                hotspot.GotoObject.gameObject.AddComponent<DestinationTarget>();
-            }
-            return Avatar(FBRouter.SuggestedAvatarName, position, true, "Player");
-        }
-
-        static readonly string[] Limbs = {
-            "Hips", "Hips/Spine", "Hips/Spine/Chest", "Hips/Spine/Chest/Neck", "Hips/Spine/Chest/Neck/Head",
-            "Hips/Spine/Chest/LeftShoulder/LeftUpperArm/LeftLowerArm/LeftHand/leftthumb1_joint/leftthumb2_joint/leftthumb3_joint/leftthumb4_joint",
-            "Hips/Spine/Chest/LeftShoulder/LeftUpperArm/LeftLowerArm/LeftHand/leftringfinger1_joint",
-            "Hips/Spine/Chest/RightShoulder/RightUpperArm/RightLowerArm/RightHand/rightthumb1_joint/rightthumb2_joint/rightthumb3_joint/rightthumb4_joint",
-            "Hips/Spine/Chest/RightShoulder/RightUpperArm/RightLowerArm/RightHand/rightringfinger1_joint",
-            "Hips/LeftUpperLeg/LeftLowerLeg/LeftFoot/LeftToes", "Hips/RightUpperLeg/RightLowerLeg/RightFoot/RightToes" };
-
-        /// <summary>An avatar as the avatar loader leaves it: a humanoid skeleton under Avatars with its animator and agent.</summary>
-        static GameObject Avatar(string name, Vector3 position, bool star, string role)
-        {
-            GameObject holder = GameObject.Find("Avatars") ?? new GameObject("Avatars");
-            var go = Child(holder.transform, name, position).gameObject;
-            go.layer = 12;
-            foreach (string limb in Limbs)
-            {
-                Transform t = go.transform;
-                foreach (string bone in limb.Split('/'))
-                    t = t.Find(bone) ?? Child(t, bone, new Vector3(0f, bone == "Hips" ? 1f : 0.1f, 0f));
-            }
-            var animator = go.AddComponent<Animator>();
-            animator.SetLayers("Base Layer", "1", "2", "3", "4", "AUX");
-            // The game-control states of the AUX layer, tagged with their names (IsInGameControlState reads the tags).
+            var animator = me.GetComponent<Animator>();
             foreach (string state in new[] { "notplaying", "pickupball", "putdownball", "bowl", "betweenrolls", "walking" })
                 animator.DefineState(state, 1f, state);
-            go.AddComponent<AvatarClips>();
-            var sunavi = go.AddComponent<SurrealNavAgent>();
-            sunavi.bIsStar = star;
-            sunavi.strRole = role;
-            return go;
-        }
-
-        /// <summary>A high-score board: its text meshes, the camera that renders them and the quad showing the result.</summary>
-        static void HighScoreBoard(HighScoreDisplay.ScoreBoardId board, Vector3 position)
-        {
-            var go = new GameObject("HighScores_" + board);
-            go.transform.position = position;
-            foreach (string text in new[] { "TitleText", "ListText_Rank", "ListText_Name", "ListText_Score", "ListTextHilite_Rank", "ListTextHilite_Name", "ListTextHilite_Score" })
-                Child(go.transform, text, Vector3.zero).gameObject.AddComponent<TextMesh>();
-            Child(go.transform, "BackgroundForRendering", Vector3.zero);
-            Child(go.transform, "Camera", Vector3.back).gameObject.AddComponent<Camera>().enabled = false;
-            Child(go.transform, "BackgroundForGeneratedTexture", Vector3.zero).gameObject.AddComponent<MeshRenderer>();
-            var display = go.AddComponent<HighScoreDisplay>();
-            display.scoreBoardId = board;
-            display.scoreType = Scores.ScoreType.HighScore;
+            me.AddComponent<AvatarClips>();
         }
 
         static void Kiosk(string name, BowlingCustomBallStore.BowlingStoreType type, Vector3 position)

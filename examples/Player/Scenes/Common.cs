@@ -10,16 +10,55 @@ namespace Player
         {
             if (Object.FindObjectOfType<Surreal>() == null)
                 new GameObject("Surreal").AddComponent<Surreal>();
+            // The modal UI's art (message boxes, listbox, corner menu frames); the atlases are cut in 64-pixel cells.
+            Art(256, 256, "bundle0/UI/DialogsAtlas");
+            Art(64, 64, "bundle0/ui/ListboxAtlas");
+            Art("bundle0/UI/Menu/SurrealMenuFrameCorner", "bundle0/UI/Menu/SurrealMenuFrameCornerSelected", "bundle0/UI/Menu/SurrealMenuFrame",
+                "bundle0/UI/Menu/SurrealMenuFrameSelected");
         }
 
-        /// <summary>The networking hub Hotspot with its PhotonView (it keeps itself across level loads, so it is made once).</summary>
+        /// <summary>
+        /// The networking hub Hotspot with its PhotonView (it keeps itself across level loads, so it is made once), what each
+        /// scene gives it (the location manager, the VR menu the avatars look up, the prefabs it makes in a room), and, made
+        /// once as well, the avatar holder "Avatars" with the local player's avatar, built from the avatar JSON as the start-up
+        /// left it (a test player's when a scene is started by itself).
+        /// </summary>
         public static Hotspot Network()
         {
             Hotspot hotspot = Object.FindObjectOfType<Hotspot>();
-            if (hotspot != null) return hotspot;
-            var go = new GameObject("Hotspot");
-            go.AddComponent<PhotonView>();
-            return go.AddComponent<Hotspot>();
+            if (hotspot == null)
+            {
+                var go = new GameObject("Hotspot");
+                go.AddComponent<PhotonView>();
+                hotspot = go.AddComponent<Hotspot>();
+                // Its inspector values: the sign asking for a headset, and the marker of where the avatar is sent.
+                Child<MeshRenderer>(go, "HeadphoneRequirement").enabled = false;
+                hotspot.HeadphoneRequirement = go.transform.Find("HeadphoneRequirement");
+                hotspot.GotoObject = Child<DestinationTarget>(go, "GotoObject").transform;
+                Child<MeshRenderer>(hotspot.GotoObject.gameObject, "marker");
+            }
+            // The start-up scenes and the avatar creation scene hold the hub only (the player's avatar is not settled yet).
+            string level = Application.loadedLevelName.ToLower();
+            if (level == "logoplayer" || level == "assetloader" || level == "creation") return hotspot;
+            Art("bundle0/ui/chat/ChatBar", "bundle0/ui/chat/ChatBg1", "bundle0/ui/chat/ChatBg2", "bundle0/ui/chat/ChatBgEdit",
+                "bundle0/ui/chat/ChatBgLine", "bundle0/ui/chat/ChatInputButton");
+            new GameObject("LocationManager").AddComponent<SurrealLocationManager>();
+            SceneVRUI();
+            NetworkPrefabs();
+            // The avatar holder and the local player's avatar stay from scene to scene (the avatar starts again in each).
+            if (GameObject.Find("Avatars") != null) return hotspot;
+            Object.DontDestroyOnLoad(new GameObject("Avatars"));
+            if (string.IsNullOrEmpty(HotelServices.AvatarJson))
+                HotelServices.AvatarJson = "{\"name\":\"tester1\",\"gender\":\"male\",\"role\":\"Player\",\"heritage\":\"base\"}";
+            if (string.IsNullOrEmpty(FBRouter.SuggestedAvatarName))
+                FBRouter.SuggestedAvatarName = new Json(HotelServices.AvatarJson).Get("name", string.Empty);
+            PhotonNetwork.playerName = FBRouter.SuggestedAvatarName;
+            if (!Engine.Resources.ContainsKey("json/AvatarLayerDefinitions"))
+                Engine.Resources["json/AvatarLayerDefinitions"] = new TextAsset("{\"avatar\":[{\"name\":\"body\",\"layers\":[{\"name\":\"skin\"}]}]}");
+            AvatarPrefab("bundle0/characters/male_highpoly_fbx");
+            AvatarPrefab("bundle0/characters/female_highpoly_fbx");
+            Surreal.OnNewActor(HotelServices.AvatarJson);
+            return hotspot;
         }
 
         /// <summary>A camera tagged MainCamera at a position, looking along +z.</summary>
@@ -31,11 +70,14 @@ namespace Player
         }
 
         /// <summary>Registers blank placeholder textures (missing art) under these resource paths, unless something is there.</summary>
-        public static void Art(params string[] paths)
+        public static void Art(params string[] paths) { Art(8, 8, paths); }
+
+        /// <summary>The same at a size, for atlases whose cells the code measures from the texture's size.</summary>
+        public static void Art(int width, int height, params string[] paths)
         {
             foreach (string path in paths)
                 if (!Engine.Resources.ContainsKey(path))
-                    Engine.Resources[path] = new Texture2D(8, 8) { name = path.Substring(path.LastIndexOf('/') + 1) };
+                    Engine.Resources[path] = new Texture2D(width, height) { name = path.Substring(path.LastIndexOf('/') + 1) };
         }
     }
 }
