@@ -101,26 +101,25 @@ public class BowlingBallController : UsableObjectHandler {
 	}
 	
 	/// <summary>
-	/// The keys are enum values, and SetBallParameters reads them back with int keys, so both sides
-	/// depend on the fixed numbers in BallParameters.
+	/// The keys are the BallParameters numbers, which SetBallParameters reads back.
 	/// </summary>
 	public Hashtable GetBallParameters(){
 		//we need to send the same ball parameters as to actors joining the lane,
 		//but with the current translate and rotation
 		
 		Hashtable h = new Hashtable();
-		h[BallParameters.spinforce] = SpinForce;
-		h[BallParameters.drift] = Drift;
-		h[BallParameters.position] = transform.position;
-		h[BallParameters.angulardrag] = AngularDrag;
-		h[BallParameters.velocity] = Velocity;
-		h[BallParameters.hook] = Hook;
-		h[BallParameters.lastaimposition] = LastAimPosition;
-		h[BallParameters.lastaimrotation] = LastAimRotation;
+		h[(int)BallParameters.spinforce] = SpinForce;
+		h[(int)BallParameters.drift] = Drift;
+		h[(int)BallParameters.position] = transform.position;
+		h[(int)BallParameters.angulardrag] = AngularDrag;
+		h[(int)BallParameters.velocity] = Velocity;
+		h[(int)BallParameters.hook] = Hook;
+		h[(int)BallParameters.lastaimposition] = LastAimPosition;
+		h[(int)BallParameters.lastaimrotation] = LastAimRotation;
 		BowlingBallState curBallState = ballState;
-		h[BallParameters.ballstate] = curBallState;
+		h[(int)BallParameters.ballstate] = curBallState;
 		if (goObjectOwner!=null)
-			h[BallParameters.ownername]=goObjectOwner.name;
+			h[(int)BallParameters.ownername]=goObjectOwner.name;
 		return h;
 	}
 	

@@ -672,18 +672,20 @@ public class BowlingPinsSetter : MonoBehaviour
 								}
 								// The turn passes only at a completed frame in a two-player game.
 								// The first player hands over once not behind the second. The
-								// second hands back once the frames are equal.
+								// second hands back once the frames are equal. Frames are counted
+								// by replaying the rolls: iCurrentFrame moves on at a strike but
+								// only at the next ball after an open frame or a spare.
 								if (laneScoreCard.bowlingScores [laneScoreCard.CurrentPlayer].IsFrameComplete () && laneScoreCard.bowlingScores.Count > 1) {
 									if (laneScoreCard.CurrentPlayer == laneScoreCard.FirstPlayer &&
-									   laneScoreCard.bowlingScores[laneScoreCard.CurrentPlayer].iCurrentFrame >= 
-									   laneScoreCard.bowlingScores[laneScoreCard.SecondPlayer].iCurrentFrame) {
+									   laneScoreCard.bowlingScores[laneScoreCard.CurrentPlayer].PlayingFrame(BowlingScoreCard.MAX_FRAMES * BowlingScoreCard.MAX_ROLLS + 1) >= 
+									   laneScoreCard.bowlingScores[laneScoreCard.SecondPlayer].PlayingFrame(BowlingScoreCard.MAX_FRAMES * BowlingScoreCard.MAX_ROLLS + 1)) {
 										bTurnSwitch = true;
 										sNext = laneScoreCard.SecondPlayer;
 										baa.goCurrentPlayer = baa.goSecondPlayer;
 										sPrevious = laneScoreCard.FirstPlayer;;
 									} else if (laneScoreCard.CurrentPlayer == laneScoreCard.SecondPlayer &&
-									           laneScoreCard.bowlingScores[laneScoreCard.CurrentPlayer].iCurrentFrame ==
-									           laneScoreCard.bowlingScores[laneScoreCard.FirstPlayer].iCurrentFrame) {
+									           laneScoreCard.bowlingScores[laneScoreCard.CurrentPlayer].PlayingFrame(BowlingScoreCard.MAX_FRAMES * BowlingScoreCard.MAX_ROLLS + 1) ==
+									           laneScoreCard.bowlingScores[laneScoreCard.FirstPlayer].PlayingFrame(BowlingScoreCard.MAX_FRAMES * BowlingScoreCard.MAX_ROLLS + 1)) {
 										bTurnSwitch = true;
 										sNext = laneScoreCard.FirstPlayer;
 										baa.goCurrentPlayer = baa.goFirstPlayer;

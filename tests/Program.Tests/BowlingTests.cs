@@ -62,9 +62,34 @@ namespace Program.Tests
                 Me.guiCallback(opi);
                 opi.AddEvent(PointingInput.EventUp, new Vector2(bowl.x, Screen.height - bowl.y));
                 Me.guiCallback(opi);
+                Roll(pins);
+            }
+
+            /// <summary>A throw by another player at this lane as this client sees it: his throw move arrives (with his ball's
+            /// settings, the ball at the spot he aimed from), his avatar's throw clip lets the ball go, the given pins fall;
+            /// returns when the pin setter has set the pins again.</summary>
+            public void RemoteThrow(PhotonPlayer remote, params int[] pins)
+            {
+                Assert.True(Until(() => Setter.currentPinSetterCommand == BowlingPinsSetter.PinSetterCommand.SetStandingPins
+                    && Ball.ballState == BowlingBallController.BowlingBallState.ReadyForPickup));
+                ExitGames.Client.Photon.Hashtable settings = Ball.GetBallParameters();
+                settings[(int)BowlingBallController.BallParameters.position] = settings[(int)BowlingBallController.BallParameters.lastaimposition] = Ball.LastAimPosition;
+                Hotspot.Router.ReceiveRpc("BowlingMoveBroadcast", remote, remote.name, (int)SurrealNavAgent.BowlingMove.bowling_throw1, "/ball_1", settings);
+                GameObject.Find("/Avatars/" + remote.name).GetComponent<SurrealNavAgent>().ReleaseBowlingBall();
+                Roll(pins);
+            }
+
+            void Roll(int[] pins)
+            {
                 Assert.True(Until(() => Ball.ballState == BowlingBallController.BowlingBallState.Rolling));
                 foreach (int pin in pins)
                     Setter.PinGroup.Find("pin_" + pin).rotation = Quaternion.Euler(90f, 0f, 0f);
+                PinsSet();
+            }
+
+            /// <summary>Waits for the pin setter's cycle: the standing pins lifted, then set again.</summary>
+            public void PinsSet()
+            {
                 Assert.True(Until(() => Setter.currentPinSetterCommand == BowlingPinsSetter.PinSetterCommand.LiftStandingPins));
                 Assert.True(Until(() => Setter.currentPinSetterCommand == BowlingPinsSetter.PinSetterCommand.SetStandingPins));
             }
@@ -82,7 +107,11 @@ namespace Program.Tests
         /// the frame position of the roll before it).</summary>
         static BowlingScoreCard.BowlingScore Rolled(params int[] counts)
         {
-            var score = new BowlingScoreCard("LaneActivator_1", "tester1", "").bowlingScores["tester1"];
+            return Rolled(new BowlingScoreCard("LaneActivator_1", "tester1", "").bowlingScores["tester1"], counts);
+        }
+
+        static BowlingScoreCard.BowlingScore Rolled(BowlingScoreCard.BowlingScore score, params int[] counts)
+        {
             foreach (int count in counts)
                 score.AddRoll(new BowlingScoreCard.Roll(score.rolls.Count == 0 ? 0 : score.rolls[score.rolls.Count - 1].iFramePosition)
                     { iKnockedPins = Enumerable.Range(0, count).ToList() });
@@ -155,5 +184,114 @@ namespace Program.Tests
             Assert.Empty(Engine.Errors);
         }
 
+
+        [Fact]
+        public void ShopKiosksAnswerThatTheyHaveNothingToSellYet()
+        {
+            var game = new Game("pindrop");
+            GameObject.Find("BallKiosk").GetComponent<Interactor>().OnClick(null);
+            game.Do("wait 30");
+            Assert.Contains("Label \"Pin Drop Got Balls!\"", game.Screen);
+            Assert.Contains("Label \"But, you can't have them yet.  Soon, we promise!\"", game.Screen);
+            game.Do("click OK");
+            game.Do("wait 30");
+            Assert.DoesNotContain("Pin Drop Got Balls!", game.Screen);
+            GameObject.Find("ShoeKiosk").GetComponent<Interactor>().OnClick(null);
+            game.Do("wait 30");
+            Assert.Contains("Label \"But, you can't have them yet.  Really soon, we promise!\"", game.Screen);
+            Assert.Empty(Engine.Errors);
+        }
+
+        const string Tester2 = "{\"name\":\"tester2\",\"gender\":\"female\",\"role\":\"Player\",\"heritage\":\"base\"}";
+
+        [Fact]
+        public void TwoPlayersTakeTurnsAndOneWhoLeavesForfeits()
+        {
+            var lane = new Lane();
+            lane.StartGame();
+            PhotonPlayer remote = PhotonNetwork.AddRemotePlayer("tester2");
+            remote.SetCustomProperties(new ExitGames.Client.Photon.Hashtable { { "avi", Tester2 } });
+            lane.Game.Do("wait 100");
+
+            // tester2 clicks the lane on his client, which asks tester1 to a match; tester1 accepts and tester2's client
+            // starts the match on this lane.
+            Hotspot.Router.ReceiveRpc("RemoteShowMessageBox", remote, "Bowl with tester2?", "tester2 has invited you to a match.",
+                (int)MessageBox.MessageBoxType.Freeform, (int)MessageBox.MessageBoxLevel.Confirm, (int)MessageBox.MessageBoxIcon.Question, "Accept, Reject, Ignore");
+            lane.Game.Do("wait 30");
+            Assert.Equal("", lane.Game.Do("click Accept"));
+            Assert.Contains(PhotonNetwork.SentRpcs, r => r.method == "RemoteShowMessageBoxResponseReceiver" && r.to == remote && (string)r.args[0] == "tester2|tester1" && (int)r.args[1] == 0);
+            Hotspot.Router.ReceiveRpc("BowlingMultiplayerGameStart", remote, "/BowlingLanes/LaneActivator_1/PinSetter_1");
+            lane.Game.Do("wait 5");
+            Assert.Contains("[Pin Drop] You are now playing against tester2.  Good luck!", lane.Game.Screen);
+
+            lane.PinsSet();
+            lane.Throw(0, 1, 2, 3, 4, 5, 6, 7, 8, 9);
+            Assert.Equal("tester2", lane.Setter.laneScoreCard.CurrentPlayer);
+            Assert.Contains("[Pin Drop] tester2's turn.  The game will position your avatar in the sitting area.  tester2 has up to 2 minutes to complete their turn.", lane.Game.Screen);
+            lane.RemoteThrow(remote, 0, 1, 2, 3, 4, 5, 6, 7, 8);
+            lane.RemoteThrow(remote, 9);
+            Assert.Equal(new[] { 9, 1 }, lane.Setter.laneScoreCard.bowlingScores["tester2"].rolls.Select(r => r.iKnockedPins.Count));
+            Assert.Equal("tester1", lane.Setter.laneScoreCard.CurrentPlayer);
+            Assert.Contains("[Pin Drop] Your turn to bowl! The game is positioning your avatar to pick up the ball.  You will have 2 minutes to complete your turn.", lane.Game.Screen);
+
+            // tester1 bowls again, tester2 leaves; once his 2 minutes are up, tester1 claims the forfeit from the box the
+            // timer shows (the timer counts wall-clock time, so the test claims it at once).
+            lane.Throw(0, 1, 2, 3, 4, 5, 6, 7, 8, 9);
+            PhotonNetwork.RemoveRemotePlayer(remote);
+            lane.Game.Do("wait 100");
+            lane.Activator.GetComponent<BowlingAlleyActivator>().BowlingMultiPlayerGameEndInitiate("tester2", true);
+            lane.Game.Do("wait 100");
+            Assert.Contains("[Pin Drop] tester2 has forfeited the game, so you win!  Check the High Scores Board to see if you've made the list.", lane.Game.Screen);
+            Assert.False(lane.Activator.GetComponent<BowlingAlleyActivator>().bLaneActivated);
+            // tester1's own turn timer outlives the ended game: its next look at the lane's (cleared) score card throws.
+            Assert.All(Engine.Errors, e => Assert.Contains("ForcedTwoMinuteForfeit", e.StackTrace));
+        }
+
+        [Fact]
+        public void TheLoserOfAMatchMayAskForARematch()
+        {
+            var lane = new Lane();
+            PhotonPlayer remote = PhotonNetwork.AddRemotePlayer("tester2");
+            remote.SetCustomProperties(new ExitGames.Client.Photon.Hashtable { { "avi", Tester2 } });
+            lane.Game.Do("wait 100");
+            var card = new BowlingScoreCard("LaneActivator_1", "tester1", "tester2");
+            Rolled(card.bowlingScores["tester1"], Enumerable.Repeat(3, 20).ToArray());
+            Rolled(card.bowlingScores["tester2"], Enumerable.Repeat(10, 12).ToArray());
+
+            // The pin setter shows the final score when the last ball of the match is counted.
+            lane.Setter.MyScoreDisplay.GetComponent<BowlingScoreDisplay>().ShowFinalScore(card, string.Empty);
+            lane.Game.Do("wait 30");
+            Assert.Contains("Label \"tester2 bowled 300 and you bowled 60.  Ask for a rematch?\"", lane.Game.Screen);
+            Assert.Equal("", lane.Game.Do("click Yes"));
+            Assert.Contains(PhotonNetwork.SentRpcs, r => r.method == "RemoteShowMessageBox" && r.to == remote && (string)r.args[0] == "Congrats on the win! Rematch?");
+
+            Hotspot.Router.ReceiveRpc("RemoteShowMessageBoxResponseReceiver", remote, "tester1|tester2", 0);
+            lane.Game.Do("wait 5");
+            Assert.Contains("[Pin Drop] tester2 accepted your challenge!", lane.Game.Screen);
+            Assert.Contains(PhotonNetwork.SentRpcs, r => r.method == "BowlingMultiplayerGameStart" && r.to == remote);
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
+        public void PinSetterCountsRolledBallsOnlyAndLeavesFallenPinsDownForTheSecondBall()
+        {
+            var lane = new Lane();
+            lane.StartGame();
+            lane.PinsSet();
+            Func<bool[]> standing = () => lane.Setter.PinGroup.Cast<Transform>().Select(pin => pin.gameObject.activeSelf).ToArray();
+            Assert.Empty(lane.Setter.laneScoreCard.bowlingScores["tester1"].rolls);
+            Assert.All(standing(), Assert.True);
+
+            lane.Throw(0, 1, 2);
+            Assert.Equal(new[] { false, false, false, true, true, true, true, true, true, true }, standing());
+            Assert.Equal(3, lane.Setter.iDroppedPinsDuringFrame);
+            lane.Throw(5);
+            Assert.All(standing(), Assert.True);
+            Assert.All(lane.Setter.PinGroup.Cast<Transform>(), pin => Assert.False(pin.GetComponent<BowlingPinController>().PinDropped()));
+            Assert.Equal(new[] { 3, 1 }, lane.Setter.laneScoreCard.bowlingScores["tester1"].rolls.Select(r => r.iKnockedPins.Count));
+            Assert.Equal(new[] { 0, 1 }, lane.Setter.laneScoreCard.bowlingScores["tester1"].rolls.Select(r => r.iFramePosition));
+            Assert.Equal(0, lane.Setter.iDroppedPinsDuringFrame);
+            Assert.Empty(Engine.Errors);
+        }
     }
 }
