@@ -275,7 +275,7 @@ public class Bartender : MonoBehaviour {
         bool bIdle = false;
         bool bNonBartenderAction = false;
         bIdle = animator.GetFloat("Speed") == 0 && animator.GetFloat("Direction") == 0;
-        bNonBartenderAction = animator.GetInteger("idleexpression") == (int)SurrealNavAgent.IdleExpressions.no_expression;
+        bNonBartenderAction = animator.GetInteger("idleexpressions") == (int)SurrealNavAgent.IdleExpressions.no_expression;
         return bIdle && bNonBartenderAction;
     }
     /// <summary>
@@ -814,8 +814,8 @@ public class Bartender : MonoBehaviour {
     }
 
     /// <summary>
-    /// Choice 0 retries the charge with the key the message box was opened with, which is the SKU
-    /// passed through ChargeResults. Any other choice makes the bartender look at the local player,
+    /// Choice 0 ("Buy More Reals") buys Reals for the SKU the message box was opened with, which
+    /// ChargeResults passed through. Any other choice makes the bartender look at the local player,
     /// wait, and comment on the missing funds.
     /// </summary>
     private void ProceedToBuy(MessageBox.MessageBoxLevel mbLevel, string strKey, int iChoice, string EnteredText = null)
@@ -823,7 +823,7 @@ public class Bartender : MonoBehaviour {
         Surreal.CloseMessageBox(ProceedToBuy, mbLevel);
         if (iChoice == 0) // OK
         {
-            ChargeUser(strKey);
+            StartCoroutine(Billing.BuyReals(this, FBRouter.FBReals100, strKey, ChargeResults));
         }
         else
         {

@@ -15,10 +15,9 @@ namespace Player
             SignedIn();
             Bowler();
             MainCamera(new Vector3(0f, 1.7f, -3f));
-            // Start-up has loaded bundle0 by the time the game reaches a scene; the bowling art in it is missing: the atlas at
-            // its size (the UI cuts its slices and menu icons from it), the score card and its font.
-            if (!AssetBundleLoader.IsBundleAvailable("bundle0"))
-                AssetBundleLoader.ourbundles["bundle0"] = new AssetBundleLoader.ProcessedBundle { assetBundle = Engine.Bundle("bundle0.unity3d"), ra = AssetBundleLoader.ResourceAvailability.Available };
+            // The bowling art in bundle0 is missing: the atlas at its size (the UI cuts its slices and menu icons from it), the
+            // score card and its font.
+            Bundle0();
             Art(1024, 1024, "bundle0/ui/Bowling/bowling_ui_map");
             Art("bundle0/ui/Bowling/bowling_scorecard");
             if (!Engine.Resources.ContainsKey("bundle0/ui/Fonts/Acme-Regular"))
@@ -116,13 +115,29 @@ namespace Player
             ui.GameModeCameras = new List<Camera> { LaneCamera(laneRoot, "Camera_1", 3f), LaneCamera(laneRoot, "Camera_1_low", 0.5f) };
         }
 
-        /// <summary>The player's avatar as the bowling clips need it (missing art): the joints of its hands (a hand with more than
-        /// eight children holds something), the game-control states of the AUX layer tagged with their names
-        /// (IsInGameControlState reads the tags) and the clip events of AvatarClips. Made once, as the avatar is.</summary>
+        /// <summary>The player's avatar as bowling needs it (missing art): hands that hold (Hands) and the game-control states of
+        /// the AUX layer, tagged with their names (IsInGameControlState reads the tags).</summary>
         static void Bowler()
         {
+            GameObject me = Hands();
+            if (me == null) return;
+            var animator = me.GetComponent<Animator>();
+            foreach (string state in new[] { "notplaying", "pickupball", "putdownball", "bowl", "betweenrolls", "walking" })
+                animator.DefineState(state, 1f, state);
+        }
+
+        /// <summary>The player's avatar with hands that hold (missing art): the joints of its hands (the thumbs and ring fingers a
+        /// held object is placed between, eight children in all: a hand with more holds something), the controller's layers (the
+        /// right and left hand holding layers 2 and 3, the game-control layer 5), its idle as the end of a walk, and the clip
+        /// events of AvatarClips. Made once, as the avatar is.</summary>
+        static GameObject Hands()
+        {
             GameObject me = GameObject.Find("Avatars/" + FBRouter.SuggestedAvatarName);
-            if (me == null || me.GetComponent<AvatarClips>() != null) return;
+            if (me == null || me.GetComponent<AvatarClips>() != null) return me;
+            Animator animator = me.GetComponent<Animator>();
+            animator.SetLayers("Base Layer", "Base Layer 1", "righthandhold", "lefthandhold", "Base Layer 4", "AUX", "Talking");
+            animator.DefineState("Idle", 1f, "LocomotionComplete");
+            me.AddComponent<AvatarClips>();
             foreach (string side in new[] { "left", "right" })
             {
                 Transform hand = me.transform.Find(side == "left" ? "LeftHand" : "RightHand");
@@ -131,10 +146,14 @@ namespace Player
                 foreach (string joint in new[] { "indexfinger1", "middlefinger1", "ringfinger1", "pinkyfinger1", "cup1", "cup2", "palm" })
                     Child(hand, side + joint + "_joint", Vector3.zero);
             }
-            var animator = me.GetComponent<Animator>();
-            foreach (string state in new[] { "notplaying", "pickupball", "putdownball", "bowl", "betweenrolls", "walking" })
-                animator.DefineState(state, 1f, state);
-            me.AddComponent<AvatarClips>();
+            return me;
+        }
+
+        /// <summary>Start-up has loaded bundle0 by the time the game reaches a scene (a placeholder: its art is missing).</summary>
+        static void Bundle0()
+        {
+            if (!AssetBundleLoader.IsBundleAvailable("bundle0"))
+                AssetBundleLoader.ourbundles["bundle0"] = new AssetBundleLoader.ProcessedBundle { assetBundle = Engine.Bundle("bundle0.unity3d"), ra = AssetBundleLoader.ResourceAvailability.Available };
         }
 
         static void Kiosk(string name, BowlingCustomBallStore.BowlingStoreType type, Vector3 position)
@@ -199,11 +218,11 @@ namespace Player
         }
     }
 
-    /// <summary>An avatar's animator controller, for the bowling clips: the pick-up clip lifts the ball into the right hand
+    /// <summary>The avatar's animator controller (missing art), for its bowling clips: the pick-up clip lifts the ball into the right hand
     /// (PickupBowlingBall), the throw clips swing it down to its aimed spot and let it go (ReleaseBowlingBall), the put-down clip
     /// sets it back (PutDownBowlingBall);
     /// each event comes when its clip has played.</summary>
-    public class AvatarClips : MonoBehaviour
+    public partial class AvatarClips : MonoBehaviour
     {
         public float ClipLength = 0.5f;
         Animator animator;
@@ -214,6 +233,8 @@ namespace Player
         void Update()
         {
             if (animator == null) { animator = GetComponent<Animator>(); sunavi = GetComponent<SurrealNavAgent>(); }
+            Hold(2, "righthandhold", animator.GetInteger("bowling") != 0 ? SurrealNavAgent.HoldingPoseStates.holding_bowling_right : SurrealNavAgent.HoldingPoseStates.holding_drink_right);
+            Hold(3, "lefthandhold", SurrealNavAgent.HoldingPoseStates.holding_drink_left);
             int move = animator.GetBool("bowlingballpickup") ? 2 : animator.GetInteger("bowling");
             if (move != playing) { playing = move; at = Time.time + ClipLength; }
             if (playing < 2 || Time.time < at) return;
@@ -233,6 +254,24 @@ namespace Player
                 if (ball != null) ball.transform.position = ball.LastAimPosition;
                 sunavi.ReleaseBowlingBall();
             }
+        }
+    }
+
+    /// <summary>The holding layers' part of the avatar's controller: a hand told to hold (its "...handhold" parameter) plays its
+    /// holding state, whose event says which holding pose the avatar is in (HoldingPoseEntered).</summary>
+    public partial class AvatarClips
+    {
+        void Hold(int layer, string parameter, SurrealNavAgent.HoldingPoseStates pose)
+        {
+            bool holding = animator.GetCurrentAnimatorStateInfo(layer).IsTag(parameter);
+            if (animator.GetInteger(parameter) != 0 && !holding)
+            {
+                animator.DefineState(parameter, 1f, parameter);
+                animator.Play(parameter, layer);
+                sunavi.HoldingPoseEntered((int)pose);
+            }
+            else if (animator.GetInteger(parameter) == 0 && holding)
+                animator.Play("empty", layer);
         }
     }
 
