@@ -58,9 +58,9 @@ public class BlackJackDealer : MonoBehaviour {
 		int iRndChoice = iIdleState;
 
 		if (cuDealerMoves > 3) {
-			// Range(2, n) yields 2..n-1, so after subtracting 1 the index is 1..n-2; with 8 values
-			// that is indices 1..6, never 0 (no_dealing) and never the last entry.
-			int iRndIdx = UnityEngine.Random.Range(2, cuDealerMoves) - 1;
+			// Range(2, n + 1) yields 2..n, so after subtracting 1 the index is 1..n-1: every move
+			// but no_dealing.
+			int iRndIdx = UnityEngine.Random.Range(2, cuDealerMoves + 1) - 1;
 			iRndChoice = (int)adealerMoves[iRndIdx];
 		} else {
 			// Tick count truncated to int can be negative, so the remainders below may be negative

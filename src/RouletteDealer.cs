@@ -49,9 +49,8 @@ public class RouletteDealer : MonoBehaviour
 		int DealerMove = iIdleState;
 		if (iNumDealings > 3)
 		{
-			// With five members this picks index 1, 2 or 3: idle, spin or pindrop; chips, the last
-			// member, is never picked.
-			int DealerMoveIndex = UnityEngine.Random.Range(2,iNumDealings);
+			// With five members this picks index 1 to 4: idle, spin, pindrop or chips.
+			int DealerMoveIndex = UnityEngine.Random.Range(2,iNumDealings + 1);
 			--DealerMoveIndex;
 			DealerMove = (int)DealingValues.GetValue(DealerMoveIndex);
 		}

@@ -1,5 +1,7 @@
 // The bar (whitecaps, a lounge of the ship; no code names the bar's own scene), the casino with its dealers and the club
 // with its music, as the bar, dealer and club scripts look them up.
+using System;
+using System.Collections.Generic;
 using UnityEngine;
 
 namespace Player
@@ -61,6 +63,75 @@ namespace Player
             new GameObject("BartenderClips").AddComponent<BartenderClips>();
         }
 
+        // The casino: a table for each game, tagged with the game, its props beside it, and its dealer cast behind it.
+        [Scene("casino", 113)]
+        static void Casino()
+        {
+            Hub();
+            Network();
+            SignedIn();
+            MainCamera(new Vector3(0f, 1.7f, -6f));
+            Transform tables = new GameObject("CasinoTables").transform;
+            string[] games = { "poker", "blackjack", "roulette", "craps" };
+            for (int i = 0; i < games.Length; i++)
+            {
+                var position = new Vector3(i * 4f - 6f, 0f, 0f);
+                GameObject table = Child(tables, games[i] + "_table", position).gameObject;
+                table.tag = games[i];
+                Child(tables, games[i] + "_table_props", position).gameObject.AddComponent<Animator>();
+                string role = char.ToUpper(games[i][0]) + games[i].Substring(1) + "Dealer";
+                if (role == "BlackjackDealer") role = "BlackJackDealer";
+                var dealer = new GameObject(role + "Spot").AddComponent<SurrealNPCRoleSelector>();
+                dealer.transform.position = position + new Vector3(0f, 0f, 1f);
+                dealer.Role = (SurrealNPCRoleSelector.NPCRoles)Enum.Parse(typeof(SurrealNPCRoleSelector.NPCRoles), role);
+                dealer.NPCName = games[i] + "dealer1";
+                dealer.gender = "female";
+                dealer.Json = "{\"name\":\"" + dealer.NPCName + "\",\"gender\":\"female\",\"role\":\"" + role + "\",\"heritage\":\"base\"}";
+            }
+            new GameObject("DealerClips").AddComponent<DealerClips>();
+        }
+
+        // The club: its bartender, dancers and patrons (legacy animated characters under their own Avatars), the speakers
+        // that play the club's songs and the disco light.
+        [Scene("club_surreal_vr", 114)]
+        static void Club()
+        {
+            Hub();
+            Network();
+            SignedIn();
+            MainCamera(new Vector3(0f, 1.7f, -10f));
+            Transform cast = new GameObject("Avatars").transform;
+            Transform oscar = Character(cast, "Oscar", new Vector3(0f, 0f, -21f), "bar_idle1", "bar_idle2", "bar_idle3");
+            Child(Child(oscar, "cc_beer_global", Vector3.zero), "beerBottle", new Vector3(0f, 1.1f, 0.3f)).gameObject.AddComponent<MeshRenderer>();
+            string[] dancers = { "AvaR", "BellaT", "CoraM", "DinaV", "EllaW", "FionaZ" };
+            for (int i = 0; i < dancers.Length; i++)
+                Character(cast, dancers[i], new Vector3(i - 2.5f, 0f, -14f), "hello", "clapping", "Dance_Move_1", "Dance_Move_2", "Dance_idle");
+            Character(cast, "HugoB", new Vector3(3f, 0f, -19f), "holding");
+            Child(cast, "JaneDoe", new Vector3(-3f, 0f, -19f));
+            new GameObject("ClubSceneScript").AddComponent<ClubSceneScript>();
+            for (int i = 1; i <= 2; i++)
+            {
+                var speaker = new GameObject("Speaker" + i);
+                speaker.transform.position = new Vector3(i == 1 ? -6f : 6f, 3f, -12f);
+                speaker.AddComponent<AudioSource>();
+                speaker.AddComponent<NothingButClubSongs>().SongList = new List<AudioClip> { AudioClip.Create("clubsong1", 44100 * 4, 2, 44100, false), AudioClip.Create("clubsong2", 44100 * 6, 2, 44100, false) };
+            }
+            var disco = new GameObject("DiscoLight");
+            disco.AddComponent<Light>();
+            var light = disco.AddComponent<DiscoLight>();
+            light.fOnMinDuration = light.fOnMaxDuration = light.fOffMinDuration = light.fOffMaxDuration = 2f;
+        }
+
+        /// <summary>A character with its legacy animation clips (missing art: each clip lasts a second and a half).</summary>
+        static Transform Character(Transform cast, string name, Vector3 position, params string[] clips)
+        {
+            Transform t = Child(cast, name, position);
+            var animation = t.gameObject.AddComponent<Animation>();
+            foreach (string clip in clips)
+                animation.AddClip(new AnimationClip { name = clip, length = 1.5f }, clip);
+            return t;
+        }
+
         /// <summary>The camera that takes an avatar's headshot for the corner menu.</summary>
         static void FaceCam()
         {
@@ -119,6 +190,43 @@ namespace Player
                 animator.SetFloat("martiniglass", 0f);
             }
             bartender.PerformBartenderAndPropsAnimation(Bartender.Bartending.bar_idle1);
+        }
+    }
+
+    /// <summary>The dealers' animator controllers (missing art): each dealer's idle is tagged "[game]dealer_idle"; a new move set
+    /// on the game's parameter plays for its length, then the dealer is back at his idle.</summary>
+    public class DealerClips : MonoBehaviour
+    {
+        public float ClipLength = 2f;
+        readonly Dictionary<MonoBehaviour, KeyValuePair<int, float>> playing = new Dictionary<MonoBehaviour, KeyValuePair<int, float>>();
+
+        void Update()
+        {
+            foreach (MonoBehaviour dealer in FindObjectsOfType<MonoBehaviour>())
+            {
+                string type = dealer.GetType().Name.ToLower();
+                if (!type.EndsWith("dealer") || dealer.GetComponent<SurrealNavAgent>() == null) continue;
+                string game = type.Substring(0, type.IndexOf("dealer"));
+                Animator animator = dealer.GetComponent<Animator>();
+                if (!playing.ContainsKey(dealer))
+                {
+                    animator.DefineState(game + "_dealer_idle", 1f, game + "dealer_idle");
+                    animator.Play(game + "_dealer_idle", 0);
+                    playing[dealer] = new KeyValuePair<int, float>(100, 0f);
+                }
+                int move = animator.GetInteger(game);
+                KeyValuePair<int, float> last = playing[dealer];
+                if (move > 100 && move != last.Key)
+                {
+                    animator.Play(game + "_dealer_" + move, 0);
+                    playing[dealer] = new KeyValuePair<int, float>(move, Time.time + ClipLength);
+                }
+                else if (last.Value > 0f && Time.time >= last.Value)
+                {
+                    animator.Play(game + "_dealer_idle", 0);
+                    playing[dealer] = new KeyValuePair<int, float>(last.Key, 0f);
+                }
+            }
         }
     }
 }
