@@ -35,6 +35,7 @@ public class Surreal : MonoBehaviour
 	static SurrealMenu			menuValue;
 	static SurrealChat			chatValue;
 	static PointingInput		opiValue;
+	static PhatRobit.SimpleRpgCamera	scam;
 
 	public static MessageBox messageBox { get { if (mb == null) mb = new MessageBox(); return mb; } }
 	public static SurrealListbox listBox { get { if (listbox == null) listbox = new SurrealListbox(); return listbox; } }
@@ -69,11 +70,13 @@ public class Surreal : MonoBehaviour
 	void Update()
 	{
 		opi.DetectPointingInput();
-		// Message boxes own the input while one is open, then the listbox, then the corner menu; the rest goes to the
-		// scene, where the local avatar walks, sits or interacts.
-		if (!messageBox.ManageInput(opi) && !listBox.ManageInput(opi) && !(menu.IsOpen() && menu.ManageMenuInput(opi)))
+		// Message boxes own the input while one is open, then the listbox, then the corner menu (its corner button too
+		// while closed); the rest goes to the scene, where the local avatar walks, sits or interacts.
+		if (!messageBox.ManageInput(opi) && !listBox.ManageInput(opi) && !menu.ManageMenuInput(opi))
 		{
-			PhatRobit.SimpleRpgCamera scam = FindObjectOfType<PhatRobit.SimpleRpgCamera>();
+			// The stalking camera is kept once found: a game may switch it off for its own camera, and the avatar's input
+			// then goes to the game's GUI (LookForUserInput).
+			if (scam == null) scam = FindObjectOfType<PhatRobit.SimpleRpgCamera>();
 			if (Hotspot.hotSunavi != null && scam != null)
 				Hotspot.hotSunavi.LookForUserInput(opi, scam, FindObjectOfType<SurrealReticle>());
 		}

@@ -30,10 +30,10 @@ namespace Program.Tests
                 return done();
             }
 
-            /// <summary>The player sits on the first stool (as a click on it sends the avatar) and opens the bartender's menu.</summary>
+            /// <summary>The player clicks the first stool, sits on it and opens the bartender's menu.</summary>
             public void SitDown()
             {
-                Me.GotoSeatNetworked("/LocationManager/whitecaps_colliders/barset_1/barstool_1", Vector3.zero);
+                Game.Do("tap 471 620");
                 Assert.True(Until(() => Game.Screen.Contains("Label \"barry1(NPC)\"")));
                 OpenMenu();
             }

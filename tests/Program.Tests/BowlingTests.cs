@@ -13,8 +13,8 @@ namespace Program.Tests
         public BowlingTests(ITestOutputHelper output) { this.output = output; }
 
         /// <summary>Pin Drop's lane, played as the Player joins it. The avatar does not walk by itself: where the game sends
-        /// it, the test arrives for it (the arrival callbacks a walk ends with); the BOWL button is pressed through the avatar's GUI
-        /// callback, as the avatar's input handling hands it on; the pins a throw knocks down are tipped by the test.</summary>
+        /// it, the test arrives for it (the arrival callbacks a walk ends with); the pins a throw knocks down are tipped by the
+        /// test.</summary>
         class Lane
         {
             public readonly Game Game = new Game("pindrop");
@@ -57,11 +57,7 @@ namespace Program.Tests
                 Ball.ArrivedAtBowlingLocation(Me);
                 Vector2 bowl = Vector2.zero;
                 Assert.True(Until(() => (bowl = BowlButton()) != Vector2.zero));
-                PointingInput opi = Surreal.opi;
-                opi.AddEvent(PointingInput.EventDown, new Vector2(bowl.x, Screen.height - bowl.y));
-                Me.guiCallback(opi);
-                opi.AddEvent(PointingInput.EventUp, new Vector2(bowl.x, Screen.height - bowl.y));
-                Me.guiCallback(opi);
+                Game.Do("tap " + bowl.x + " " + bowl.y);
                 Roll(pins);
             }
 

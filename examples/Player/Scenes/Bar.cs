@@ -20,7 +20,7 @@ namespace Player
             Network();
             SignedIn();
             Hands();
-            MainCamera(new Vector3(0f, 1.7f, -5f));
+            MainCamera(new Vector3(0f, 1.7f, -5f)).gameObject.AddComponent<PhatRobit.SimpleRpgCamera>();
             FaceCam();
             new GameObject("Scores").AddComponent<Scores>().game = Scores.Game.bar;
             // The corner menu's atlases in bundle0 (missing art), cut in 64-pixel cells.

@@ -14,7 +14,8 @@ namespace Player
             Network();
             SignedIn();
             Bowler();
-            MainCamera(new Vector3(0f, 1.7f, -3f));
+            // The player's stalking camera behind the lane.
+            MainCamera(new Vector3(0f, 1.7f, -3f)).gameObject.AddComponent<PhatRobit.SimpleRpgCamera>();
             // The bowling art in bundle0 is missing: the atlas at its size (the UI cuts its slices and menu icons from it), the
             // score card and its font.
             Bundle0();
@@ -108,8 +109,8 @@ namespace Player
                 ScoreBoard("HighScores_" + board, board);
                 GameObject.Find("HighScores_" + board).GetComponent<HighScoreDisplay>().scoreType = Scores.ScoreType.HighScore;
             }
-            Kiosk("BallKiosk", BowlingCustomBallStore.BowlingStoreType.ShowBalls, new Vector3(-2f, 1f, -1f));
-            Kiosk("ShoeKiosk", BowlingCustomBallStore.BowlingStoreType.ShowShoes, new Vector3(-2f, 1f, -2f));
+            Kiosk("BallKiosk", BowlingCustomBallStore.BowlingStoreType.ShowBalls, new Vector3(-1.5f, 1f, 2f));
+            Kiosk("ShoeKiosk", BowlingCustomBallStore.BowlingStoreType.ShowShoes, new Vector3(-3f, 1f, 2f));
 
             ui.Bumpers = new List<Transform> { left, right };
             ui.GameModeCameras = new List<Camera> { LaneCamera(laneRoot, "Camera_1", 3f), LaneCamera(laneRoot, "Camera_1_low", 0.5f) };
