@@ -21,8 +21,7 @@ public class NothingButClubSongs : MonoBehaviour
 
 	void ChooseASongClip(int iTimeSamples)
 	{
-		// Rerolls once on a repeat, then steps forward; with one song the index steps to 1, which
-		// fails the range check below and sends nothing.
+		// Rerolls once on a repeat, then steps forward, wrapping to the first song.
 		int iRand = Random.Range(0,SongList.Count);
 		if (iRand == iLastRand)
 		{
@@ -30,7 +29,7 @@ public class NothingButClubSongs : MonoBehaviour
 			if (iRand == iLastRand)
 			{
 				iRand++;
-				if (iRand > SongList.Count)
+				if (iRand >= SongList.Count)
 				{
 					iRand = 0;
 				}
@@ -38,8 +37,6 @@ public class NothingButClubSongs : MonoBehaviour
 		}
 		iLastRand = iRand;
 
-		// The index can equal Count after the step above, so the bounds check is needed before
-		// indexing.
 		if (SongList.Count > 0 && iRand < SongList.Count && SongList[iRand] != null)
 		{
 			ExitGames.Client.Photon.Hashtable hash = new ExitGames.Client.Photon.Hashtable();

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -33,6 +34,20 @@ namespace Program.Tests
             Assert.True(oscarPlayed);
             Assert.Contains(game.Log, l => l.StartsWith("Found "));
             Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
+        public void TheMastersNextSongIsNeverTheOneJustPlayed()
+        {
+            var game = new Game("club_surreal_vr");
+            var speaker = GameObject.Find("Speaker1").GetComponent<NothingButClubSongs>();
+            MethodInfo choose = typeof(NothingButClubSongs).GetMethod("ChooseASongClip", BindingFlags.Instance | BindingFlags.NonPublic);
+            for (int i = 0; i < 200; i++)
+            {
+                int last = speaker.iLastRand = i % 2;
+                choose.Invoke(speaker, new object[] { 0 });
+                Assert.Equal(1 - last, speaker.iLastRand);
+            }
         }
     }
 }
