@@ -1,0 +1,293 @@
+using System;
+using System.Linq;
+using System.Text.RegularExpressions;
+using UnityEngine;
+using Xunit;
+using Xunit.Abstractions;
+
+namespace Program.Tests
+{
+    public class BowlingTests
+    {
+        readonly ITestOutputHelper output;
+        public BowlingTests(ITestOutputHelper output) { this.output = output; }
+
+        /// <summary>Pin Drop's lane, played as the Player joins it. The avatar does not walk by itself: where the game sends
+        /// it, the test arrives for it (the arrival callbacks a walk ends with); the pins a throw knocks down are tipped by the
+        /// test.</summary>
+        class Lane
+        {
+            public readonly Game Game = new Game("pindrop");
+            public readonly Interactor Activator = GameObject.Find("BowlingLanes/LaneActivator_1/LaneActivator").GetComponent<Interactor>();
+            public readonly BowlingBallController Ball = GameObject.Find("ball_1").GetComponent<BowlingBallController>();
+            public readonly BowlingPinsSetter Setter = GameObject.Find("BowlingLanes/LaneActivator_1/PinSetter_1").GetComponent<BowlingPinsSetter>();
+            public SurrealNavAgent Me { get { return Hotspot.hotSunavi; } }
+
+            public Lane()
+            {
+                Game.Do("wait 60");
+                Me.bIsNavigatable = false;
+                Setter.PinGroup.GetComponent<Player.PinDeck>().enabled = false;
+            }
+
+            public bool Until(Func<bool> done, int frames = 1500)
+            {
+                for (int i = 0; i < frames && !done(); i++) Game.Do("wait 1");
+                return done();
+            }
+
+            /// <summary>A click on the lane (as the avatar's input hands it to the lane's Interactor) and the game mode chosen.</summary>
+            public void StartGame(string mode = "Bumpers Off")
+            {
+                Activator.OnClick(null);
+                Game.Do("wait 30");
+                Assert.Equal("", Game.Do("click " + mode));
+                Game.Do("wait 30");
+                Game.Do("click OK");
+            }
+
+            /// <summary>One throw: the avatar reaches the ball machine, picks the ball up, reaches the foul line, BOWL is
+            /// pressed, the ball rolls and the given pins fall; returns when the pin setter has set the pins again.</summary>
+            public void Throw(params int[] pins)
+            {
+                Assert.True(Until(() => Setter.currentPinSetterCommand == BowlingPinsSetter.PinSetterCommand.SetStandingPins
+                    && Ball.ballState == BowlingBallController.BowlingBallState.ReadyForPickup && !Me.IsInGameControlState("pickupball")));
+                Activator.OnInteractorArrival(Me);
+                Assert.True(Until(() => Ball.transform.parent != null));
+                Ball.ArrivedAtBowlingLocation(Me);
+                Vector2 bowl = Vector2.zero;
+                Assert.True(Until(() => (bowl = BowlButton()) != Vector2.zero));
+                Game.Do("tap " + bowl.x + " " + bowl.y);
+                Roll(pins);
+            }
+
+            /// <summary>A throw by another player at this lane as this client sees it: his throw move arrives (with his ball's
+            /// settings, the ball at the spot he aimed from), his avatar's throw clip lets the ball go, the given pins fall;
+            /// returns when the pin setter has set the pins again.</summary>
+            public void RemoteThrow(PhotonPlayer remote, params int[] pins)
+            {
+                Assert.True(Until(() => Setter.currentPinSetterCommand == BowlingPinsSetter.PinSetterCommand.SetStandingPins
+                    && Ball.ballState == BowlingBallController.BowlingBallState.ReadyForPickup));
+                ExitGames.Client.Photon.Hashtable settings = Ball.GetBallParameters();
+                settings[(int)BowlingBallController.BallParameters.position] = settings[(int)BowlingBallController.BallParameters.lastaimposition] = Ball.LastAimPosition;
+                Hotspot.Router.ReceiveRpc("BowlingMoveBroadcast", remote, remote.name, (int)SurrealNavAgent.BowlingMove.bowling_throw1, "/ball_1", settings);
+                GameObject.Find("/Avatars/" + remote.name).GetComponent<SurrealNavAgent>().ReleaseBowlingBall();
+                Roll(pins);
+            }
+
+            void Roll(int[] pins)
+            {
+                Assert.True(Until(() => Ball.ballState == BowlingBallController.BowlingBallState.Rolling));
+                foreach (int pin in pins)
+                    Setter.PinGroup.Find("pin_" + pin).rotation = Quaternion.Euler(90f, 0f, 0f);
+                PinsSet();
+            }
+
+            /// <summary>Waits for the pin setter's cycle: the standing pins lifted, then set again.</summary>
+            public void PinsSet()
+            {
+                Assert.True(Until(() => Setter.currentPinSetterCommand == BowlingPinsSetter.PinSetterCommand.LiftStandingPins));
+                Assert.True(Until(() => Setter.currentPinSetterCommand == BowlingPinsSetter.PinSetterCommand.SetStandingPins));
+            }
+
+            // The BOWL button: the bowling atlas's 133-pixel square slice, drawn at the screen's density.
+            Vector2 BowlButton()
+            {
+                int size = Mathf.RoundToInt(133 * Slice.GetScaleFactor());
+                Match m = Regex.Match(Game.Screen, "Image \"bowling_ui_map\" \\((\\d+),(\\d+)," + size + "," + size + "\\)");
+                return m.Success ? new Vector2(int.Parse(m.Groups[1].Value) + size / 2, int.Parse(m.Groups[2].Value) + size / 2) : Vector2.zero;
+            }
+        }
+
+        /// <summary>Rolls a player's pin counts onto a score card as the pin setter does after each sweep (a new roll carries
+        /// the frame position of the roll before it).</summary>
+        static BowlingScoreCard.BowlingScore Rolled(params int[] counts)
+        {
+            return Rolled(new BowlingScoreCard("LaneActivator_1", "tester1", "").bowlingScores["tester1"], counts);
+        }
+
+        static BowlingScoreCard.BowlingScore Rolled(BowlingScoreCard.BowlingScore score, params int[] counts)
+        {
+            foreach (int count in counts)
+                score.AddRoll(new BowlingScoreCard.Roll(score.rolls.Count == 0 ? 0 : score.rolls[score.rolls.Count - 1].iFramePosition)
+                    { iKnockedPins = Enumerable.Range(0, count).ToList() });
+            return score;
+        }
+
+        [Fact]
+        public void PerfectGameScores300AndEndsAfterTwelveStrikes()
+        {
+            var score = Rolled(10, 10, 10, 10, 10, 10, 10, 10, 10, 10, 10);
+            Assert.False(score.IsGameComplete());
+            score = Rolled(10, 10, 10, 10, 10, 10, 10, 10, 10, 10, 10, 10);
+            Assert.True(score.IsGameComplete());
+            Assert.Equal(300, score.Score().Sum());
+        }
+
+        [Fact]
+        public void AllSparesScore150WithOneBonusBall()
+        {
+            var score = Rolled(Enumerable.Repeat(5, 21).ToArray());
+            Assert.True(score.IsGameComplete());
+            Assert.Equal(Enumerable.Repeat(15, 10), score.Score());
+        }
+
+        [Fact]
+        public void TenPinsAfterAGutterBallAreASpare()
+        {
+            var score = Rolled(0, 10, 3, 4);
+            Assert.Equal(1, score.iCurrentFrame);
+            Assert.Equal(new[] { 13, 7 }, score.Score().Take(2));
+        }
+
+        [Fact]
+        public void TenthFrameGivesExtraBallsOnlyForAStrikeOrSpare()
+        {
+            int[] nineOpen = Enumerable.Repeat(0, 18).ToArray();
+            Assert.True(Rolled(nineOpen.Concat(new[] { 3, 4 }).ToArray()).IsGameComplete());
+            Assert.False(Rolled(nineOpen.Concat(new[] { 7, 3 }).ToArray()).IsGameComplete());
+            Assert.True(Rolled(nineOpen.Concat(new[] { 7, 3, 5 }).ToArray()).IsGameComplete());
+            Assert.False(Rolled(nineOpen.Concat(new[] { 10, 10 }).ToArray()).IsGameComplete());
+            var strikeOut = Rolled(nineOpen.Concat(new[] { 10, 10, 10 }).ToArray());
+            Assert.True(strikeOut.IsGameComplete());
+            Assert.Equal(30, strikeOut.Score()[9]);
+        }
+
+        [Fact]
+        public void BowlAGameAlone()
+        {
+            var lane = new Lane();
+            Assert.Contains("[Pin Drop] To start a game, CLICK on one of the bowl machines.", lane.Game.Screen);
+            lane.StartGame();
+            for (int frame = 0; frame < 9; frame++)
+            {
+                lane.Throw(0, 1, 2, 3, 4, 5, 6, 7, 8, 9);
+                Assert.True(lane.Setter.PinGroup.Cast<Transform>().All(pin => pin.gameObject.activeSelf && !pin.GetComponent<BowlingPinController>().PinDropped()));
+            }
+            lane.Throw(0, 1, 2, 3, 4, 5, 6);
+            Assert.Equal(new[] { false, false, false, false, false, false, false, true, true, true }, lane.Setter.PinGroup.Cast<Transform>().Select(pin => pin.gameObject.activeSelf));
+            lane.Throw(7, 8, 9);
+            lane.Throw(0, 1, 2, 3, 4);
+            lane.Game.Do("wait 20");
+
+            Assert.Contains("Label \"You bowled 272, play again?\"", lane.Game.Screen);
+            Assert.Matches("Label \"X\"(.|\n)*Label \"7\"(.|\n)*Label \"/\"(.|\n)*Label \"5\"(.|\n)*Label \"272\"", lane.Game.Screen);
+            Assert.Contains(GameServer.Requests, r => r.Path.EndsWith("/UpdateScore") && r.Query["Game"] == "bowling" && r.Query["Type"] == "nobumpers"
+                && r.Query["PlayersJson"].Contains("\"Avatar\":\"tester1\",\"score\":272"));
+            var board = GameObject.Find("HighScores_bowling_nobumpers").transform;
+            Assert.True(lane.Until(() => board.Find("ListTextHilite_Score").GetComponent<TextMesh>().text == "272"));
+            Assert.Equal("TESTER1", board.Find("ListTextHilite_Name").GetComponent<TextMesh>().text);
+            Assert.Empty(Engine.Errors);
+        }
+
+
+        [Fact]
+        public void ShopKiosksAnswerThatTheyHaveNothingToSellYet()
+        {
+            var game = new Game("pindrop");
+            GameObject.Find("BallKiosk").GetComponent<Interactor>().OnClick(null);
+            game.Do("wait 30");
+            Assert.Contains("Label \"Pin Drop Got Balls!\"", game.Screen);
+            Assert.Contains("Label \"But, you can't have them yet.  Soon, we promise!\"", game.Screen);
+            game.Do("click OK");
+            game.Do("wait 30");
+            Assert.DoesNotContain("Pin Drop Got Balls!", game.Screen);
+            GameObject.Find("ShoeKiosk").GetComponent<Interactor>().OnClick(null);
+            game.Do("wait 30");
+            Assert.Contains("Label \"But, you can't have them yet.  Really soon, we promise!\"", game.Screen);
+            Assert.Empty(Engine.Errors);
+        }
+
+        const string Tester2 = "{\"name\":\"tester2\",\"gender\":\"female\",\"role\":\"Player\",\"heritage\":\"base\"}";
+
+        [Fact]
+        public void TwoPlayersTakeTurnsAndOneWhoLeavesForfeits()
+        {
+            var lane = new Lane();
+            lane.StartGame();
+            PhotonPlayer remote = PhotonNetwork.AddRemotePlayer("tester2");
+            remote.SetCustomProperties(new ExitGames.Client.Photon.Hashtable { { "avi", Tester2 } });
+            lane.Game.Do("wait 100");
+
+            // tester2 clicks the lane on his client, which asks tester1 to a match; tester1 accepts and tester2's client
+            // starts the match on this lane.
+            Hotspot.Router.ReceiveRpc("RemoteShowMessageBox", remote, "Bowl with tester2?", "tester2 has invited you to a match.",
+                (int)MessageBox.MessageBoxType.Freeform, (int)MessageBox.MessageBoxLevel.Confirm, (int)MessageBox.MessageBoxIcon.Question, "Accept, Reject, Ignore");
+            lane.Game.Do("wait 30");
+            Assert.Equal("", lane.Game.Do("click Accept"));
+            Assert.Contains(PhotonNetwork.SentRpcs, r => r.method == "RemoteShowMessageBoxResponseReceiver" && r.to == remote && (string)r.args[0] == "tester2|tester1" && (int)r.args[1] == 0);
+            Hotspot.Router.ReceiveRpc("BowlingMultiplayerGameStart", remote, "/BowlingLanes/LaneActivator_1/PinSetter_1");
+            lane.Game.Do("wait 5");
+            Assert.Contains("[Pin Drop] You are now playing against tester2.  Good luck!", lane.Game.Screen);
+
+            lane.PinsSet();
+            lane.Throw(0, 1, 2, 3, 4, 5, 6, 7, 8, 9);
+            Assert.Equal("tester2", lane.Setter.laneScoreCard.CurrentPlayer);
+            Assert.Contains("[Pin Drop] tester2's turn.  The game will position your avatar in the sitting area.  tester2 has up to 2 minutes to complete their turn.", lane.Game.Screen);
+            lane.RemoteThrow(remote, 0, 1, 2, 3, 4, 5, 6, 7, 8);
+            lane.RemoteThrow(remote, 9);
+            Assert.Equal(new[] { 9, 1 }, lane.Setter.laneScoreCard.bowlingScores["tester2"].rolls.Select(r => r.iKnockedPins.Count));
+            Assert.Equal("tester1", lane.Setter.laneScoreCard.CurrentPlayer);
+            Assert.Contains("[Pin Drop] Your turn to bowl! The game is positioning your avatar to pick up the ball.  You will have 2 minutes to complete your turn.", lane.Game.Screen);
+
+            // tester1 bowls again, tester2 leaves; once his 2 minutes are up, tester1 claims the forfeit from the box the
+            // timer shows (the timer counts wall-clock time, so the test claims it at once).
+            lane.Throw(0, 1, 2, 3, 4, 5, 6, 7, 8, 9);
+            PhotonNetwork.RemoveRemotePlayer(remote);
+            lane.Game.Do("wait 100");
+            lane.Activator.GetComponent<BowlingAlleyActivator>().BowlingMultiPlayerGameEndInitiate("tester2", true);
+            lane.Game.Do("wait 100");
+            Assert.Contains("[Pin Drop] tester2 has forfeited the game, so you win!  Check the High Scores Board to see if you've made the list.", lane.Game.Screen);
+            Assert.False(lane.Activator.GetComponent<BowlingAlleyActivator>().bLaneActivated);
+            // tester1's own turn timer outlives the ended game: its next look at the lane's (cleared) score card throws.
+            Assert.All(Engine.Errors, e => Assert.Contains("ForcedTwoMinuteForfeit", e.StackTrace));
+        }
+
+        [Fact]
+        public void TheLoserOfAMatchMayAskForARematch()
+        {
+            var lane = new Lane();
+            PhotonPlayer remote = PhotonNetwork.AddRemotePlayer("tester2");
+            remote.SetCustomProperties(new ExitGames.Client.Photon.Hashtable { { "avi", Tester2 } });
+            lane.Game.Do("wait 100");
+            var card = new BowlingScoreCard("LaneActivator_1", "tester1", "tester2");
+            Rolled(card.bowlingScores["tester1"], Enumerable.Repeat(3, 20).ToArray());
+            Rolled(card.bowlingScores["tester2"], Enumerable.Repeat(10, 12).ToArray());
+
+            // The pin setter shows the final score when the last ball of the match is counted.
+            lane.Setter.MyScoreDisplay.GetComponent<BowlingScoreDisplay>().ShowFinalScore(card, string.Empty);
+            lane.Game.Do("wait 30");
+            Assert.Contains("Label \"tester2 bowled 300 and you bowled 60.  Ask for a rematch?\"", lane.Game.Screen);
+            Assert.Equal("", lane.Game.Do("click Yes"));
+            Assert.Contains(PhotonNetwork.SentRpcs, r => r.method == "RemoteShowMessageBox" && r.to == remote && (string)r.args[0] == "Congrats on the win! Rematch?");
+
+            Hotspot.Router.ReceiveRpc("RemoteShowMessageBoxResponseReceiver", remote, "tester1|tester2", 0);
+            lane.Game.Do("wait 5");
+            Assert.Contains("[Pin Drop] tester2 accepted your challenge!", lane.Game.Screen);
+            Assert.Contains(PhotonNetwork.SentRpcs, r => r.method == "BowlingMultiplayerGameStart" && r.to == remote);
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
+        public void PinSetterCountsRolledBallsOnlyAndLeavesFallenPinsDownForTheSecondBall()
+        {
+            var lane = new Lane();
+            lane.StartGame();
+            lane.PinsSet();
+            Func<bool[]> standing = () => lane.Setter.PinGroup.Cast<Transform>().Select(pin => pin.gameObject.activeSelf).ToArray();
+            Assert.Empty(lane.Setter.laneScoreCard.bowlingScores["tester1"].rolls);
+            Assert.All(standing(), Assert.True);
+
+            lane.Throw(0, 1, 2);
+            Assert.Equal(new[] { false, false, false, true, true, true, true, true, true, true }, standing());
+            Assert.Equal(3, lane.Setter.iDroppedPinsDuringFrame);
+            lane.Throw(5);
+            Assert.All(standing(), Assert.True);
+            Assert.All(lane.Setter.PinGroup.Cast<Transform>(), pin => Assert.False(pin.GetComponent<BowlingPinController>().PinDropped()));
+            Assert.Equal(new[] { 3, 1 }, lane.Setter.laneScoreCard.bowlingScores["tester1"].rolls.Select(r => r.iKnockedPins.Count));
+            Assert.Equal(new[] { 0, 1 }, lane.Setter.laneScoreCard.bowlingScores["tester1"].rolls.Select(r => r.iFramePosition));
+            Assert.Equal(0, lane.Setter.iDroppedPinsDuringFrame);
+            Assert.Empty(Engine.Errors);
+        }
+    }
+}
