@@ -69,9 +69,14 @@ public class Surreal : MonoBehaviour
 	void Update()
 	{
 		opi.DetectPointingInput();
-		// Message boxes own the input while one is open, then the listbox, then the corner menu.
-		if (!messageBox.ManageInput(opi) && !listBox.ManageInput(opi) && menu.IsOpen())
-			menu.ManageMenuInput(opi);
+		// Message boxes own the input while one is open, then the listbox, then the corner menu; the rest goes to the
+		// scene, where the local avatar walks, sits or interacts.
+		if (!messageBox.ManageInput(opi) && !listBox.ManageInput(opi) && !(menu.IsOpen() && menu.ManageMenuInput(opi)))
+		{
+			PhatRobit.SimpleRpgCamera scam = FindObjectOfType<PhatRobit.SimpleRpgCamera>();
+			if (Hotspot.hotSunavi != null && scam != null)
+				Hotspot.hotSunavi.LookForUserInput(opi, scam, FindObjectOfType<SurrealReticle>());
+		}
 	}
 
 	void OnGUI()

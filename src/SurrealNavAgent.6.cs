@@ -404,11 +404,9 @@ public partial class SurrealNavAgent : MonoBehaviour
                         // as it is found.
                         while (iWayPointToGo != iWayPoint && iTryCount++ < 5)
                         {
-                            // Random.Range with ints excludes the upper bound, so Count - 1 as the
-                            // bound never picks the last waypoint; with 3 waypoints only indices 0
-                            // and 1 can come up, and with 1 waypoint the range is (0, 0), which
-                            // returns 0.
-                            int iTry = UnityEngine.Random.Range(0, surre.NPCWayPoints.Count - 1);
+                            // Random.Range with ints excludes the upper bound, so Count lets every
+                            // waypoint come up, the last one included.
+                            int iTry = UnityEngine.Random.Range(0, surre.NPCWayPoints.Count);
                             if (surre.NPCWayPoints[iTry].WayPoint != null)
                             {
                                 // We found one!

@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine's animation types: the legacy Animation (a clip plays for its length in game time, queued clips, clip
 // events), AnimationCurve (real Hermite evaluation) and the Animator (parameters; the current state of each layer with its
-// normalized time; IK, look-at and bone look-ups; StateMachineBehaviour enter/exit when a layer's state changes). Nothing is posed.
+// normalized time; IK, look-at and bone look-ups; StateMachineBehaviour enter/exit when a layer's state changes; OnAnimatorMove and
+// OnAnimatorIK sent to the scripts beside it). Nothing is posed.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -401,6 +402,11 @@ namespace UnityEngine
                 }
             }
             foreach (State s in D.current.Values) s.time += dt * speed / s.length;
+            // The scripts beside the animator hear of its update as in Unity: OnAnimatorMove, then OnAnimatorIK for each layer.
+            MonoBehaviour[] scripts = GetComponents<MonoBehaviour>().Where(mb => mb.isActiveAndEnabled).ToArray();
+            foreach (MonoBehaviour mb in scripts) Engine.CallMethod(mb, "OnAnimatorMove", new object[0]);
+            for (int layer = 0; layer < layerCount; layer++)
+                foreach (MonoBehaviour mb in scripts) Engine.CallMethod(mb, "OnAnimatorIK", new object[] { layer });
         }
         void Tell(bool enter, State s, int layer)
         {

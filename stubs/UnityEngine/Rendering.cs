@@ -261,7 +261,12 @@ namespace UnityEngine
         }
     }
 
-    public class MeshFilter : Component { public Mesh mesh; }
+    public class MeshFilter : Component
+    {
+        Mesh instance;
+        /// <summary>As in Unity, reading it gives the filter's own mesh, made empty if it had none.</summary>
+        public Mesh mesh { get { return instance ?? (instance = new Mesh()); } set { instance = value; } }
+    }
 
     public class Renderer : Component
     {

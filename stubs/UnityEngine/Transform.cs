@@ -58,6 +58,8 @@ namespace UnityEngine
 
         public Transform Find(string name)
         {
+            // A path that starts with "/" is looked up from the scene's roots.
+            if (name.StartsWith("/")) { GameObject found = GameObject.Find(name); return found == null ? null : found.transform; }
             Transform t = this;
             foreach (string part in name.Split('/'))
             {

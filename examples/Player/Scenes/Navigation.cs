@@ -1,0 +1,245 @@
+// A ship deck for walking, NPC roles and pets: the local avatar walks where the floor is clicked, sits on a clicked seat,
+// goes to a clicked table and through a clicked door; NPCs walk their tours; a pet follows its owner.
+using System.Collections.Generic;
+using PhatRobit;
+using UnityEngine;
+
+namespace Player
+{
+    public static partial class Scenes
+    {
+        /// <summary>The signed-in player's avatar name (start-up sets it at login; a scene started by itself takes this one).</summary>
+        public const string StarName = "vr_leap_male_05";
+
+        [Scene("lidodeck", 110)]
+        static void LidoDeck()
+        {
+            Transform colliders = NavShip("lidodeck");
+            NavBox(colliders, "deck_floor", SurrealNavAgent.ciLayerFloor, new Vector3(0f, -0.05f, 0f), new Vector3(40f, 0.1f, 40f));
+            NavBox(colliders, "deckchair_000", SurrealNavAgent.ciLayerSeat, new Vector3(6f, 0.25f, 4f), new Vector3(0.6f, 0.5f, 0.6f));
+            NavBox(colliders, "cafetable_000", SurrealNavAgent.ciLayerTable, new Vector3(-6f, 0.4f, 4f), new Vector3(1.2f, 0.8f, 1.2f));
+            NavBox(colliders, "Door_greathall", SurrealNavAgent.ciLayerDoor, new Vector3(0f, 1.1f, 8f), new Vector3(1.5f, 2.2f, 0.2f));
+            // A deckhand NPC who walks a tour of two spots on the deck.
+            SurrealNPCRoleSelector deckhand = NavNpc("npc_deckhand_1", SurrealNPCRoleSelector.NPCRoles.NPCPlayer, new Vector3(-4f, 0f, -4f));
+            deckhand.NPCWayPoints = new List<SurrealNPCRoleSelector.NPCWayPoint>();
+            foreach (Vector3 spot in new[] { new Vector3(-4f, 0f, -4f), new Vector3(4f, 0f, -4f) })
+            {
+                Transform point = NavBone(deckhand.transform, "tourspot_" + deckhand.NPCWayPoints.Count, Vector3.zero);
+                point.position = spot;
+                point.localScale = new Vector3(0.5f, 0.02f, 0.5f);
+                deckhand.NPCWayPoints.Add(new SurrealNPCRoleSelector.NPCWayPoint { WayPoint = point, StayThere = 2f });
+            }
+            // The deck bar: its table (tagged for the bartender), the bartender's props and a serving point, with a
+            // bartender NPC behind it.
+            Transform bar = NavBone(colliders, "barset_000", new Vector3(-8f, 0f, -4f));
+            GameObject table = NavBox(bar, "bar_table_000", SurrealNavAgent.ciLayerTable, new Vector3(-8f, 0.5f, -4f), new Vector3(3f, 1f, 0.6f));
+            table.tag = "bartender";
+            Transform props = NavBone(bar, "bartender_props", Vector3.zero);
+            props.gameObject.AddComponent<Animator>();
+            foreach (string glass in new[] { "beer1", "martini1", "smallglass1" }) NavBone(props, glass, Vector3.zero);
+            NavBone(bar, "ServingPoint_0", new Vector3(1.5f, 0f, -1f));
+            NavNpc("npc_bartender_1", SurrealNPCRoleSelector.NPCRoles.Bartender, new Vector3(-8f, 0f, -5f));
+            // The player's pet, as the avatar loader gives it: a dragon that follows its owner.
+            var dragon = new GameObject("dragon_pet");
+            dragon.transform.position = new Vector3(-1f, 1f, -2f);
+            dragon.AddComponent<DragonFollowOwner>().goOwner = GameObject.Find("Avatars/" + FBRouter.SuggestedAvatarName);
+        }
+
+        /// <summary>
+        /// What every ship scene holds for walking: the hub, the signed-in player's avatar under Avatars, the networking hub with
+        /// its walk-to marker, the stalking camera looking straight down on the deck from 16 m (a deck point (x, z) shows at
+        /// screen point (640 + 43.3 x, 400 - 43.3 z)), the VR menu and the location manager with the scene's collider tree
+        /// (returned, for the scene's floors, seats, tables and doors).
+        /// </summary>
+        static Transform NavShip(string scene)
+        {
+            if (string.IsNullOrEmpty(FBRouter.SuggestedAvatarName)) FBRouter.SuggestedAvatarName = StarName;
+            Hub();
+            GameObject avatars = GameObject.Find("Avatars") ?? new GameObject("Avatars");
+            SurrealNavAgent star = NavAvatar(avatars.transform, FBRouter.SuggestedAvatarName, Vector3.zero);
+            star.bIsStar = true;
+            star.strRole = "Player";
+            // The avatars' layer definitions (missing data): the one layer the actors need.
+            if (!Engine.Resources.ContainsKey("json/AvatarLayerDefinitions"))
+                Engine.Resources["json/AvatarLayerDefinitions"] = new TextAsset("{\"avatar\":[{\"name\":\"body\",\"layers\":[{\"name\":\"skin\"}]}]}");
+            // The locomotion animator controller (missing art) that the avatar loader gives every avatar.
+            foreach (string gender in new[] { "male", "female" })
+                if (!Engine.Resources.ContainsKey("bundle0/controllers/Locomotion_" + gender))
+                    Engine.Resources["bundle0/controllers/Locomotion_" + gender] = new RuntimeAnimatorController { name = "Locomotion_" + gender };
+            Hotspot hotspot = Network();
+            if (hotspot.GotoObject == null) hotspot.GotoObject = NavMarker().transform;
+            // The networked objects the hub makes for the player (voice echo, hands): missing art, blank prefabs.
+            foreach (string prefab in new[] { "PhotonVoiceEcho", "PhotonHandLeaper" })
+                if (!Engine.Resources.ContainsKey(prefab)) Engine.Resources[prefab] = Engine.MakeAsset(prefab, null);
+            if (!Engine.Resources.ContainsKey("Prefabs/MyFootSteps"))
+                Engine.Resources["Prefabs/MyFootSteps"] = Engine.MakeAsset("MyFootSteps", go => { go.AddComponent<AudioSource>(); go.AddComponent<EchoMyFootsteps>(); });
+            // The dialogs' atlas (missing art) at its size: the message boxes lay their buttons out from it.
+            if (!Engine.Resources.ContainsKey("bundle0/UI/DialogsAtlas"))
+                Engine.Resources["bundle0/UI/DialogsAtlas"] = new Texture2D(512, 512) { name = "DialogsAtlas" };
+            Camera cam = MainCamera(new Vector3(0f, 16f, 0f));
+            cam.transform.rotation = Quaternion.Euler(90f, 0f, 0f);
+            cam.gameObject.AddComponent<SimpleRpgCamera>();
+            if (GameObject.Find("SceneVRUI") == null) NavVRUI();
+            GameObject manager = GameObject.Find("LocationManager") ?? new GameObject("LocationManager");
+            if (manager.GetComponent<SurrealLocationManager>() == null) manager.AddComponent<SurrealLocationManager>();
+            Transform colliders = new GameObject(scene + "_colliders").transform;
+            colliders.parent = manager.transform;
+            return colliders;
+        }
+
+        // The scene's hand-gesture menu (the avatars look it up): the buttons and panels it finds by name.
+        static void NavVRUI()
+        {
+            var ui = new GameObject("SceneVRUI");
+            foreach (string b in new[] { "social", "club", "dinos", "exit" }) NavButton<PelriRa.Buttons.MenuButton>(ui, b);
+            foreach (string b in new[] { "leftarrow_base", "rightarrow_base" }) NavButton<PelriRa.Buttons.ArrowButton>(ui, b);
+            foreach (string b in new[] { "moveleft", "moveright", "moveforward", "movebackwards" }) NavButton<PelriRa.Buttons.NavButton>(ui, b);
+            NavButton<PelriRa.Buttons.BackButton>(ui, "menuback");
+            foreach (string p in new[] { "backimage", "backpanel", "leftsidebar", "rightsidebar" })
+                NavBone(ui.transform, p, Vector3.zero).gameObject.AddComponent<MeshRenderer>();
+            // Its pages: the social phone, the shop carousel and the share pusher with its item.
+            NavBone(ui.transform, "phone", Vector3.zero).gameObject.AddComponent<PelriRa.Table.SocialPhone>();
+            NavBone(ui.transform, "shop", Vector3.zero).gameObject.AddComponent<PelriRa.Table.ShopScroller>();
+            Transform share = NavBone(ui.transform, "share", Vector3.zero);
+            share.gameObject.AddComponent<PelriRa.Table.SharePusher>();
+            NavBone(share, "item", Vector3.zero).gameObject.AddComponent<PelriRa.Table.ShareItem>();
+            // Its open/loop/shop/share/move clips (missing art), the hand gestures and its sounds.
+            Animation anim = ui.AddComponent<Animation>();
+            foreach (string clip in new[] { "VR_UI_open", "VR_UI_loop_noscale", "VR_UI_shop_noscale", "VR_UI_share_noscale", "VR_UI_move_noscale" })
+                anim.AddClip(new AnimationClip { name = clip }, clip);
+            ui.AddComponent<PelriRa.Gestures.OpenMenuGesture>();
+            ui.AddComponent<PelriRa.Gestures.SwipeShopGesture>();
+            PelriRa.Menu menu = ui.AddComponent<PelriRa.Menu>();
+            menu.OpenSelectClose = ui.AddComponent<AudioSource>();
+            menu.ScrollItem = ui.AddComponent<AudioSource>();
+        }
+
+        static void NavButton<T>(GameObject ui, string name) where T : PelriRa.Buttons.BaseButton
+        {
+            Transform t = NavBone(ui.transform, name, Vector3.zero);
+            t.gameObject.AddComponent<MeshRenderer>();
+            t.gameObject.AddComponent<T>();
+        }
+
+        // An NPC's role selector with the NPC's avatar JSON (made from the deckhand character prefab).
+        static SurrealNPCRoleSelector NavNpc(string name, SurrealNPCRoleSelector.NPCRoles role, Vector3 position)
+        {
+            var selector = new GameObject(name + "_role").AddComponent<SurrealNPCRoleSelector>();
+            selector.transform.position = position;
+            selector.Role = role;
+            selector.gender = "male";
+            selector.NPCName = name;
+            selector.InitialStateName = selector.PrefabName = selector.OverrideDressCode = string.Empty;
+            selector.Json = "{\"name\":\"" + name + "\",\"gender\":\"male\",\"role\":\"" + role + "\",\"heritage\":\"base\",\"prefab\":\"bundle0/characters/deckhand\"}";
+            NavCharacter("bundle0/characters/deckhand_highpoly_fbx");
+            return selector;
+        }
+
+        // The walk-to marker (Hotspot.GotoObject): a DestinationTarget with a visible child.
+        static GameObject NavMarker()
+        {
+            var go = new GameObject("DestinationTarget");
+            go.AddComponent<DestinationTarget>();
+            var shape = new GameObject("marker");
+            shape.AddComponent<MeshRenderer>();
+            shape.transform.parent = go.transform;
+            return go;
+        }
+
+        static GameObject NavBox(Transform parent, string name, int layer, Vector3 position, Vector3 size)
+        {
+            var go = new GameObject(name) { layer = layer };
+            go.transform.parent = parent;
+            go.transform.position = position;
+            go.transform.localScale = size;
+            go.AddComponent<BoxCollider>();
+            return go;
+        }
+
+        // An avatar as the character prefab and AssetBundleLoader.SetAnimatorController leave it: the rig, a body capsule on the
+        // avatar layer under the spine, and the nav agent.
+        static SurrealNavAgent NavAvatar(Transform holder, string name, Vector3 position)
+        {
+            var go = new GameObject(name) { layer = SurrealNavAgent.ciLayerAvatar };
+            go.transform.parent = holder;
+            go.transform.position = position;
+            NavRig(go);
+            var capsule = new GameObject(name) { layer = SurrealNavAgent.ciLayerAvatar };
+            capsule.transform.parent = go.GetComponent<Animator>().GetBoneTransform(HumanBodyBones.Spine);
+            capsule.transform.localPosition = Vector3.zero;
+            CapsuleCollider body = capsule.AddComponent<CapsuleCollider>();
+            body.radius = 0.2f;
+            body.height = 1.8f;
+            body.center = new Vector3(0f, -0.1f, 0f);
+            capsule.AddComponent<Rigidbody>().isKinematic = true;
+            SurrealNavAgent sna = go.AddComponent<SurrealNavAgent>();
+            sna.OurCapsuleCollider = capsule;
+            capsule.AddComponent<AvatarCollisionDetector>().sunavi = sna;
+            return sna;
+        }
+
+        /// <summary>A character prefab (missing art) that Actor assembles avatars from: the rig with head, body and eyes.</summary>
+        static void NavCharacter(string path)
+        {
+            if (Engine.Resources.ContainsKey(path)) return;
+            Engine.Resources[path] = Engine.MakeAsset(path.Substring(path.LastIndexOf('/') + 1), go =>
+            {
+                NavRig(go);
+                foreach (string part in new[] { "head", "body", "left_eye", "right_eye" })
+                    NavBone(go.transform, part, Vector3.zero).gameObject.AddComponent<SkinnedMeshRenderer>().sharedMesh = new Mesh { name = part };
+            });
+        }
+
+        // The humanoid rig the nav agent looks its bones up in, with the animator and its controller's locomotion states.
+        static void NavRig(GameObject go)
+        {
+            Animator animator = go.AddComponent<Animator>();
+            animator.SetLayers("Base Layer", "Dance", "RightHandHoldDrink", "LeftHandHoldDrink", "UpperBodyExpression", "GameControl", "TalkingHead");
+            animator.DefineState("Idle", 1f, "LocomotionComplete");
+            animator.DefineState("Locomotion.WalkRun", 1f, "walk");
+            animator.DefineState("sit_idle.sit_idle", 1f, "LocomotionComplete.sit");
+            animator.DefineState("bartender.bar_idle1", 1f, "bartender_idle");
+            go.AddComponent<NavLocomotionStates>();
+            Transform root = NavBone(go.transform, "ROOT", Vector3.zero);
+            Transform hips = NavBone(root, "Hips", new Vector3(0f, 1f, 0f));
+            foreach (string side in new[] { "Left", "Right" })
+            {
+                float x = side == "Left" ? -0.1f : 0.1f;
+                Transform foot = NavBone(NavBone(NavBone(hips, side + "UpperLeg", new Vector3(x, -0.05f, 0f)), side + "LowerLeg", new Vector3(0f, -0.45f, 0f)), side + "Foot", new Vector3(0f, -0.4f, 0f));
+                NavBone(foot, side + "Toes", new Vector3(0f, -0.08f, 0.15f));
+            }
+            Transform chest = NavBone(NavBone(hips, "Spine", new Vector3(0f, 0.15f, 0f)), "Chest", new Vector3(0f, 0.2f, 0f));
+            NavBone(NavBone(chest, "Neck", new Vector3(0f, 0.2f, 0f)), "Head", new Vector3(0f, 0.12f, 0f));
+            foreach (string side in new[] { "Left", "Right" })
+            {
+                float x = side == "Left" ? -0.2f : 0.2f;
+                NavBone(NavBone(NavBone(chest, side + "UpperArm", new Vector3(x, 0.15f, 0f)), side + "LowerArm", new Vector3(x, -0.1f, 0f)), side + "Hand", new Vector3(x * 0.5f, -0.2f, 0f));
+            }
+        }
+
+        static Transform NavBone(Transform parent, string name, Vector3 local)
+        {
+            var t = new GameObject(name).transform;
+            t.parent = parent;
+            t.localPosition = local;
+            return t;
+        }
+    }
+
+    /// <summary>
+    /// The avatars' animator controller (missing art), base layer only: the avatar idles (a bartender in his bar idle), walks
+    /// while its speed is up and sits while "sit" is set.
+    /// </summary>
+    public class NavLocomotionStates : MonoBehaviour
+    {
+        Animator animator;
+
+        void Update()
+        {
+            if (animator == null) animator = GetComponent<Animator>();
+            string state = animator.GetBool("sit") ? "sit_idle.sit_idle" : animator.GetFloat("Speed") > 0.1f ? "Locomotion.WalkRun"
+                : animator.GetInteger("bartender") != 0 ? "bartender.bar_idle1" : "Locomotion.Idle";
+            if (!animator.GetCurrentAnimatorStateInfo(0).IsName(state)) animator.Play(state, 0);
+        }
+    }
+}
