@@ -67,7 +67,7 @@ public void OnSurrealClick(GameObject goTarget=null) {
 	}
 	else {
 float fProximity=Vector3.Distance(Hotspot.hotSunavi.transform.position,ic.TransformIdealInteractionLocation.position);
-float fRotation=Vector3.Angle(Hotspot.hotSunavi.transform.rotation.eulerAngles,ic.TransformIdealInteractionLocation.rotation.eulerAngles);
+float fRotation=Quaternion.Angle(Hotspot.hotSunavi.transform.rotation,ic.TransformIdealInteractionLocation.rotation);
 // The move only starts when the player stands within 0.2 units and 5 degrees of the interaction
 // spot.
 if(fProximity<0.2f && fRotation<5f) {

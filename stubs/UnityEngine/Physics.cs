@@ -215,7 +215,7 @@ namespace UnityEngine
             foreach (GameObject go in Engine.AllGameObjects())
                 if (go.activeInHierarchy)
                     foreach (Component c in go.components)
-                        if (c is Collider col && col.Live) list.Add(col);
+                        if (c is Collider col && col.Live && col.bounds.size != Vector3.zero) list.Add(col); // a collider scaled to nothing touches nothing
             return list;
         }
 

@@ -62,6 +62,8 @@ namespace Player
             // The avatars' layer definitions (missing data): the one layer the actors need.
             if (!Engine.Resources.ContainsKey("json/AvatarLayerDefinitions"))
                 Engine.Resources["json/AvatarLayerDefinitions"] = new TextAsset("{\"avatar\":[{\"name\":\"body\",\"layers\":[{\"name\":\"skin\"}]}]}");
+            // The character art the NPCs and other players here are made from (missing art).
+            NavCharacter("bundle0/characters/deckhand_highpoly_fbx");
             // The locomotion animator controller (missing art) that the avatar loader gives every avatar.
             foreach (string gender in new[] { "male", "female" })
                 if (!Engine.Resources.ContainsKey("bundle0/controllers/Locomotion_" + gender))
@@ -91,7 +93,9 @@ namespace Player
         static void NavVRUI()
         {
             var ui = new GameObject("SceneVRUI");
-            foreach (string b in new[] { "social", "club", "dinos", "exit" }) NavButton<PelriRa.Buttons.MenuButton>(ui, b);
+            var pages = new[] { PelriRa.Menu.MenuPage.Social, PelriRa.Menu.MenuPage.Club, PelriRa.Menu.MenuPage.Dinos, PelriRa.Menu.MenuPage.None };
+            string[] main = { "social", "club", "dinos", "exit" };
+            for (int i = 0; i < main.Length; i++) NavButton<PelriRa.Buttons.MenuButton>(ui, main[i]).GoToPage = pages[i];
             foreach (string b in new[] { "leftarrow_base", "rightarrow_base" }) NavButton<PelriRa.Buttons.ArrowButton>(ui, b);
             foreach (string b in new[] { "moveleft", "moveright", "moveforward", "movebackwards" }) NavButton<PelriRa.Buttons.NavButton>(ui, b);
             NavButton<PelriRa.Buttons.BackButton>(ui, "menuback");
@@ -110,18 +114,21 @@ namespace Player
             ui.AddComponent<PelriRa.Gestures.OpenMenuGesture>();
             ui.AddComponent<PelriRa.Gestures.SwipeShopGesture>();
             PelriRa.Menu menu = ui.AddComponent<PelriRa.Menu>();
+            // Its icons (missing art): the phone, pool, dinos, yes/no and one per ball type.
+            foreach (System.Reflection.FieldInfo icon in typeof(PelriRa.Menu).GetFields())
+                if (icon.Name.StartsWith("icon_")) icon.SetValue(menu, new Texture2D(8, 8) { name = icon.Name });
             menu.OpenSelectClose = ui.AddComponent<AudioSource>();
             menu.ScrollItem = ui.AddComponent<AudioSource>();
         }
 
-        static void NavButton<T>(GameObject ui, string name) where T : PelriRa.Buttons.BaseButton
+        static T NavButton<T>(GameObject ui, string name) where T : PelriRa.Buttons.BaseButton
         {
             Transform t = NavBone(ui.transform, name, Vector3.zero);
             t.gameObject.AddComponent<MeshRenderer>();
-            t.gameObject.AddComponent<T>();
+            return t.gameObject.AddComponent<T>();
         }
 
-        // An NPC's role selector with the NPC's avatar JSON (made from the deckhand character prefab).
+        // An NPC's role selector with the NPC's avatar JSON (made from the deckhand character art).
         static SurrealNPCRoleSelector NavNpc(string name, SurrealNPCRoleSelector.NPCRoles role, Vector3 position)
         {
             var selector = new GameObject(name + "_role").AddComponent<SurrealNPCRoleSelector>();
@@ -131,7 +138,6 @@ namespace Player
             selector.NPCName = name;
             selector.InitialStateName = selector.PrefabName = selector.OverrideDressCode = string.Empty;
             selector.Json = "{\"name\":\"" + name + "\",\"gender\":\"male\",\"role\":\"" + role + "\",\"heritage\":\"base\",\"prefab\":\"bundle0/characters/deckhand\"}";
-            NavCharacter("bundle0/characters/deckhand_highpoly_fbx");
             return selector;
         }
 
