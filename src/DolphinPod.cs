@@ -200,7 +200,7 @@ public class DolphinPod : MonoBehaviour {
                         myDolphin.trDolphin.position = GetRandomPointOnPlane(DolphinSpawnPoints[iDolphinSpawnPoint], true);
 
                         // Set up rotation
-                        Vector3 vDest = GetRandomPointOnPlane(DolphinSurfacePointBounds[iDolphinSurfacePoint], DolphinSpawnPoints[iDolphinSurfacePoint].position.y, true);
+                        Vector3 vDest = GetRandomPointOnPlane(DolphinSurfacePointBounds[iDolphinSurfacePoint], DolphinSurfacePoints[iDolphinSurfacePoint].position.y, true);
                         // Y is flattened so the heading is horizontal; LookRotation of a zero
                         // vector happens if both points coincide.
                         Vector3 vDir = (new Vector3(vDest.x, myDolphin.trDolphin.position.y, vDest.z) - myDolphin.trDolphin.position).normalized;

@@ -32,8 +32,8 @@ public class MovieProjectorFlicker : MonoBehaviour {
 	// Update is called once per frame
 	void Update ()
     {
-        // The delay is 1–10 frames' worth of deltaTime, re-rolled every frame. timeOn is never
-        // updated, so once the threshold passes the renderer toggles on every frame.
+        // The delay is 1–10 frames' worth of deltaTime, re-rolled every frame, counted from the last
+        // toggle.
         float flickerDelay = (UnityEngine.Random.Range(1f, 10f)) * Time.deltaTime;
         
         if (Time.time > timeOn + flickerDelay)
@@ -49,6 +49,7 @@ public class MovieProjectorFlicker : MonoBehaviour {
             }
 
             bEnabled = !bEnabled;
+            timeOn = Time.time;
 
         }
 

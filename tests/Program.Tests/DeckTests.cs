@@ -68,6 +68,63 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void ThePromenadeDecksAmbientLife()
+        {
+            var game = Start("promenadedeck");
+            Transform dolphin = GameObject.Find("DolphinPod").transform.Find("dolphin_1");
+            Assert.True(dolphin.gameObject.activeSelf && dolphin.position.y == -30f);
+
+            Transform whale = GameObject.Find("WhalePod/whale").transform;
+            Vector3 whaleStart = new Vector3(-20f, -2f, 20f);
+            Assert.True(Until(game, () => whale.position.z > 40f));
+            Assert.True(Until(game, () => Vector3.Distance(whale.position, whaleStart) < 1f, 600));
+
+            game.Do(Tap(new Vector3(8f, 0f, 12f)));
+            Assert.True(Until(game, () => GameObject.Find("gulls_close").transform.position == new Vector3(10f, 8f, 15f), 400));
+            Assert.True(Until(game, () => GameObject.Find("ShipHorn").GetComponent<AudioSource>().isPlaying, 600));
+
+            GameObject rain = GameObject.Find("SurrealVRSetup/Rain");
+            Assert.True(rain.activeSelf && rain.GetComponentInChildren<ParticleSystem>().maxParticles > 0);
+            Assert.True(Until(game, () => !rain.activeSelf, 4000));
+            Assert.Empty(Engine.Errors);
+        }
+
+        // The pod picks one of the two surface areas at random; the surface area's height was read from the spawn areas, of
+        // which there is one, so the second surface area failed.
+        [Fact]
+        public void DolphinsSurfaceAtEitherSurfaceArea()
+        {
+            for (int i = 0; i < 8; i++)
+            {
+                var game = new Game("promenadedeck");
+                game.Do("wait 120");
+                Assert.True(GameObject.Find("DolphinPod").transform.Find("dolphin_1").gameObject.activeSelf);
+                Assert.Empty(Engine.Errors);
+            }
+        }
+
+        // The projector light switches on and off after a random 1 to 10 frames; it used to count the delay from the
+        // start only, and switched every frame.
+        [Fact]
+        public void TheTheatersMovieAndFlickeringProjectorLight()
+        {
+            var game = new Game("theater");
+            Assert.True(GameObject.Find("movie_screen").GetComponent<MMT.MobileMovieTexture>().isPlaying);
+            Renderer light = GameObject.Find("projector_light").GetComponent<Renderer>();
+            int switches = 0;
+            bool on = light.enabled;
+            for (int i = 0; i < 100; i++)
+            {
+                game.Do("wait 1");
+                if (light.enabled != on) { switches++; on = light.enabled; }
+            }
+            Assert.InRange(switches, 5, 50);
+            Assert.Contains("movies/ship_tour.ogv has finished ", game.Log);
+            Assert.False(GameObject.Find("trailer_screen").GetComponent<AudioSource>().enabled);
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
         public void ThrownBallsHitThePopUpTargetAndCountInTheRoom()
         {
             var game = Start("elitepool_surreal2_vr");

@@ -56,12 +56,130 @@ namespace Player
             handle.AddComponent<GymHandler>().gymMove = SurrealNavAgent.GymMove.treadmill_start;
         }
 
+        // The promenade deck by the sea: a dolphin pod and its whale, the whale that paces the ship, gulls that roam about the
+        // player, rain that comes and goes, the ship's horn, Santa and trees.
+        [Scene("promenadedeck", 122)]
+        static void PromenadeDeck()
+        {
+            Transform colliders = NavShip("promenadedeck");
+            NavBox(colliders, "promenade_floor", SurrealNavAgent.ciLayerFloor, new Vector3(0f, -0.05f, 0f), new Vector3(40f, 0.1f, 40f));
+            Transform player = GameObject.Find("Avatars/" + FBRouter.SuggestedAvatarName).transform;
+            SurrealLocationManager manager = GameObject.Find("LocationManager").GetComponent<SurrealLocationManager>();
+            manager.OddsOfRain = 100;
+            manager.SecondsItRainsPlusThirty = 30f;
+            // The rain is the VR rig's: its particles under a "Rain" object, and its sound.
+            GameObject rig = DeckRig();
+            RainFrequencyManager rain = rig.AddComponent<RainFrequencyManager>();
+            rain.rainrain = NavBone(NavBone(rig.transform, "Rain", Vector3.zero), "raindrops", Vector3.zero).gameObject.AddComponent<ParticleSystem>();
+            rain.rainsound = rig.AddComponent<AudioSource>();
+            rain.rainsound.clip = AudioClip.Create("rain", 44100 * 10, 1, 44100, false);
+
+            // The dolphin pod: two dolphins rising from one spawn area to two surface areas, and its whale.
+            var pod = new GameObject("DolphinPod").AddComponent<DolphinPod>();
+            foreach (string name in new[] { "dolphin_1", "dolphin_2" })
+            {
+                Transform dolphin = NavBone(pod.transform, name, Vector3.zero);
+                dolphin.gameObject.AddComponent<Animator>();
+                NavBone(NavBone(NavBone(dolphin, "dolphin_full", Vector3.zero), "main", Vector3.zero), "spline", Vector3.zero);
+                dolphin.gameObject.SetActive(false);
+            }
+            pod.DolphinSpawnPoints = new[] { DeckSea("dolphin_spawn", new Vector3(0f, -30f, 40f)) };
+            pod.DolphinSurfacePoints = new[] { DeckSea("surface_port", new Vector3(-30f, 0f, 30f)), DeckSea("surface_starboard", new Vector3(30f, 0f, 30f)) };
+            pod.WhaleSpawnPoints = new[] { DeckSea("whale_spawn", new Vector3(0f, -40f, 60f)) };
+            pod.twhale = NavBone(pod.transform, "pod_whale", Vector3.zero);
+            pod.twhale.gameObject.AddComponent<Animator>();
+            pod.twhale.gameObject.SetActive(false);
+
+            // The whale that paces alongside the ship (the master restarts its journey every 20 s).
+            Transform whale = NavBone(new GameObject("WhalePod").transform, "whale", new Vector3(-20f, -2f, 20f));
+            whale.gameObject.AddComponent<Animator>();
+            whale.gameObject.AddComponent<NavWhaleSwims>();
+            NavBone(whale, "whale_mesh", Vector3.zero).gameObject.AddComponent<SkinnedMeshRenderer>();
+            whale.gameObject.AddComponent<WhalePacer>().StartTime = 20f;
+
+            // Gulls roaming about the player between a near and a far waypoint.
+            var gulls = new GameObject("Seagulls").AddComponent<RoamingSeagulls>();
+            gulls.playerTransform = player;
+            foreach (Vector3 at in new[] { new Vector3(-10f, 8f, 10f), new Vector3(10f, 8f, 15f) }) NavBone(gulls.transform, "seagull", at);
+            gulls.closeWaypoint = new GameObject("gulls_close").transform;
+            gulls.farWaypoint = new GameObject("gulls_far").transform;
+
+            // The ship's horn, sounded now and then by the master for everyone.
+            var horn = new GameObject("ShipHorn");
+            horn.AddComponent<AudioSource>().clip = AudioClip.Create("horn", 44100 * 2, 1, 44100, false);
+            RandomSoundPlayer sounder = horn.AddComponent<RandomSoundPlayer>();
+            sounder.initialDelay = 1f;
+
+            // Santa, who laughs now and then.
+            var santa = new GameObject("Santa");
+            Animation clips = santa.AddComponent<Animation>();
+            foreach (string clip in new[] { "santa_idle", "santa_hoho" }) clips.AddClip(new AnimationClip { name = clip, length = 3f }, clip);
+            santa.AddComponent<SantaHo>().HoHoSource = santa.AddComponent<AudioSource>();
+            santa.GetComponent<AudioSource>().clip = AudioClip.Create("hoho", 44100 * 3, 1, 44100, false);
+
+            // Palm trees that change to their far materials away from the camera.
+            new GameObject("Trees").AddComponent<SurrealTreeLODS>();
+            foreach (Vector3 at in new[] { new Vector3(-8f, 0f, -8f), new Vector3(8f, 0f, -30f) })
+            {
+                Transform tree = NavBone(GameObject.Find("Trees").transform, "palm", at);
+                tree.gameObject.AddComponent<MeshRenderer>().materials = new[] { new Material(Shader.Find("Standard")) { name = "palm" } };
+                tree.gameObject.AddComponent<SurrealTreeLOD>().LODMaterials = new[] { new Material(Shader.Find("Standard")) { name = "palm_far" } };
+            }
+        }
+
+        // The theater: the movie on the screen, the silenced trailer screen, the projector's flickering light and the curtain
+        // that sways from a random start.
+        [Scene("theater", 123)]
+        static void Theater()
+        {
+            Transform colliders = NavShip("theater");
+            NavBox(colliders, "theater_floor", SurrealNavAgent.ciLayerFloor, new Vector3(0f, -0.05f, 0f), new Vector3(20f, 0.1f, 20f));
+            var screen = new GameObject("movie_screen");
+            screen.AddComponent<MMT.MobileMovieTexture>().Path = "movies/ship_tour.ogv";
+            screen.AddComponent<MovieStarter>();
+            var trailer = new GameObject("trailer_screen");
+            trailer.AddComponent<AudioSource>();
+            trailer.AddComponent<MovieSilencer>();
+            new GameObject("webcam_screen").AddComponent<MeshRenderer>().gameObject.AddComponent<RecursiveMovie>();
+            var light = new GameObject("projector_light");
+            light.AddComponent<MeshRenderer>();
+            MovieProjectorFlicker flicker = light.AddComponent<MovieProjectorFlicker>();
+            flicker.LightFade1 = new Texture2D(8, 8) { name = "LightFade1" };
+            flicker.LightFade2 = new Texture2D(8, 8) { name = "LightFade2" };
+            flicker.LightFade3 = new Texture2D(8, 8) { name = "LightFade3" };
+            flicker.LightFade4 = new Texture2D(8, 8) { name = "LightFade4" };
+            var curtain = new GameObject("curtain");
+            curtain.AddComponent<Animation>().clip = new AnimationClip { name = "curtain_sway", length = 4f };
+            curtain.AddComponent<RandomAnimationStart>();
+        }
+
+        // An area of the sea (its renderer's bounds are the area).
+        static Transform DeckSea(string name, Vector3 at)
+        {
+            var area = new GameObject(name);
+            area.transform.position = at;
+            area.transform.localScale = new Vector3(20f, 0.1f, 20f);
+            area.AddComponent<MeshRenderer>();
+            return area.transform;
+        }
+
         /// <summary>The VR rig the location manager binds (its head throws the balls), at the player's eyes looking along +z.</summary>
         static GameObject DeckRig()
         {
             var rig = new GameObject("SurrealVRSetup");
             NavBone(NavBone(rig.transform, "TrackingSpace", Vector3.zero), "CenterEyeAnchor", new Vector3(0f, 1.7f, 0f));
             return rig;
+        }
+    }
+
+    /// <summary>The swim clip of the whale's animator controller (missing art): while the animator runs, the whale swims ahead.</summary>
+    public class NavWhaleSwims : MonoBehaviour
+    {
+        public float Speed = 2f;
+
+        void Update()
+        {
+            if (GetComponent<Animator>().enabled) transform.position += transform.forward * Speed * Time.deltaTime;
         }
     }
 }
