@@ -50,13 +50,13 @@ public class DemoEscapeTiMall : MonoBehaviour
             bWalkingToDoor = true;
             fTimeStarted = Time.time;
 
-            icOurInteractor = null; //button grayed out
-
             if (icOurInteractor != null && icOurInteractor.TransformIdealInteractionLocation != null)
             {
                 Hotspot.hotSunavi.Goto(icOurInteractor.TransformIdealInteractionLocation.position, icOurInteractor.TransformIdealInteractionLocation.rotation.eulerAngles, false, ArrivedAtReturnToMallLocation);
 
             }
+
+            icOurInteractor = null; //button grayed out
         }
     }
 

@@ -16,7 +16,7 @@ public class DinoRunning : StateMachineBehaviour {
     {
     }
 
-    void OnStateEnter(Animator animator, AnimatorStateInfo anistate, int iLayer)
+    override public void OnStateEnter(Animator animator, AnimatorStateInfo anistate, int iLayer)
     {
         // Only base layer states change the running flag, so other layers do not toggle it.
         if (iLayer == 0)
@@ -38,7 +38,7 @@ public class DinoRunning : StateMachineBehaviour {
     }
 
 
-    void OnStateExit(Animator animator, AnimatorStateInfo anistate, int iLayer)
+    override public void OnStateExit(Animator animator, AnimatorStateInfo anistate, int iLayer)
     {
         if (iLayer == 0)
         {

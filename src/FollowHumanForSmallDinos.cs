@@ -47,11 +47,12 @@ public class FollowHumanForSmallDinos : MonoBehaviour {
 	}
 
     /// <summary>
-    /// This only waits 1 to 5 s; vDest is not used and no path is set here.
+    /// Waits 1 to 5 s, then sends the pet to vDest.
     /// </summary>
     IEnumerator StartFollowingLater(Vector3 vDest) {
         int iSeconds = UnityEngine.Random.Range(1, 6);
         yield return new WaitForSeconds(iSeconds);
+        agent.destination = vDest;
     }
 	
 	void Update ()

@@ -125,6 +125,49 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void TheTRexRoarsWhenThePlayerComesNearAndTheDemoEnds()
+        {
+            var game = Start("dinodemo");
+            game.Do(Tap(new Vector3(0f, 0f, 8f)));
+            Assert.True(Until(game, () => GameObject.Find("trex").GetComponent<AudioSource>().isPlaying, 400));
+            Assert.True(Until(game, () => Application.loadedLevelName == "demoend", 1000));
+            Assert.Empty(Engine.Errors);
+        }
+
+        // The dinos' follow used to wait and then never set off (the destination was not given to the agent).
+        [Fact]
+        public void SmallDinosSetOffAfterThePlayer()
+        {
+            var game = Start("dinodemo");
+            game.Do(Tap(new Vector3(0f, 0f, -6f)));
+            game.Do("wait 400");
+            Assert.True(Vector3.Distance(GameObject.Find("compy").transform.position, new Vector3(-3f, 0f, -2f)) > 2f);
+            Assert.Empty(Engine.Errors);
+        }
+
+        // The herd moves once its run state tells it that it runs; the state machine's calls used to miss DinoRunning's
+        // enter and exit (they did not override), so the herd never moved.
+        [Fact]
+        public void TheHerdRoams()
+        {
+            var game = Start("dinodemo");
+            Transform leader = GameObject.Find("raptor_lead").transform;
+            Assert.True(Until(game, () => Vector3.Distance(leader.position, new Vector3(0f, 0f, -15f)) > 2f, 600));
+            Assert.Empty(Engine.Errors);
+        }
+
+        // The exit used to clear its interactor before using it, so the player never set off.
+        [Fact]
+        public void TheDemoExitLeadsBackToTheShip()
+        {
+            var game = Start("dinodemo");
+            game.Do("key JoystickButton0");
+            game.Do("wait 300");
+            Assert.Contains("Going to Lidodeck?", game.Screen);
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
         public void ThrownBallsHitThePopUpTargetAndCountInTheRoom()
         {
             var game = Start("elitepool_surreal2_vr");

@@ -153,6 +153,75 @@ namespace Player
             curtain.AddComponent<RandomAnimationStart>();
         }
 
+        // The dinosaur demo: a T-rex that walks up and roars when the player comes near (then the demo ends), another that
+        // roars now and then, small dinos that follow the player, a herd that roams, and the sign back to the ship.
+        [Scene("dinodemo", 124)]
+        static void DinoDemo()
+        {
+            Transform colliders = NavShip("dinodemo");
+            NavBox(colliders, "jungle_floor", SurrealNavAgent.ciLayerFloor, new Vector3(0f, -0.05f, 0f), new Vector3(60f, 0.1f, 60f));
+            GameObject trex = DeckDino("trex", new Vector3(0f, 0f, 20f), "trex_roar");
+            trex.AddComponent<TRexRoar>();
+            GameObject zone = NavBox(null, "trex_trigger", 0, new Vector3(0f, 1f, 8f), new Vector3(6f, 2f, 4f));
+            zone.GetComponent<BoxCollider>().isTrigger = true;
+            zone.AddComponent<demotrexactiontrigger>().myTRex = trex.GetComponent<Animator>();
+            GameObject roarer = DeckDino("trex_far", new Vector3(-20f, 0f, 25f), "trex_roar");
+            roarer.AddComponent<TrexRandomRoar>().trLookAt = GameObject.Find("Avatars/" + FBRouter.SuggestedAvatarName).transform;
+            DeckDino("brachio", new Vector3(25f, 0f, 25f), null).AddComponent<ShowLargeScaleCharacter>();
+
+            // Small dinos that follow the player about.
+            var followers = new System.Collections.Generic.List<FollowHumanForSmallDinos>();
+            foreach (Vector3 at in new[] { new Vector3(-3f, 0f, -2f), new Vector3(3f, 0f, -2f) })
+            {
+                GameObject dino = DeckDino("compy", at, null);
+                dino.AddComponent<NavMeshAgent>();
+                followers.Add(dino.AddComponent<FollowHumanForSmallDinos>());
+            }
+
+            // A herd: a leader wandering between waypoints and a follower (their run state tells them they run).
+            var waypoints = new System.Collections.Generic.List<Transform> { NavBone(colliders, "herd_a", new Vector3(-15f, 0f, -15f)), NavBone(colliders, "herd_b", new Vector3(15f, 0f, -15f)) };
+            GameObject leader = DeckDino("raptor_lead", new Vector3(0f, 0f, -15f), null);
+            leader.AddComponent<NavMeshAgent>();
+            leader.AddComponent<SimpletonAI>().WayPoints = waypoints;
+            GameObject follower = DeckDino("raptor", new Vector3(2f, 0f, -16f), null);
+            follower.AddComponent<NavMeshAgent>();
+            follower.AddComponent<SimpletonAI>().Leader = leader.transform;
+            foreach (GameObject raptor in new[] { leader, follower }) raptor.GetComponent<Animator>().AddBehaviour(new DinoRunning());
+
+            // The sign back to the ship: the player walks to its spot, then through the door.
+            GameObject sign = NavBox(null, "return_to_ship_sign", SurrealNavAgent.ciLayerInteractor, new Vector3(-6f, 1.5f, 0f), new Vector3(1f, 1f, 0.1f));
+            Interactor interactor = sign.AddComponent<Interactor>();
+            interactor.TransformIdealInteractionLocation = NavBone(sign.transform, "sign_spot", Vector3.zero);
+            interactor.TransformIdealInteractionLocation.position = new Vector3(-6f, 0f, -1f);
+            DemoEscapeTiMall exit = sign.AddComponent<DemoEscapeTiMall>();
+            exit.icOurInteractor = interactor;
+            exit.followers = followers.ToArray();
+            exit.trDoor = NavBox(colliders, "Door_lidodeck", SurrealNavAgent.ciLayerDoor, new Vector3(-8f, 1.1f, 0f), new Vector3(0.2f, 2.2f, 1.5f)).transform;
+
+            // The time warp over the pool (its pool bottoms) and a celebrity greeting.
+            new GameObject("TimeWarp").AddComponent<TimeWarpTest>().ColliderTreeTransform = colliders;
+            var shaq = new GameObject("shaq");
+            shaq.AddComponent<Animator>();
+            shaq.AddComponent<ShaqTalk>().asrc = shaq.AddComponent<AudioSource>();
+        }
+
+        // The end of the demo (TRexRoar loads it).
+        [Scene("demoend", 125)]
+        static void DemoEnd()
+        {
+        }
+
+        // A dinosaur with its animator controller (missing art), and its roar when it has one.
+        static GameObject DeckDino(string name, Vector3 at, string roar)
+        {
+            var dino = new GameObject(name);
+            dino.transform.position = at;
+            dino.AddComponent<Animator>();
+            dino.AddComponent<NavDinoStates>();
+            if (roar != null) dino.AddComponent<AudioSource>().clip = AudioClip.Create(roar, 44100 * 3, 1, 44100, false);
+            return dino;
+        }
+
         // An area of the sea (its renderer's bounds are the area).
         static Transform DeckSea(string name, Vector3 at)
         {
@@ -180,6 +249,27 @@ namespace Player
         void Update()
         {
             if (GetComponent<Animator>().enabled) transform.position += transform.forward * Speed * Time.deltaTime;
+        }
+    }
+
+    /// <summary>
+    /// The dinosaurs' animator controller (missing art): "Walk_Start" walks the T-rex up for 2 s and "TriggerRoar" starts
+    /// the roar at once, both ending in the roar clip's event TrexScreamOutLoud; "Moving" runs the herd.
+    /// </summary>
+    public class NavDinoStates : MonoBehaviour
+    {
+        Animator animator;
+        bool walked;
+        float roarAt = -1f;
+
+        void Update()
+        {
+            if (animator == null) animator = GetComponent<Animator>();
+            if (animator.GetInteger("Walk_Start") == 1 && !walked) { walked = true; roarAt = Time.time + 2f; }
+            if (animator.GetBool("TriggerRoar")) { animator.SetBool("TriggerRoar", false); roarAt = Time.time; }
+            if (roarAt >= 0f && Time.time >= roarAt) { roarAt = -1f; SendMessage("TrexScreamOutLoud", SendMessageOptions.DontRequireReceiver); }
+            string state = animator.GetBool("Moving") ? "run" : "idle";
+            if (!animator.GetCurrentAnimatorStateInfo(0).IsName(state)) animator.Play(state, 0);
         }
     }
 }
