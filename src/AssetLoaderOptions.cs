@@ -92,6 +92,7 @@ public class AssetLoaderOptions : MonoBehaviour
 		}
 		AssetLoaderOptions.bCreateNPC = CreateNewAvatarForThisUser;
 		AssetLoaderOptions.TestUserStatic = TestUser;
+		AssetLoaderOptions.FirstLevelNameStatic = FirstLevelName;
 	}
 
 	IEnumerator Start()

@@ -76,7 +76,7 @@ public class BilliardGameMaster : BilliardHallCleanUpHelper.CleanupActions {
 		ExitGames.Client.Photon.Hashtable prop = PhotonNetwork.room.customProperties;
 		for (int i = 0; i < numTables; i++) {
 			string tableKey = BilliardHallConstants.GetKeyForBilliardTable(i);
-			BilliardGameState gameState = prop[tableKey] as BilliardGameState;
+			BilliardGameState gameState = BilliardGameState.FromJson(prop[tableKey] as string);
 			if (gameState != null) {
 				gameStates[i] = new BilliardGameState(gameState);
 			}
@@ -217,7 +217,7 @@ public class BilliardGameMaster : BilliardHallCleanUpHelper.CleanupActions {
 	}
 
 	private static Scores.Category GetScoresCategoryFromBilliardsGameType(BilliardsGameResults results) {
-		return (Scores.Category) (results.gameType == BilliardGameState.GameType.eightball ? 0 : 1);
+		return results.gameType == BilliardGameState.GameType.eightball ? Scores.Category.eightball : Scores.Category.threeball;
 	}
 
 	/// <summary>

@@ -1,6 +1,7 @@
 // Stand-in for Photon PUN classic 1.7x's PhotonView, Photon.MonoBehaviour, the PunRPC attribute, PhotonMessageInfo and
 // PhotonStream. RPCs whose targets include the local player run at once on the view's GameObject; nothing leaves this
-// machine. The stand-in's own control (not PUN API): PhotonView.ReceiveRpc delivers an RPC from another player.
+// machine; what would go to other players is recorded. The stand-in's own controls (not PUN API): PhotonView.ReceiveRpc delivers
+// an RPC from another player, PhotonNetwork.SentRpcs lists the RPCs sent to others.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -34,17 +35,21 @@ public class PhotonMessageInfo
 public class PhotonView : Photon.MonoBehaviour
 {
     public int viewID;
-    /// <summary>The owning player's ID; 0 for scene objects (the master client's, so the local player's).</summary>
+    /// <summary>The owning player's ID; 0 for scene objects (the master client's).</summary>
     public int ownerId;
     public object[] instantiationData;
 
     public PhotonPlayer owner { get { return ownerId == 0 ? null : PhotonNetwork.FindPlayer(ownerId); } }
-    public bool isMine { get { return ownerId == 0 || ownerId == PhotonNetwork.player.ID; } }
+    public bool isMine { get { return ownerId == 0 ? PhotonNetwork.isMasterClient : ownerId == PhotonNetwork.player.ID; } }
 
     public void RPC(string methodName, PhotonTargets target, params object[] parameters)
     {
         if (!PhotonNetwork.inRoom) { NotInRoom(methodName); return; }
-        if (target != PhotonTargets.Others && target != PhotonTargets.OthersBuffered) Execute(methodName, PhotonNetwork.player, parameters);
+        bool toMaster = target == PhotonTargets.MasterClient;
+        if (!toMaster || !PhotonNetwork.isMasterClient)
+            PhotonNetwork.SentRpcs.Add(new PhotonNetwork.SentRpc(this, methodName, toMaster ? PhotonNetwork.masterClient : null, parameters));
+        if (toMaster ? PhotonNetwork.isMasterClient : target != PhotonTargets.Others && target != PhotonTargets.OthersBuffered)
+            Execute(methodName, PhotonNetwork.player, parameters);
     }
 
     public void RPC(string methodName, PhotonPlayer targetPlayer, params object[] parameters)
@@ -52,6 +57,7 @@ public class PhotonView : Photon.MonoBehaviour
         if (!PhotonNetwork.inRoom) { NotInRoom(methodName); return; }
         if (targetPlayer == null) { Debug.LogError("RPC(" + methodName + ") can't be sent to a null PhotonPlayer."); return; }
         if (targetPlayer.isLocal) Execute(methodName, PhotonNetwork.player, parameters);
+        else PhotonNetwork.SentRpcs.Add(new PhotonNetwork.SentRpc(this, methodName, targetPlayer, parameters));
     }
 
     /// <summary>Stand-in control (not PUN API): an RPC arrives from another player (a remote one from PhotonNetwork.AddRemotePlayer).</summary>

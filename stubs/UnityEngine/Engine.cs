@@ -23,12 +23,16 @@ namespace UnityEngine
         public static readonly List<Exception> Errors = new List<Exception>();
 
         // ---- scenes and assets ----
-        public class Scene { public string Name; public Action Build; }
+        /// <summary>A scene of the build settings, or (InBundle) one that comes in a scene bundle: Application.CanStreamedLevelBeLoaded
+        /// answers true for it only while a bundle streaming it is loaded.</summary>
+        public class Scene { public string Name; public Action Build; public bool InBundle; }
         public static readonly List<Scene> Scenes = new List<Scene>();
         public static readonly Dictionary<string, Object> Resources = new Dictionary<string, Object>(StringComparer.OrdinalIgnoreCase);
         public static void AddScene(string name, Action build) { Scenes.Add(new Scene { Name = name, Build = build }); }
         public static int SceneIndex(string name) { return Scenes.FindIndex(s => string.Equals(s.Name, name, StringComparison.OrdinalIgnoreCase)); }
 
+        /// <summary>A loaded placeholder bundle, as a download of this file gives (a scene reached after start-up finds its bundles so).</summary>
+        public static AssetBundle Bundle(string file) { return AssetBundle.Placeholder(file); }
         /// <summary>Builds a prefab or other asset: the objects created inside are not in the scene and are not awoken.</summary>
         public static GameObject MakeAsset(string name, Action<GameObject> build)
         {
@@ -348,7 +352,7 @@ namespace UnityEngine
         }
 
         // ---- the frame ----
-        /// <summary>Runs one frame: Start, FixedUpdate, physics, Update, Invoke, coroutines, LateUpdate, OnGUI, end of frame, destroy, level load.</summary>
+        /// <summary>Runs one frame: Start, FixedUpdate, physics, OnMouseDown, Update, Invoke, coroutines, LateUpdate, OnGUI, end of frame, destroy, level load.</summary>
         public static void Frame()
         {
             frameCount++;
@@ -360,6 +364,7 @@ namespace UnityEngine
             RunCoroutines(Phase.Fixed);
             fixedPhase = false;
             CallStarts();
+            if (Input.GetMouseButtonDown(0)) MouseDown();
             CallAll("Update");
             RunInvokes();
             RunCoroutines(Phase.Update);
@@ -377,19 +382,31 @@ namespace UnityEngine
             time += FrameTime * Time.timeScale;
         }
 
+        /// <summary>As Unity does on a click: OnMouseDown goes to the collider under the mouse, seen from the main camera.</summary>
+        static void MouseDown()
+        {
+            Camera camera = Camera.main;
+            if (camera != null && Physics.Raycast(camera.ScreenPointToRay(Input.mousePosition), out RaycastHit hit))
+                Message(hit.collider.gameObject, "OnMouseDown", null);
+        }
+
         public static void Run(int frames) { for (int i = 0; i < frames && !quitRequested; i++) Frame(); }
 
         // ---- the player's input ----
-        /// <summary>Clicks what the last frame drew with this text (a button or a label): a mouse press and release at its centre.</summary>
+        /// <summary>Clicks what the last frame drew with this text (a button or a label): a mouse press and release at its centre (a label's: its text's).</summary>
         public static bool Click(string label)
         {
-            Rect? r = GUI.FindDrawn(label);
-            if (r == null) return false;
-            Tap(r.Value.center);
+            Vector2? at = GUI.FindDrawn(label);
+            if (at == null) return false;
+            Tap(at.Value);
             return true;
         }
         /// <summary>Presses and releases the left mouse button at a point in GUI coordinates (origin top left), over the next two frames.</summary>
         public static void Tap(Vector2 guiPoint) { Input.ScheduleTap(frameCount + 1, guiPoint); }
+        /// <summary>Presses a mouse button (0 left, 1 right) at one point, moves it to the other over the frames, and releases it.</summary>
+        public static void Drag(Vector2 fromGui, Vector2 toGui, int frames, int button = 0) { Input.ScheduleDrag(frameCount + 1, fromGui, toGui, frames, button); }
+        /// <summary>Turns the mouse wheel for one frame (Input.GetAxis("Mouse ScrollWheel")).</summary>
+        public static void Scroll(float amount) { Input.ScheduleScroll(frameCount + 1, amount); }
         public static void Press(KeyCode key, int frames = 1) { Input.ScheduleKey(frameCount + 1, key, frames); }
         public static void Type(string text) { Input.ScheduleText(frameCount + 1, text); }
         /// <summary>What OnGUI drew in the last frame, a line per item.</summary>

@@ -77,7 +77,7 @@ namespace Program.Tests
             Assert.Contains("Going to Greathall?", game.Screen);
 
             game.Do("click Yes");
-            game.Do("wait 100");
+            game.Do("wait 500");
             Assert.Equal("greathall", Application.loadedLevelName);
             Assert.Empty(Engine.Errors);
         }

@@ -205,10 +205,12 @@ namespace Player
             shaq.AddComponent<ShaqTalk>().asrc = shaq.AddComponent<AudioSource>();
         }
 
-        // The end of the demo (TRexRoar loads it).
+        // The end of the demo (TRexRoar loads it), a networked scene like the others.
         [Scene("demoend", 125)]
         static void DemoEnd()
         {
+            Hub();
+            Network();
         }
 
         // A dinosaur with its animator controller (missing art), and its roar when it has one.

@@ -8,9 +8,6 @@ namespace Player
 {
     public static partial class Scenes
     {
-        /// <summary>The signed-in player's avatar name (start-up sets it at login; a scene started by itself takes this one).</summary>
-        public const string StarName = "vr_leap_male_05";
-
         [Scene("lidodeck", 110)]
         static void LidoDeck()
         {
@@ -46,86 +43,71 @@ namespace Player
         }
 
         /// <summary>
-        /// What every ship scene holds for walking: the hub, the signed-in player's avatar under Avatars, the networking hub with
-        /// its walk-to marker, the stalking camera looking straight down on the deck from 16 m (a deck point (x, z) shows at
-        /// screen point (640 + 43.3 x, 400 - 43.3 z)), the VR menu and the location manager with the scene's collider tree
-        /// (returned, for the scene's floors, seats, tables and doors).
+        /// What every ship scene of this area holds for walking: the hub; the avatar holder with the local player's avatar on a
+        /// walking rig, when the player has none yet (a scene started by itself: the player the start-up leaves, as
+        /// Network() makes it); the hand menu with its pages and icons; the location manager with the scene's collider tree
+        /// (returned, for the scene's floors, seats, tables and doors); the networking hub (which keeps these); the
+        /// character art of NPCs and other players; and the stalking camera looking straight down on the deck from 16 m (a
+        /// deck point (x, z) shows at screen point (640 + 43.3 x, 400 - 43.3 z)).
         /// </summary>
         static Transform NavShip(string scene)
         {
-            if (string.IsNullOrEmpty(FBRouter.SuggestedAvatarName)) FBRouter.SuggestedAvatarName = StarName;
             Hub();
-            GameObject avatars = GameObject.Find("Avatars") ?? new GameObject("Avatars");
-            SurrealNavAgent star = NavAvatar(avatars.transform, FBRouter.SuggestedAvatarName, Vector3.zero);
-            star.bIsStar = true;
-            star.strRole = "Player";
-            // The avatars' layer definitions (missing data): the one layer the actors need.
+            if (GameObject.Find("Avatars") == null)
+            {
+                if (string.IsNullOrEmpty(HotelServices.AvatarJson))
+                    HotelServices.AvatarJson = "{\"name\":\"tester1\",\"gender\":\"male\",\"role\":\"Player\",\"heritage\":\"base\"}";
+                if (string.IsNullOrEmpty(FBRouter.SuggestedAvatarName))
+                    FBRouter.SuggestedAvatarName = new Json(HotelServices.AvatarJson).Get("name", string.Empty);
+                PhotonNetwork.playerName = FBRouter.SuggestedAvatarName;
+                var avatars = new GameObject("Avatars");
+                Object.DontDestroyOnLoad(avatars);
+                SurrealNavAgent star = NavAvatar(avatars.transform, FBRouter.SuggestedAvatarName, Vector3.zero);
+                star.bIsStar = true;
+                star.strRole = "Player";
+            }
+            if (GameObject.Find("SceneVRUI") == null) NavMenu();
+            GameObject manager = GameObject.Find("LocationManager") ?? new GameObject("LocationManager");
+            if (manager.GetComponent<SurrealLocationManager>() == null) manager.AddComponent<SurrealLocationManager>();
+            Transform colliders = new GameObject(scene + "_colliders").transform;
+            colliders.parent = manager.transform;
+            Network();
+            // The asset loader the start-up leaves (it loads the area a door leads to, putting the player's camera, a Director,
+            // in it).
+            if (Object.FindObjectOfType<AssetBundleLoader>() == null) new GameObject("BundleLoader").AddComponent<AssetBundleLoader>();
+            if (!Engine.Resources.ContainsKey("_Prefabs/Director"))
+                Engine.Resources["_Prefabs/Director"] = Engine.MakeAsset("Director", director => MainCamera(Vector3.zero).transform.parent = director.transform);
+            // The avatars' layer definitions (missing data) and the character art of NPCs and other players, as Network() gives
+            // them with the player's avatar, and the deckhand's.
             if (!Engine.Resources.ContainsKey("json/AvatarLayerDefinitions"))
                 Engine.Resources["json/AvatarLayerDefinitions"] = new TextAsset("{\"avatar\":[{\"name\":\"body\",\"layers\":[{\"name\":\"skin\"}]}]}");
-            // The character art the NPCs and other players here are made from (missing art).
+            AvatarPrefab("bundle0/characters/male_highpoly_fbx");
+            AvatarPrefab("bundle0/characters/female_highpoly_fbx");
             NavCharacter("bundle0/characters/deckhand_highpoly_fbx");
             // The locomotion animator controller (missing art) that the avatar loader gives every avatar.
             foreach (string gender in new[] { "male", "female" })
                 if (!Engine.Resources.ContainsKey("bundle0/controllers/Locomotion_" + gender))
                     Engine.Resources["bundle0/controllers/Locomotion_" + gender] = new RuntimeAnimatorController { name = "Locomotion_" + gender };
-            Hotspot hotspot = Network();
-            if (hotspot.GotoObject == null) hotspot.GotoObject = NavMarker().transform;
-            // The networked objects the hub makes for the player (voice echo, hands): missing art, blank prefabs.
-            foreach (string prefab in new[] { "PhotonVoiceEcho", "PhotonHandLeaper" })
-                if (!Engine.Resources.ContainsKey(prefab)) Engine.Resources[prefab] = Engine.MakeAsset(prefab, null);
-            if (!Engine.Resources.ContainsKey("Prefabs/MyFootSteps"))
-                Engine.Resources["Prefabs/MyFootSteps"] = Engine.MakeAsset("MyFootSteps", go => { go.AddComponent<AudioSource>(); go.AddComponent<EchoMyFootsteps>(); });
-            // The dialogs' atlas (missing art) at its size: the message boxes lay their buttons out from it.
-            if (!Engine.Resources.ContainsKey("bundle0/UI/DialogsAtlas"))
-                Engine.Resources["bundle0/UI/DialogsAtlas"] = new Texture2D(512, 512) { name = "DialogsAtlas" };
             Camera cam = MainCamera(new Vector3(0f, 16f, 0f));
             cam.transform.rotation = Quaternion.Euler(90f, 0f, 0f);
             cam.gameObject.AddComponent<SimpleRpgCamera>();
-            if (GameObject.Find("SceneVRUI") == null) NavVRUI();
-            GameObject manager = GameObject.Find("LocationManager") ?? new GameObject("LocationManager");
-            if (manager.GetComponent<SurrealLocationManager>() == null) manager.AddComponent<SurrealLocationManager>();
-            Transform colliders = new GameObject(scene + "_colliders").transform;
-            colliders.parent = manager.transform;
             return colliders;
         }
 
-        // The scene's hand-gesture menu (the avatars look it up): the buttons and panels it finds by name.
-        static void NavVRUI()
+        // The hand menu (Network()'s) with what the ball game and the menu's pages need: the main buttons' pages, the icons,
+        // the open/loop/shop/share/move clips (missing art).
+        static void NavMenu()
         {
-            var ui = new GameObject("SceneVRUI");
+            SceneVRUI();
             var pages = new[] { PelriRa.Menu.MenuPage.Social, PelriRa.Menu.MenuPage.Club, PelriRa.Menu.MenuPage.Dinos, PelriRa.Menu.MenuPage.None };
             string[] main = { "social", "club", "dinos", "exit" };
-            for (int i = 0; i < main.Length; i++) NavButton<PelriRa.Buttons.MenuButton>(ui, main[i]).GoToPage = pages[i];
-            foreach (string b in new[] { "leftarrow_base", "rightarrow_base" }) NavButton<PelriRa.Buttons.ArrowButton>(ui, b);
-            foreach (string b in new[] { "moveleft", "moveright", "moveforward", "movebackwards" }) NavButton<PelriRa.Buttons.NavButton>(ui, b);
-            NavButton<PelriRa.Buttons.BackButton>(ui, "menuback");
-            foreach (string p in new[] { "backimage", "backpanel", "leftsidebar", "rightsidebar" })
-                NavBone(ui.transform, p, Vector3.zero).gameObject.AddComponent<MeshRenderer>();
-            // Its pages: the social phone, the shop carousel and the share pusher with its item.
-            NavBone(ui.transform, "phone", Vector3.zero).gameObject.AddComponent<PelriRa.Table.SocialPhone>();
-            NavBone(ui.transform, "shop", Vector3.zero).gameObject.AddComponent<PelriRa.Table.ShopScroller>();
-            Transform share = NavBone(ui.transform, "share", Vector3.zero);
-            share.gameObject.AddComponent<PelriRa.Table.SharePusher>();
-            NavBone(share, "item", Vector3.zero).gameObject.AddComponent<PelriRa.Table.ShareItem>();
-            // Its open/loop/shop/share/move clips (missing art), the hand gestures and its sounds.
-            Animation anim = ui.AddComponent<Animation>();
-            foreach (string clip in new[] { "VR_UI_open", "VR_UI_loop_noscale", "VR_UI_shop_noscale", "VR_UI_share_noscale", "VR_UI_move_noscale" })
-                anim.AddClip(new AnimationClip { name = clip }, clip);
-            ui.AddComponent<PelriRa.Gestures.OpenMenuGesture>();
-            ui.AddComponent<PelriRa.Gestures.SwipeShopGesture>();
-            PelriRa.Menu menu = ui.AddComponent<PelriRa.Menu>();
-            // Its icons (missing art): the phone, pool, dinos, yes/no and one per ball type.
+            for (int i = 0; i < main.Length; i++) GameObject.Find("SceneVRUI/" + main[i]).GetComponent<PelriRa.Buttons.MenuButton>().GoToPage = pages[i];
+            PelriRa.Menu menu = GameObject.Find("SceneVRUI").GetComponent<PelriRa.Menu>();
             foreach (System.Reflection.FieldInfo icon in typeof(PelriRa.Menu).GetFields())
                 if (icon.Name.StartsWith("icon_")) icon.SetValue(menu, new Texture2D(8, 8) { name = icon.Name });
-            menu.OpenSelectClose = ui.AddComponent<AudioSource>();
-            menu.ScrollItem = ui.AddComponent<AudioSource>();
-        }
-
-        static T NavButton<T>(GameObject ui, string name) where T : PelriRa.Buttons.BaseButton
-        {
-            Transform t = NavBone(ui.transform, name, Vector3.zero);
-            t.gameObject.AddComponent<MeshRenderer>();
-            return t.gameObject.AddComponent<T>();
+            Animation anim = menu.GetComponent<Animation>();
+            foreach (string clip in new[] { "VR_UI_open", "VR_UI_loop_noscale", "VR_UI_shop_noscale", "VR_UI_share_noscale", "VR_UI_move_noscale" })
+                anim.AddClip(new AnimationClip { name = clip }, clip);
         }
 
         // An NPC's role selector with the NPC's avatar JSON (made from the deckhand character art).
@@ -139,17 +121,6 @@ namespace Player
             selector.InitialStateName = selector.PrefabName = selector.OverrideDressCode = string.Empty;
             selector.Json = "{\"name\":\"" + name + "\",\"gender\":\"male\",\"role\":\"" + role + "\",\"heritage\":\"base\",\"prefab\":\"bundle0/characters/deckhand\"}";
             return selector;
-        }
-
-        // The walk-to marker (Hotspot.GotoObject): a DestinationTarget with a visible child.
-        static GameObject NavMarker()
-        {
-            var go = new GameObject("DestinationTarget");
-            go.AddComponent<DestinationTarget>();
-            var shape = new GameObject("marker");
-            shape.AddComponent<MeshRenderer>();
-            shape.transform.parent = go.transform;
-            return go;
         }
 
         static GameObject NavBox(Transform parent, string name, int layer, Vector3 position, Vector3 size)
