@@ -167,6 +167,24 @@ namespace Program.Tests
             Assert.Empty(Engine.Errors);
         }
 
+        // The demo phone: P makes the player's demo character ready for calls; a caller rings it (the call the caller's game
+        // makes); the phone rings on the hand menu in front of the eyes, and touching it (a thrown ball does) picks up.
+        [Fact]
+        public void AnsweringThePhone()
+        {
+            var game = Start("elitepool_surreal2_vr");
+            game.Do("key P");
+            Hotspot.hotSunavi.StartCoroutine(HotelServices.UpdateCharacterPhoneCallStatus("caller", "ringing", "5550100"));
+            Transform phone = Hotspot.hotSunavi.menu.trPhoneRinger;
+            Assert.True(Until(game, () => phone.gameObject.activeSelf, 300));
+
+            game.Do("key Joystick1Button0");
+            game.Do("wait 30");
+            Assert.False(phone.gameObject.activeSelf);
+            Assert.Contains(GameServer.Requests, r => r.Path.EndsWith("UpdateCharacterPhoneCallStatus") && r.Query["FuseChar"] == "tester1" && r.Query["PhoneCallStatus"] == "pickup");
+            Assert.Empty(Engine.Errors);
+        }
+
         [Fact]
         public void ThrownBallsHitThePopUpTargetAndCountInTheRoom()
         {
@@ -179,7 +197,9 @@ namespace Program.Tests
             Assert.Equal("snowball", Hotspot.CurrentBallType);
             game.Do("key M");
 
+            // A throw as the target pops up (it then stays up for 4 to 9 s).
             Transform target = GameObject.Find("decktarget").transform;
+            Assert.True(Until(game, () => target.localScale == Vector3.zero));
             Assert.True(Until(game, () => target.localScale != Vector3.zero));
             game.Do("key Joystick1Button0");
             game.Do("wait 50");

@@ -39,6 +39,24 @@ namespace Player
             game.TimeBetweenTargetsSeconds = 2f;
             // The target practice sign shown after the first hit.
             NavBone(new GameObject("PoolGameStarter").transform, "targetpractice", Vector3.zero).gameObject.AddComponent<MeshRenderer>().enabled = false;
+
+            // The phone demo: the player's avatar here is a VR one whose head follows the headset (its head effector names the
+            // demo character), and the hand menu holds the phone that rings; touching it (anything hitting it) answers.
+            GameObject star = GameObject.Find("Avatars/" + FBRouter.SuggestedAvatarName);
+            if (star.GetComponent<PelriRa.Head.HeadFollow>() == null)
+            {
+                var head = star.AddComponent<PelriRa.Head.HeadFollow>();
+                head.Head = star.GetComponent<Animator>().GetBoneTransform(HumanBodyBones.Head);
+                head.fbb = star.AddComponent<RootMotion.FinalIK.FullBodyBipedIK>();
+                head.headEffector = NavBone(head.Head, star.name + "_headeffector", Vector3.zero).gameObject.AddComponent<RootMotion.FinalIK.FBBIKHeadEffector>();
+                star.GetComponent<SurrealNavAgent>().headFollow = head;
+            }
+            PelriRa.Menu menu = GameObject.Find("SceneVRUI").GetComponent<PelriRa.Menu>();
+            menu.trPhoneRinger = NavBox(menu.transform, "phoneringer", 0, Vector3.zero, new Vector3(0.4f, 0.4f, 0.4f)).transform;
+            menu.trPhoneRinger.localPosition = new Vector3(-0.5f, 0.2f, -0.4f);
+            menu.trPhoneRinger.gameObject.AddComponent<AnswerThePhone>();
+            menu.trPhoneRinger.gameObject.AddComponent<DemoPhonePickup>();
+            menu.trPhoneRinger.gameObject.SetActive(false);
         }
 
         // The gym: a treadmill (facing the length of the gym) whose handle the player clicks to walk up to it, then clicks again to use
