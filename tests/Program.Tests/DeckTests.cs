@@ -185,6 +185,20 @@ namespace Program.Tests
             Assert.Empty(Engine.Errors);
         }
 
+        // The player's spawn spot makes his networked drone (named after him) and seats him in it.
+        [Fact]
+        public void ThePlayerStartsInHisDrone()
+        {
+            var game = Start("cardemo");
+            SurrealNavAgent star = Hotspot.hotSunavi;
+            VehicleCoordinator drone = Object.FindObjectOfType<VehicleCoordinator>();
+            Assert.Equal(star.name + "-drone_launch-drone", drone.name);
+            Assert.Same(star, drone.sunavi);
+            Assert.True(star.bInVehicle);
+            Assert.Equal(drone.spawnPoint.position, star.transform.position);
+            Assert.Empty(Engine.Errors);
+        }
+
         [Fact]
         public void ThrownBallsHitThePopUpTargetAndCountInTheRoom()
         {

@@ -82,6 +82,17 @@ namespace Program.Tests
             Assert.Empty(Engine.Errors);
         }
 
+        // A door to another place of the same deck teleports the player there: a metre in front of the far door.
+        [Fact]
+        public void ADoorToThisDeckTeleports()
+        {
+            var game = Deck();
+            game.Do(Tap(new Vector3(8f, 2.2f, -8f)));
+            game.Do("wait 10");
+            Assert.Equal(new Vector3(-12f, 0f, 13f), Hotspot.hotSunavi.transform.position);
+            Assert.Empty(Engine.Errors);
+        }
+
         // The deckhand's tour has two spots; he starts on the first. The random pick of the next spot used to leave out the
         // last one, so he never left the first spot.
         [Fact]

@@ -231,6 +231,28 @@ namespace Player
             Network();
         }
 
+        // The vehicle demo: the player starts in a flying drone (the networked vehicle its spawn spot makes) and rides it.
+        [Scene("cardemo", 126)]
+        static void CarDemo()
+        {
+            Transform colliders = NavShip("cardemo");
+            NavBox(colliders, "landing_floor", SurrealNavAgent.ciLayerFloor, new Vector3(0f, -0.05f, 0f), new Vector3(40f, 0.1f, 40f));
+            var spot = new GameObject("drone_launch").AddComponent<SurrealNPCRoleSelector>();
+            spot.transform.position = new Vector3(2f, 0f, 2f);
+            spot.Role = SurrealNPCRoleSelector.NPCRoles.Player;
+            spot.NPCName = spot.Json = spot.InitialStateName = spot.OverrideDressCode = string.Empty;
+            spot.PrefabName = "drone";
+            spot.IsVehicle = true;
+            if (!Engine.Resources.ContainsKey("drone"))
+                Engine.Resources["drone"] = Engine.MakeAsset("drone", go =>
+                {
+                    go.AddComponent<Rigidbody>().useGravity = false;
+                    go.AddComponent<PhotonView>();
+                    go.AddComponent<FlyingDroneScript>();
+                    go.AddComponent<VehicleCoordinator>().spawnPoint = NavBone(go.transform, "SpawnPoint", new Vector3(0f, 0.5f, 0f));
+                });
+        }
+
         // A dinosaur with its animator controller (missing art), and its roar when it has one.
         static GameObject DeckDino(string name, Vector3 at, string roar)
         {

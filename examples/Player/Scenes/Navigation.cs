@@ -16,6 +16,11 @@ namespace Player
             NavBox(colliders, "deckchair_000", SurrealNavAgent.ciLayerSeat, new Vector3(6f, 0.25f, 4f), new Vector3(0.6f, 0.5f, 0.6f));
             NavBox(colliders, "cafetable_000", SurrealNavAgent.ciLayerTable, new Vector3(-6f, 0.4f, 4f), new Vector3(1.2f, 0.8f, 1.2f));
             NavBox(colliders, "Door_greathall", SurrealNavAgent.ciLayerDoor, new Vector3(0f, 1.1f, 8f), new Vector3(1.5f, 2.2f, 0.2f));
+            // A door to the other end of this deck (its teleport lands the player at the far door) and the deck's elevator car.
+            GameObject stern = NavBox(colliders, "Door_lidodeck_stern_bow", SurrealNavAgent.ciLayerDoor, new Vector3(8f, 1.1f, -8f), new Vector3(1.5f, 2.2f, 0.2f));
+            stern.AddComponent<TeleportManager>().TargetLocation = NavBox(colliders, "Door_bow", SurrealNavAgent.ciLayerDoor, new Vector3(-12f, 1.1f, 12f), new Vector3(1.5f, 2.2f, 0.2f)).transform;
+            stern.GetComponent<TeleportManager>().TargetAnimationState = string.Empty;
+            NavBone(colliders, "elevator_car", new Vector3(12f, 0f, 0f)).gameObject.AddComponent<ElevatorManager>();
             // A deckhand NPC who walks a tour of two spots on the deck.
             SurrealNPCRoleSelector deckhand = NavNpc("npc_deckhand_1", SurrealNPCRoleSelector.NPCRoles.NPCPlayer, new Vector3(-4f, 0f, -4f));
             deckhand.NPCWayPoints = new List<SurrealNPCRoleSelector.NPCWayPoint>();
@@ -176,6 +181,7 @@ namespace Player
             animator.DefineState("Locomotion.WalkRun", 1f, "walk");
             animator.DefineState("sit_idle.sit_idle", 1f, "LocomotionComplete.sit");
             animator.DefineState("bartender.bar_idle1", 1f, "bartender_idle");
+            animator.AddBehaviour(new AdjustRootToNavmesh());
             go.AddComponent<NavLocomotionStates>();
             Transform root = NavBone(go.transform, "ROOT", Vector3.zero);
             Transform hips = NavBone(root, "Hips", new Vector3(0f, 1f, 0f));
