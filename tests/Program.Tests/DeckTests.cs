@@ -1,0 +1,229 @@
+using UnityEngine;
+using Xunit;
+
+namespace Program.Tests
+{
+    public class DeckTests
+    {
+        static Game Start(string scene)
+        {
+            var game = new Game(scene);
+            game.Do("wait 300");
+            return game;
+        }
+
+        // Waits (up to a limit) until the condition holds.
+        static bool Until(Game game, System.Func<bool> condition, int frames = 1000)
+        {
+            for (int i = 0; i < frames / 10 && !condition(); i++) game.Do("wait 10");
+            return condition();
+        }
+
+        static string Tap(Vector3 point)
+        {
+            Vector3 s = Camera.main.WorldToScreenPoint(point);
+            return "tap " + s.x + " " + (Screen.height - s.y);
+        }
+
+        // The treadmill's spot faces along +z, as the player does when he walks up to it: the facing check used to compare
+        // Euler angle triples and refused the spot at yaw 0.
+        [Fact]
+        public void WalkingUpToAGymMachineAndUsingIt()
+        {
+            var game = Start("gym");
+            SurrealNavAgent star = Hotspot.hotSunavi;
+            Animator machine = GameObject.Find("treadmill_000").GetComponent<Animator>();
+            string handle = Tap(new Vector3(0f, 1.1f, 4.6f));
+            game.Do(handle);
+            game.Do("wait 300");
+            Assert.True(Vector3.Distance(star.transform.position, new Vector3(0f, 0f, 4f)) < 0.2f);
+            Assert.Equal(0, star.animator.GetInteger("gym"));
+
+            game.Do(handle);
+            Assert.Equal((int)SurrealNavAgent.GymMove.treadmill_start, star.animator.GetInteger("gym"));
+            Assert.Equal((int)SurrealNavAgent.GymMove.treadmill_start, machine.GetInteger("gym"));
+
+            game.Do("wait 60");
+            game.Do(handle);
+            Assert.Equal(0, star.animator.GetInteger("gym"));
+            Assert.Empty(Engine.Errors);
+        }
+
+        // Another player's use of the machine reaches this client, and the machine is then his.
+        [Fact]
+        public void AGymMachineInUseByAnotherPlayer()
+        {
+            var game = Start("gym");
+            PhotonPlayer buddy = PhotonNetwork.AddRemotePlayer("gymbuddy_2");
+            buddy.SetCustomProperties(new ExitGames.Client.Photon.Hashtable { { "avi", "{\"name\":\"gymbuddy_2\",\"gender\":\"male\",\"role\":\"Player\",\"heritage\":\"base\",\"prefab\":\"bundle0/characters/deckhand\"}" } });
+            game.Do("wait 200");
+            Hotspot.Router.ReceiveRpc("GymMoveBroadcast", buddy, "/GymEquipment/treadmill_000", (int)SurrealNavAgent.GymMove.treadmill_start);
+            Assert.Equal((int)SurrealNavAgent.GymMove.treadmill_start, GameObject.Find("/Avatars/gymbuddy_2").GetComponent<Animator>().GetInteger("gym"));
+
+            string handle = Tap(new Vector3(0f, 1.1f, 4.6f));
+            game.Do(handle);
+            game.Do("wait 300");
+            game.Do(handle);
+            Assert.Equal(0, Hotspot.hotSunavi.animator.GetInteger("gym"));
+        }
+
+        [Fact]
+        public void ThePromenadeDecksAmbientLife()
+        {
+            var game = Start("promenadedeck");
+            Transform dolphin = GameObject.Find("DolphinPod").transform.Find("dolphin_1");
+            Assert.True(dolphin.gameObject.activeSelf && dolphin.position.y == -30f);
+
+            Transform whale = GameObject.Find("WhalePod/whale").transform;
+            Vector3 whaleStart = new Vector3(-20f, -2f, 20f);
+            Assert.True(Until(game, () => whale.position.z > 40f));
+            Assert.True(Until(game, () => Vector3.Distance(whale.position, whaleStart) < 1f, 600));
+
+            game.Do(Tap(new Vector3(8f, 0f, 12f)));
+            Assert.True(Until(game, () => GameObject.Find("gulls_close").transform.position == new Vector3(10f, 8f, 15f), 400));
+            Assert.True(Until(game, () => GameObject.Find("ShipHorn").GetComponent<AudioSource>().isPlaying, 600));
+
+            GameObject rain = GameObject.Find("SurrealVRSetup/Rain");
+            Assert.True(rain.activeSelf && rain.GetComponentInChildren<ParticleSystem>().maxParticles > 0);
+            Assert.True(Until(game, () => !rain.activeSelf, 4000));
+            Assert.Empty(Engine.Errors);
+        }
+
+        // The pod picks one of the two surface areas at random; the surface area's height was read from the spawn areas, of
+        // which there is one, so the second surface area failed.
+        [Fact]
+        public void DolphinsSurfaceAtEitherSurfaceArea()
+        {
+            for (int i = 0; i < 8; i++)
+            {
+                var game = new Game("promenadedeck");
+                game.Do("wait 120");
+                Assert.True(GameObject.Find("DolphinPod").transform.Find("dolphin_1").gameObject.activeSelf);
+                Assert.Empty(Engine.Errors);
+            }
+        }
+
+        // The projector light switches on and off after a random 1 to 10 frames; it used to count the delay from the
+        // start only, and switched every frame.
+        [Fact]
+        public void TheTheatersMovieAndFlickeringProjectorLight()
+        {
+            var game = new Game("theater");
+            Assert.True(GameObject.Find("movie_screen").GetComponent<MMT.MobileMovieTexture>().isPlaying);
+            Renderer light = GameObject.Find("projector_light").GetComponent<Renderer>();
+            int switches = 0;
+            bool on = light.enabled;
+            for (int i = 0; i < 100; i++)
+            {
+                game.Do("wait 1");
+                if (light.enabled != on) { switches++; on = light.enabled; }
+            }
+            Assert.InRange(switches, 5, 50);
+            Assert.Contains("movies/ship_tour.ogv has finished ", game.Log);
+            Assert.False(GameObject.Find("trailer_screen").GetComponent<AudioSource>().enabled);
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
+        public void TheTRexRoarsWhenThePlayerComesNearAndTheDemoEnds()
+        {
+            var game = Start("dinodemo");
+            game.Do(Tap(new Vector3(0f, 0f, 8f)));
+            Assert.True(Until(game, () => GameObject.Find("trex").GetComponent<AudioSource>().isPlaying, 400));
+            Assert.True(Until(game, () => Application.loadedLevelName == "demoend", 1000));
+            Assert.Empty(Engine.Errors);
+        }
+
+        // The dinos' follow used to wait and then never set off (the destination was not given to the agent).
+        [Fact]
+        public void SmallDinosSetOffAfterThePlayer()
+        {
+            var game = Start("dinodemo");
+            game.Do(Tap(new Vector3(0f, 0f, -6f)));
+            game.Do("wait 400");
+            Assert.True(Vector3.Distance(GameObject.Find("compy").transform.position, new Vector3(-3f, 0f, -2f)) > 2f);
+            Assert.Empty(Engine.Errors);
+        }
+
+        // The herd moves once its run state tells it that it runs; the state machine's calls used to miss DinoRunning's
+        // enter and exit (they did not override), so the herd never moved.
+        [Fact]
+        public void TheHerdRoams()
+        {
+            var game = Start("dinodemo");
+            Transform leader = GameObject.Find("raptor_lead").transform;
+            Assert.True(Until(game, () => Vector3.Distance(leader.position, new Vector3(0f, 0f, -15f)) > 2f, 600));
+            Assert.Empty(Engine.Errors);
+        }
+
+        // The exit used to clear its interactor before using it, so the player never set off.
+        [Fact]
+        public void TheDemoExitLeadsBackToTheShip()
+        {
+            var game = Start("dinodemo");
+            game.Do("key JoystickButton0");
+            game.Do("wait 300");
+            Assert.Contains("Going to Lidodeck?", game.Screen);
+            Assert.Empty(Engine.Errors);
+        }
+
+        // The demo phone: P makes the player's demo character ready for calls; a caller rings it (the call the caller's game
+        // makes); the phone rings on the hand menu in front of the eyes, and touching it (a thrown ball does) picks up.
+        [Fact]
+        public void AnsweringThePhone()
+        {
+            var game = Start("elitepool_surreal2_vr");
+            game.Do("key P");
+            Hotspot.hotSunavi.StartCoroutine(HotelServices.UpdateCharacterPhoneCallStatus("caller", "ringing", "5550100"));
+            Transform phone = Hotspot.hotSunavi.menu.trPhoneRinger;
+            Assert.True(Until(game, () => phone.gameObject.activeSelf, 300));
+
+            game.Do("key Joystick1Button0");
+            game.Do("wait 30");
+            Assert.False(phone.gameObject.activeSelf);
+            Assert.Contains(GameServer.Requests, r => r.Path.EndsWith("UpdateCharacterPhoneCallStatus") && r.Query["FuseChar"] == "tester1" && r.Query["PhoneCallStatus"] == "pickup");
+            Assert.Empty(Engine.Errors);
+        }
+
+        // The player's spawn spot makes his networked drone (named after him) and seats him in it.
+        [Fact]
+        public void ThePlayerStartsInHisDrone()
+        {
+            var game = Start("cardemo");
+            SurrealNavAgent star = Hotspot.hotSunavi;
+            VehicleCoordinator drone = Object.FindObjectOfType<VehicleCoordinator>();
+            Assert.Equal(star.name + "-drone_launch-drone", drone.name);
+            Assert.Same(star, drone.sunavi);
+            Assert.True(star.bInVehicle);
+            Assert.Equal(drone.spawnPoint.position, star.transform.position);
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
+        public void ThrownBallsHitThePopUpTargetAndCountInTheRoom()
+        {
+            var game = Start("elitepool_surreal2_vr");
+            PelriRa.Menu menu = Hotspot.hotSunavi.menu;
+            game.Do("key M");
+            game.Do("wait 60");
+            game.Do("key RightArrow");
+            game.Do("key Return");
+            Assert.Equal("snowball", Hotspot.CurrentBallType);
+            game.Do("key M");
+
+            // A throw as the target pops up (it then stays up for 4 to 9 s).
+            Transform target = GameObject.Find("decktarget").transform;
+            Assert.True(Until(game, () => target.localScale == Vector3.zero));
+            Assert.True(Until(game, () => target.localScale != Vector3.zero));
+            game.Do("key Joystick1Button0");
+            game.Do("wait 50");
+            Assert.Equal(1, PhotonNetwork.room.customProperties["BallsHitDuringGame"]);
+            Assert.Equal(1, menu.CurrentGameLevel);
+            Assert.True(GameObject.Find("PoolGameStarter/targetpractice").GetComponent<Renderer>().enabled);
+            Assert.Equal(Vector3.zero, target.localScale);
+
+            Assert.True(Until(game, () => target.localScale != Vector3.zero, 600));
+            Assert.Empty(Engine.Errors);
+        }
+    }
+}
