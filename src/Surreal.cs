@@ -1,5 +1,6 @@
 using UnityEngine;
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 
@@ -71,15 +72,21 @@ public class Surreal : MonoBehaviour
 	{
 		opi.DetectPointingInput();
 		// Message boxes own the input while one is open, then the listbox, then the corner menu (its corner button too
-		// while closed); the rest goes to the scene, where the local avatar walks, sits or interacts.
-		if (!messageBox.ManageInput(opi) && !listBox.ManageInput(opi) && !menu.ManageMenuInput(opi))
-		{
-			// The stalking camera is kept once found: a game may switch it off for its own camera, and the avatar's input
-			// then goes to the game's GUI (LookForUserInput).
-			if (scam == null) scam = FindObjectOfType<PhatRobit.SimpleRpgCamera>();
-			if (Hotspot.hotSunavi != null && scam != null)
-				Hotspot.hotSunavi.LookForUserInput(opi, scam, FindObjectOfType<SurrealReticle>());
-		}
+		// while closed); the rest goes to the scene, unless a modal dialog (a store's rack) has it.
+		if (!messageBox.ManageInput(opi) && !listBox.ManageInput(opi) && !menu.ManageMenuInput(opi) && !bInModalDialog)
+			StartCoroutine(SceneInput());
+	}
+
+	/// <summary>At the end of the frame, the input the GUI's buttons left goes to the scene, where the local avatar walks,
+	/// sits or interacts.</summary>
+	IEnumerator SceneInput()
+	{
+		yield return new WaitForEndOfFrame();
+		// The stalking camera is kept once found: a game may switch it off for its own camera, and the avatar's input
+		// then goes to the game's GUI (LookForUserInput).
+		if (scam == null) scam = FindObjectOfType<PhatRobit.SimpleRpgCamera>();
+		if (Hotspot.hotSunavi != null && scam != null)
+			Hotspot.hotSunavi.LookForUserInput(opi, scam, FindObjectOfType<SurrealReticle>());
 	}
 
 	void OnGUI()

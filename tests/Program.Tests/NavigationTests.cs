@@ -87,7 +87,7 @@ namespace Program.Tests
         public void ADoorToThisDeckTeleports()
         {
             var game = Deck();
-            game.Do(Tap(new Vector3(8f, 2.2f, -8f)));
+            game.Do(Tap(new Vector3(8f, 2.2f, -6f)));
             game.Do("wait 10");
             Assert.Equal(new Vector3(-12f, 0f, 13f), Hotspot.hotSunavi.transform.position);
             Assert.Empty(Engine.Errors);

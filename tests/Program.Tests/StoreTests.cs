@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using System.Text.RegularExpressions;
 using UnityEngine;
@@ -16,23 +17,43 @@ namespace Program.Tests
 
         static string Tap(Rect r, float dx = 0f) { return "tap " + (r.center.x + dx) + " " + r.center.y; }
 
-        /// <summary>The star walked up to a display: its click handler opens the rack.</summary>
-        static void Browse(Game game, string display)
+        /// <summary>The player clicks the display on the left (the rack of tops; in the closet the shelf of tops) at its right end
+        /// (clear of the avatar standing before it), steps up to it and its rack opens.</summary>
+        static void Browse(Game game)
         {
-            GameObject.Find(display).GetComponent<Interactor>().OnClick(null);
-            game.Do("wait 30");
+            Assert.True(Until(game, () => Hotspot.hotSunavi != null && Hotspot.hotSunavi.bInitialized));
+            game.Do("wait 50");
+            game.Do("tap 478 423");
+            game.Do("wait 40");
         }
 
         /// <summary>The clothing store, its rack of tops open.</summary>
         static Game AtTheTopRack()
         {
             var game = new Game("storebristolfashion");
-            game.Do("wait 50");
-            Browse(game, "TopRack");
+            Browse(game);
             return game;
         }
 
         static Material Worn(string path) { return Surreal.FindChild(Surreal.Star.go, path).GetComponent<Renderer>().sharedMaterial; }
+
+        static bool Until(Game game, Func<bool> done, int frames = 1000)
+        {
+            for (int i = 0; i < frames && !done(); i++) game.Do("wait 1");
+            return done();
+        }
+
+        /// <summary>A shop whose serving person (the hairdresser, the tattoo artist) has greeted the player and come over.</summary>
+        static Game Served(string scene)
+        {
+            var game = new Game(scene);
+            Func<MonoBehaviour> server = () => (MonoBehaviour)UnityEngine.Object.FindObjectOfType<Hairdresser>() ?? UnityEngine.Object.FindObjectOfType<TattooArtist>();
+            Assert.True(Until(game, () => server() != null && (server() is Hairdresser h ? h.sunaviCustomer : ((TattooArtist)server()).sunaviCustomer) != null));
+            game.Do("wait 50");
+            Assert.True(Until(game, () => !server().GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("Locomotion.WalkRun")));
+            game.Do("wait 300");   // and turned to face the player
+            return game;
+        }
 
         static bool Wears(string path) { GameObject go = Surreal.FindChild(Surreal.Star.go, path); return go != null && go.activeSelf; }
 
@@ -57,7 +78,7 @@ namespace Program.Tests
 
             // Credited, bought from the rack and put on.
             GameServer.Credit(global::Player.Scenes.AvatarPlayerName, 100);
-            Browse(game, "TopRack");
+            Browse(game);
             Assert.False(Wears("clothing/top2"));   // the try-on is over
             game.Do(Tap(Images(game, "StoreAtlas").Reverse().Skip(1).First()));
             game.Do("wait 30");
@@ -117,7 +138,7 @@ namespace Program.Tests
             game.Do("click Yes");
             game.Do("wait 400");
             Assert.Equal("closet", Application.loadedLevelName);
-            Browse(game, "TopShelf");
+            Browse(game);
             game.Do("tap 640 351");   // its colour row's one swatch (the pattern it was bought in): without it, it would be dyed green
             game.Do(Tap(Images(game, "StoreAtlas").Last()));
             game.Do("wait 30");
@@ -143,6 +164,76 @@ namespace Program.Tests
             Hotspot.Router.ReceiveRpc("BroadcastDramaticCostumeChange", newcomer, 0, 0, 0, -1, -1, false);
             game.Do("wait 40");
             Assert.Empty(Engine.Errors);
+        }
+
+        /// <summary>The player goes to the salon's chair or the parlour's couch (a tap on its place on the screen); the hairdresser
+        /// or tattoo artist walks over and opens her rack.</summary>
+        static Game Seated(string scene)
+        {
+            Game game = Served(scene);
+            game.Do("tap 363 587");
+            Assert.True(Until(game, () => game.Screen.Contains("DialogBackgroundDark")));
+            game.Do("wait 30");
+            return game;
+        }
+
+        [Fact]
+        public void HaircutTriedRefusedUnpaidThenBoughtKeptAndSaved()
+        {
+            Game game = Seated("storecutaways");
+            Assert.Contains("Label \"[Hairdresser] Hi there, tester1, what will it be today?\"", game.Screen);
+            Assert.True(Vector3.Distance(GameObject.Find("/Avatars/hairdresser_1").transform.position, GameObject.Find("point_1").transform.position) < 0.5f);
+            // TRY (left of BUY) shows the style on the avatar; BUY is refused: the account holds no Reals.
+            game.Do(Tap(Images(game, "StoreAtlas").Last()));
+            Assert.True(Wears("hair/hair2") && !Wears("hair/hair1"));
+            game.Do(Tap(Images(game, "StoreAtlas").Reverse().Skip(1).First()));
+            game.Do("wait 30");
+            Assert.Contains("Label \"Let's Get Reals\"", game.Screen);
+            Assert.Contains("Label \"Buy More Reals\"", game.Screen);
+
+            // With Reals in the account the style bought is kept and the avatar saved.
+            game = Seated("storecutaways");
+            GameServer.Credit(global::Player.Scenes.AvatarPlayerName, 100);
+            game.Do(Tap(Images(game, "StoreAtlas").Reverse().Skip(1).First()));
+            game.Do("wait 30");
+            Assert.True(Wears("hair/hair2") && !Wears("hair/hair1"));
+            Assert.Contains(GameServer.Requests, r => r.Path.EndsWith("SetAvatar") && r.Form["AvatarDescriptor"].Contains("male_hair/hair2"));
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
+        public void TattooPickedRefusedUnpaidThenPaidAppliedAndSaved()
+        {
+            Game game = Seated("storetohu");
+            Assert.Contains("Label \"[TattooArtist] Getting ink done, dude?\"", game.Screen);
+            game.Do(Tap(Images(game, "StoreAtlas").Last()));   // BUY
+            game.Do("wait 30");
+            Assert.Contains("Label \"Let's Get Reals\"", game.Screen);
+
+            // Paid: the rose (the next style; its SKU ends in 7, so it goes on the back) is inked with the player lying on
+            // the couch, and the avatar is saved with it.
+            game = Seated("storetohu");
+            GameServer.Credit(global::Player.Scenes.AvatarPlayerName, 100);
+            Rect style = Images(game, "thumb_selected").OrderByDescending(r => r.width).First();
+            game.Do(Tap(style, style.width / 2f + 20f));
+            game.Do(Tap(Images(game, "StoreAtlas").Last()));
+            Assert.True(Until(game, () => Hotspot.hotSunavi.animator.GetInteger("tattoosit") == (int)SurrealNavAgent.TattooSit.tattooonback));
+            Assert.True(Until(game, () => Surreal.FindChild(Surreal.Star.go, "body").GetComponent<Renderer>().sharedMaterials
+                .Any(m => m.name.Contains("tattoo") && m.mainTexture != null && m.mainTexture.name == "body_male_tattoo7")));
+            Assert.True(Until(game, () => GameServer.Requests.Any(r => r.Path.EndsWith("SetAvatar") && r.Form["AvatarDescriptor"].Contains("\"tattoo\":{\"t\":\"rose\""))));
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
+        public void TattooBuyMoreRealsBuysReals()
+        {
+            Game game = Seated("storetohu");
+            game.Do(Tap(Images(game, "StoreAtlas").Last()));
+            game.Do("wait 30");
+            game.Do("click Buy More Reals");
+            game.Do("wait 30");
+            Assert.Single(GameServer.Requests, r => r.Path.EndsWith("DebitUserBySKU"));
+            Assert.Contains(GameServer.Requests, r => r.Path.EndsWith("GetPurchaseToken"));
         }
     }
 }

@@ -17,7 +17,7 @@ namespace Player
             NavBox(colliders, "cafetable_000", SurrealNavAgent.ciLayerTable, new Vector3(-6f, 0.4f, 4f), new Vector3(1.2f, 0.8f, 1.2f));
             NavBox(colliders, "Door_greathall", SurrealNavAgent.ciLayerDoor, new Vector3(0f, 1.1f, 8f), new Vector3(1.5f, 2.2f, 0.2f));
             // A door to the other end of this deck (its teleport lands the player at the far door) and the deck's elevator car.
-            GameObject stern = NavBox(colliders, "Door_lidodeck_stern_bow", SurrealNavAgent.ciLayerDoor, new Vector3(8f, 1.1f, -8f), new Vector3(1.5f, 2.2f, 0.2f));
+            GameObject stern = NavBox(colliders, "Door_lidodeck_stern_bow", SurrealNavAgent.ciLayerDoor, new Vector3(8f, 1.1f, -6f), new Vector3(1.5f, 2.2f, 0.2f));
             stern.AddComponent<TeleportManager>().TargetLocation = NavBox(colliders, "Door_bow", SurrealNavAgent.ciLayerDoor, new Vector3(-12f, 1.1f, 12f), new Vector3(1.5f, 2.2f, 0.2f)).transform;
             stern.GetComponent<TeleportManager>().TargetAnimationState = string.Empty;
             NavBone(colliders, "elevator_car", new Vector3(12f, 0f, 0f)).gameObject.AddComponent<ElevatorManager>();
@@ -181,6 +181,7 @@ namespace Player
             animator.DefineState("Locomotion.WalkRun", 1f, "walk");
             animator.DefineState("sit_idle.sit_idle", 1f, "LocomotionComplete.sit");
             animator.DefineState("bartender.bar_idle1", 1f, "bartender_idle");
+            animator.DefineState("tattoo.tattoo_lie", 1f, "LocomotionComplete.tattoo");
             animator.AddBehaviour(new AdjustRootToNavmesh());
             go.AddComponent<NavLocomotionStates>();
             Transform root = NavBone(go.transform, "ROOT", Vector3.zero);
@@ -210,8 +211,9 @@ namespace Player
     }
 
     /// <summary>
-    /// The avatars' animator controller (missing art), base layer only: the avatar idles (a bartender in his bar idle), walks
-    /// while its speed is up and sits while "sit" is set.
+    /// The avatars' animator controller (missing art), base layer only: the avatar idles (a bartender in his bar idle), turning
+    /// on the spot toward its "Direction", walks while its speed is up, sits while "sit" is set and lies on a tattoo couch while
+    /// "tattoosit" is.
     /// </summary>
     public class NavLocomotionStates : MonoBehaviour
     {
@@ -220,9 +222,12 @@ namespace Player
         void Update()
         {
             if (animator == null) animator = GetComponent<Animator>();
-            string state = animator.GetBool("sit") ? "sit_idle.sit_idle" : animator.GetFloat("Speed") > 0.1f ? "Locomotion.WalkRun"
+            string state = animator.GetInteger("tattoosit") != 0 ? "tattoo.tattoo_lie" : animator.GetBool("sit") ? "sit_idle.sit_idle"
+                : animator.GetFloat("Speed") > 0.1f ? "Locomotion.WalkRun"
                 : animator.GetInteger("bartender") != 0 ? "bartender.bar_idle1" : "Locomotion.Idle";
             if (!animator.GetCurrentAnimatorStateInfo(0).IsName(state)) animator.Play(state, 0);
+            // Standing, the avatar turns on the spot toward the "Direction" heading (degrees), as the controller's turn does.
+            if (state == "Locomotion.Idle") transform.Rotate(0f, animator.GetFloat("Direction") * 4f * Time.deltaTime, 0f);
         }
     }
 }

@@ -83,28 +83,34 @@ namespace Player
         /// </summary>
         static GameObject ServingPlace(string name, SurrealNPCRoleSelector.NPCRoles role, string npc, string couches = null)
         {
-            var place = new GameObject(name);
+            // In the scene's collider tree, where the avatar's clicks find seats.
+            Transform colliders = AvatarChild(GameObject.Find("LocationManager").transform, Application.loadedLevelName + "_colliders");
+            var place = AvatarChild(colliders, name).gameObject;
             var server = place.AddComponent<GetServingPerson>();
             server.Role = role;
-            // A tattoo couch sits in a group of couches and tells the serving persons when it is clicked.
             GameObject chair = AvatarChild(couches == null ? place.transform : AvatarChild(place.transform, couches), "chair_1").gameObject;
-            if (couches != null)
-            {
-                chair.AddComponent<Interactor>();
-                chair.AddComponent<TattooSeatHandler>();
-            }
             chair.layer = SurrealNavAgent.ciLayerSeat;
             chair.transform.position = new Vector3(-2f, 0.25f, 2f);
             chair.AddComponent<BoxCollider>().size = new Vector3(0.6f, 0.5f, 0.6f);
+            // A tattoo couch sits in a group of couches: clicked, the avatar goes beside it and it tells the serving persons.
+            if (couches != null)
+            {
+                chair.layer = SurrealNavAgent.ciLayerInteractor;
+                chair.AddComponent<Interactor>().TransformIdealInteractionLocation = AvatarChild(chair.transform, "couchside");
+                chair.transform.Find("couchside").localPosition = new Vector3(0f, -0.25f, -0.8f);
+                chair.AddComponent<TattooSeatHandler>();
+            }
             Transform point = AvatarChild(place.transform, "point_1");
             point.position = new Vector3(-2f, 0f, 1.2f);
             server.trServingPersonSeats = AvatarChild(place.transform, "servingseats");
             Transform seat = AvatarChild(server.trServingPersonSeats, "seat_1");
-            seat.position = new Vector3(3f, 0f, 3f);
+            seat.position = new Vector3(3f, 0.25f, 3f);
+            seat.gameObject.layer = SurrealNavAgent.ciLayerSeat;
+            seat.gameObject.AddComponent<BoxCollider>().size = new Vector3(0.6f, 0.5f, 0.6f);
             server.ServingPoints = new System.Collections.Generic.List<Transform> { point };
             server.ServingChairs = new System.Collections.Generic.List<Transform> { chair.transform };
             var selector = new GameObject(npc).AddComponent<SurrealNPCRoleSelector>();
-            selector.transform.position = seat.position;
+            selector.transform.position = new Vector3(3f, 0f, 2.5f);
             selector.Role = role;
             selector.gender = "female";
             selector.NPCName = npc;
@@ -131,10 +137,14 @@ namespace Player
         /// they are folded on.</summary>
         static void StoreDisplay(Transform shop, string name, Vector3 position, bool rack)
         {
-            var display = new GameObject(name);
+            // On the floor, facing the shop's door (the camera); the player clicks it and steps up in front of it.
+            var display = new GameObject(name) { layer = SurrealNavAgent.ciLayerInteractor };
             display.transform.parent = shop;
-            display.transform.position = position;
-            display.AddComponent<BoxCollider>().size = rack ? new Vector3(1.6f, 0.2f, 0.4f) : new Vector3(1.6f, 0.1f, 0.8f);
+            display.transform.position = new Vector3(position.x, 0f, position.z);
+            display.transform.rotation = Quaternion.Euler(0f, 180f, 0f);
+            BoxCollider box = display.AddComponent<BoxCollider>();
+            box.center = new Vector3(0f, position.y, 0f);
+            box.size = rack ? new Vector3(1.6f, 0.2f, 0.4f) : new Vector3(1.6f, 0.1f, 0.8f);
             if (!rack)
             {
                 display.AddComponent<MeshFilter>().mesh = StoreBox(new Vector3(1.6f, 0.1f, 0.8f));
@@ -142,8 +152,8 @@ namespace Player
             }
             var bar = new GameObject("Bar_1");
             bar.transform.parent = display.transform;
-            bar.transform.localPosition = Vector3.zero;
-            bar.transform.right = Vector3.right;
+            bar.transform.localPosition = new Vector3(0f, position.y, 0f);
+            bar.transform.localRotation = Quaternion.identity;
             bar.AddComponent<BoxCollider>().size = new Vector3(1.6f, 0.05f, 0.05f);
         }
 
@@ -170,9 +180,21 @@ namespace Player
             // Signed in as the player whose avatar it is (FBRouter's own login bypass takes the name the loader options give).
             if (Object.FindObjectOfType<FBRouter>() == null) new GameObject("FBRouter").AddComponent<FBRouter>();
             new GameObject("AssetLoaderOptions").AddComponent<AssetLoaderOptions>().TestUser = FBRouter.SuggestedAvatarName;
+            // The avatars walk, sit, turn and lie down in the shops: their characters are the rig with the locomotion controller
+            // (missing art) the avatar loader gives them.
+            foreach (string g in new[] { "male", "female" })
+            {
+                NavCharacter("bundle0/characters/" + g + "_highpoly_fbx");
+                if (!Engine.Resources.ContainsKey("bundle0/controllers/Locomotion_" + g))
+                    Engine.Resources["bundle0/controllers/Locomotion_" + g] = new RuntimeAnimatorController { name = "Locomotion_" + g };
+            }
             AvatarArt();
-            // The player's camera, in the Director the asset loader looks for in each area.
-            MainCamera(new Vector3(0f, 1.6f, -3f)).transform.parent = new GameObject("Director").transform;
+            // The player's camera (the clicks in the shop go through its stalking camera), in the Director the asset loader looks
+            // for in each area.
+            Camera camera = MainCamera(new Vector3(0f, 1.6f, -3f));
+            camera.transform.parent = new GameObject("Director").transform;
+            camera.gameObject.AddComponent<PhatRobit.SimpleRpgCamera>();
+            FaceCam();
             Network();
             new GameObject("Inventory").AddComponent<Inventory>();
             Art(64, 64, "bundle0/ui/DialogBackgroundDark");
