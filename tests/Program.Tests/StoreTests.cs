@@ -235,5 +235,18 @@ namespace Program.Tests
             Assert.Single(GameServer.Requests, r => r.Path.EndsWith("DebitUserBySKU"));
             Assert.Contains(GameServer.Requests, r => r.Path.EndsWith("GetPurchaseToken"));
         }
+
+        [Fact]
+        public void HaircutCancelledPutsTheOldStyleBack()
+        {
+            Game game = Seated("storecutaways");
+            game.Do(Tap(Images(game, "StoreAtlas").Last()));   // TRY
+            game.Do(Tap(Images(game, "StoreAtlas").First()));  // STOP
+            game.Do("wait 30");
+            Assert.True(Wears("hair/hair1") && !Wears("hair/hair2"));
+            Assert.DoesNotContain("DialogBackgroundDark", game.Screen);
+            Assert.Matches("Label \"\\[Hairdresser\\] No worries, \\w+, maybe next time...\"", game.Screen);
+            Assert.DoesNotContain(GameServer.Requests, r => r.Path.Contains("Billing"));
+        }
     }
 }
