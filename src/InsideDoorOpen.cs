@@ -79,10 +79,9 @@ public void OnSurrealClick(GameObject goTarget=null) {
 		if(thisRoom.RoomDetail.doors == null) {
 			thisRoom.RoomDetail.doors=new List<HotelServices.Door>();
 		}
-	// Every saved entry is overwritten with this door's data, so each saved door ends up
-	// describing this door.
+	// The saved entry of this door (same name and parent path) is brought up to date.
 	foreach(HotelServices.Door d in thisRoom.RoomDetail.doors) {
-		if(d!=null) {
+		if(d!=null && d.name==transform.name && d.parentpath==GetPath(transform.parent)) {
 			d.angleX=transform.rotation.eulerAngles.x;
 			d.angleY=transform.rotation.eulerAngles.y;
 			d.angleZ=transform.rotation.eulerAngles.z;

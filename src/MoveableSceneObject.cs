@@ -105,11 +105,12 @@ public class MoveableSceneObject : UsableObjectHandler
                 if (roomlight != null)
                 {
                     HotelServices.Lamp updateLamp = null;
+                    // Lamps are named, as RoomLightSwitch names them, after this transform and its
+                    // parent's path.
+                    string parentpath = this.transform.parent == null ? string.Empty : Hotspot.hotSunavi.GetPath(this.transform.parent);
                     foreach (HotelServices.Lamp aLamp in thisRoom.RoomDetail.lamps)
                     {
-                        // Existing lamps are matched by the switch GameObject's name, while new
-                        // lamps are named after this transform.
-                        if (aLamp.lamp.name == roomlight.gameObject.name)
+                        if (aLamp.lamp.name == this.transform.name && aLamp.lamp.parentpath == parentpath)
                         {
                             updateLamp = aLamp;
                             break;
@@ -134,7 +135,7 @@ public class MoveableSceneObject : UsableObjectHandler
                         updateLamp.lamp.angleZ = this.transform.rotation.eulerAngles.z;
                         // The parent path is stored along with the world pose so the placement can
                         // be attached to the same hierarchy later.
-                        updateLamp.lamp.parentpath = Hotspot.hotSunavi.GetPath(this.transform);
+                        updateLamp.lamp.parentpath = parentpath;
                         // Contains compares references, so an entry found by the search above is
                         // updated in place and not added a second time.
                         if (!thisRoom.RoomDetail.lamps.Contains(updateLamp))

@@ -64,11 +64,12 @@ public class PerishableObjectSet : MonoBehaviour
 					}
 					else
 					{
+						// Called with a null target, this only syncs the visible contents with
+						// saved state; it does not use up a kit. It runs once, before the count,
+						// as it adds kits that have no saved entry to the list.
+						OnSurrealClick(null);
 						foreach(HotelServices.MakeupKit mk in thisRoom.RoomDetail.makeupkits)
 						{
-							// Called with a null target, this only syncs the visible contents with
-							// saved state; it does not use up a kit.
-							OnSurrealClick(null);
 							if (!mk.empty)
 							{
 								AvailableCount ++;
@@ -89,9 +90,9 @@ public class PerishableObjectSet : MonoBehaviour
 					}
 					else
 					{
+						OnSurrealClick(null);
 						foreach(HotelServices.ShaverKit sk in thisRoom.RoomDetail.shaverkits)
 						{
-							OnSurrealClick(null);
 							if (!sk.empty)
 							{
 								AvailableCount ++;
@@ -189,6 +190,9 @@ public class PerishableObjectSet : MonoBehaviour
 		string UpsellLocationName = string.Empty;
 		// A null target marks an internal sync, treated as the player's own room.
 		ThisPlayersRoom = Application.loadedLevelName.StartsWith("store") ? true : goTarget == null;
+		// A visited room arrives after Start (StateRoomExit asks for it), so it is taken here, as the other room
+		// scripts take the room at the click.
+		if (!Application.loadedLevelName.StartsWith("store") && HotelServices.myVisitingRoom != null) thisRoom = HotelServices.myVisitingRoom;
 		if (null != Hotspot.hotSunavi && null != goTarget)
 		{
 			UpsellLocationName = Hotspot.hotSunavi.bIsFemale ? "Rapunzel" : "Cutaways";

@@ -228,18 +228,13 @@ public class Surreal : MonoBehaviour
 
 	// ---------------------------------------------------------------- scene
 
-	/// <summary>Shows the level's loading background and starts loading it.</summary>
+	/// <summary>Shows the level's loading background (the callers load the level themselves).</summary>
 	public static void LoadingSurrealLevel(string strScene, bool bDelaySwitch, MonoBehaviour mono)
 	{
 		AssetBundleLoader meme = FindObjectOfType<AssetBundleLoader>();
 		MonoBehaviour runner = mono != null ? mono : (MonoBehaviour)meme;
-		if (runner == null)
-		{
-			Application.LoadLevel(strScene);
-			return;
-		}
-		runner.StartCoroutine(AssetBundleLoader.SetBackgroundImage(strScene, mono as LogoPlayer));
-		runner.StartCoroutine(AssetBundleLoader.LoadLevel(strScene, bDelaySwitch));
+		if (runner != null)
+			runner.StartCoroutine(AssetBundleLoader.SetBackgroundImage(strScene, mono as LogoPlayer));
 	}
 
 	// ---------------------------------------------------------------- modal UI

@@ -74,9 +74,8 @@ public class UserDoorSigns : MonoBehaviour {
                         // data.
                         if (go.name == myDoor)
                             continue;
-                        // Unlike the player's room, these numbers are not padded, so a short
-                        // number only matches a sign named with that exact text.
-                        if (go.name == "UserDoorSign_" + hl.RoomNumber)
+                        // These numbers are padded to three digits too, as sign names are.
+                        if (go.name == "UserDoorSign_" + hl.RoomNumber.PadLeft(3, '0'))
                         {
                             go.transform.Find("door_name_tag").gameObject.GetComponent<TextMesh>().text = hl.AvatarName;
                             go.transform.Find("door_name_tag").gameObject.GetComponent<FBImageSetter>().FBImageID = hl.FBUserID;

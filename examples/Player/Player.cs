@@ -28,6 +28,7 @@ namespace Player
             Inventory.ServiceDomainURL = server + "/Inventory";
             Scores.ServiceDomainURL = server + "/Scores";
             Hotspot.ChatServiceURL = server + "/Chat/Chat.asmx";
+            FB.StandIn.PictureUrl = server + "/facebook/{0}/picture.png";
             // The one constant address in the code (animation bundles) reaches the stand-in through the WWW host mapping.
             Engine.HostMap["assets.example"] = new Uri(server).Authority;
             Scenes.Register();
@@ -67,7 +68,7 @@ namespace Player
         }
 
         public const string Help =
-            "screen | click <label> | tap <x> <y> | key <KeyCode> | hold <KeyCode> <frames> | type <text> | wait <frames> | quit";
+            "screen | click <label> | tap <x> <y> | drag <x1> <y1> <x2> <y2> [frames] | key <KeyCode> | hold <KeyCode> <frames> | type <text> | wait <frames> | quit";
 
         /// <summary>Carries out one typed line; false when the player quits.</summary>
         public static bool Execute(string line, TextWriter output)
@@ -93,6 +94,12 @@ namespace Player
                 case "tap":
                     Engine.Tap(new Vector2(float.Parse(words[0], CultureInfo.InvariantCulture), float.Parse(words[1], CultureInfo.InvariantCulture)));
                     Engine.Run(3);
+                    return true;
+                case "drag":
+                    int steps = words.Length > 4 ? int.Parse(words[4]) : 10;
+                    Engine.Drag(new Vector2(float.Parse(words[0], CultureInfo.InvariantCulture), float.Parse(words[1], CultureInfo.InvariantCulture)),
+                        new Vector2(float.Parse(words[2], CultureInfo.InvariantCulture), float.Parse(words[3], CultureInfo.InvariantCulture)), steps);
+                    Engine.Run(steps + 3);
                     return true;
                 case "key":
                     Engine.Press(Input.Parse(rest));

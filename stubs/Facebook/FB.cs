@@ -55,6 +55,7 @@ public static class FB
     public static void AppRequest(string message, string[] to = null, string title = "", int? maxRecipients = null, string data = "",
         FacebookDelegate callback = null)
     {
+        StandIn.AppRequests.Add(new StandIn.AppRequest { Message = message, To = to ?? new string[0], Data = data });
         Reply(callback, new FBResult(JsonConvert.SerializeObject(new { request = StandIn.NewId(), to = to ?? new string[0] })));
     }
 
@@ -99,6 +100,16 @@ public static class FB
 
         static StandIn() { Reset(); Engine.ResetHooks += Reset; }
 
+        /// <summary>An app request the game sent (nobody receives it).</summary>
+        public class AppRequest
+        {
+            public string Message, Data;
+            public string[] To;
+        }
+
+        /// <summary>The app requests sent since the last reset, for tests to read.</summary>
+        public static readonly List<AppRequest> AppRequests = new List<AppRequest>();
+
         /// <summary>The player's friends, none by default.</summary>
         public static readonly List<Friend> Friends = new List<Friend>();
         /// <summary>The user ("me") and token FB reports once initialised; an empty UserId: nobody is signed in.</summary>
@@ -112,6 +123,7 @@ public static class FB
         static void Reset()
         {
             Friends.Clear();
+            AppRequests.Clear();
             UserId = UserName = string.Empty;
             Gender = "male";
             AccessToken = "standin-token";

@@ -193,6 +193,8 @@ public static class GameServer
                 Screenshot shot = screenshots.FirstOrDefault(s => s.Name == segments[1]);
                 return shot == null ? NotFound() : new Answer { ContentType = "image/png", Body = shot.Bytes };
             }
+            // Facebook profile pictures (FB.StandIn.PictureUrl points here, /facebook/<id>/picture.png): missing art, an empty placeholder.
+            if (segments.Length == 3 && segments[0] == "facebook") return new Answer { ContentType = "image/png" };
             // Asset bundles (e.g. /assetbundles/Animations/<file>.unity3d): missing art, an empty placeholder.
             if (segments.Length > 0 && (segments.Contains("assetbundles") || segments[segments.Length - 1].EndsWith(".unity3d", StringComparison.OrdinalIgnoreCase)))
                 return new Answer { ContentType = "application/octet-stream" };
@@ -254,7 +256,10 @@ public static class GameServer
                 return room == null ? Text("") : Json(room);
             }
             case "GetBundlesVersion":
-                return Json(new JsonObject { ["ShipVideos"] = new JsonArray(), ["LoadImages"] = new JsonObject(), ["BundlesDirectory"] = new JsonObject() });
+                // Load images are missing art (not found here); the code reads the greathall entry (every area's fallback) and
+                // the elite balcony stateroom's (the partner invite posts it).
+                return Json(new JsonObject { ["ShipVideos"] = new JsonArray(), ["LoadImages"] = new JsonObject { ["load_greathall"] = baseUrl + "/loadimages/greathall.jpg",
+                    ["load_stateroomdoublebalconyelite"] = baseUrl + "/loadimages/stateroomdoublebalconyelite.jpg" }, ["BundlesDirectory"] = new JsonObject() });
             case "GetNPCAvatars":
             {
                 // The roster: the avatars stored by SetAvatar under ids that start with the key (e.g. "npc_bartender...").

@@ -69,7 +69,7 @@ namespace UnityEngine
         {
             gameObjects.Clear(); assets.Clear(); asyncOperations.Clear(); behaviours.Clear(); coroutines.Clear(); toDestroy.Clear();
             Scenes.Clear(); Resources.Clear(); Prefs.Clear(); Errors.Clear(); HostMap.Clear();
-            deferredAwake = null; buildingAsset = false; pendingLevel = -1;
+            deferredAwake = null; buildingAsset = false; pendingLevel = -1; mousePressed = null;
             frameCount = 0; time = levelLoadTime = 0f; loadedLevel = -1; quitRequested = false;
             Time.timeScale = 1f;
             Input.Reset(); GUI.Reset();
@@ -363,6 +363,8 @@ namespace UnityEngine
             fixedPhase = false;
             CallStarts();
             if (Input.GetMouseButtonDown(0)) MouseDown();
+            else if (Input.GetMouseButton(0) && mousePressed != null) Message(mousePressed, "OnMouseDrag", null);
+            if (Input.GetMouseButtonUp(0) && mousePressed != null) { Message(mousePressed, "OnMouseUp", null); mousePressed = null; }
             CallAll("Update");
             RunInvokes();
             RunCoroutines(Phase.Update);
@@ -380,13 +382,15 @@ namespace UnityEngine
             time += FrameTime * Time.timeScale;
         }
 
-        /// <summary>As Unity does on a click: OnMouseDown goes to the collider under the mouse, seen from the main camera.</summary>
+        /// <summary>As Unity does on a click: OnMouseDown goes to the collider under the mouse, seen from the main camera; that
+        /// collider hears OnMouseDrag each frame the button stays down and OnMouseUp when it is released.</summary>
         static void MouseDown()
         {
             Camera camera = Camera.main;
             if (camera != null && Physics.Raycast(camera.ScreenPointToRay(Input.mousePosition), out RaycastHit hit))
-                Message(hit.collider.gameObject, "OnMouseDown", null);
+                Message(mousePressed = hit.collider.gameObject, "OnMouseDown", null);
         }
+        static GameObject mousePressed;
 
         public static void Run(int frames) { for (int i = 0; i < frames && !quitRequested; i++) Frame(); }
 
@@ -401,6 +405,8 @@ namespace UnityEngine
         }
         /// <summary>Presses and releases the left mouse button at a point in GUI coordinates (origin top left), over the next two frames.</summary>
         public static void Tap(Vector2 guiPoint) { Input.ScheduleTap(frameCount + 1, guiPoint); }
+        /// <summary>Presses the left mouse button at a point, moves it to another over some frames and releases it there.</summary>
+        public static void Drag(Vector2 from, Vector2 to, int frames) { Input.ScheduleDrag(frameCount + 1, from, to, frames); }
         public static void Press(KeyCode key, int frames = 1) { Input.ScheduleKey(frameCount + 1, key, frames); }
         public static void Type(string text) { Input.ScheduleText(frameCount + 1, text); }
         /// <summary>What OnGUI drew in the last frame, a line per item.</summary>

@@ -93,6 +93,18 @@ namespace UnityEngine
             scheduled.Add(new KeyValuePair<int, Action>(frame, () => { mousePosition = screen; mouseDown[0] = mouseHeld[0] = true; }));
             scheduled.Add(new KeyValuePair<int, Action>(frame + 1, () => { mousePosition = screen; mouseHeld[0] = false; mouseUp[0] = true; }));
         }
+        internal static void ScheduleDrag(int frame, Vector2 from, Vector2 to, int frames)
+        {
+            var start = new Vector3(from.x, Screen.height - from.y, 0f);
+            scheduled.Add(new KeyValuePair<int, Action>(frame, () => { mousePosition = start; mouseDown[0] = mouseHeld[0] = true; }));
+            for (int i = 1; i <= frames; i++)
+            {
+                var at = Vector2.Lerp(from, to, (float)i / frames);
+                var screen = new Vector3(at.x, Screen.height - at.y, 0f);
+                bool last = i == frames;
+                scheduled.Add(new KeyValuePair<int, Action>(frame + i, () => { mousePosition = screen; mouseHeld[0] = !last; mouseUp[0] = last; }));
+            }
+        }
         internal static void ScheduleKey(int frame, KeyCode key, int frames)
         {
             // As in Unity, Return and Enter put "\n" in inputString, and Backspace "\b".

@@ -1,0 +1,199 @@
+// Staterooms and the hotel: the promenade corridor, whose door signs show who lives in each cabin and let the player reserve
+// a free cabin for a friend, and the player's stateroom with its lights, lamps, curtains, doors, kits, TV and bed.
+// Both are seen from a camera 16 m above the floor, looking straight down: a floor point (x, z) shows at the screen point
+// (640 + 43.3 x, 400 - 43.3 z).
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace Player
+{
+    public static partial class Scenes
+    {
+        /// <summary>The cabins of a corridor (door signs UserDoorSign_001 to _008, 2 m apart along x from x = -7).</summary>
+        public const int Cabins = 8;
+
+        [Scene("promenadecorridoraft", 130)]
+        static void PromenadeCorridorAft() { Corridor(); }
+
+        [Scene("promenadecorridorfore", 131)]
+        static void PromenadeCorridorFore() { Corridor(); }
+
+        /// <summary>
+        /// A deck's corridor: a door sign for each cabin, with the owner's name plate and photo, the lock (at the sign) that
+        /// reserves the cabin for the friend shown, the arrows (0.5 m to each side) that go through friends, and the cabin door
+        /// (1 m behind), which lets its owner in and knocks at a friend's.
+        /// </summary>
+        static void Corridor()
+        {
+            if (!Arrived()) return;
+            var signs = new GameObject("UserDoorSigns").AddComponent<UserDoorSigns>();
+            signs.LockedState = new Texture2D(8, 8) { name = "LockedState" };
+            signs.UnlockedState = new Texture2D(8, 8) { name = "UnlockedState" };
+            for (int i = 1; i <= Cabins; i++)
+            {
+                var sign = new GameObject("UserDoorSign_" + i.ToString("D3")) { tag = "stateroom_id" };
+                sign.transform.parent = signs.transform;
+                sign.transform.position = new Vector3(-7f + 2f * (i - 1), 0f, 0f);
+                GameObject plate = Part(sign, "door_name_tag", new Vector3(0f, 2.2f, -0.5f));
+                plate.AddComponent<TextMesh>();
+                plate.AddComponent<FBImageSetter>();
+                Part(sign, "photo", new Vector3(0f, 2.5f, -0.5f)).AddComponent<MeshRenderer>().sharedMaterials =
+                    new[] { new Material(Shader.Find("Standard")), new Material(Shader.Find("Standard")) };
+                foreach (var part in new[] { new { Name = "lock", X = 0f }, new { Name = "3darrowLeft", X = -0.5f }, new { Name = "3darrowRight", X = 0.5f } })
+                {
+                    GameObject shown = Clickable(Part(Part(sign, part.Name, new Vector3(part.X, 1.5f, 0f)), "default", Vector3.zero), 0.3f);
+                    shown.AddComponent<MeshRenderer>();
+                    shown.AddComponent<RoomRoulette>();
+                }
+                Interacting<InviteSwitch>(Clickable(Part(sign, "Door_StateRoom", new Vector3(0f, 1.1f, 1f)), 1f));
+            }
+        }
+
+        [Scene("stateroomsingleinteriorpromenade", 132)]
+        static void StateroomSingleInteriorPromenade() { Stateroom(); }
+
+        /// <summary>
+        /// The player's cabin, each thing with what the scripts look up: the ambient light switch and the top-level "ambient
+        /// lights" it finds, the lamps' master switch, two lamps (a lamp is moved by dragging it; its switch beside it, its
+        /// light), the window curtain with its open and close clips, the bathroom and closet doors, the TV with its screen, a
+        /// makeup set and a shaver set at the bathroom sink and at the vanity (three kits each, kit_N, with what is inside), the
+        /// bed (the mattress and its four seats), the room offer, and the door out to the corridor, which puts the room back as
+        /// it was saved.
+        /// </summary>
+        static void Stateroom()
+        {
+            if (!Arrived()) return;
+            new GameObject("ambient lights").AddComponent<Light>();
+            Interacting<RoomAmbientLightSwitches>(Clickable(Thing("AmbientLightSwitch", new Vector3(-4f, 1.2f, 4.5f)), 0.3f));
+            Interacting<RoomLightSwitches>(Clickable(Thing("RoomLightSwitch", new Vector3(-3f, 1.2f, 4.5f)), 0.3f));
+            foreach (var at in new[] { new { Name = "lamp_desk", X = -3f, Z = 3f }, new { Name = "lamp_bedside", X = 2.5f, Z = -1f } })
+            {
+                GameObject lamp = Cabin(Thing(at.Name, new Vector3(at.X, 0.5f, at.Z)));
+                lamp.AddComponent<BoxCollider>().size = Vector3.one * 0.5f;
+                lamp.AddComponent<MoveableSceneObject>();
+                GameObject lampSwitch = Clickable(Part(lamp, "lampswitch", new Vector3(0.6f, 0.5f, 0f)), 0.3f);
+                Interacting<RoomLightSwitch>(lampSwitch).myLight = Part(lamp, "bulb", new Vector3(0f, 1f, 0f)).AddComponent<Light>();
+            }
+            GameObject curtain = Clickable(Part(Thing("window", new Vector3(2f, 1.5f, 4.5f)), "curtainsmall", Vector3.zero), 1f);
+            Animation clips = curtain.AddComponent<Animation>();
+            foreach (string clip in new[] { "curtainsmall_open", "curtainsmall_close" }) clips.AddClip(new AnimationClip { name = clip, length = 1f }, clip);
+            Interacting<CurtainOpener>(curtain);
+            Interacting<InsideDoorOpen>(Clickable(Cabin(Thing("bathroomdoor", new Vector3(-4f, 1.1f, 0f))), 1f));
+            Interacting<InsideDoorOpen>(Clickable(Cabin(Thing("closetdoor", new Vector3(4f, 1.1f, 0f))), 1f));
+            GameObject tv = Clickable(Cabin(Thing("television", new Vector3(0f, 1.5f, 4f))), 0.8f);
+            Part(tv, "TelevisionScreen", Vector3.zero).AddComponent<MeshRenderer>();
+            Interacting<TVRemote>(tv);
+            foreach (var place in new[] { new { Name = "bathroom", X = -4f, Z = -2f }, new { Name = "vanity", X = 3f, Z = 2f } })
+            {
+                GameObject counter = Thing(place.Name, new Vector3(place.X, 1f, place.Z));
+                foreach (var set in new[] { new { Name = "makeup_set", X = -0.4f }, new { Name = "shaver_set", X = 0.4f } })
+                {
+                    GameObject kits = Clickable(Part(counter, set.Name, new Vector3(set.X, 0f, 0f)), 0.4f);
+                    for (int k = 0; k < 3; k++) Part(Part(kits, "kit_" + k, Vector3.zero), "inside", Vector3.zero);
+                    Interacting<PerishableObjectSet>(kits);
+                }
+            }
+            GameObject bed = Thing("bed", new Vector3(0f, 0f, -1.5f));
+            Interacting<BedManager>(Clickable(Part(bed, "mattress", new Vector3(0f, 0.5f, 0f)), 1f));
+            foreach (var seat in new[] { new { Name = "seatleft_000", X = -0.9f, Z = 0.5f }, new { Name = "seatright_000", X = 0.9f, Z = 0.5f },
+                new { Name = "seatleft_001", X = -0.9f, Z = -0.5f }, new { Name = "seatright_001", X = 0.9f, Z = -0.5f } })
+            {
+                GameObject place = Part(bed, seat.Name, new Vector3(seat.X, 0.5f, seat.Z));
+                place.layer = SurrealNavAgent.ciLayerSeat;
+                place.AddComponent<BoxCollider>().size = Vector3.one * 0.4f;
+            }
+            Clickable(Thing("upgradeoffer", new Vector3(4f, 1.5f, 4f)), 0.4f).AddComponent<ProcessStateroomOffers>();
+            GameObject exit = Thing("Door_PromenadeCorridor_Home", new Vector3(0f, 1.1f, -4.5f));
+            exit.layer = SurrealNavAgent.ciLayerDoor;
+            exit.AddComponent<BoxCollider>();
+            exit.AddComponent<StateRoomExit>();
+        }
+
+        /// <summary>The cabin's furnishings (lamps, inner doors, the TV) under one parent: the saved room names each by its name
+        /// and its parent's path.</summary>
+        static GameObject Cabin(GameObject thing)
+        {
+            thing.transform.parent = (GameObject.Find("cabin") ?? new GameObject("cabin")).transform;
+            return thing;
+        }
+
+        /// <summary>
+        /// A hotel scene is reached signed in and with a room on a deck (start-up signs the player in and stores the avatar; the
+        /// game's server gives it a room): then it holds the networking hub, the local avatar and the camera. A scene started
+        /// by itself does that first, as the code's test user (FBRouter's login bypass) with the friends the Player gives it,
+        /// then loads itself again.
+        /// </summary>
+        static bool Arrived()
+        {
+            Hub();
+            // The player's camera (the loader adds a "Director" to an area that has none).
+            Transform camera = MainCamera(new Vector3(0f, 16f, 0f)).transform;
+            camera.rotation = Quaternion.Euler(90f, 0f, 0f);
+            camera.parent = new GameObject("Director").transform;
+            if (HotelServices.myRoom == null) return SignInFirst();
+            Network();
+            return true;
+        }
+
+        static bool SignInFirst()
+        {
+            // The demo avatar start-up's options would pick for the test user (AssetLoaderOptions.DemoCharResults).
+            if (string.IsNullOrEmpty(Actor.PreselectedVRAvi)) Actor.PreselectedVRAvi = "vr_leap_female_04";
+            if (string.IsNullOrEmpty(AssetLoaderOptions.TestUserGenderStatic))
+                AssetLoaderOptions.TestUserGenderStatic = Actor.PreselectedVRAvi.Contains("_female") ? "female" : "male";
+            SignedIn();
+            // The loader start-up leaves running, which takes the player from area to area, and the loading screens' images.
+            if (Object.FindObjectOfType<AssetBundleLoader>() == null) new GameObject("BundleLoader").AddComponent<AssetBundleLoader>();
+            if (AssetBundleLoader.t2dTransitionBackgrounds == null) AssetBundleLoader.t2dTransitionBackgrounds = new Dictionary<string, Texture2D>();
+            Object.FindObjectOfType<FBRouter>().StartCoroutine(SignIn(Application.loadedLevelName));
+            return false;
+        }
+
+        /// <summary>The Facebook friends the Player gives the test user: three friends and the partner FBRouter's login bypass
+        /// names.</summary>
+        static IEnumerator SignIn(string scene)
+        {
+            while (!FBRouter.bLoggedOnToFacebook) yield return null;
+            if (FB.StandIn.Friends.Count == 0)
+            {
+                for (int i = 1; i <= 3; i++) FB.StandIn.Friends.Add(new FB.StandIn.Friend { Id = "1000000000000" + (10 + i), Name = "Sample Friend " + i });
+                FB.StandIn.Friends.Add(new FB.StandIn.Friend { Id = FBRouter.FacebokIdentity.significant_other.id, Name = FBRouter.FacebokIdentity.significant_other.name });
+            }
+            yield return HotelServices.GetBundlesVersion();
+            yield return HotelServices.SetAvatar("{\"name\":\"" + FBRouter.SuggestedAvatarName + "\",\"gender\":\"" + AssetLoaderOptions.TestUserGenderStatic
+                + "\",\"role\":\"Player\",\"heritage\":\"base\"}");
+            Application.LoadLevel(scene);
+        }
+
+        static GameObject Thing(string name, Vector3 position)
+        {
+            var go = new GameObject(name);
+            go.transform.position = position;
+            return go;
+        }
+
+        static GameObject Part(GameObject parent, string name, Vector3 local)
+        {
+            var go = new GameObject(name);
+            go.transform.parent = parent.transform;
+            go.transform.localPosition = local;
+            return go;
+        }
+
+        /// <summary>Something the avatar clicks (the Interactor layer): a box of this size.</summary>
+        static GameObject Clickable(GameObject go, float size)
+        {
+            go.layer = SurrealNavAgent.ciLayerInteractor;
+            go.AddComponent<BoxCollider>().size = Vector3.one * size;
+            return go;
+        }
+
+        /// <summary>A script that takes the avatar's clicks through the Interactor beside it.</summary>
+        static T Interacting<T>(GameObject go) where T : Component
+        {
+            go.AddComponent<Interactor>();
+            return go.AddComponent<T>();
+        }
+    }
+}
