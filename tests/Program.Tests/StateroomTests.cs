@@ -38,12 +38,14 @@ namespace Program.Tests
             return Mathf.RoundToInt(at.x) + " " + Mathf.RoundToInt(Screen.height - at.y);
         }
 
-        /// <summary>Answers Yes to "Going to ...?" and waits for the area to load and the avatar to arrive.</summary>
+        /// <summary>Answers Yes to "Going to ...?" and waits for the area to load and the room to be put as saved.</summary>
         static void Go(Game game)
         {
+            string from = Application.loadedLevelName;
             game.Do("wait 25");
             game.Do("click Yes");
-            game.Do("wait 400");
+            for (int i = 0; i < 100 && Application.loadedLevelName == from; i++) game.Do("wait 10");
+            game.Do("wait 200");
         }
 
         /// <summary>Comes back to the cabin (the loader's last step) after leaving it.</summary>
