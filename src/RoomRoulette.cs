@@ -160,8 +160,8 @@ appRequestUserDataFriendOnly.data
     }
 
    private void UpgradeChoiceInfo(MessageBox.MessageBoxLevel mbLevel,string strKey,int iChoice,string EnteredText=null) {
-    	// Any choice above 0 sends the upgrade invite.
-    	SendInvite(iChoice>0);
+    	// Choice 0, the first button ("Upgrade"), sends the upgrade invite.
+    	SendInvite(iChoice==0);
         	Surreal.CloseMessageBox(UpgradeChoiceInfo,mbLevel);
     }
 

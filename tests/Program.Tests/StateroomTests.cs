@@ -176,6 +176,29 @@ namespace Program.Tests
             Assert.Empty(Engine.Errors);
         }
 
+        [Theory]
+        [InlineData("Upgrade", "RoomInviteWithUpgrade", "got you an upgraded room on Surreal!")]
+        [InlineData("Send Them Free Invite", "RoomInvite", "is inviting you to Surreal!")]
+        public void OnTheEliteDeckReservingACabinOffersTheFriendAnUpgradeOrAFreeInvite(string answer, string invite, string message)
+        {
+            var game = Arrive(Corridor);
+            // The elite deck, with its door signs (the elite deck's builder holds none yet).
+            Application.LoadLevel("elitedeck");
+            game.Do("wait 1");
+            Engine.Build(Scenes.DoorSigns);
+            game.Do("wait 100");
+            Click(game, Lock(3));
+            game.Do("wait 25");
+            Assert.Contains("Invite SampleF2 and upgrade their room for 100 Reals?", game.Screen);
+
+            game.Do("click " + answer);
+
+            Assert.Equal(new[] { invite + " 100000000000012" }, FB.StandIn.AppRequests.Select(Invited));
+            Assert.EndsWith(message, FB.StandIn.AppRequests.Single().Message);
+            Assert.True(Plate(3).bOccupied);
+            Assert.Empty(Engine.Errors);
+        }
+
         // ---------------------------------------------------------------- arrange and restore the cabin
 
         [Fact]

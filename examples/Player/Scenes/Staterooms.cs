@@ -19,14 +19,19 @@ namespace Player
         [Scene("promenadecorridorfore", 131)]
         static void PromenadeCorridorFore() { Corridor(); }
 
-        /// <summary>
-        /// A deck's corridor: a door sign for each cabin, with the owner's name plate and photo, the lock (at the sign) that
-        /// reserves the cabin for the friend shown, the arrows (0.5 m to each side) that go through friends, and the cabin door
-        /// (1 m behind), which lets its owner in and knocks at a friend's.
-        /// </summary>
         static void Corridor()
         {
-            if (!Arrived()) return;
+            if (Arrived()) DoorSigns();
+        }
+
+        /// <summary>
+        /// A deck's door signs, one for each cabin, with the owner's name plate and photo, the lock (at the sign) that reserves
+        /// the cabin for the friend shown, the arrows (0.5 m to each side) that go through friends, and the cabin door (1 m
+        /// behind), which lets its owner in and knocks at a friend's. (The elite deck has them too; on a deck other than the
+        /// promenade's, reserving a cabin offers the friend an upgrade.)
+        /// </summary>
+        public static void DoorSigns()
+        {
             var signs = new GameObject("UserDoorSigns").AddComponent<UserDoorSigns>();
             signs.LockedState = new Texture2D(8, 8) { name = "LockedState" };
             signs.UnlockedState = new Texture2D(8, 8) { name = "UnlockedState" };
@@ -59,7 +64,7 @@ namespace Player
         /// light), the window curtain with its open and close clips, the bathroom and closet doors, the TV with its screen, a
         /// makeup set and a shaver set at the bathroom sink and at the vanity (three kits each, kit_N, with what is inside), the
         /// bed (the mattress and its four seats), the room offer, and the door out to the corridor, which puts the room back as
-        /// it was saved.
+        /// it was saved, with its corner icon.
         /// </summary>
         static void Stateroom()
         {
@@ -108,6 +113,9 @@ namespace Player
             exit.layer = SurrealNavAgent.ciLayerDoor;
             exit.AddComponent<BoxCollider>();
             exit.AddComponent<StateRoomExit>();
+            // The corner icon (top left, 74 pixels) that takes the player out through that door.
+            Art(512, 512, "bundle0/ui/store/LeftCornerAtlas");
+            new GameObject("BackToTheShip").AddComponent<BackToTheShip>().trDoor = exit.transform;
         }
 
         /// <summary>The cabin's furnishings (lamps, inner doors, the TV) under one parent: the saved room names each by its name
