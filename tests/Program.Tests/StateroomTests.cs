@@ -238,6 +238,24 @@ namespace Program.Tests
             Assert.Empty(Engine.Errors);
         }
 
+        [Theory]
+        [InlineData(false, "Facebook")]
+        [InlineData(true, "Ship")]
+        public void TheTvShowsFacebookOnlyToAPlayerAloneInTheCabin(bool visited, string channel)
+        {
+            var game = Arrive(Cabin);
+            if (visited) PhotonNetwork.AddRemotePlayer(Friend1Avatar);
+            Click(game, "cabin/television");
+            game.Do("wait 25");
+
+            game.Do("click Facebook");
+            game.Do("click OK");
+            game.Do("wait 300");
+
+            Assert.Equal(channel, Object.FindObjectOfType<TVRemote>().Channel);
+            Assert.Empty(Engine.Errors);
+        }
+
         [Fact]
         public void ACabinWithNothingSavedIsAsBuiltWithItsLightsOutAndSavesNothing()
         {

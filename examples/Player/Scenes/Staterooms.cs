@@ -137,10 +137,12 @@ namespace Player
             Hub();
             // The friends' profile pictures on the door signs (missing art): the Player serves them from the server stand-in.
             FB.StandIn.PictureUrl = GameServer.Start().TrimEnd('/') + "/facebook/{0}/picture.png";
-            // The player's camera (the loader adds a "Director" to an area that has none).
+            // The player's camera, the stalking camera the avatar's clicks are cast from (the loader adds a "Director" to an
+            // area that has none).
             Transform camera = MainCamera(new Vector3(0f, 16f, 0f)).transform;
             camera.rotation = Quaternion.Euler(90f, 0f, 0f);
             camera.parent = new GameObject("Director").transform;
+            camera.gameObject.AddComponent<PhatRobit.SimpleRpgCamera>();
             if (HotelServices.myRoom == null) return SignInFirst();
             Network();
             return true;
