@@ -22,13 +22,11 @@ namespace Program.Tests
             return game;
         }
 
-        /// <summary>The local player's click on a thing, as the avatar takes it when the click comes back from the room (the call
-        /// SurrealNavAgent.LookForNetworkInput makes).</summary>
+        /// <summary>The player's tap on a thing, where it shows on the screen (taps closer than 30 frames count as one).</summary>
         static void Click(Game game, string path)
         {
-            Transform hit = GameObject.Find(path).transform;
-            Hotspot.hotSunavi.ProcessInput("/" + path, hit.position, Vector3.zero, 1f, null, null, false);
-            game.Do("wait 5");
+            game.Do("tap " + OnScreen(path));
+            game.Do("wait 30");
         }
 
         /// <summary>Where a thing shows on the screen (GUI coordinates, as the Player's tap and drag take them).</summary>
@@ -182,10 +180,10 @@ namespace Program.Tests
         public void OnTheEliteDeckReservingACabinOffersTheFriendAnUpgradeOrAFreeInvite(string answer, string invite, string message)
         {
             var game = Arrive(Corridor);
-            // The elite deck, with its door signs (the elite deck's builder holds none yet).
+            // The elite deck, with its door signs, floor and camera (the elite deck's builder holds none yet).
             Application.LoadLevel("elitedeck");
             game.Do("wait 1");
-            Engine.Build(Scenes.DoorSigns);
+            Engine.Build(() => { Scenes.FloorAndCamera(); Scenes.DoorSigns(); });
             game.Do("wait 100");
             Click(game, Lock(3));
             game.Do("wait 25");

@@ -1,7 +1,8 @@
 // Staterooms and the hotel: the promenade corridor, whose door signs show who lives in each cabin and let the player reserve
 // a free cabin for a friend, and the player's stateroom with its lights, lamps, curtains, doors, kits, TV and bed.
-// Both are seen from a camera 16 m above the floor, looking straight down: a floor point (x, z) shows at the screen point
-// (640 + 43.3 x, 400 - 43.3 z).
+// Both are seen from a camera 4.5 m above the floor, looking straight down (a tap reaches what is within 5 m of the camera, so
+// what the player clicks stands 1 m or more above the floor): a point (x, y, z) shows at the screen point (640 + k x, 400 - k z),
+// k = 693 / (4.5 - y).
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
@@ -10,7 +11,7 @@ namespace Player
 {
     public static partial class Scenes
     {
-        /// <summary>The cabins of a corridor (door signs UserDoorSign_001 to _008, 2 m apart along x from x = -7).</summary>
+        /// <summary>The cabins of a corridor (door signs UserDoorSign_001 to _008, 0.7 m apart along x from x = -2.45).</summary>
         public const int Cabins = 8;
 
         [Scene("promenadecorridoraft", 130)]
@@ -26,7 +27,7 @@ namespace Player
 
         /// <summary>
         /// A deck's door signs, one for each cabin, with the owner's name plate and photo, the lock (at the sign) that reserves
-        /// the cabin for the friend shown, the arrows (0.5 m to each side) that go through friends, and the cabin door (1 m
+        /// the cabin for the friend shown, the arrows (0.25 m to each side) that go through friends, and the cabin door (0.9 m
         /// behind), which lets its owner in and knocks at a friend's. (The elite deck has them too; on a deck other than the
         /// promenade's, reserving a cabin offers the friend an upgrade.)
         /// </summary>
@@ -39,19 +40,19 @@ namespace Player
             {
                 var sign = new GameObject("UserDoorSign_" + i.ToString("D3")) { tag = "stateroom_id" };
                 sign.transform.parent = signs.transform;
-                sign.transform.position = new Vector3(-7f + 2f * (i - 1), 0f, 0f);
+                sign.transform.position = new Vector3(-2.45f + 0.7f * (i - 1), 0f, 0f);
                 GameObject plate = Part(sign, "door_name_tag", new Vector3(0f, 2.2f, -0.5f));
                 plate.AddComponent<TextMesh>();
                 plate.AddComponent<FBImageSetter>();
                 Part(sign, "photo", new Vector3(0f, 2.5f, -0.5f)).AddComponent<MeshRenderer>().sharedMaterials =
                     new[] { new Material(Shader.Find("Standard")), new Material(Shader.Find("Standard")) };
-                foreach (var part in new[] { new { Name = "lock", X = 0f }, new { Name = "3darrowLeft", X = -0.5f }, new { Name = "3darrowRight", X = 0.5f } })
+                foreach (var part in new[] { new { Name = "lock", X = 0f }, new { Name = "3darrowLeft", X = -0.25f }, new { Name = "3darrowRight", X = 0.25f } })
                 {
-                    GameObject shown = Clickable(Part(Part(sign, part.Name, new Vector3(part.X, 1.5f, 0f)), "default", Vector3.zero), 0.3f);
+                    GameObject shown = Clickable(Part(Part(sign, part.Name, new Vector3(part.X, 1.5f, 0f)), "default", Vector3.zero), 0.15f);
                     shown.AddComponent<MeshRenderer>();
                     shown.AddComponent<RoomRoulette>();
                 }
-                Interacting<InviteSwitch>(Clickable(Part(sign, "Door_StateRoom", new Vector3(0f, 1.1f, 1f)), 1f));
+                Interacting<InviteSwitch>(Clickable(Part(sign, "Door_StateRoom", new Vector3(0f, 1.1f, 0.9f)), 0.5f));
             }
         }
 
@@ -70,48 +71,48 @@ namespace Player
         {
             if (!Arrived()) return;
             new GameObject("ambient lights").AddComponent<Light>();
-            Interacting<RoomAmbientLightSwitches>(Clickable(Thing("AmbientLightSwitch", new Vector3(-4f, 1.2f, 4.5f)), 0.3f));
-            Interacting<RoomLightSwitches>(Clickable(Thing("RoomLightSwitch", new Vector3(-3f, 1.2f, 4.5f)), 0.3f));
-            foreach (var at in new[] { new { Name = "lamp_desk", X = -3f, Z = 3f }, new { Name = "lamp_bedside", X = 2.5f, Z = -1f } })
+            Interacting<RoomAmbientLightSwitches>(Clickable(Thing("AmbientLightSwitch", new Vector3(-2.6f, 1.2f, 1.4f)), 0.3f));
+            Interacting<RoomLightSwitches>(Clickable(Thing("RoomLightSwitch", new Vector3(-2.1f, 1.2f, 1.4f)), 0.3f));
+            foreach (var at in new[] { new { Name = "lamp_desk", X = -2.3f, Z = 0.6f }, new { Name = "lamp_bedside", X = 1.9f, Z = -0.6f } })
             {
-                GameObject lamp = Cabin(Thing(at.Name, new Vector3(at.X, 0.5f, at.Z)));
-                lamp.AddComponent<BoxCollider>().size = Vector3.one * 0.5f;
+                GameObject lamp = Cabin(Thing(at.Name, new Vector3(at.X, 0.8f, at.Z)));
+                lamp.AddComponent<BoxCollider>().size = Vector3.one * 0.6f;
                 lamp.AddComponent<MoveableSceneObject>();
-                GameObject lampSwitch = Clickable(Part(lamp, "lampswitch", new Vector3(0.6f, 0.5f, 0f)), 0.3f);
+                GameObject lampSwitch = Clickable(Part(lamp, "lampswitch", new Vector3(0.5f, 0.5f, 0f)), 0.3f);
                 Interacting<RoomLightSwitch>(lampSwitch).myLight = Part(lamp, "bulb", new Vector3(0f, 1f, 0f)).AddComponent<Light>();
             }
-            GameObject curtain = Clickable(Part(Thing("window", new Vector3(2f, 1.5f, 4.5f)), "curtainsmall", Vector3.zero), 1f);
+            GameObject curtain = Clickable(Part(Thing("window", new Vector3(1f, 1.5f, 1.2f)), "curtainsmall", Vector3.zero), 0.5f);
             Animation clips = curtain.AddComponent<Animation>();
             foreach (string clip in new[] { "curtainsmall_open", "curtainsmall_close" }) clips.AddClip(new AnimationClip { name = clip, length = 1f }, clip);
             Interacting<CurtainOpener>(curtain);
-            Interacting<InsideDoorOpen>(Clickable(Cabin(Thing("bathroomdoor", new Vector3(-4f, 1.1f, 0f))), 1f));
-            Interacting<InsideDoorOpen>(Clickable(Cabin(Thing("closetdoor", new Vector3(4f, 1.1f, 0f))), 1f));
-            GameObject tv = Clickable(Cabin(Thing("television", new Vector3(0f, 1.5f, 4f))), 0.8f);
+            Interacting<InsideDoorOpen>(Clickable(Cabin(Thing("bathroomdoor", new Vector3(-2.6f, 1.1f, -0.3f))), 0.6f));
+            Interacting<InsideDoorOpen>(Clickable(Cabin(Thing("closetdoor", new Vector3(2.6f, 1.1f, 0.3f))), 0.6f));
+            GameObject tv = Clickable(Cabin(Thing("television", new Vector3(0f, 1.5f, 1.2f))), 0.5f);
             Part(tv, "TelevisionScreen", Vector3.zero).AddComponent<MeshRenderer>();
             Interacting<TVRemote>(tv);
-            foreach (var place in new[] { new { Name = "bathroom", X = -4f, Z = -2f }, new { Name = "vanity", X = 3f, Z = 2f } })
+            foreach (var place in new[] { new { Name = "bathroom", X = -1.6f, Z = -1.4f }, new { Name = "vanity", X = 1f, Z = 0.5f } })
             {
                 GameObject counter = Thing(place.Name, new Vector3(place.X, 1f, place.Z));
-                foreach (var set in new[] { new { Name = "makeup_set", X = -0.4f }, new { Name = "shaver_set", X = 0.4f } })
+                foreach (var set in new[] { new { Name = "makeup_set", X = -0.25f }, new { Name = "shaver_set", X = 0.25f } })
                 {
-                    GameObject kits = Clickable(Part(counter, set.Name, new Vector3(set.X, 0f, 0f)), 0.4f);
+                    GameObject kits = Clickable(Part(counter, set.Name, new Vector3(set.X, 0f, 0f)), 0.25f);
                     for (int k = 0; k < 3; k++) Part(Part(kits, "kit_" + k, Vector3.zero), "inside", Vector3.zero);
                     Interacting<PerishableObjectSet>(kits);
                 }
             }
-            GameObject bed = Thing("bed", new Vector3(0f, 0f, -1.5f));
-            Interacting<BedManager>(Clickable(Part(bed, "mattress", new Vector3(0f, 0.5f, 0f)), 1f));
-            foreach (var seat in new[] { new { Name = "seatleft_000", X = -0.9f, Z = 0.5f }, new { Name = "seatright_000", X = 0.9f, Z = 0.5f },
-                new { Name = "seatleft_001", X = -0.9f, Z = -0.5f }, new { Name = "seatright_001", X = 0.9f, Z = -0.5f } })
+            GameObject bed = Thing("bed", new Vector3(0f, 0f, -0.6f));
+            Interacting<BedManager>(Clickable(Part(bed, "mattress", new Vector3(0f, 0.8f, 0f)), 0.8f));
+            foreach (var seat in new[] { new { Name = "seatleft_000", X = -0.6f, Z = 0.25f }, new { Name = "seatright_000", X = 0.6f, Z = 0.25f },
+                new { Name = "seatleft_001", X = -0.6f, Z = -0.25f }, new { Name = "seatright_001", X = 0.6f, Z = -0.25f } })
             {
                 GameObject place = Part(bed, seat.Name, new Vector3(seat.X, 0.5f, seat.Z));
                 place.layer = SurrealNavAgent.ciLayerSeat;
-                place.AddComponent<BoxCollider>().size = Vector3.one * 0.4f;
+                place.AddComponent<BoxCollider>().size = Vector3.one * 0.25f;
             }
-            Clickable(Thing("upgradeoffer", new Vector3(4f, 1.5f, 4f)), 0.4f).AddComponent<ProcessStateroomOffers>();
-            GameObject exit = Thing("Door_PromenadeCorridor_Home", new Vector3(0f, 1.1f, -4.5f));
+            Clickable(Thing("upgradeoffer", new Vector3(2.3f, 1.5f, 1.3f)), 0.3f).AddComponent<ProcessStateroomOffers>();
+            GameObject exit = Thing("Door_PromenadeCorridor_Home", new Vector3(0f, 1.1f, -1.5f));
             exit.layer = SurrealNavAgent.ciLayerDoor;
-            exit.AddComponent<BoxCollider>();
+            exit.AddComponent<BoxCollider>().size = Vector3.one * 0.5f;
             exit.AddComponent<StateRoomExit>();
             // The corner icon (top left, 74 pixels) that takes the player out through that door.
             Art(512, 512, "bundle0/ui/store/LeftCornerAtlas");
@@ -137,15 +138,23 @@ namespace Player
             Hub();
             // The friends' profile pictures on the door signs (missing art): the Player serves them from the server stand-in.
             FB.StandIn.PictureUrl = GameServer.Start().TrimEnd('/') + "/facebook/{0}/picture.png";
-            // The player's camera, the stalking camera the avatar's clicks are cast from (the loader adds a "Director" to an
-            // area that has none).
-            Transform camera = MainCamera(new Vector3(0f, 16f, 0f)).transform;
-            camera.rotation = Quaternion.Euler(90f, 0f, 0f);
-            camera.parent = new GameObject("Director").transform;
-            camera.gameObject.AddComponent<PhatRobit.SimpleRpgCamera>();
+            FloorAndCamera();
             if (HotelServices.myRoom == null) return SignInFirst();
             Network();
             return true;
+        }
+
+        /// <summary>The floor, and the player's camera, the stalking camera the avatar's clicks are cast from, 4.5 m above it
+        /// (the loader adds a "Director" to an area that has none).</summary>
+        public static void FloorAndCamera()
+        {
+            GameObject floor = Thing("floor", new Vector3(0f, -0.05f, 0f));
+            floor.layer = SurrealNavAgent.ciLayerFloor;
+            floor.AddComponent<BoxCollider>().size = new Vector3(12f, 0.1f, 8f);
+            Transform camera = MainCamera(new Vector3(0f, 4.5f, 0f)).transform;
+            camera.rotation = Quaternion.Euler(90f, 0f, 0f);
+            camera.parent = new GameObject("Director").transform;
+            camera.gameObject.AddComponent<PhatRobit.SimpleRpgCamera>();
         }
 
         static bool SignInFirst()
