@@ -215,8 +215,8 @@ namespace Program.Tests
             Click(game, "cabin/television");
             game.Do("wait 150");
 
-            // Out through the cabin's door to the corridor, and back in through it.
-            Click(game, "Door_" + Corridor + "_UserDoorSigns-UserDoorSign_001");
+            // Out to the corridor (the corner icon takes the player through the cabin's door), and back in through it.
+            game.Do("tap 28 28");
             Go(game);
             Assert.Equal(Corridor, Application.loadedLevelName);
             Click(game, "UserDoorSigns/UserDoorSign_001/Door_" + Cabin);
