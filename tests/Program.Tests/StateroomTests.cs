@@ -110,7 +110,7 @@ namespace Program.Tests
         public void AFreeCabinIsReservedForTheFriendShownWhoIsInvitedAndCancellingFreesIt()
         {
             var game = Arrive(Corridor);
-            Assert.Equal(new[] { "vr_leap_female_04", "SampleF1", "SampleF2", "SampleF3", "TestPartner" }, Enumerable.Range(1, 5).Select(Shown));
+            Assert.Equal(new[] { "vr_leap_male_04", "SampleF1", "SampleF2", "SampleF3", "TestPartner" }, Enumerable.Range(1, 5).Select(Shown));
             Assert.True(Plate(1).bOccupied);
 
             Click(game, "UserDoorSigns/UserDoorSign_002/3darrowRight/default");
@@ -211,7 +211,7 @@ namespace Program.Tests
             Assert.InRange(lamp.x, 0.5f, 1.5f);   // dragged from x = 2.5 to the bed
             Click(game, "window/curtainsmall");
             Click(game, "cabin/closetdoor");
-            Click(game, "bathroom/makeup_set");
+            Click(game, "bathroom/shaver_set");
             Click(game, "cabin/television");
             game.Do("wait 150");
 
@@ -229,7 +229,7 @@ namespace Program.Tests
             Assert.False(GameObject.Find("cabin/lamp_bedside/bulb").GetComponent<Light>().enabled);
             Assert.False(Object.FindObjectOfType<CurtainOpener>().bOpen);
             Assert.InRange(GameObject.Find("cabin/closetdoor").transform.eulerAngles.y, 269f, 271f);   // open: swung 90 degrees
-            Assert.Equal(new[] { true, true, false }, Kits("bathroom/makeup_set"));
+            Assert.Equal(new[] { true, true, false }, Kits("bathroom/shaver_set"));
             Assert.True(Object.FindObjectOfType<TVRemote>().On);
             var saved = new JsonReader(Post("GetOtherAvatarRoom", ("FBUserID", Scenes.TestUser))).Deserialize<HotelServices.Lodging>();
             Assert.True(saved.RoomDetail.AmbientLightOn && saved.RoomDetail.RoomLampsLightOn && saved.RoomDetail.tvs.Single().On);
@@ -264,7 +264,7 @@ namespace Program.Tests
             Assert.True(Object.FindObjectOfType<CurtainOpener>().bOpen);
             Assert.Equal(0f, GameObject.Find("cabin/closetdoor").transform.eulerAngles.y);
             Assert.False(Object.FindObjectOfType<TVRemote>().On);
-            Assert.Equal(new[] { true, true, true }, Kits("vanity/makeup_set"));
+            Assert.Equal(new[] { true, true, true }, Kits("vanity/shaver_set"));
             Assert.Equal(0, Saves());
             Assert.Empty(Engine.Errors);
         }
@@ -290,12 +290,12 @@ namespace Program.Tests
         public void KitsUsedAtOneSinkArePutBackAndTheOtherSinksKitsRaiseNoError()
         {
             var game = Arrive(Cabin);
-            Click(game, "bathroom/makeup_set");
-            Click(game, "bathroom/makeup_set");
+            Click(game, "bathroom/shaver_set");
+            Click(game, "bathroom/shaver_set");
 
             ComeBack(game);
 
-            Assert.Equal(new[] { true, false, false }, Kits("bathroom/makeup_set"));
+            Assert.Equal(new[] { true, false, false }, Kits("bathroom/shaver_set"));
             Assert.Empty(Engine.Errors);
         }
 
@@ -320,13 +320,62 @@ namespace Program.Tests
             Visit(game, new HotelServices.RoomDetails());
             int saves = Saves();
 
-            Click(game, "bathroom/makeup_set");
+            Click(game, "bathroom/shaver_set");
             game.Do("wait 25");
 
-            Assert.Contains("You can only use makeups that belong to you.", game.Screen);
-            Assert.Equal(new[] { true, true, true }, Kits("bathroom/makeup_set"));
+            Assert.Contains("You can only use shavers that belong to you.", game.Screen);
+            Assert.Equal(new[] { true, true, true }, Kits("bathroom/shaver_set"));
             Assert.Equal(saves, Saves());
-            Assert.Null(HotelServices.myRoom.RoomDetail.makeupkits);
+            Assert.Null(HotelServices.myRoom.RoomDetail.shaverkits);
+            Assert.Empty(Engine.Errors);
+        }
+
+        // ---------------------------------------------------------------- beds
+
+        static int Seat(string seat) { return Animator.StringToHash("/bed/" + seat); }
+
+        /// <summary>Taps the bed: the player walks to a seat of it and sits, on the one expected.</summary>
+        static Animator SitOnTheBed(Game game, string seat)
+        {
+            Animator me = Hotspot.hotSunavi.animator;
+            Click(game, "bed/mattress");
+            game.Do("wait 200");
+            Assert.True(me.GetBool("sit"));
+            Assert.Equal(Seat(seat), me.GetInteger("CurrentInteractor"));
+            return me;
+        }
+
+        [Fact]
+        public void AlonePlayerSitsOnTheNearestSeatOfTheBedAndLiesDownThere()
+        {
+            var game = Arrive(Cabin);
+            Animator me = SitOnTheBed(game, "seatleft_000");
+
+            Click(game, "bed/seatleft_000");
+            game.Do("wait 50");
+
+            Assert.Equal((int)SurrealNavAgent.LieDownStages.liedown_left_from_sit, me.GetInteger("liedown"));
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
+        public void WithAFriendOnTheBedThePlayerSitsBesideThemThenLiesDownOnTheOtherSide()
+        {
+            var game = Arrive(Cabin);
+            PhotonPlayer friend = PhotonNetwork.AddRemotePlayer(Friend1Avatar);
+            friend.SetCustomProperties(new ExitGames.Client.Photon.Hashtable { { "avi", "{\"name\":\"" + Friend1Avatar + "\",\"gender\":\"male\",\"role\":\"Player\",\"heritage\":\"base\"}" } });
+            game.Do("wait 400");
+            // The friend clicks the bed in their game, which sends them to its right seat.
+            Hotspot.Router.ReceiveRpc("BroadcastGotoCollider", friend, "/bed/seatright_000", Friend1Avatar);
+            game.Do("wait 200");
+            Assert.Equal(Seat("seatright_000"), GameObject.Find("/Avatars/" + Friend1Avatar).GetComponent<Animator>().GetInteger("CurrentInteractor"));
+
+            Animator me = SitOnTheBed(game, "seatright_001");   // beside the friend
+            Click(game, "bed/seatleft_000");
+            game.Do("wait 200");
+
+            Assert.Equal(Seat("seatleft_000"), me.GetInteger("CurrentInteractor"));
+            Assert.Equal((int)SurrealNavAgent.LieDownStages.liedown_left_idle_to_masculine, me.GetInteger("liedown"));
             Assert.Empty(Engine.Errors);
         }
     }

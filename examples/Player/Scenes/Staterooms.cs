@@ -129,38 +129,50 @@ namespace Player
 
         /// <summary>
         /// A hotel scene is reached signed in and with a room on a deck (start-up signs the player in and stores the avatar; the
-        /// game's server gives it a room): then it holds the networking hub, the local avatar and the camera. A scene started
-        /// by itself does that first, as the code's test user (FBRouter's login bypass) with the friends the Player gives it,
-        /// then loads itself again.
+        /// game's server gives it a room): then it is a ship scene where the avatar walks and sits (NavShip), with a floor, seen
+        /// from closer than the decks: its camera, the player's Director, is 4.5 m above the floor. A scene started by itself
+        /// signs the code's test user in first (FBRouter's login bypass), with the friends the Player gives it, then loads
+        /// itself again.
         /// </summary>
         static bool Arrived()
         {
             Hub();
             // The friends' profile pictures on the door signs (missing art): the Player serves them from the server stand-in.
             FB.StandIn.PictureUrl = GameServer.Start().TrimEnd('/') + "/facebook/{0}/picture.png";
-            FloorAndCamera();
             if (HotelServices.myRoom == null) return SignInFirst();
-            Network();
+            Floor(NavShip(Application.loadedLevelName));
+            Director(Object.FindObjectOfType<PhatRobit.SimpleRpgCamera>().transform);
             return true;
         }
 
-        /// <summary>The floor, and the player's camera, the stalking camera the avatar's clicks are cast from, 4.5 m above it
-        /// (the loader adds a "Director" to an area that has none).</summary>
+        /// <summary>The floor and the camera of a hotel scene built without NavShip (the elite deck's door signs).</summary>
         public static void FloorAndCamera()
         {
+            Floor(null);
+            Director(MainCamera(Vector3.zero).gameObject.AddComponent<PhatRobit.SimpleRpgCamera>().transform);
+        }
+
+        static void Floor(Transform colliders)
+        {
             GameObject floor = Thing("floor", new Vector3(0f, -0.05f, 0f));
+            floor.transform.parent = colliders;
             floor.layer = SurrealNavAgent.ciLayerFloor;
             floor.AddComponent<BoxCollider>().size = new Vector3(12f, 0.1f, 8f);
-            Transform camera = MainCamera(new Vector3(0f, 4.5f, 0f)).transform;
+        }
+
+        /// <summary>The stalking camera the avatar's clicks are cast from, looking down from 4.5 m (a tap reaches what is within
+        /// 5 m of it), as the player's Director (the loader adds one to an area that has none).</summary>
+        static void Director(Transform camera)
+        {
+            camera.position = new Vector3(0f, 4.5f, 0f);
             camera.rotation = Quaternion.Euler(90f, 0f, 0f);
             camera.parent = new GameObject("Director").transform;
-            camera.gameObject.AddComponent<PhatRobit.SimpleRpgCamera>();
         }
 
         static bool SignInFirst()
         {
             // The demo avatar start-up's options would pick for the test user (AssetLoaderOptions.DemoCharResults).
-            if (string.IsNullOrEmpty(Actor.PreselectedVRAvi)) Actor.PreselectedVRAvi = "vr_leap_female_04";
+            if (string.IsNullOrEmpty(Actor.PreselectedVRAvi)) Actor.PreselectedVRAvi = "vr_leap_male_04";
             if (string.IsNullOrEmpty(AssetLoaderOptions.TestUserGenderStatic))
                 AssetLoaderOptions.TestUserGenderStatic = Actor.PreselectedVRAvi.Contains("_female") ? "female" : "male";
             SignedIn();
