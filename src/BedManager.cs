@@ -104,7 +104,9 @@ public class BedManager : MonoBehaviour
             {
                 foreach (Animator an in ans)
                 {
-                    if (an == anim) continue;
+                    // Guests who are not seated tell nothing about the bed, so iOtherChair keeps the other seated
+                    // guest's seat.
+                    if (an == anim || an.GetInteger("CurrentInteractor") == 0) continue;
                     iOtherChair = an.GetInteger("CurrentInteractor");
                     if (iOtherChair != 0)
                     {
@@ -240,8 +242,7 @@ public class BedManager : MonoBehaviour
                             {
                                 // clicked on seat seated on, not on bed, get out of seat then
                                 string sOurChairTarget = GetPath(trChild);
-                                // iOtherChair holds the value from the last animator scanned, not
-                                // necessarily the other occupant's.
+                                // iOtherChair holds the other seated guest's seat, if there is one.
                                 if (iOtherChair != 0)
                                 {
                                     // other guy in other chair, don't crash into him

@@ -358,13 +358,23 @@ namespace Program.Tests
             Assert.Empty(Engine.Errors);
         }
 
-        [Fact]
-        public void WithAFriendOnTheBedThePlayerSitsBesideThemThenLiesDownOnTheOtherSide()
+        /// <summary>Friends in the cabin with the player (their avatars made and placed).</summary>
+        static PhotonPlayer[] Friends(Game game, params string[] avatars)
+        {
+            PhotonPlayer[] friends = avatars.Select(PhotonNetwork.AddRemotePlayer).ToArray();
+            foreach (PhotonPlayer friend in friends)
+                friend.SetCustomProperties(new ExitGames.Client.Photon.Hashtable { { "avi", "{\"name\":\"" + friend.name + "\",\"gender\":\"male\",\"role\":\"Player\",\"heritage\":\"base\"}" } });
+            game.Do("wait 400");
+            return friends;
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void WithAFriendOnTheBedThePlayerSitsBesideThemThenLiesDownOnTheOtherSide(bool anotherFriendStanding)
         {
             var game = Arrive(Cabin);
-            PhotonPlayer friend = PhotonNetwork.AddRemotePlayer(Friend1Avatar);
-            friend.SetCustomProperties(new ExitGames.Client.Photon.Hashtable { { "avi", "{\"name\":\"" + Friend1Avatar + "\",\"gender\":\"male\",\"role\":\"Player\",\"heritage\":\"base\"}" } });
-            game.Do("wait 400");
+            PhotonPlayer friend = Friends(game, anotherFriendStanding ? new[] { Friend1Avatar, "vr_leap_male_02" } : new[] { Friend1Avatar })[0];
             // The friend clicks the bed in their game, which sends them to its right seat.
             Hotspot.Router.ReceiveRpc("BroadcastGotoCollider", friend, "/bed/seatright_000", Friend1Avatar);
             game.Do("wait 200");
