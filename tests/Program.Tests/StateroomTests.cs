@@ -118,9 +118,11 @@ namespace Program.Tests
             Click(game, Lock(3));
             Assert.Equal(new[] { "RoomInvite " + Friend3 }, FB.StandIn.AppRequests.Select(Invited));
             Assert.True(Plate(3).bOccupied);
+            Assert.Equal("003", new JsonReader(Post("GetOtherAvatarRoom", ("FBUserID", Friend3))).Deserialize<HotelServices.Lodging>().RoomNumber);
             Click(game, Lock(3));
 
             Assert.False(Plate(3).bOccupied);
+            Assert.Equal("", Post("GetOtherAvatarRoom", ("FBUserID", Friend3)));
             Assert.Equal(new[] { "ReserveRoomForFriend " + Friend3 + " 003", "CancelRoomForFriend " + Friend3 + " 003" },
                 GameServer.Requests.Where(r => r.Path.EndsWith("RoomForFriend")).Select(r => r.Path.Substring(r.Path.LastIndexOf('/') + 1) + " " + r.Query["FBFriendID"] + " " + r.Query["RoomNumber"]));
             Assert.Empty(Engine.Errors);
