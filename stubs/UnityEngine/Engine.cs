@@ -71,7 +71,7 @@ namespace UnityEngine
         {
             gameObjects.Clear(); assets.Clear(); asyncOperations.Clear(); behaviours.Clear(); coroutines.Clear(); toDestroy.Clear();
             Scenes.Clear(); Resources.Clear(); Prefs.Clear(); Errors.Clear(); HostMap.Clear();
-            deferredAwake = null; buildingAsset = false; pendingLevel = -1;
+            deferredAwake = null; buildingAsset = false; pendingLevel = -1; mousePressed = null;
             frameCount = 0; time = levelLoadTime = 0f; loadedLevel = -1; quitRequested = false;
             Time.timeScale = 1f;
             Input.Reset(); GUI.Reset();
@@ -365,6 +365,8 @@ namespace UnityEngine
             fixedPhase = false;
             CallStarts();
             if (Input.GetMouseButtonDown(0)) MouseDown();
+            else if (Input.GetMouseButton(0) && mousePressed != null) Message(mousePressed, "OnMouseDrag", null);
+            if (Input.GetMouseButtonUp(0) && mousePressed != null) { Message(mousePressed, "OnMouseUp", null); mousePressed = null; }
             CallAll("Update");
             RunInvokes();
             RunCoroutines(Phase.Update);
@@ -382,13 +384,15 @@ namespace UnityEngine
             time += FrameTime * Time.timeScale;
         }
 
-        /// <summary>As Unity does on a click: OnMouseDown goes to the collider under the mouse, seen from the main camera.</summary>
+        /// <summary>As Unity does on a click: OnMouseDown goes to the collider under the mouse, seen from the main camera; that
+        /// collider hears OnMouseDrag each frame the button stays down and OnMouseUp when it is released.</summary>
         static void MouseDown()
         {
             Camera camera = Camera.main;
             if (camera != null && Physics.Raycast(camera.ScreenPointToRay(Input.mousePosition), out RaycastHit hit))
-                Message(hit.collider.gameObject, "OnMouseDown", null);
+                Message(mousePressed = hit.collider.gameObject, "OnMouseDown", null);
         }
+        static GameObject mousePressed;
 
         public static void Run(int frames) { for (int i = 0; i < frames && !quitRequested; i++) Frame(); }
 
