@@ -132,8 +132,15 @@ namespace Program.Tests
             game.Do("click No");
             Assert.False(Wears("clothing/top2"));
 
-            // To the closet (the avatar's menu command), where the shelf of tops holds it, in its pattern, to wear.
-            Hotspot.hotSunavi.PerformSpecialCommand((int)SurrealNavAgent.SpecialStates.teleportcloset);
+            // To the closet (a tap on one's own avatar, its menu corner, the closet icon), where the shelf of tops holds it,
+            // in its pattern, to wear.
+            game.Do("wait 30");   // a tap within 30 frames of the last is not taken
+            Vector3 star = Camera.main.WorldToScreenPoint(Hotspot.hotSunavi.animator.bodyPosition);
+            game.Do("tap " + (int)star.x + " " + (int)(Screen.height - star.y));
+            game.Do("wait 30");
+            game.Do(Tap(Images(game, "SurrealMenuFrameCornerSelected")[0]));
+            game.Do("wait 30");
+            game.Do("tap 1053 141");
             game.Do("wait 30");
             game.Do("click Yes");
             game.Do("wait 400");
@@ -247,6 +254,19 @@ namespace Program.Tests
             Assert.DoesNotContain("DialogBackgroundDark", game.Screen);
             Assert.Matches("Label \"\\[Hairdresser\\] No worries, \\w+, maybe next time...\"", game.Screen);
             Assert.DoesNotContain(GameServer.Requests, r => r.Path.Contains("Billing"));
+        }
+
+        [Fact]
+        public void ClosetReachedFromNowhereGoesBackToTheCabin()
+        {
+            var game = new Game("closet");
+            Assert.True(Until(game, () => Hotspot.hotSunavi != null && Hotspot.hotSunavi.bInitialized));
+            game.Do(Tap(Images(game, "LeftCornerAtlas")[0]));
+            game.Do("wait 30");
+            game.Do("click Yes");
+            game.Do("wait 400");
+            Assert.Equal("stateroomsingleinteriorpromenade", Application.loadedLevelName);
+            Assert.Empty(Engine.Errors);
         }
     }
 }

@@ -30,7 +30,7 @@ namespace Player
         static void Closet()
         {
             StoreShip("male");
-            if (HotelServices.myRoom == null) HotelServices.myRoom = new HotelServices.Lodging { RoomType = "StateroomSingleInteriorPromenade", RoomNumber = "1" };
+            if (HotelServices.myRoom == null) HotelServices.myRoom = new HotelServices.Lodging { RoomType = "StateroomSingleInteriorPromenade", RoomNumber = "1", RoomDetail = new HotelServices.RoomDetails() };
             Engine.Resources["bundle0/Storecloset"] = new TextAsset("{" + string.Join(",", new[] { "male", "female" }.Select(g => "\"" + g +
                 "inventory\":{\"category\":\"clothing\",\"gender\":\"" + g + "\",\"displays\":[" + ClosetShelf("TopShelf", "top", g) + "," +
                 ClosetShelf("BottomShelf", "bottom", g) + "," + ClosetShelf("ShoeShelf", "shoes", g) + "]}")) + "}");
@@ -200,6 +200,9 @@ namespace Player
             Art(64, 64, "bundle0/ui/DialogBackgroundDark");
             Art(512, 512, "bundle0/ui/store/StoreAtlas", "bundle0/ui/store/StoreOverlayAtlas");
             Art(512, 128, "bundle0/ui/store/LeftCornerAtlas");
+            // The avatar's own menu (a click on the avatar): its icons' atlas, in 64-pixel cells.
+            Art(1024, 1024, "bundle0/UI/Menu/AnimationsAtlas");
+            Art(64, 64, "bundle0/UI/Menu/nogameicon");
             Art(64, 64, "bundle0/ui/buttons/arrow_left", "bundle0/ui/buttons/arrow_right", "bundle0/ui/thumbnails/thumb_selected", "bundle0/ui/thumbnails/none",
                 "bundle0/ui/thumbnails/white", "bundle0/ui/thumbnails/colorpicker_gradient");
             if (Engine.Resources.ContainsKey("bundle0/stores/cuts/hangers")) return;
