@@ -15,11 +15,11 @@ namespace Program.Tests
         public void DealersCycleTheirMovesBetweenIdles()
         {
             var game = new Game("casino");
+            // The code seeds Random from the clock (dealers, NPC casting), so the run is long enough for several picks.
             game.Do("wait 100");
-            UnityEngine.Random.seed = 7;
             var moves = new Dictionary<string, HashSet<int>> { { "blackjack", new HashSet<int>() }, { "roulette", new HashSet<int>() } };
             var idle = new Dictionary<string, HashSet<bool>> { { "blackjack", new HashSet<bool>() }, { "roulette", new HashSet<bool>() } };
-            for (int i = 0; i < 80; i++)
+            for (int i = 0; i < 200; i++)
             {
                 game.Do("wait 25");
                 foreach (string table in moves.Keys)
@@ -28,7 +28,7 @@ namespace Program.Tests
                     idle[table].Add(Dealer(table).GetCurrentAnimatorStateInfo(0).IsTag(table + "dealer_idle"));
                 }
             }
-            // Each dealer picks a move of its table's game every 5 to 14 seconds, plays it and is back at its idle.
+            // Each dealer picks a move of its table's game every 5 to 14 seconds (about ten in 100 s), plays it and is back at its idle.
             Assert.All(moves.Values, m => Assert.True(m.Count(move => move > 100) > 1));
             Assert.All(idle.Values, states => Assert.Equal(2, states.Count));
             Assert.Equal(100, Dealer("poker").GetInteger("poker"));
