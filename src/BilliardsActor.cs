@@ -68,7 +68,7 @@ public class BilliardsActor
 	{ 
 		L.i("applying destination anim:@", actorDestination.actorAnimation.Encode());
 		Vector3 position = actorDestination.GetWorldPosition(this.billiardTableOriginTransform);
-		Vector3 direction = actorDestination.forward;
+		Vector3 direction = Quaternion.LookRotation(actorDestination.forward).eulerAngles;
 		
 		string animation = null;
 		int? intAnimation = -1;

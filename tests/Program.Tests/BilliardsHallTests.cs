@@ -60,7 +60,7 @@ namespace Program.Tests
         }
 
         [Fact]
-        public void TakeATableAloneAndPlaceTheBallInHand()
+        public void TakeATableAloneAndPlayATurn()
         {
             var hall = new Hall();
             hall.Take("Eight-Ball");
@@ -81,6 +81,73 @@ namespace Program.Tests
             Vector3 marker = root.InverseTransformPoint(GameObject.Find("BallInHandMarker").transform.position);
             Assert.InRange(marker.x, 0.6f, 1.27f);
             Assert.InRange(Mathf.Abs(marker.z), 0f, 0.635f);
+
+            // Dragged back to a valid spot and placed (once the avatar has walked over and put it down): the player's turn.
+            Vector3 at = hall.OnScreen("BallInHandMarker");
+            hall.Game.Do("drag " + (int)at.x + " " + (int)(Screen.height - at.y) + " 904 436 10");
+            hall.Game.Do("tap 1231 671");
+            hall.Game.Do("wait 300");
+            Assert.False(hall.State().isBallInHand);
+            Assert.Contains("Label \"[GAME] " + R.GetString(R.String.LOCAL_YOUR_TURN_STANDARD) + "\"", hall.Game.Screen);
+            // Aim: a drag across the table turns the cue.
+            Transform cue = GameObject.Find("CueForceOrigin").transform;
+            Vector3 aim = cue.forward;
+            hall.Game.Do("drag 600 300 640 300 10");
+            Assert.InRange(Vector3.Angle(aim, cue.forward), 1f, 5f);
+            // Spin: the corner menu's hit-point picker, its cursor dragged up (a hit above the ball's centre), OK.
+            hall.Game.Do("tap 1234 43");
+            hall.Game.Do("wait 50");
+            hall.Game.Do("tap 1070 245");
+            hall.Game.Do("wait 50");
+            Assert.Equal("HitPointPickingCamera", Camera.main.name);
+            hall.Game.Do("drag 640 400 640 350 10");
+            Assert.True(GameObject.Find("HitPointCursor").transform.localPosition.y > 0f);
+            hall.Game.Do("tap 1231 671");
+            hall.Game.Do("wait 30");
+            Assert.Equal("CueCamera", Camera.main.name);
+            // Force: the wheel (turned down) adds to it.
+            Assert.Contains("Label \"50%\"", hall.Game.Screen);
+            hall.Game.Do("scroll -0.4");
+            Assert.Contains("Label \"70%\"", hall.Game.Screen);
+            // Shoot: the balls roll; the white ball ends in a pocket, so it is in hand again.
+            int step = hall.State().step;
+            hall.Game.Do("tap 1231 671");
+            hall.Game.Do("wait 300");
+            Assert.True(hall.State().step > step);
+            Assert.True(hall.State().isBallInHand);
+            Assert.Contains("Label \"[GAME] " + R.GetString(R.String.SINGLEPLAYER_SCRATCHED) + "\"", hall.Game.Screen);
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
+        public void TheAvatarWalksToTheShotAndItsStrokeFiresTheShot()
+        {
+            var hall = new Hall();
+            hall.Take("Eight-Ball");
+            Transform me = Hotspot.hotSunavi.transform;
+            // Ball in hand by the side cushion: the avatar walks to that side of the table, faces it and puts the ball down. (The
+            // facing was handed to the walk as a direction where angles are read: every avatar ended up facing +z.)
+            hall.Game.Do("drag 640 400 904 436 10");
+            hall.Game.Do("tap 1231 671");
+            hall.Game.Do("wait 300");
+            Assert.False(hall.State().isBallInHand);
+            Vector3 side = me.position;
+            Assert.True(Vector3.Angle(Vector3.back, me.forward) < 2f);
+            // Aimed, the avatar walks to where the shot is played from, behind the white ball, and faces along the shot.
+            hall.Game.Do("drag 600 300 640 300 10");
+            hall.Game.Do("wait 150");
+            Vector3 shot = Vector3.ProjectOnPlane(GameObject.Find("CueForceOrigin").transform.forward, Vector3.up);
+            Assert.True(Vector3.Distance(side, me.position) > 0.5f);
+            Assert.True(Vector3.Angle(shot, me.forward) < 2f);
+            // Shoot: the avatar plays the stroke; the balls lie still until its hit (the clip's billiardshot event), then roll.
+            Transform white = Object.FindObjectsOfType<Transform>().First(t => t.name == "CueBall" && Mathf.Abs(t.position.x - 5f) < 2f);
+            Vector3 still = white.position;
+            hall.Game.Do("tap 1231 671");
+            hall.Game.Do("wait 20");
+            Assert.True(me.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsTag("billiardshot"));
+            Assert.Equal(still, white.position);
+            hall.Game.Do("wait 30");
+            Assert.NotEqual(still, white.position);
             Assert.Empty(Engine.Errors);
         }
     

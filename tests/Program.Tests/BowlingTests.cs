@@ -12,21 +12,18 @@ namespace Program.Tests
         readonly ITestOutputHelper output;
         public BowlingTests(ITestOutputHelper output) { this.output = output; }
 
-        /// <summary>Pin Drop's lane, played as the Player joins it. The avatar does not walk by itself: where the game sends
-        /// it, the test arrives for it (the arrival callbacks a walk ends with); the pins a throw knocks down are tipped by the
-        /// test.</summary>
+        /// <summary>Pin Drop's lane, played as the Player joins it: the avatar walks where the game sends it; the pins a throw
+        /// knocks down are tipped by the test.</summary>
         class Lane
         {
             public readonly Game Game = new Game("pindrop");
             public readonly Interactor Activator = GameObject.Find("BowlingLanes/LaneActivator_1/LaneActivator").GetComponent<Interactor>();
             public readonly BowlingBallController Ball = GameObject.Find("ball_1").GetComponent<BowlingBallController>();
             public readonly BowlingPinsSetter Setter = GameObject.Find("BowlingLanes/LaneActivator_1/PinSetter_1").GetComponent<BowlingPinsSetter>();
-            public SurrealNavAgent Me { get { return Hotspot.hotSunavi; } }
 
             public Lane()
             {
                 Game.Do("wait 60");
-                Me.bIsNavigatable = false;
                 Setter.PinGroup.GetComponent<Player.PinDeck>().enabled = false;
             }
 
@@ -46,15 +43,10 @@ namespace Program.Tests
                 Game.Do("click OK");
             }
 
-            /// <summary>One throw: the avatar reaches the ball machine, picks the ball up, reaches the foul line, BOWL is
+            /// <summary>One throw: the avatar walks to the ball machine, picks the ball up, walks to the foul line, BOWL is
             /// pressed, the ball rolls and the given pins fall; returns when the pin setter has set the pins again.</summary>
             public void Throw(params int[] pins)
             {
-                Assert.True(Until(() => Setter.currentPinSetterCommand == BowlingPinsSetter.PinSetterCommand.SetStandingPins
-                    && Ball.ballState == BowlingBallController.BowlingBallState.ReadyForPickup && !Me.IsInGameControlState("pickupball")));
-                Activator.OnInteractorArrival(Me);
-                Assert.True(Until(() => Ball.transform.parent != null));
-                Ball.ArrivedAtBowlingLocation(Me);
                 Vector2 bowl = Vector2.zero;
                 Assert.True(Until(() => (bowl = BowlButton()) != Vector2.zero));
                 Game.Do("tap " + bowl.x + " " + bowl.y);

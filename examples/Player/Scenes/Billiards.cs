@@ -24,6 +24,9 @@ namespace Player
                 AssetBundleLoader.ourbundles["bundle0"] = new AssetBundleLoader.ProcessedBundle { assetBundle = Engine.Bundle("bundle0.unity3d"), ra = AssetBundleLoader.ResourceAvailability.Available };
             Hub();
             Network();
+            // The player's avatar plays its billiards moves (its controller's billiards states, missing art).
+            GameObject me = GameObject.Find("Avatars/" + FBRouter.SuggestedAvatarName);
+            if (me.GetComponent<BilliardClips>() == null) me.AddComponent<BilliardClips>();
             // The corner menu cuts 128-pixel icons from its atlas: four in a row, two rows.
             Art(512, 256, "bundle0/UI/Menu/BilliardsAtlas");
             Art("bundle0/ui/Billiard/Textures/billiard_gui", "bundle0/UI/modalDialog");
@@ -115,13 +118,14 @@ namespace Player
             foreach (string name in new[] { "valid", "invalid", "fakeWhiteball" })
                 Part(marker, name, Vector3.zero, Vector3.one, Shape.Renderer);
 
-            // The hit-point picker looks at a big ball in front of its own camera.
-            var picker = Part(root, "HitPointPicker", new Vector3(0f, -5f, 0f), Vector3.one);
+            // The hit-point picker rides with the cue camera (its own camera takes the cue camera's place when it opens): a big
+            // ball over the white ball, a metre ahead, and the plane its cursor moves on.
+            var picker = Part(GameObject.Find("CueCamera"), "HitPointPicker", Vector3.zero, Vector3.one);
             var pickerCamera = GameObject.Find("HitPointPickingCamera");
             pickerCamera.transform.SetParent(picker.transform, false);
             pickerCamera.transform.localPosition = Vector3.zero;
-            Part(picker, "HitPointMarkerBall", new Vector3(0f, 0f, 1f), Vector3.one * 0.57f, Shape.Sphere | Shape.Renderer);
-            Part(picker, "HitPointPickingRaycastPlane", new Vector3(0f, 0f, 0.8f), new Vector3(2f, 2f, 0.01f), Shape.Box);
+            Part(picker, "HitPointMarkerBall", new Vector3(0f, 0f, 1f), Vector3.one * 0.57f, Shape.Renderer);
+            Part(picker, "HitPointPickingRaycastPlane", new Vector3(0f, 0f, 0.8f), new Vector3(1f, 1f, 0.01f), Shape.Box);
             var cursor = Part(picker, "HitPointCursor", new Vector3(0f, 0f, 0.7f), Vector3.one);
             Part(cursor, "HitPointCursorCross", Vector3.zero, Vector3.one, Shape.Renderer);
             Part(cursor, "HitPointMarkerGreenSphere", Vector3.zero, Vector3.one, Shape.Renderer);
@@ -146,6 +150,45 @@ namespace Player
             if ((shape & Shape.Sphere) != 0) go.AddComponent<SphereCollider>();
             if ((shape & (Shape.Renderer | Shape.Sphere)) != 0) go.AddComponent<MeshRenderer>();
             return go;
+        }
+    }
+
+    /// <summary>
+    /// The billiards part of the avatar's animator controller (missing art): while "billiards" holds a move, the standing avatar
+    /// plays it on the base layer. The idle with the cue is tagged "LocomotionComplete.billiards"; a stroke or the white-ball
+    /// placement ("billiardshot") raises the billiardshot event at the point of its clip the code gives
+    /// (BilliardActorAnimation.GetPercentForAnimationEvent); the other moves are "billiards_nonreentrant". A move played, its clip
+    /// ends (billiardshotended) and the avatar holds the cue again (blrd_idle), as the code's transition check has it.
+    /// </summary>
+    public class BilliardClips : MonoBehaviour
+    {
+        public float ClipLength = 1.5f;
+        Animator animator;
+        NavLocomotionStates states;
+        bool hit;
+
+        void Update()
+        {
+            if (animator == null)
+            {
+                animator = GetComponent<Animator>();
+                states = GetComponent<NavLocomotionStates>();
+                foreach (SurrealNavAgent.BilliardMoves move in System.Enum.GetValues(typeof(SurrealNavAgent.BilliardMoves)))
+                    animator.DefineState("billiards." + move, ClipLength, move == SurrealNavAgent.BilliardMoves.blrd_idle ? "LocomotionComplete.billiards"
+                        : new BilliardActorAnimation(move).IsAnActionAnimation() ? "billiardshot" : "billiards_nonreentrant");
+            }
+            var playing = (SurrealNavAgent.BilliardMoves)animator.GetInteger("billiards");
+            states.GameState = playing == SurrealNavAgent.BilliardMoves.no_billiard ? null : "billiards." + playing;
+            AnimatorStateInfo state = animator.GetCurrentAnimatorStateInfo(0);
+            if (playing <= SurrealNavAgent.BilliardMoves.blrd_idle || !state.IsName(states.GameState)) { hit = false; return; }
+            if (!hit && state.IsTag("billiardshot") && state.normalizedTime >= BilliardActorAnimation.GetPercentForAnimationEvent(playing))
+            {
+                hit = true;
+                SendMessage("billiardshot", (int)playing);
+            }
+            if (state.normalizedTime < 1f) return;
+            SendMessage("billiardshotended", (int)playing);
+            animator.SetInteger("billiards", (int)SurrealNavAgent.BilliardMoves.blrd_idle);
         }
     }
 }

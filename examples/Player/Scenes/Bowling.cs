@@ -129,15 +129,14 @@ namespace Player
 
         /// <summary>The player's avatar with hands that hold (missing art): the joints of its hands (the thumbs and ring fingers a
         /// held object is placed between, eight children in all: a hand with more holds something), the controller's layers (the
-        /// right and left hand holding layers 2 and 3, the game-control layer 5), its idle as the end of a walk, and the clip
-        /// events of AvatarClips. Made once, as the avatar is.</summary>
+        /// right and left hand holding layers 2 and 3, the game-control layer 5) and the clip events of AvatarClips. Made once, as
+        /// the avatar is.</summary>
         static GameObject Hands()
         {
             GameObject me = GameObject.Find("Avatars/" + FBRouter.SuggestedAvatarName);
             if (me == null || me.GetComponent<AvatarClips>() != null) return me;
             Animator animator = me.GetComponent<Animator>();
             animator.SetLayers("Base Layer", "Base Layer 1", "righthandhold", "lefthandhold", "Base Layer 4", "AUX", "Talking");
-            animator.DefineState("Idle", 1f, "LocomotionComplete");
             me.AddComponent<AvatarClips>();
             foreach (string side in new[] { "left", "right" })
             {

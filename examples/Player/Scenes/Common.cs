@@ -1,4 +1,5 @@
-// Objects that many scenes hold: the game's hub and a camera. Missing art is a blank placeholder registered by path.
+// Objects that many scenes hold: the game's hub, a camera, the avatars' locomotion states. Missing art is a blank placeholder
+// registered by path.
 using UnityEngine;
 
 namespace Player
@@ -21,7 +22,7 @@ namespace Player
         /// The networking hub Hotspot with its PhotonView (it keeps itself across level loads, so it is made once), what each
         /// scene gives it (the location manager, the VR menu the avatars look up, the prefabs it makes in a room), and, made
         /// once as well, the avatar holder "Avatars" with the local player's avatar, built from the avatar JSON as the start-up
-        /// left it (a test player's when a scene is started by itself).
+        /// left it (a test player's when a scene is started by itself), with its controller's locomotion states.
         /// </summary>
         public static Hotspot Network()
         {
@@ -58,7 +59,19 @@ namespace Player
             AvatarPrefab("bundle0/characters/male_highpoly_fbx");
             AvatarPrefab("bundle0/characters/female_highpoly_fbx");
             Surreal.OnNewActor(HotelServices.AvatarJson);
+            LocomotionStates(GameObject.Find("Avatars/" + FBRouter.SuggestedAvatarName).GetComponent<Animator>());
             return hotspot;
+        }
+
+        /// <summary>The base layer of the avatars' animator controller (missing art): its idle, walk, sit and bartender idle states
+        /// with the tags the code checks, played by NavLocomotionStates.</summary>
+        static void LocomotionStates(Animator animator)
+        {
+            animator.DefineState("Idle", 1f, "LocomotionComplete");
+            animator.DefineState("Locomotion.WalkRun", 1f, "walk");
+            animator.DefineState("sit_idle.sit_idle", 1f, "LocomotionComplete.sit");
+            animator.DefineState("bartender.bar_idle1", 1f, "bartender_idle");
+            animator.gameObject.AddComponent<NavLocomotionStates>();
         }
 
         /// <summary>A camera tagged MainCamera at a position, looking along +z.</summary>
@@ -78,6 +91,29 @@ namespace Player
             foreach (string path in paths)
                 if (!Engine.Resources.ContainsKey(path))
                     Engine.Resources[path] = new Texture2D(width, height) { name = path.Substring(path.LastIndexOf('/') + 1) };
+        }
+    }
+
+    /// <summary>
+    /// The avatars' animator controller (missing art), base layer only: the avatar idles (a bartender in his bar idle), walks
+    /// while its speed is up, sits while "sit" is set and, standing, plays the state a game's clips hold it in (GameState);
+    /// standing, it turns on the spot toward the side "Direction" gives (right positive), as the controller's turn states do.
+    /// </summary>
+    public class NavLocomotionStates : MonoBehaviour
+    {
+        public float TurnSpeed = 120f;
+        public string GameState;
+        Animator animator;
+
+        void Update()
+        {
+            if (animator == null) animator = GetComponent<Animator>();
+            bool sitting = animator.GetBool("sit"), walking = !sitting && animator.GetFloat("Speed") > 0.1f;
+            string state = sitting ? "sit_idle.sit_idle" : walking ? "Locomotion.WalkRun" : GameState
+                ?? (animator.GetInteger("bartender") != 0 ? "bartender.bar_idle1" : "Locomotion.Idle");
+            if (!animator.GetCurrentAnimatorStateInfo(0).IsName(state)) animator.Play(state, 0);
+            float direction = animator.GetFloat("Direction");
+            if (!sitting && !walking && Mathf.Abs(direction) > 0.5f) transform.Rotate(0f, Mathf.Sign(direction) * TurnSpeed * Time.deltaTime, 0f);
         }
     }
 }

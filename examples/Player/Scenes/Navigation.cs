@@ -177,12 +177,8 @@ namespace Player
         {
             Animator animator = go.AddComponent<Animator>();
             animator.SetLayers("Base Layer", "Dance", "RightHandHoldDrink", "LeftHandHoldDrink", "UpperBodyExpression", "GameControl", "TalkingHead");
-            animator.DefineState("Idle", 1f, "LocomotionComplete");
-            animator.DefineState("Locomotion.WalkRun", 1f, "walk");
-            animator.DefineState("sit_idle.sit_idle", 1f, "LocomotionComplete.sit");
-            animator.DefineState("bartender.bar_idle1", 1f, "bartender_idle");
+            LocomotionStates(animator);
             animator.AddBehaviour(new AdjustRootToNavmesh());
-            go.AddComponent<NavLocomotionStates>();
             Transform root = NavBone(go.transform, "ROOT", Vector3.zero);
             Transform hips = NavBone(root, "Hips", new Vector3(0f, 1f, 0f));
             foreach (string side in new[] { "Left", "Right" })
@@ -206,23 +202,6 @@ namespace Player
             t.parent = parent;
             t.localPosition = local;
             return t;
-        }
-    }
-
-    /// <summary>
-    /// The avatars' animator controller (missing art), base layer only: the avatar idles (a bartender in his bar idle), walks
-    /// while its speed is up and sits while "sit" is set.
-    /// </summary>
-    public class NavLocomotionStates : MonoBehaviour
-    {
-        Animator animator;
-
-        void Update()
-        {
-            if (animator == null) animator = GetComponent<Animator>();
-            string state = animator.GetBool("sit") ? "sit_idle.sit_idle" : animator.GetFloat("Speed") > 0.1f ? "Locomotion.WalkRun"
-                : animator.GetInteger("bartender") != 0 ? "bartender.bar_idle1" : "Locomotion.Idle";
-            if (!animator.GetCurrentAnimatorStateInfo(0).IsName(state)) animator.Play(state, 0);
         }
     }
 }
