@@ -63,7 +63,7 @@ namespace Program.Tests
             Assert.True(highest > 0f);
             // Every second a new outfit: one top, one pair of bottoms and one pair of shoes worn.
             foreach (Transform part in demo.Find("clothes"))
-                Assert.Single(part.Cast<Transform>().Where(option => option.gameObject.activeSelf));
+                Assert.Single(part.Cast<Transform>(), option => option.gameObject.activeSelf);
             Assert.Empty(Engine.Errors);
         }
 
