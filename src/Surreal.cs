@@ -1,5 +1,6 @@
 using UnityEngine;
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 
@@ -71,15 +72,21 @@ public class Surreal : MonoBehaviour
 	{
 		opi.DetectPointingInput();
 		// Message boxes own the input while one is open, then the listbox, then the corner menu (its corner button too
-		// while closed); the rest goes to the scene, where the local avatar walks, sits or interacts.
-		if (!messageBox.ManageInput(opi) && !listBox.ManageInput(opi) && !menu.ManageMenuInput(opi))
-		{
-			// The stalking camera is kept once found: a game may switch it off for its own camera, and the avatar's input
-			// then goes to the game's GUI (LookForUserInput).
-			if (scam == null) scam = FindObjectOfType<PhatRobit.SimpleRpgCamera>();
-			if (Hotspot.hotSunavi != null && scam != null)
-				Hotspot.hotSunavi.LookForUserInput(opi, scam, FindObjectOfType<SurrealReticle>());
-		}
+		// while closed); the rest goes to the scene, unless a modal dialog (a store's rack) has it.
+		if (!messageBox.ManageInput(opi) && !listBox.ManageInput(opi) && !menu.ManageMenuInput(opi) && !bInModalDialog)
+			StartCoroutine(SceneInput());
+	}
+
+	/// <summary>At the end of the frame, the input the GUI's buttons left goes to the scene, where the local avatar walks,
+	/// sits or interacts.</summary>
+	IEnumerator SceneInput()
+	{
+		yield return new WaitForEndOfFrame();
+		// The stalking camera is kept once found: a game may switch it off for its own camera, and the avatar's input
+		// then goes to the game's GUI (LookForUserInput).
+		if (scam == null) scam = FindObjectOfType<PhatRobit.SimpleRpgCamera>();
+		if (Hotspot.hotSunavi != null && scam != null)
+			Hotspot.hotSunavi.LookForUserInput(opi, scam, FindObjectOfType<SurrealReticle>());
 	}
 
 	void OnGUI()
@@ -160,7 +167,8 @@ public class Surreal : MonoBehaviour
 
 	// ---------------------------------------------------------------- actors
 
-	/// <summary>Creates the actor an avatar's JSON describes under the avatar holder and registers it by name.</summary>
+	/// <summary>Creates the actor an avatar's JSON describes under the avatar holder and registers it by name; its name label
+	/// follows it on the main camera's view.</summary>
 	public static Actor OnNewActor(string strJson)
 	{
 		if (goAvatarHolder == null)
@@ -174,6 +182,8 @@ public class Surreal : MonoBehaviour
 		actors[actor.go.name] = actor;
 		if (bIsTheStar)
 			Star = actor;
+		if (Camera.main != null)
+			actor.CreateLabel(actor.go);
 		return actor;
 	}
 
@@ -381,8 +391,9 @@ public class Surreal : MonoBehaviour
 		int iCell = 64;
 		foreach (Texture2D t2d in at2d)
 			iCell = Mathf.Max(iCell, Mathf.Max(t2d.width, t2d.height));
-		int iPerRow = FindSquare(Mathf.Max(1, iCount));
-		iSize = Mathf.NextPowerOfTwo(iPerRow * iCell);
+		iSize = Mathf.NextPowerOfTwo(FindSquare(Mathf.Max(1, iCount)) * iCell);
+		// The pickers read an atlas as rows of (width / cell) cells.
+		int iPerRow = iSize / iCell;
 		Texture2D t2dAtlas = new Texture2D(iSize, iSize, TextureFormat.ARGB32, false);
 		for (int i = 0; i < iCount; i++)
 		{

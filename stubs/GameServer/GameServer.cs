@@ -1,7 +1,7 @@
 // Stand-in for the game's web services (a game's server: a plain stand-in on 127.0.0.1): Hotel.asmx, Billing.asmx,
 // Inventory.asmx, Scores.asmx, the chat service's Chat.asmx, asset bundle downloads and screenshot uploads, answered in the
 // formats that src parses (plain JSON or plain text, no XML wrapper). State is built only from what the code sent; nothing
-// is canned beyond the empty start. Billing answers unpaid: a balance of zero and every debit refused ("-1") until a
+// is canned beyond the empty start but the shops' catalogues, missing content the Player's shop scenes stock. Billing answers unpaid: a balance of zero and every debit refused ("-1") until a
 // test's own Credit call. Asset bundles are missing art: an empty body. An unknown endpoint answers 404.
 using System;
 using System.Collections.Generic;
@@ -54,6 +54,8 @@ public static class GameServer
         new Dictionary<string, Dictionary<string, Dictionary<string, int>>>();                             // "game.category" -> table -> avatar -> score
     static readonly Dictionary<string, int> balances = new Dictionary<string, int>();
     static readonly Dictionary<string, List<JsonObject>> journals = new Dictionary<string, List<JsonObject>>();
+    static readonly Dictionary<string, List<JsonObject>> owned = new Dictionary<string, List<JsonObject>>();             // AvatarName -> SKUs bought
+    static readonly Dictionary<string, JsonArray> catalogues = new Dictionary<string, JsonArray>(StringComparer.OrdinalIgnoreCase);  // scene -> SKUs
     static readonly Dictionary<string, string[]> purchaseTokens = new Dictionary<string, string[]>();
     static int counter;
 
@@ -102,7 +104,7 @@ public static class GameServer
         {
             requests.Clear(); avatars.Clear(); decks.Clear(); deckOf.Clear(); sessions.Clear(); sceneGroups.Clear();
             activities.Clear(); demoChars.Clear(); screenshots.Clear(); chat.Clear(); scores.Clear(); balances.Clear();
-            journals.Clear(); purchaseTokens.Clear(); forced.Clear(); counter = 0;
+            journals.Clear(); purchaseTokens.Clear(); forced.Clear(); owned.Clear(); catalogues.Clear(); counter = 0;
         }
     }
 
@@ -121,6 +123,13 @@ public static class GameServer
     public static void AnswerWith(string endpoint, int status, string text)
     {
         lock (gate) { Answer answer = Text(text); answer.Status = status; forced[endpoint] = answer; }
+    }
+
+    /// <summary>The stand-in's control for a shop's catalogue (missing content, which the Player's shop scenes give): the SKUs
+    /// (SKUName and RealsPrice) GetSceneSpecificSKUs answers for that scene.</summary>
+    public static void Stock(string scene, params (string sku, int price)[] skus)
+    {
+        lock (gate) catalogues[scene] = new JsonArray(skus.Select(k => (System.Text.Json.Nodes.JsonNode)new JsonObject { ["SKUName"] = k.sku, ["RealsPrice"] = k.price }).ToArray());
     }
 
     /// <summary>A copy of the requests received since the start or the last Reset.</summary>
@@ -183,7 +192,7 @@ public static class GameServer
                 Func<string, string> a = key => args.TryGetValue(key, out string v) ? v : "";
                 Answer answer = name == "hotel" ? Hotel(segments[service + 1], a, files)
                     : name == "billing" ? Billing(segments[service + 1], a)
-                    : name == "inventory" ? Inventory(segments[service + 1])
+                    : name == "inventory" ? Inventory(segments[service + 1], a)
                     : name == "scores" ? Scores(segments[service + 1], a)
                     : name == "chat" ? Chat(segments[service + 1], a) : null;
                 return answer ?? NotFound();
@@ -392,8 +401,17 @@ public static class GameServer
                     ["ActivityDetails"] = ListOf(journals.TryGetValue(user, out List<JsonObject> journal) ? journal : new List<JsonObject>()),
                 });
             case "DebitUserBySKU":
-                // The SKU catalogue is empty (Inventory.asmx), so no SKU has a price here: a SKU debit takes 1 Real.
-                return Text(Debit(user, 1, a("SKUName"), ""));
+            {
+                // The SKU catalogue is empty (Inventory.asmx), so no SKU has a price here: a SKU debit takes 1 Real. What is
+                // bought is the player's, with the JSON the code sent for it.
+                string result = Debit(user, 1, a("SKUName"), "");
+                if (result == "0")
+                {
+                    if (!owned.TryGetValue(user, out List<JsonObject> items)) owned[user] = items = new List<JsonObject>();
+                    items.Add(new JsonObject { ["SKUName"] = a("SKUName"), ["json"] = a("SKUJson") });
+                }
+                return Text(result);
+            }
             case "DebitUserByAmount":
                 return Text(int.TryParse(a("sRealsDebit"), out int amount) && amount >= 0 ? Debit(user, amount, "", a("sReason")) : "");
         }
@@ -419,15 +437,20 @@ public static class GameServer
             ["JournalEntryType"] = type, ["JournalEntryAmount"] = amount, ["PaymentTransactionID"] = 0, ["SKUID"] = 0, ["SKUName"] = sku, ["ReasonCode"] = reason });
     }
 
-    // ---------------------------------------------------------------- Inventory.asmx: the catalogue is empty
+    // ---------------------------------------------------------------- Inventory.asmx
 
-    static Answer Inventory(string endpoint)
+    /// <summary>The catalogue is empty but for what a shop scene stocked; asked for a player's clothes (the closet), the SKUs they
+    /// bought.</summary>
+    static Answer Inventory(string endpoint, Func<string, string> a)
     {
         switch (endpoint)
         {
-            case "GetSceneSpecificSKUs":
             case "GetClothes":
+                if (a("AvatarName") != "" && owned.TryGetValue(a("AvatarName"), out List<JsonObject> items))
+                    return Json(new JsonObject { ["skulist"] = ListOf(items) });
                 return Json(new JsonObject { ["skulist"] = new JsonArray() });
+            case "GetSceneSpecificSKUs":
+                return Json(new JsonObject { ["skulist"] = catalogues.TryGetValue(a("ApplicableScene"), out JsonArray skus) ? skus.DeepClone() : new JsonArray() });
             case "GetPatternData":
             case "GetShaderData":
             case "GetColorData":

@@ -54,10 +54,7 @@ namespace Player
             if (string.IsNullOrEmpty(FBRouter.SuggestedAvatarName))
                 FBRouter.SuggestedAvatarName = new Json(HotelServices.AvatarJson).Get("name", string.Empty);
             PhotonNetwork.playerName = FBRouter.SuggestedAvatarName;
-            if (!Engine.Resources.ContainsKey("json/AvatarLayerDefinitions"))
-                Engine.Resources["json/AvatarLayerDefinitions"] = new TextAsset("{\"avatar\":[{\"name\":\"body\",\"layers\":[{\"name\":\"skin\"}]}]}");
-            AvatarPrefab("bundle0/characters/male_highpoly_fbx");
-            AvatarPrefab("bundle0/characters/female_highpoly_fbx");
+            AvatarArt();
             Surreal.OnNewActor(HotelServices.AvatarJson);
             LocomotionStates(GameObject.Find("Avatars/" + FBRouter.SuggestedAvatarName).GetComponent<Animator>());
             return hotspot;
@@ -67,10 +64,12 @@ namespace Player
         /// with the tags the code checks, played by NavLocomotionStates.</summary>
         static void LocomotionStates(Animator animator)
         {
+            if (animator.GetComponent<NavLocomotionStates>() != null) return;   // the navigation rig has them already
             animator.DefineState("Idle", 1f, "LocomotionComplete");
             animator.DefineState("Locomotion.WalkRun", 1f, "walk");
             animator.DefineState("sit_idle.sit_idle", 1f, "LocomotionComplete.sit");
             animator.DefineState("bartender.bar_idle1", 1f, "bartender_idle");
+            animator.DefineState("tattoo.tattoo_lie", 1f, "LocomotionComplete.tattoo");
             animator.gameObject.AddComponent<NavLocomotionStates>();
         }
 
@@ -96,8 +95,9 @@ namespace Player
 
     /// <summary>
     /// The avatars' animator controller (missing art), base layer only: the avatar idles (a bartender in his bar idle), walks
-    /// while its speed is up, sits while "sit" is set and, standing, plays the state a game's clips hold it in (GameState);
-    /// standing, it turns on the spot toward the side "Direction" gives (right positive), as the controller's turn states do.
+    /// while its speed is up, sits while "sit" is set (lies on a tattoo couch while "tattoosit" is) and, standing, plays the
+    /// state a game's clips hold it in (GameState); standing, it turns on the spot toward the side "Direction" gives (right
+    /// positive), as the controller's turn states do.
     /// </summary>
     public class NavLocomotionStates : MonoBehaviour
     {
@@ -108,8 +108,9 @@ namespace Player
         void Update()
         {
             if (animator == null) animator = GetComponent<Animator>();
-            bool sitting = animator.GetBool("sit"), walking = !sitting && animator.GetFloat("Speed") > 0.1f;
-            string state = sitting ? "sit_idle.sit_idle" : walking ? "Locomotion.WalkRun" : GameState
+            bool lying = animator.GetInteger("tattoosit") != 0, sitting = lying || animator.GetBool("sit");
+            bool walking = !sitting && animator.GetFloat("Speed") > 0.1f;
+            string state = lying ? "tattoo.tattoo_lie" : sitting ? "sit_idle.sit_idle" : walking ? "Locomotion.WalkRun" : GameState
                 ?? (animator.GetInteger("bartender") != 0 ? "bartender.bar_idle1" : "Locomotion.Idle");
             if (!animator.GetCurrentAnimatorStateInfo(0).IsName(state)) animator.Play(state, 0);
             float direction = animator.GetFloat("Direction");

@@ -17,7 +17,7 @@ namespace Player
             NavBox(colliders, "cafetable_000", SurrealNavAgent.ciLayerTable, new Vector3(-6f, 0.4f, 4f), new Vector3(1.2f, 0.8f, 1.2f));
             NavBox(colliders, "Door_greathall", SurrealNavAgent.ciLayerDoor, new Vector3(0f, 1.1f, 8f), new Vector3(1.5f, 2.2f, 0.2f));
             // A door to the other end of this deck (its teleport lands the player at the far door) and the deck's elevator car.
-            GameObject stern = NavBox(colliders, "Door_lidodeck_stern_bow", SurrealNavAgent.ciLayerDoor, new Vector3(8f, 1.1f, -8f), new Vector3(1.5f, 2.2f, 0.2f));
+            GameObject stern = NavBox(colliders, "Door_lidodeck_stern_bow", SurrealNavAgent.ciLayerDoor, new Vector3(8f, 1.1f, -6f), new Vector3(1.5f, 2.2f, 0.2f));
             stern.AddComponent<TeleportManager>().TargetLocation = NavBox(colliders, "Door_bow", SurrealNavAgent.ciLayerDoor, new Vector3(-12f, 1.1f, 12f), new Vector3(1.5f, 2.2f, 0.2f)).transform;
             stern.GetComponent<TeleportManager>().TargetAnimationState = string.Empty;
             NavBone(colliders, "elevator_car", new Vector3(12f, 0f, 0f)).gameObject.AddComponent<ElevatorManager>();

@@ -95,8 +95,7 @@ namespace Player
             if (Engine.Resources.ContainsKey(path)) return;
             Engine.Resources[path] = Engine.MakeAsset(path.Substring(path.LastIndexOf('/') + 1), go =>
             {
-                foreach (string part in new[] { "head", "body", "left_eye", "right_eye" })
-                    new GameObject(part).AddComponent<MeshRenderer>().transform.parent = go.transform;
+                AvatarParts(go);
                 foreach (string bone in new[] { "Head", "LeftUpperLeg", "LeftLowerLeg", "LeftFoot", "LeftToes", "RightUpperLeg", "RightLowerLeg",
                     "RightFoot", "LeftLowerArm", "LeftHand", "RightHand" })
                     new GameObject(bone).transform.parent = go.transform;

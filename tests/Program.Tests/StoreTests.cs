@@ -1,0 +1,272 @@
+using System;
+using System.Linq;
+using System.Text.RegularExpressions;
+using UnityEngine;
+using Xunit;
+
+namespace Program.Tests
+{
+    public class StoreTests
+    {
+        /// <summary>The images of that name the last frame drew, as rects.</summary>
+        static Rect[] Images(Game game, string name)
+        {
+            return Regex.Matches(game.Screen, "Image \"" + name + "\" \\((-?\\d+),(-?\\d+),(\\d+),(\\d+)\\)")
+                .Select(m => new Rect(float.Parse(m.Groups[1].Value), float.Parse(m.Groups[2].Value), float.Parse(m.Groups[3].Value), float.Parse(m.Groups[4].Value))).ToArray();
+        }
+
+        static string Tap(Rect r, float dx = 0f) { return "tap " + (r.center.x + dx) + " " + r.center.y; }
+
+        /// <summary>The player clicks the display on the left (the rack of tops; in the closet the shelf of tops) at its right end
+        /// (clear of the avatar standing before it), steps up to it and its rack opens.</summary>
+        static void Browse(Game game)
+        {
+            Assert.True(Until(game, () => Hotspot.hotSunavi != null && Hotspot.hotSunavi.bInitialized));
+            game.Do("wait 50");
+            game.Do("tap 478 423");
+            game.Do("wait 40");
+        }
+
+        /// <summary>The clothing store, its rack of tops open.</summary>
+        static Game AtTheTopRack()
+        {
+            var game = new Game("storebristolfashion");
+            Browse(game);
+            return game;
+        }
+
+        static Material Worn(string path) { return Surreal.FindChild(Surreal.Star.go, path).GetComponent<Renderer>().sharedMaterial; }
+
+        static bool Until(Game game, Func<bool> done, int frames = 1000)
+        {
+            for (int i = 0; i < frames && !done(); i++) game.Do("wait 1");
+            return done();
+        }
+
+        /// <summary>A shop whose serving person (the hairdresser, the tattoo artist) has greeted the player and come over.</summary>
+        static Game Served(string scene)
+        {
+            var game = new Game(scene);
+            Func<MonoBehaviour> server = () => (MonoBehaviour)UnityEngine.Object.FindObjectOfType<Hairdresser>() ?? UnityEngine.Object.FindObjectOfType<TattooArtist>();
+            Assert.True(Until(game, () => server() != null && (server() is Hairdresser h ? h.sunaviCustomer : ((TattooArtist)server()).sunaviCustomer) != null));
+            game.Do("wait 50");
+            Assert.True(Until(game, () => !server().GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("Locomotion.WalkRun")));
+            game.Do("wait 300");   // and turned to face the player
+            return game;
+        }
+
+        static bool Wears(string path) { GameObject go = Surreal.FindChild(Surreal.Star.go, path); return go != null && go.activeSelf; }
+
+        [Fact]
+        public void ClothingStoreTriesOnBuysAndPutsOn()
+        {
+            Game game = AtTheTopRack();
+            // The swatch left of the centre one (the first colour) is the item's pattern; TRY (the last atlas button) shows it.
+            Rect first = Images(game, "white").OrderByDescending(r => r.width).First();
+            game.Do(Tap(first, -first.width / 2f - 5f));
+            game.Do(Tap(Images(game, "StoreAtlas").Last()));
+            game.Do("wait 30");
+            Assert.True(Wears("clothing/top2"));
+            Assert.False(Wears("clothing/top1"));
+            Assert.Equal("stripes", Worn("clothing/top2").GetTexture("_Detail").name);
+
+            // Buying (the corner's second button while trying on) is refused: the account holds no Reals.
+            game.Do(Tap(Images(game, "LeftCornerAtlas")[1]));
+            game.Do("wait 30");
+            Assert.Contains("Label \"Let's Get Reals\"", game.Screen);
+            game.Do("click Cancel");
+
+            // Credited, bought from the rack and put on.
+            GameServer.Credit(global::Player.Scenes.AvatarPlayerName, 100);
+            Browse(game);
+            Assert.False(Wears("clothing/top2"));   // the try-on is over
+            game.Do(Tap(Images(game, "StoreAtlas").Reverse().Skip(1).First()));
+            game.Do("wait 30");
+            Assert.Contains("Label \"Put It On?\"", game.Screen);
+            game.Do("click Yes");
+            game.Do("wait 30");
+            Assert.True(Wears("clothing/top2"));
+            Assert.Equal("stripes", Worn("clothing/top2").GetTexture("_Detail").name);
+            Assert.Contains(GameServer.Requests, r => r.Path.EndsWith("DebitUserBySKU") && r.Form["SKUName"] == "clothing_male_top2");
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
+        public void PatternNamedWithAHashIsWoven()
+        {
+            Game game = AtTheTopRack();
+            // The next item (right of the selected one), the Tee: white, or the pattern "flowers#2".
+            Rect item = Images(game, "thumb_selected").OrderByDescending(r => r.width).First();
+            game.Do(Tap(item, item.width / 2f + 20f));
+            Rect first = Images(game, "white").OrderByDescending(r => r.width).First();
+            game.Do(Tap(first, first.width / 2f + 5f));
+            game.Do(Tap(Images(game, "StoreAtlas").Last()));
+            game.Do("wait 30");
+            Assert.Equal("flowers", Worn("clothing/top3").GetTexture("_Detail").name);
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
+        public void BuyMoreRealsBuysReals()
+        {
+            Game game = AtTheTopRack();
+            game.Do(Tap(Images(game, "StoreAtlas").Reverse().Skip(1).First()));
+            game.Do("wait 30");
+            game.Do("click Buy More Reals");
+            game.Do("wait 30");
+            Assert.Single(GameServer.Requests, r => r.Path.EndsWith("DebitUserBySKU"));
+            Assert.Contains(GameServer.Requests, r => r.Path.EndsWith("GetPurchaseToken"));
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
+        public void ClosetWearsWhatWasBoughtAndGoesBack()
+        {
+            // Bought in the store (credited) and not put on there.
+            Game game = AtTheTopRack();
+            GameServer.Credit(global::Player.Scenes.AvatarPlayerName, 100);
+            Rect first = Images(game, "white").OrderByDescending(r => r.width).First();
+            game.Do(Tap(first, -first.width / 2f - 5f));
+            game.Do(Tap(Images(game, "StoreAtlas").Reverse().Skip(1).First()));
+            game.Do("wait 30");
+            game.Do("click No");
+            Assert.False(Wears("clothing/top2"));
+
+            // To the closet (a tap on one's own avatar, its menu corner, the closet icon), where the shelf of tops holds it,
+            // in its pattern, to wear.
+            game.Do("wait 30");   // a tap within 30 frames of the last is not taken
+            Vector3 star = Camera.main.WorldToScreenPoint(Hotspot.hotSunavi.animator.bodyPosition);
+            game.Do("tap " + (int)star.x + " " + (int)(Screen.height - star.y));
+            game.Do("wait 30");
+            game.Do(Tap(Images(game, "SurrealMenuFrameCornerSelected")[0]));
+            game.Do("wait 30");
+            game.Do("tap 1053 141");
+            game.Do("wait 30");
+            game.Do("click Yes");
+            game.Do("wait 400");
+            Assert.Equal("closet", Application.loadedLevelName);
+            Browse(game);
+            game.Do("tap 640 351");   // its colour row's one swatch (the pattern it was bought in): without it, it would be dyed green
+            game.Do(Tap(Images(game, "StoreAtlas").Last()));
+            game.Do("wait 30");
+            Assert.True(Wears("clothing/top2"));
+            Assert.Equal("stripes", Worn("clothing/top2").GetTexture("_Detail").name);
+            Assert.Equal("clothing_male_top2", Worn("clothing/top2").mainTexture.name);
+
+            // The corner button goes back where the player came from.
+            game.Do(Tap(Images(game, "LeftCornerAtlas")[0]));
+            game.Do("wait 30");
+            game.Do("click Yes");
+            game.Do("wait 400");
+            Assert.Equal("storebristolfashion", Application.loadedLevelName);
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
+        public void CostumeChangeOfAnAvatarNotHereFinishesQuietly()
+        {
+            // A player who just came in (their avatar not made yet) tries something on: the room hears of it.
+            Game game = AtTheTopRack();
+            PhotonPlayer newcomer = PhotonNetwork.AddRemotePlayer("tester2");
+            Hotspot.Router.ReceiveRpc("BroadcastDramaticCostumeChange", newcomer, 0, 0, 0, -1, -1, false);
+            game.Do("wait 40");
+            Assert.Empty(Engine.Errors);
+        }
+
+        /// <summary>The player goes to the salon's chair or the parlour's couch (a tap on its place on the screen); the hairdresser
+        /// or tattoo artist walks over and opens her rack.</summary>
+        static Game Seated(string scene)
+        {
+            Game game = Served(scene);
+            game.Do("tap 363 587");
+            Assert.True(Until(game, () => game.Screen.Contains("DialogBackgroundDark")));
+            game.Do("wait 30");
+            return game;
+        }
+
+        [Fact]
+        public void HaircutTriedRefusedUnpaidThenBoughtKeptAndSaved()
+        {
+            Game game = Seated("storecutaways");
+            Assert.Contains("Label \"[Hairdresser] Hi there, tester1, what will it be today?\"", game.Screen);
+            Assert.True(Vector3.Distance(GameObject.Find("/Avatars/hairdresser_1").transform.position, GameObject.Find("point_1").transform.position) < 0.5f);
+            // TRY (left of BUY) shows the style on the avatar; BUY is refused: the account holds no Reals.
+            game.Do(Tap(Images(game, "StoreAtlas").Last()));
+            Assert.True(Wears("hair/hair2") && !Wears("hair/hair1"));
+            game.Do(Tap(Images(game, "StoreAtlas").Reverse().Skip(1).First()));
+            game.Do("wait 30");
+            Assert.Contains("Label \"Let's Get Reals\"", game.Screen);
+            Assert.Contains("Label \"Buy More Reals\"", game.Screen);
+
+            // With Reals in the account the style bought is kept and the avatar saved.
+            game = Seated("storecutaways");
+            GameServer.Credit(global::Player.Scenes.AvatarPlayerName, 100);
+            game.Do(Tap(Images(game, "StoreAtlas").Reverse().Skip(1).First()));
+            game.Do("wait 30");
+            Assert.True(Wears("hair/hair2") && !Wears("hair/hair1"));
+            Assert.Contains(GameServer.Requests, r => r.Path.EndsWith("SetAvatar") && r.Form["AvatarDescriptor"].Contains("male_hair/hair2"));
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
+        public void TattooPickedRefusedUnpaidThenPaidAppliedAndSaved()
+        {
+            Game game = Seated("storetohu");
+            Assert.Contains("Label \"[TattooArtist] Getting ink done, dude?\"", game.Screen);
+            game.Do(Tap(Images(game, "StoreAtlas").Last()));   // BUY
+            game.Do("wait 30");
+            Assert.Contains("Label \"Let's Get Reals\"", game.Screen);
+
+            // Paid: the rose (the next style; its SKU ends in 7, so it goes on the back) is inked with the player lying on
+            // the couch, and the avatar is saved with it.
+            game = Seated("storetohu");
+            GameServer.Credit(global::Player.Scenes.AvatarPlayerName, 100);
+            Rect style = Images(game, "thumb_selected").OrderByDescending(r => r.width).First();
+            game.Do(Tap(style, style.width / 2f + 20f));
+            game.Do(Tap(Images(game, "StoreAtlas").Last()));
+            Assert.True(Until(game, () => Hotspot.hotSunavi.animator.GetInteger("tattoosit") == (int)SurrealNavAgent.TattooSit.tattooonback));
+            Assert.True(Until(game, () => Surreal.FindChild(Surreal.Star.go, "body").GetComponent<Renderer>().sharedMaterials
+                .Any(m => m.name.Contains("tattoo") && m.mainTexture != null && m.mainTexture.name == "body_male_tattoo7")));
+            Assert.True(Until(game, () => GameServer.Requests.Any(r => r.Path.EndsWith("SetAvatar") && r.Form["AvatarDescriptor"].Contains("\"tattoo\":{\"t\":\"rose\""))));
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
+        public void TattooBuyMoreRealsBuysReals()
+        {
+            Game game = Seated("storetohu");
+            game.Do(Tap(Images(game, "StoreAtlas").Last()));
+            game.Do("wait 30");
+            game.Do("click Buy More Reals");
+            game.Do("wait 30");
+            Assert.Single(GameServer.Requests, r => r.Path.EndsWith("DebitUserBySKU"));
+            Assert.Contains(GameServer.Requests, r => r.Path.EndsWith("GetPurchaseToken"));
+        }
+
+        [Fact]
+        public void HaircutCancelledPutsTheOldStyleBack()
+        {
+            Game game = Seated("storecutaways");
+            game.Do(Tap(Images(game, "StoreAtlas").Last()));   // TRY
+            game.Do(Tap(Images(game, "StoreAtlas").First()));  // STOP
+            game.Do("wait 30");
+            Assert.True(Wears("hair/hair1") && !Wears("hair/hair2"));
+            Assert.DoesNotContain("DialogBackgroundDark", game.Screen);
+            Assert.Matches("Label \"\\[Hairdresser\\] No worries, \\w+, maybe next time...\"", game.Screen);
+            Assert.DoesNotContain(GameServer.Requests, r => r.Path.Contains("Billing"));
+        }
+
+        [Fact]
+        public void ClosetReachedFromNowhereGoesBackToTheCabin()
+        {
+            var game = new Game("closet");
+            Assert.True(Until(game, () => Hotspot.hotSunavi != null && Hotspot.hotSunavi.bInitialized));
+            game.Do(Tap(Images(game, "LeftCornerAtlas")[0]));
+            game.Do("wait 30");
+            game.Do("click Yes");
+            game.Do("wait 400");
+            Assert.Equal("stateroomsingleinteriorpromenade", Application.loadedLevelName);
+            Assert.Empty(Engine.Errors);
+        }
+    }
+}
