@@ -61,6 +61,8 @@ namespace Program.Tests
                 highest = Mathf.Max(highest, weights.Max());
             }
             Assert.True(highest > 0f);
+            // The shirt took one of the demo's colours.
+            Assert.NotEqual(Color.white, demo.Find("shirt").GetComponent<Renderer>().sharedMaterial.color);
             // Every second a new outfit: one top, one pair of bottoms and one pair of shoes worn.
             foreach (Transform part in demo.Find("clothes"))
                 Assert.Single(part.Cast<Transform>(), option => option.gameObject.activeSelf);

@@ -92,6 +92,28 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void MannequinWearsTheJsonAndPoses()
+        {
+            var game = new Game("storebristolfashion");
+            Transform mannequin = GameObject.Find("Mannequin").transform;
+            game.Do("wait 1");
+            Animator animator = mannequin.GetChild(0).GetComponent<Animator>();
+            Assert.True(Surreal.FindChild(animator.gameObject, "clothing/top1").activeSelf);
+            Assert.True(Until(game, () => animator.GetBool("wave"), 400));   // raised once its seconds have passed
+            Assert.Equal(mannequin.position, animator.transform.position);
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
+        public void RightClickShowsTheInventoryPanel()
+        {
+            var game = new Game("storebristolfashion");
+            game.Do("rdrag 10 10 10 10 1");
+            game.Do("screen");
+            Assert.Contains("\"Bristol\"", game.Screen);
+        }
+
+        [Fact]
         public void PatternNamedWithAHashIsWoven()
         {
             Game game = AtTheTopRack();

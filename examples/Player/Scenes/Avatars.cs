@@ -1,6 +1,6 @@
 // Avatars: the art an avatar is built and dressed from (missing art: blank placeholders registered by path), the player's own
 // avatar as start-up leaves it, and the "avatars" scene: the player's avatar dressed from its JSON, and a demo character whose
-// face morphs (Enter starts it) and whose clothes change by themselves.
+// face morphs and whose shirt is recoloured after Enter, and whose clothes change by themselves.
 using System.Linq;
 using UnityEngine;
 
@@ -137,6 +137,10 @@ namespace Player
             var morphs = demo.AddComponent<RandomizeFacialMorphs>();
             morphs.smrBlendParent = smr;
             morphs.ovrCameraRig = rig;
+            // Its shirt, recoloured every 5 seconds after Enter.
+            SkinnedMeshRenderer shirt = AvatarChild(demo.transform, "shirt").gameObject.AddComponent<SkinnedMeshRenderer>();
+            shirt.sharedMaterial = new Material(Shader.Find("Diffuse")) { name = "clothing_female_top11_shirt1_base_ao 4" };
+            shirt.gameObject.AddComponent<DemoShirtChanger>();
             var clothes = new GameObject("clothes");
             clothes.transform.parent = demo.transform;
             foreach (string[] part in new[] { new[] { "tops", "top" }, new[] { "bottoms", "bottom" }, new[] { "shoes", "shoes" } })

@@ -22,6 +22,14 @@ namespace Player
             Transform shop = new GameObject("Store").transform;
             StoreDisplay(shop, "TopRack", new Vector3(-2f, 1.4f, 3f), true);
             StoreDisplay(shop, "BottomTable", new Vector3(2f, 0.8f, 3f), false);
+            // A mannequin in the store's clothes, posing every few seconds; the staff's inventory panel (a right click).
+            var mannequin = new GameObject("Mannequin").AddComponent<Mannequin>();
+            mannequin.transform.position = new Vector3(0f, 0f, 4f);
+            mannequin.strJSON = AvatarJson("mannequin1", "male", "Mannequin");
+            mannequin.AnimationIdle = "idle";
+            mannequin.AnimationName = "wave";
+            mannequin.fSecondsBetweenAnimation = 5f;
+            new GameObject("SetInventory").AddComponent<SetInventory>();
         }
 
         // The player's closet: shelves of what they bought (tops, bottoms, shoes) to wear and redye; a corner button goes back
