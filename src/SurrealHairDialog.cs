@@ -284,62 +284,6 @@ public class SurrealHairDialog : MonoBehaviour
 		return strRenderedJson;
 	}
 
-	/// <summary>
-	/// iPos sits just after an opening bracket; returns the index of the matching close, or -1.
-	/// </summary>
-	private int FindMatch(string str, int iPos, char chOpen, char chClose)
-	{
-		int iDepth = 1;
-
-		while(true)
-		{
-			if(iPos < 0 || iPos == str.Length)
-			{
-				iPos = -1;
-				break;
-			}
-			if(str[iPos] == chOpen)
-			{
-				iDepth++;
-			}
-			else if(str[iPos] == chClose)
-			{
-				if(--iDepth == 0)
-				{
-					break;
-				}
-			}
-			iPos++;
-		}
-		return iPos;
-	}
-
-	/// <summary>
-	/// Replaces the body of strLayer inside strLayerGroup in the star's JSON; null when either is
-	/// missing.
-	/// </summary>
-	private string UpdateJson(string strLayerGroup, string strLayer, string strNewJson)
-	{
-		String strLayerGroupQuery = "\"" + strLayerGroup + "\":{";
-		string strJson = Surreal.Star.JSON;
-		int iPos = strJson.IndexOf(strLayerGroupQuery);
-		if(iPos > 0)
-		{
-			int iMatch = FindMatch(strJson,iPos + strLayerGroupQuery.Length, '{', '}');
-			if(iMatch > 0)
-			{
-				String strLayerQuery = "\"" + strLayer + "\":{";
-				iMatch = strJson.IndexOf(strLayerQuery,iPos + 1, iMatch - iPos);
-				if(iMatch > 0)
-				{
-					int iLast = FindMatch(strJson,iMatch + strLayerQuery.Length,'{', '}');
-					return strJson.Substring(0,iMatch + strLayerQuery.Length) + strNewJson + strJson.Substring(iLast);
-				}
-			}
-		}
-		return null;
-	}
-
 	/// <summary>The selected style as a garment of the star's hair layer.</summary>
 	private Garment HairStyleGarment()
 	{
@@ -374,7 +318,7 @@ public class SurrealHairDialog : MonoBehaviour
 
 	private void Purchase()
 	{
-		string strNewAvatarJson = UpdateJson("hair","hair",RenderNewJson());
+		string strNewAvatarJson = SurrealTattooDialog.UpdateJson("hair","hair",RenderNewJson());
 
 		if(fnPurchase != null)
 		{

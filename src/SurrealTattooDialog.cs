@@ -710,7 +710,7 @@ public void SetStoreUiImages(Texture2D t2dStoreDialogBackground, Texture2D t2dSt
 	/// iPos must sit just after an already-consumed opening bracket, so depth starts at 1. It
 	/// returns the index of the matching close, or -1. Braces inside strings are also counted.
 	/// </summary>
-	private int FindMatch(string str, int iPos, char chOpen, char chClose)
+	private static int FindMatch(string str, int iPos, char chOpen, char chClose)
 	{
 		int iDepth = 1;
 		
@@ -740,7 +740,7 @@ public void SetStoreUiImages(Texture2D t2dStoreDialogBackground, Texture2D t2dSt
 		return iPos;
 	}
 
-	private string UpdateJson(string strLayerGroup, string strLayer, string strNewJson)
+	internal static string UpdateJson(string strLayerGroup, string strLayer, string strNewJson)
 	{
 		String strLayerGroupQuery = "\"" + strLayerGroup + "\":{";
 

@@ -19,22 +19,16 @@ namespace Program.Tests
 
             public Bar()
             {
-                Assert.True(Until(() => Me != null && Me.bInitialized && Bartender != null));
+                Assert.True(Game.Until(() => Me != null && Me.bInitialized && Bartender != null));
                 Me.bIsNavigatingMode = false;
                 Game.Do("wait 200");
-            }
-
-            public bool Until(Func<bool> done, int frames = 600)
-            {
-                for (int i = 0; i < frames && !done(); i++) Game.Do("wait 1");
-                return done();
             }
 
             /// <summary>The player clicks the first stool, sits on it and opens the bartender's menu.</summary>
             public void SitDown()
             {
                 Game.Do("tap 471 620");
-                Assert.True(Until(() => Game.Screen.Contains("Label \"barry1(NPC)\"")));
+                Assert.True(Game.Until(() => Game.Screen.Contains("Label \"barry1(NPC)\"")));
                 OpenMenu();
             }
 
@@ -65,7 +59,7 @@ namespace Program.Tests
             bar.SitDown();
             Assert.Contains("Label \"[Bartender] Select a drink from the menu.  CLICK on my avatar if you don't see it.\"", bar.Game.Screen);
             bar.Order(Beer);
-            Assert.True(bar.Until(() => bar.Game.Screen.Contains("Label \"Let's Get Reals\"")));
+            Assert.True(bar.Game.Until(() => bar.Game.Screen.Contains("Label \"Let's Get Reals\"")));
             bar.Game.Do("wait 30");
             Assert.Contains("Label \"You need more Reals to complete this purchase\"", bar.Game.Screen);
             Assert.Contains("Label \"Buy More Reals\"", bar.Game.Screen);
@@ -78,7 +72,7 @@ namespace Program.Tests
             bar.OpenMenu();
             bar.Order(Beer);
             Transform hand = bar.Me.GetComponent<Animator>().GetBoneTransform(HumanBodyBones.RightHand);
-            Assert.True(bar.Until(() => bar.Drinks.Length == 1 && bar.Drinks[0].transform.parent == hand));
+            Assert.True(bar.Game.Until(() => bar.Drinks.Length == 1 && bar.Drinks[0].transform.parent == hand));
             DrinkObject beer = bar.Drinks[0];
             Assert.Equal("tester1_DrinkObject_beer1_000", beer.name);
             Assert.Equal(SurrealNavAgent.HoldingPoseStates.holding_drink_right, bar.Me.HoldingPoseState);
@@ -99,7 +93,7 @@ namespace Program.Tests
             var bar = new Bar();
             bar.SitDown();
             bar.Order(Martini);
-            Assert.True(bar.Until(() => bar.Game.Screen.Contains("Label \"Buy More Reals\"")));
+            Assert.True(bar.Game.Until(() => bar.Game.Screen.Contains("Label \"Buy More Reals\"")));
             bar.Game.Do("wait 30");
             bar.Game.Do("click Buy More Reals");
             bar.Game.Do("wait 60");
@@ -118,7 +112,7 @@ namespace Program.Tests
             bar.Order(Beer);
             bar.OpenMenu();
             bar.Order(Whiskey);
-            Assert.True(bar.Until(() => bar.Drinks.Length == 2 && bar.Drinks.All(d => d.transform.parent != null && d.transform.parent.name.EndsWith("Hand"))));
+            Assert.True(bar.Game.Until(() => bar.Drinks.Length == 2 && bar.Drinks.All(d => d.transform.parent != null && d.transform.parent.name.EndsWith("Hand"))));
             Assert.Equal("RightHand", bar.Drinks.Single(d => d.name == "tester1_DrinkObject_beer1_000").transform.parent.name);
             Assert.Equal("LeftHand", bar.Drinks.Single(d => d.name == "tester1_DrinkObject_whiskey1_001").transform.parent.name);
             Assert.Empty(Engine.Errors);
@@ -130,7 +124,7 @@ namespace Program.Tests
             var bar = new Bar();
             bar.SitDown();
             bar.Order(Beer);
-            Assert.True(bar.Until(() => bar.Game.Screen.Contains("Label \"Cancel\"")));
+            Assert.True(bar.Game.Until(() => bar.Game.Screen.Contains("Label \"Cancel\"")));
             bar.Game.Do("wait 30");
             bar.Game.Do("click Cancel");
             bar.Game.Do("wait 30");
@@ -140,9 +134,9 @@ namespace Program.Tests
             GameServer.Credit(global::Player.Scenes.TestUser, 100);
             bar.OpenMenu();
             bar.Order(Beer);
-            Assert.True(bar.Until(() => bar.Drinks.Length == 1 || bartender.GetInteger("idleexpressions") == 0));
+            Assert.True(bar.Game.Until(() => bar.Drinks.Length == 1 || bartender.GetInteger("idleexpressions") == 0));
             Assert.Empty(bar.Drinks);
-            Assert.True(bar.Until(() => bar.Drinks.Length == 1));
+            Assert.True(bar.Game.Until(() => bar.Drinks.Length == 1));
             Assert.Empty(Engine.Errors);
         }
     }

@@ -27,12 +27,6 @@ namespace Program.Tests
                 Setter.PinGroup.GetComponent<Player.PinDeck>().enabled = false;
             }
 
-            public bool Until(Func<bool> done, int frames = 1500)
-            {
-                for (int i = 0; i < frames && !done(); i++) Game.Do("wait 1");
-                return done();
-            }
-
             /// <summary>A click on the lane (as the avatar's input hands it to the lane's Interactor) and the game mode chosen.</summary>
             public void StartGame(string mode = "Bumpers Off")
             {
@@ -48,7 +42,7 @@ namespace Program.Tests
             public void Throw(params int[] pins)
             {
                 Vector2 bowl = Vector2.zero;
-                Assert.True(Until(() => (bowl = BowlButton()) != Vector2.zero));
+                Assert.True(Game.Until(() => (bowl = BowlButton()) != Vector2.zero));
                 Game.Do("tap " + bowl.x + " " + bowl.y);
                 Roll(pins);
             }
@@ -58,7 +52,7 @@ namespace Program.Tests
             /// returns when the pin setter has set the pins again.</summary>
             public void RemoteThrow(PhotonPlayer remote, params int[] pins)
             {
-                Assert.True(Until(() => Setter.currentPinSetterCommand == BowlingPinsSetter.PinSetterCommand.SetStandingPins
+                Assert.True(Game.Until(() => Setter.currentPinSetterCommand == BowlingPinsSetter.PinSetterCommand.SetStandingPins
                     && Ball.ballState == BowlingBallController.BowlingBallState.ReadyForPickup));
                 ExitGames.Client.Photon.Hashtable settings = Ball.GetBallParameters();
                 settings[(int)BowlingBallController.BallParameters.position] = settings[(int)BowlingBallController.BallParameters.lastaimposition] = Ball.LastAimPosition;
@@ -69,7 +63,7 @@ namespace Program.Tests
 
             void Roll(int[] pins)
             {
-                Assert.True(Until(() => Ball.ballState == BowlingBallController.BowlingBallState.Rolling));
+                Assert.True(Game.Until(() => Ball.ballState == BowlingBallController.BowlingBallState.Rolling));
                 foreach (int pin in pins)
                     Setter.PinGroup.Find("pin_" + pin).rotation = Quaternion.Euler(90f, 0f, 0f);
                 PinsSet();
@@ -78,8 +72,8 @@ namespace Program.Tests
             /// <summary>Waits for the pin setter's cycle: the standing pins lifted, then set again.</summary>
             public void PinsSet()
             {
-                Assert.True(Until(() => Setter.currentPinSetterCommand == BowlingPinsSetter.PinSetterCommand.LiftStandingPins));
-                Assert.True(Until(() => Setter.currentPinSetterCommand == BowlingPinsSetter.PinSetterCommand.SetStandingPins));
+                Assert.True(Game.Until(() => Setter.currentPinSetterCommand == BowlingPinsSetter.PinSetterCommand.LiftStandingPins));
+                Assert.True(Game.Until(() => Setter.currentPinSetterCommand == BowlingPinsSetter.PinSetterCommand.SetStandingPins));
             }
 
             // The BOWL button: the bowling atlas's 133-pixel square slice, drawn at the screen's density.
@@ -167,7 +161,7 @@ namespace Program.Tests
             Assert.Contains(GameServer.Requests, r => r.Path.EndsWith("/UpdateScore") && r.Query["Game"] == "bowling" && r.Query["Type"] == "nobumpers"
                 && r.Query["PlayersJson"].Contains("\"Avatar\":\"tester1\",\"score\":272"));
             var board = GameObject.Find("HighScores_bowling_nobumpers").transform;
-            Assert.True(lane.Until(() => board.Find("ListTextHilite_Score").GetComponent<TextMesh>().text == "272"));
+            Assert.True(lane.Game.Until(() => board.Find("ListTextHilite_Score").GetComponent<TextMesh>().text == "272"));
             Assert.Equal("TESTER1", board.Find("ListTextHilite_Name").GetComponent<TextMesh>().text);
             Assert.Empty(Engine.Errors);
         }

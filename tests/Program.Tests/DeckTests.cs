@@ -12,13 +12,6 @@ namespace Program.Tests
             return game;
         }
 
-        // Waits (up to a limit) until the condition holds.
-        static bool Until(Game game, System.Func<bool> condition, int frames = 1000)
-        {
-            for (int i = 0; i < frames / 10 && !condition(); i++) game.Do("wait 10");
-            return condition();
-        }
-
         static string Tap(Vector3 point)
         {
             Vector3 s = Camera.main.WorldToScreenPoint(point);
@@ -76,16 +69,16 @@ namespace Program.Tests
 
             Transform whale = GameObject.Find("WhalePod/whale").transform;
             Vector3 whaleStart = new Vector3(-20f, -2f, 20f);
-            Assert.True(Until(game, () => whale.position.z > 40f));
-            Assert.True(Until(game, () => Vector3.Distance(whale.position, whaleStart) < 1f, 600));
+            Assert.True(game.Until(() => whale.position.z > 40f));
+            Assert.True(game.Until(() => Vector3.Distance(whale.position, whaleStart) < 1f, 600));
 
             game.Do(Tap(new Vector3(8f, 0f, 12f)));
-            Assert.True(Until(game, () => GameObject.Find("gulls_close").transform.position == new Vector3(10f, 8f, 15f), 400));
-            Assert.True(Until(game, () => GameObject.Find("ShipHorn").GetComponent<AudioSource>().isPlaying, 600));
+            Assert.True(game.Until(() => GameObject.Find("gulls_close").transform.position == new Vector3(10f, 8f, 15f), 400));
+            Assert.True(game.Until(() => GameObject.Find("ShipHorn").GetComponent<AudioSource>().isPlaying, 600));
 
             GameObject rain = GameObject.Find("SurrealVRSetup/Rain");
             Assert.True(rain.activeSelf && rain.GetComponentInChildren<ParticleSystem>().maxParticles > 0);
-            Assert.True(Until(game, () => !rain.activeSelf, 4000));
+            Assert.True(game.Until(() => !rain.activeSelf, 4000));
             Assert.Empty(Engine.Errors);
         }
 
@@ -129,8 +122,8 @@ namespace Program.Tests
         {
             var game = Start("dinodemo");
             game.Do(Tap(new Vector3(0f, 0f, 8f)));
-            Assert.True(Until(game, () => GameObject.Find("trex").GetComponent<AudioSource>().isPlaying, 400));
-            Assert.True(Until(game, () => Application.loadedLevelName == "demoend", 1000));
+            Assert.True(game.Until(() => GameObject.Find("trex").GetComponent<AudioSource>().isPlaying, 400));
+            Assert.True(game.Until(() => Application.loadedLevelName == "demoend", 1000));
             Assert.Empty(Engine.Errors);
         }
 
@@ -152,7 +145,7 @@ namespace Program.Tests
         {
             var game = Start("dinodemo");
             Transform leader = GameObject.Find("raptor_lead").transform;
-            Assert.True(Until(game, () => Vector3.Distance(leader.position, new Vector3(0f, 0f, -15f)) > 2f, 600));
+            Assert.True(game.Until(() => Vector3.Distance(leader.position, new Vector3(0f, 0f, -15f)) > 2f, 600));
             Assert.Empty(Engine.Errors);
         }
 
@@ -176,7 +169,7 @@ namespace Program.Tests
             game.Do("key P");
             Hotspot.hotSunavi.StartCoroutine(HotelServices.UpdateCharacterPhoneCallStatus("caller", "ringing", "5550100"));
             Transform phone = Hotspot.hotSunavi.menu.trPhoneRinger;
-            Assert.True(Until(game, () => phone.gameObject.activeSelf, 300));
+            Assert.True(game.Until(() => phone.gameObject.activeSelf, 300));
 
             game.Do("key Joystick1Button0");
             game.Do("wait 30");
@@ -213,8 +206,8 @@ namespace Program.Tests
 
             // A throw as the target pops up (it then stays up for 4 to 9 s).
             Transform target = GameObject.Find("decktarget").transform;
-            Assert.True(Until(game, () => target.localScale == Vector3.zero));
-            Assert.True(Until(game, () => target.localScale != Vector3.zero));
+            Assert.True(game.Until(() => target.localScale == Vector3.zero));
+            Assert.True(game.Until(() => target.localScale != Vector3.zero));
             game.Do("key Joystick1Button0");
             game.Do("wait 50");
             Assert.Equal(1, PhotonNetwork.room.customProperties["BallsHitDuringGame"]);
@@ -222,7 +215,7 @@ namespace Program.Tests
             Assert.True(GameObject.Find("PoolGameStarter/targetpractice").GetComponent<Renderer>().enabled);
             Assert.Equal(Vector3.zero, target.localScale);
 
-            Assert.True(Until(game, () => target.localScale != Vector3.zero, 600));
+            Assert.True(game.Until(() => target.localScale != Vector3.zero, 600));
             Assert.Empty(Engine.Errors);
         }
     }

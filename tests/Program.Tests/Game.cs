@@ -31,5 +31,12 @@ namespace Program.Tests
         }
 
         public string Screen { get { return Engine.Screen; } }
+
+        /// <summary>Runs frames, at most that many, until the condition holds; whether it holds.</summary>
+        public bool Until(Func<bool> done, int frames = 1500)
+        {
+            for (int i = 0; i < frames && !done(); i++) Do("wait 1");
+            return done();
+        }
     }
 }

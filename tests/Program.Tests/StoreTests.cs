@@ -21,7 +21,7 @@ namespace Program.Tests
         /// (clear of the avatar standing before it), steps up to it and its rack opens.</summary>
         static void Browse(Game game)
         {
-            Assert.True(Until(game, () => Hotspot.hotSunavi != null && Hotspot.hotSunavi.bInitialized));
+            Assert.True(game.Until(() => Hotspot.hotSunavi != null && Hotspot.hotSunavi.bInitialized));
             game.Do("wait 50");
             game.Do("tap 478 423");
             game.Do("wait 40");
@@ -37,20 +37,14 @@ namespace Program.Tests
 
         static Material Worn(string path) { return Surreal.FindChild(Surreal.Star.go, path).GetComponent<Renderer>().sharedMaterial; }
 
-        static bool Until(Game game, Func<bool> done, int frames = 1000)
-        {
-            for (int i = 0; i < frames && !done(); i++) game.Do("wait 1");
-            return done();
-        }
-
         /// <summary>A shop whose serving person (the hairdresser, the tattoo artist) has greeted the player and come over.</summary>
         static Game Served(string scene)
         {
             var game = new Game(scene);
             Func<MonoBehaviour> server = () => (MonoBehaviour)UnityEngine.Object.FindObjectOfType<Hairdresser>() ?? UnityEngine.Object.FindObjectOfType<TattooArtist>();
-            Assert.True(Until(game, () => server() != null && (server() is Hairdresser h ? h.sunaviCustomer : ((TattooArtist)server()).sunaviCustomer) != null));
+            Assert.True(game.Until(() => server() != null && (server() is Hairdresser h ? h.sunaviCustomer : ((TattooArtist)server()).sunaviCustomer) != null));
             game.Do("wait 50");
-            Assert.True(Until(game, () => !server().GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("Locomotion.WalkRun")));
+            Assert.True(game.Until(() => !server().GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("Locomotion.WalkRun")));
             game.Do("wait 300");   // and turned to face the player
             return game;
         }
@@ -99,7 +93,7 @@ namespace Program.Tests
             game.Do("wait 1");
             Animator animator = mannequin.GetChild(0).GetComponent<Animator>();
             Assert.True(Surreal.FindChild(animator.gameObject, "clothing/top1").activeSelf);
-            Assert.True(Until(game, () => animator.GetBool("wave"), 400));   // raised once its seconds have passed
+            Assert.True(game.Until(() => animator.GetBool("wave"), 400));   // raised once its seconds have passed
             Assert.Equal(mannequin.position, animator.transform.position);
             Assert.Empty(Engine.Errors);
         }
@@ -201,7 +195,7 @@ namespace Program.Tests
         {
             Game game = Served(scene);
             game.Do("tap 363 587");
-            Assert.True(Until(game, () => game.Screen.Contains("DialogBackgroundDark")));
+            Assert.True(game.Until(() => game.Screen.Contains("DialogBackgroundDark")));
             game.Do("wait 30");
             return game;
         }
@@ -246,10 +240,10 @@ namespace Program.Tests
             Rect style = Images(game, "thumb_selected").OrderByDescending(r => r.width).First();
             game.Do(Tap(style, style.width / 2f + 20f));
             game.Do(Tap(Images(game, "StoreAtlas").Last()));
-            Assert.True(Until(game, () => Hotspot.hotSunavi.animator.GetInteger("tattoosit") == (int)SurrealNavAgent.TattooSit.tattooonback));
-            Assert.True(Until(game, () => Surreal.FindChild(Surreal.Star.go, "body").GetComponent<Renderer>().sharedMaterials
+            Assert.True(game.Until(() => Hotspot.hotSunavi.animator.GetInteger("tattoosit") == (int)SurrealNavAgent.TattooSit.tattooonback));
+            Assert.True(game.Until(() => Surreal.FindChild(Surreal.Star.go, "body").GetComponent<Renderer>().sharedMaterials
                 .Any(m => m.name.Contains("tattoo") && m.mainTexture != null && m.mainTexture.name == "body_male_tattoo7")));
-            Assert.True(Until(game, () => GameServer.Requests.Any(r => r.Path.EndsWith("SetAvatar") && r.Form["AvatarDescriptor"].Contains("\"tattoo\":{\"t\":\"rose\""))));
+            Assert.True(game.Until(() => GameServer.Requests.Any(r => r.Path.EndsWith("SetAvatar") && r.Form["AvatarDescriptor"].Contains("\"tattoo\":{\"t\":\"rose\""))));
             Assert.Empty(Engine.Errors);
         }
 
@@ -282,7 +276,7 @@ namespace Program.Tests
         public void ClosetReachedFromNowhereGoesBackToTheCabin()
         {
             var game = new Game("closet");
-            Assert.True(Until(game, () => Hotspot.hotSunavi != null && Hotspot.hotSunavi.bInitialized));
+            Assert.True(game.Until(() => Hotspot.hotSunavi != null && Hotspot.hotSunavi.bInitialized));
             game.Do(Tap(Images(game, "LeftCornerAtlas")[0]));
             game.Do("wait 30");
             game.Do("click Yes");
