@@ -218,5 +218,20 @@ namespace Program.Tests
             Assert.True(game.Until(() => target.localScale != Vector3.zero, 600));
             Assert.Empty(Engine.Errors);
         }
+
+        [Fact]
+        public void ABallThatMissesTheTargetFloatsInThePool()
+        {
+            var game = Start("elitepool_surreal2_vr");
+            Transform target = GameObject.Find("decktarget").transform;
+            Assert.True(game.Until(() => target.localScale == Vector3.zero));
+            game.Do("key Joystick1Button0");
+            Rigidbody ball = UnityEngine.Object.FindObjectOfType<BallThrower>().GetComponent<Rigidbody>();
+            Assert.True(game.Until(() => ball.constraints == RigidbodyConstraints.FreezePositionY, 100));
+            float surface = ball.transform.position.y;
+            game.Do("wait 50");
+            Assert.Equal(surface, ball.transform.position.y);
+            Assert.Empty(Engine.Errors);
+        }
     }
 }

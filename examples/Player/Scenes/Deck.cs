@@ -37,6 +37,8 @@ namespace Player
             game.ZMinMax = new Vector2(4f, 4f);
             game.TargetVisibleSeconds = 6f;
             game.TimeBetweenTargetsSeconds = 2f;
+            // The pool beyond the target, where a ball that misses floats (or a snowball stays).
+            NavBox(colliders, "pool_water", 0, new Vector3(0f, -0.45f, 7f), new Vector3(8f, 1f, 6f)).AddComponent<DrowningBall>();
             // The target practice sign shown after the first hit.
             NavBone(new GameObject("PoolGameStarter").transform, "targetpractice", Vector3.zero).gameObject.AddComponent<MeshRenderer>().enabled = false;
 
