@@ -42,6 +42,16 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void TheHallGreetsTheArrivingPlayerInTheChatOnce()
+        {
+            var game = new Game("greathall");
+            Assert.True(game.Until(() => game.Screen.Contains("Welcome to the Great Hall.")));
+            game.Do("wait 100");
+            Assert.Single(game.Screen.Split('\n'), line => line.Contains("Welcome to the Great Hall."));
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
         public void TypedChatShowsInThePanelWithItsKeywordsTakenOut()
         {
             var game = Arrive();

@@ -17,6 +17,8 @@ namespace Player
             crew.NPCName = "crew1";
             crew.gender = "female";
             crew.Json = "{\"name\":\"crew1\",\"gender\":\"female\",\"role\":\"Crew\",\"heritage\":\"base\"}";
+            // The hall's greeting in the chat panel once the player's avatar is in (the male one serves both).
+            new GameObject("SpawnMessage").AddComponent<SpawnMessage>().InitialMaleMessage = "Welcome to the Great Hall.";
         }
 
         /// <summary>The prefabs that Hotspot makes for the local player once in a room (missing art): the voice echo with
