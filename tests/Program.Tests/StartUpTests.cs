@@ -44,6 +44,8 @@ namespace Program.Tests
             Assert.Equal(at.OrderBy(i => i), at);
             Assert.Single(game.Log, line => line.Contains("going to greathall"));
             Assert.Equal("tester1", FBRouter.FacebokIdentity.id);
+            // Arrived, the player is welcomed in the chat panel.
+            Assert.True(game.Until(() => game.Screen.Contains("Label \"Hey there tester1, welcome to Surreal...\""), 500));
             Assert.Empty(Engine.Errors);
         }
 

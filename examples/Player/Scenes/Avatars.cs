@@ -66,8 +66,7 @@ namespace Player
             Art("bundle0/body/shared/textures/clear2");
             // Eyes and teeth come from bundle0, which start-up has loaded by the time the game reaches a scene.
             Art(Enumerable.Range(1, 4).Select(i => "bundle0/eyes/shared/eyes/textures/eyes_shared_eyes" + i).ToArray());
-            if (!AssetBundleLoader.IsBundleAvailable("bundle0"))
-                AssetBundleLoader.ourbundles["bundle0"] = new AssetBundleLoader.ProcessedBundle { assetBundle = Engine.Bundle("bundle0.unity3d"), ra = AssetBundleLoader.ResourceAvailability.Available };
+            Bundle0();
         }
 
         /// <summary>The parts of an avatar model: head and body meshes with their blend shapes, and the eyes.</summary>

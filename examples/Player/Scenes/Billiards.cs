@@ -20,8 +20,7 @@ namespace Player
         static void BilliardHall()
         {
             // The hall's art comes from bundle0, which start-up has loaded by the time the game reaches a scene.
-            if (!AssetBundleLoader.IsBundleAvailable("bundle0"))
-                AssetBundleLoader.ourbundles["bundle0"] = new AssetBundleLoader.ProcessedBundle { assetBundle = Engine.Bundle("bundle0.unity3d"), ra = AssetBundleLoader.ResourceAvailability.Available };
+            Bundle0();
             Hub();
             Network();
             // The player's avatar plays its billiards moves (its controller's billiards states, missing art).

@@ -41,8 +41,7 @@ namespace Player
             // The start-up scenes and the avatar creation scene hold the hub only (the player's avatar is not settled yet).
             string level = Application.loadedLevelName.ToLower();
             if (level == "logoplayer" || level == "assetloader" || level == "creation") return hotspot;
-            Art("bundle0/ui/chat/ChatBar", "bundle0/ui/chat/ChatBg1", "bundle0/ui/chat/ChatBg2", "bundle0/ui/chat/ChatBgEdit",
-                "bundle0/ui/chat/ChatBgLine", "bundle0/ui/chat/ChatInputButton");
+            ChatArt();
             if (GameObject.Find("LocationManager") == null) new GameObject("LocationManager").AddComponent<SurrealLocationManager>();
             if (GameObject.Find("SceneVRUI") == null) SceneVRUI();
             NetworkPrefabs();
@@ -58,6 +57,13 @@ namespace Player
             Surreal.OnNewActor(HotelServices.AvatarJson);
             LocomotionStates(GameObject.Find("Avatars/" + FBRouter.SuggestedAvatarName).GetComponent<Animator>());
             return hotspot;
+        }
+
+        /// <summary>The chat panel's art in bundle0 (missing art), which the hub's chat loads as it starts.</summary>
+        static void ChatArt()
+        {
+            Art("bundle0/ui/chat/ChatBar", "bundle0/ui/chat/ChatBg1", "bundle0/ui/chat/ChatBg2", "bundle0/ui/chat/ChatBgEdit",
+                "bundle0/ui/chat/ChatBgLine", "bundle0/ui/chat/ChatInputButton");
         }
 
         /// <summary>The base layer of the avatars' animator controller (missing art): its idle, walk, sit and bartender idle states

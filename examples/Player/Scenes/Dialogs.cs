@@ -18,8 +18,7 @@ namespace Player
         static void DialogTest()
         {
             // The dialog's art comes from bundle0, which start-up has loaded by the time the game reaches a scene.
-            if (!AssetBundleLoader.IsBundleAvailable("bundle0"))
-                AssetBundleLoader.ourbundles["bundle0"] = new AssetBundleLoader.ProcessedBundle { assetBundle = Engine.Bundle("bundle0.unity3d"), ra = AssetBundleLoader.ResourceAvailability.Available };
+            Bundle0();
             Art("bundle0/UI/modalDialog", "bundle0/ui/white");
             new GameObject("DialogTest").AddComponent<global::DialogTest>();
         }

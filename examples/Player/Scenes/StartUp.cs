@@ -53,6 +53,7 @@ namespace Player
         static void AssetLoader()
         {
             Hub();
+            ChatArt();   // the hub starts here, as bundle0 is loaded
             var options = new GameObject("AssetLoaderOptions").AddComponent<AssetLoaderOptions>();
             options.TestUser = "tester1";
             options.TestUserGender = "male";

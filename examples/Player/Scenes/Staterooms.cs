@@ -116,6 +116,7 @@ namespace Player
             exit.AddComponent<StateRoomExit>();
             // The corner icon (top left, 74 pixels) that takes the player out through that door.
             Art(512, 512, "bundle0/ui/store/LeftCornerAtlas");
+            Bundle0();
             new GameObject("BackToTheShip").AddComponent<BackToTheShip>().trDoor = exit.transform;
         }
 
