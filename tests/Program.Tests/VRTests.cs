@@ -46,6 +46,15 @@ namespace Program.Tests
             Assert.Empty(Engine.Errors);
         }
 
+        [Fact]
+        public void TheRecentringAtTheStartPutsTheMiddleAvatarAheadWhereverTheHeadWasTurned()
+        {
+            var game = new Game("vr_character_selection_test2", () => OVRManager.SetHeadPose(Vector3.zero, Quaternion.Euler(0f, 27f, 0f)));
+            game.Do("wait 470");
+            Assert.Equal("vr_leap_female_01", Actor.PreselectedVRAvi);
+            Assert.Empty(Engine.Errors);
+        }
+
         /// <summary>The VR area as a player arrives (connected, in the room, the avatar placed), with a Leap frame if given.</summary>
         static Game Arrive(Leap.Frame leap = null)
         {
@@ -267,6 +276,17 @@ namespace Program.Tests
             emulator.TouchSocialItem = true;
             game.Do("wait 1");
             Assert.Same(shop.PhoneContactTextures[0], phone.material.mainTexture);
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
+        public void TheAvatarBlinksBothEyes()
+        {
+            var game = Arrive();
+            var body = Hotspot.hotSunavi.transform.Find("Body").GetComponent<SkinnedMeshRenderer>();
+            Assert.True(game.Until(() => body.GetBlendShapeWeight(0) > 0f, 300));
+            Assert.Equal(body.GetBlendShapeWeight(0), body.GetBlendShapeWeight(1));
+            Assert.True(game.Until(() => body.GetBlendShapeWeight(0) == 0f, 20));
             Assert.Empty(Engine.Errors);
         }
 

@@ -20,6 +20,8 @@ namespace Player
             Transform rig = VRChild(holder.transform, "OVRCameraRig", Vector3.up * 1.6f);
             rig.gameObject.AddComponent<OVRManager>();
             rig.gameObject.AddComponent<OVRCameraRig>();
+            // The view is recentred as the scene starts, wherever the head was turned: the middle avatar is ahead.
+            rig.gameObject.AddComponent<ManageOVRCameraPose>();
             Transform space = VRChild(rig, "TrackingSpace", Vector3.zero);
             foreach (string eye in new[] { "LeftEyeAnchor", "RightEyeAnchor" })
             {
@@ -194,6 +196,9 @@ namespace Player
                     }
                 }
                 avatar.AddComponent<HandAnimator>();
+                // The model's body mesh with its blink shapes: the avatar blinks every 3 to 5 s.
+                AvatarPart(avatar, "Body", new[] { "Blink_Left", "Blink_Right" });
+                avatar.AddComponent<BlinkOurEyes>();
             });
         }
 
