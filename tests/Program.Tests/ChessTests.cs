@@ -69,6 +69,16 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void AClickOnTheWideBoardRoundTheBoardOffersTheGames()
+        {
+            var game = new Game("chess");
+            game.Do("wait 320");
+            game.Do("tap 640 575");
+            Assert.True(game.Until(() => game.Screen.Contains("Label \"Pick game type:\"") && game.Screen.Contains("Label \" Checkers\""), 50));
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
         public void TheAIPlaysBothSidesUntilTheTurnLimit()
         {
             var game = new Game("chess");

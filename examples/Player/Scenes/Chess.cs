@@ -38,6 +38,13 @@ namespace Player
             var highlight = new GameObject("HighlightSquare");
             highlight.AddComponent<MeshRenderer>();
             handler.trHighlight = highlight.transform;
+            // The wide board round it (the table's rim, a little lower): a click on it is a click on the board.
+            var wide = new GameObject("ChessWideBoard") { layer = SurrealNavAgent.ciLayerInteractor };
+            wide.transform.position = new Vector3(0f, 0.95f, 0f);
+            wide.AddComponent<BoxCollider>().size = new Vector3(10f, 0.1f, 10f);
+            Interactor rim = wide.AddComponent<Interactor>();
+            rim.InteractRegardlessOfDistance = rim.InteractWithoutApproaching = true;
+            wide.AddComponent<ChessWideBoardHandler>().ActualChessBoard = board.transform;
 
             foreach (string colour in new[] { "white", "black" })
             {
