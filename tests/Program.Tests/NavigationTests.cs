@@ -143,6 +143,21 @@ namespace Program.Tests
             Assert.Empty(Engine.Errors);
         }
 
+        [Fact]
+        public void APetOfThePackWalksWhileItsLeaderWalks()
+        {
+            var game = Deck();
+            Animator pet = GameObject.Find("surreal_pet").GetComponent<Animator>();
+            game.Do(Tap(new Vector3(3f, 0f, 3f)));
+            game.Do("wait 20");
+            Assert.True(pet.GetFloat("Speed") > 1f && pet.GetCurrentAnimatorStateInfo(0).IsName("Locomotion.WalkRun"));
+
+            game.Do("wait 200");
+            Assert.Equal(0f, pet.GetFloat("Speed"));
+            Assert.True(pet.GetCurrentAnimatorStateInfo(0).IsName("Locomotion.Idle"));
+            Assert.Empty(Engine.Errors);
+        }
+
         // A new destination replaces the one being walked to: only the second arrival is told.
         [Fact]
         public void OnlyTheLatestDestinationIsNotifiedOnArrival()

@@ -45,6 +45,12 @@ namespace Player
             var dragon = new GameObject("dragon_pet");
             dragon.transform.position = new Vector3(-1f, 1f, -2f);
             dragon.AddComponent<DragonFollowOwner>().goOwner = GameObject.Find("Avatars/" + FBRouter.SuggestedAvatarName);
+            // A pet of the pack, on its animator controller (missing art): it walks as its leader, the player, does.
+            var pet = new GameObject("surreal_pet");
+            pet.transform.position = new Vector3(1f, 0f, -2f);
+            pet.AddComponent<Animator>();
+            pet.AddComponent<NavLocomotionStates>();
+            pet.AddComponent<SurrealPet>();
         }
 
         /// <summary>
