@@ -119,6 +119,16 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void ABarWithoutItsBartenderPutsItsPropsAwayWhileTheStaffedBarShowsThem()
+        {
+            var bar = new Bar();
+            Transform colliders = GameObject.Find("/LocationManager/whitecaps_colliders").transform;
+            Assert.False(colliders.Find("barset_2/bartender_props").gameObject.activeSelf);
+            Assert.True(colliders.Find("barset_1/bartender_props").gameObject.activeSelf);
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
         public void TheBartenderFinishesHisExpressionBeforePouring()
         {
             var bar = new Bar();

@@ -54,6 +54,11 @@ namespace Player
                 stool.AddComponent<BoxCollider>();
             }
 
+            // The lounge's second bar, left without a bartender (its spot casts nobody): its props are put away.
+            Transform barset2 = Child(colliders, "barset_2", new Vector3(8f, 0f, 0f));
+            Child(Child(barset2, "bartender_props", Vector3.zero), "beer_global", new Vector3(0f, 1.2f, 0.2f)).gameObject.AddComponent<MeshRenderer>();
+            Child(barset2, "bartender", new Vector3(0f, 0f, 0.9f)).gameObject.AddComponent<PropsPositioner>();
+
             var bartender = new GameObject("BartenderSpot").AddComponent<SurrealNPCRoleSelector>();
             bartender.transform.position = new Vector3(-1f, 0f, 0.9f);
             bartender.Role = SurrealNPCRoleSelector.NPCRoles.Bartender;
