@@ -54,6 +54,12 @@ namespace Player
             logo.t2dProgressBarBlack = LoaderTexture("progressbar_black", 8, 8);
             logo.t2dProgressBarWhite = LoaderTexture("progressbar_white", 8, 8);
             logo.t2dNetworkConnectionError = LoaderTexture("network_connection_error", 256, 64);
+            // The VR loading wheel the logo player turns (its five frames, missing art), kept with it across loads.
+            var wheel = new GameObject("VRLoadingWheel");
+            wheel.transform.parent = go.transform;
+            wheel.AddComponent<MeshRenderer>();
+            logo.vrWheel = wheel.AddComponent<VRLoadingWheel>();
+            logo.vrWheel.WheelTextures = Enumerable.Range(1, 5).Select(i => LoaderTexture("vrwheel_" + i, 64, 64)).ToList();
         }
     }
 }

@@ -47,6 +47,20 @@ namespace Program.Tests
             Assert.Empty(Engine.Errors);
         }
 
+        // The logo player turns the VR loading wheel through its five frames while the game loads.
+        [Fact]
+        public void TheVRLoadingWheelTurnsWhileTheGameLoads()
+        {
+            var game = new Game("0");
+            game.Do("click Load logoloader");
+            Renderer wheel = GameObject.Find("LogoPlayer/VRLoadingWheel").GetComponent<Renderer>();
+            var frames = new HashSet<Texture>();
+            for (int i = 0; i < 20; i++, game.Do("wait 2")) frames.Add(wheel.material.mainTexture);
+            Assert.Equal(5, frames.Count);
+            WaitFor(game, "greathall");
+            Assert.Empty(Engine.Errors);
+        }
+
         [Fact]
         public void TheRigIsChosenByATapAndTheLogoAnimationThenAsksForTheAvatarSelection()
         {
