@@ -82,6 +82,18 @@ namespace Program.Tests
             Assert.Empty(Engine.Errors);
         }
 
+        [Fact]
+        public void TheWhaleBesideTheShipJumpsAgainFromItsStartEvery30Seconds()
+        {
+            var game = Start("promenadedeck");
+            Transform whale = GameObject.Find("WhaleDemo/whale").transform;
+            Vector3 start = new Vector3(20f, -2f, 20f);
+            Assert.True(Vector3.Distance(whale.position, start) > 5f);
+            Assert.True(game.Until(() => Vector3.Distance(whale.position, start) < 1f, 1500));
+            Assert.True(whale.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("whalejump"));
+            Assert.Empty(Engine.Errors);
+        }
+
         // The pod picks one of the two surface areas at random; the surface area's height was read from the spawn areas, of
         // which there is one, so the second surface area failed.
         [Fact]

@@ -117,6 +117,12 @@ namespace Player
             NavBone(whale, "whale_mesh", Vector3.zero).gameObject.AddComponent<SkinnedMeshRenderer>();
             whale.gameObject.AddComponent<WhalePacer>().StartTime = 20f;
 
+            // A whale that jumps beside the ship: its jump starts again from its start pose every 30 s (the reset's default).
+            Transform jumper = NavBone(new GameObject("WhaleDemo").transform, "whale", new Vector3(20f, -2f, 20f));
+            jumper.gameObject.AddComponent<Animator>();
+            jumper.gameObject.AddComponent<NavWhaleSwims>();
+            jumper.gameObject.AddComponent<WhaleDemoReset>().animatedWhale = NavBone(jumper, "whale_mesh", Vector3.zero);
+
             // Gulls roaming about the player between a near and a far waypoint.
             var gulls = new GameObject("Seagulls").AddComponent<RoamingSeagulls>();
             gulls.playerTransform = player;
