@@ -104,6 +104,20 @@ namespace Program.Tests
             return cabin;
         }
 
+        // The corridor's door out to the promenade deck; the deck's door back in leads to the corridor of the player's own deck.
+        [Fact]
+        public void FromTheCorridorToThePromenadeDeckAndBackThroughItsExit()
+        {
+            var game = Arrive(Corridor);
+            Click(game, "Door_promenadedeck");
+            Go(game);
+            Assert.Equal("promenadedeck", Application.loadedLevelName);
+            Click(game, "Door_PromenadeCorridorAft");
+            Go(game);
+            Assert.Equal(Corridor, Application.loadedLevelName);
+            Assert.Empty(Engine.Errors);
+        }
+
         // ---------------------------------------------------------------- reserve a cabin for a friend
 
         [Fact]

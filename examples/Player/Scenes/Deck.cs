@@ -77,7 +77,7 @@ namespace Player
         }
 
         // The promenade deck by the sea: a dolphin pod and its whale, the whale that paces the ship, gulls that roam about the
-        // player, rain that comes and goes, the ship's horn, Santa and trees.
+        // player, rain that comes and goes, the ship's horn, Santa and trees, and the door back in to the player's corridor.
         [Scene("promenadedeck", 122)]
         static void PromenadeDeck()
         {
@@ -93,6 +93,9 @@ namespace Player
             rain.rainrain = NavBone(NavBone(rig.transform, "Rain", Vector3.zero), "raindrops", Vector3.zero).gameObject.AddComponent<ParticleSystem>();
             rain.rainsound = rig.AddComponent<AudioSource>();
             rain.rainsound.clip = AudioClip.Create("rain", 44100 * 10, 1, 44100, false);
+
+            // The way back in: the door to the corridor, which leads to the player's own deck.
+            NavBox(colliders, "Door_PromenadeCorridor", SurrealNavAgent.ciLayerDoor, new Vector3(0f, 1.1f, -6f), new Vector3(1.5f, 2.2f, 0.2f)).AddComponent<PromenadeDeckExit>();
 
             // The dolphin pod: two dolphins rising from one spawn area to two surface areas, and its whale.
             var pod = new GameObject("DolphinPod").AddComponent<DolphinPod>();

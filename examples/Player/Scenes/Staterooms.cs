@@ -1,5 +1,5 @@
 // Staterooms and the hotel: the promenade corridor, whose door signs show who lives in each cabin and let the player reserve
-// a free cabin for a friend, and the player's stateroom with its lights, lamps, curtains, doors, kits, TV and bed.
+// a free cabin for a friend (and whose door leads out to the promenade deck), and the player's stateroom with its lights, lamps, curtains, doors, kits, TV and bed.
 // Both are seen from a camera 4.5 m above the floor, looking straight down (a tap reaches what is within 5 m of the camera, so
 // what the player clicks stands 1 m or more above the floor): a point (x, y, z) shows at the screen point (640 + k x, 400 - k z),
 // k = 693 / (4.5 - y).
@@ -22,7 +22,12 @@ namespace Player
 
         static void Corridor()
         {
-            if (Arrived()) DoorSigns();
+            if (!Arrived()) return;
+            DoorSigns();
+            // The door out to the promenade deck.
+            GameObject deck = Thing("Door_promenadedeck", new Vector3(0f, 1.1f, -1.5f));
+            deck.layer = SurrealNavAgent.ciLayerDoor;
+            deck.AddComponent<BoxCollider>().size = Vector3.one * 0.5f;
         }
 
         /// <summary>
