@@ -227,8 +227,7 @@ namespace Player
             exit.followers = followers.ToArray();
             exit.trDoor = NavBox(colliders, "Door_lidodeck", SurrealNavAgent.ciLayerDoor, new Vector3(-8f, 1.1f, 0f), new Vector3(0.2f, 2.2f, 1.5f)).transform;
 
-            // The time warp over the pool (its pool bottoms) and a celebrity greeting.
-            new GameObject("TimeWarp").AddComponent<TimeWarpTest>().ColliderTreeTransform = colliders;
+            // A celebrity greeting.
             var shaq = new GameObject("shaq");
             shaq.AddComponent<Animator>();
             shaq.AddComponent<ShaqTalk>().asrc = shaq.AddComponent<AudioSource>();
