@@ -78,6 +78,16 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void WithTheMonoRigTheAvatarLookedAtIsChosenAndTheGameStartsWithIt()
+        {
+            var game = new Game("MonoOrStereoCardboard");
+            game.Do("tap 432 400");
+            Assert.True(game.Until(() => Application.loadedLevelName == "greathall" && Hotspot.hotSunavi != null, 3000));
+            Assert.Equal("vr_leap_female_01", Hotspot.hotSunavi.name);
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
         public void TravelToAnotherAreaLoadsItsSceneBundleAndIsRemembered()
         {
             var game = Started();

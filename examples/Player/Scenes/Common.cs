@@ -54,8 +54,8 @@ namespace Player
                 FBRouter.SuggestedAvatarName = new Json(HotelServices.AvatarJson).Get("name", string.Empty);
             PhotonNetwork.playerName = FBRouter.SuggestedAvatarName;
             AvatarArt();
-            Surreal.OnNewActor(HotelServices.AvatarJson);
-            LocomotionStates(GameObject.Find("Avatars/" + FBRouter.SuggestedAvatarName).GetComponent<Animator>());
+            // (A VR avatar chosen at the start names it after its model.)
+            LocomotionStates(Surreal.OnNewActor(HotelServices.AvatarJson).go.GetComponent<Animator>());
             return hotspot;
         }
 

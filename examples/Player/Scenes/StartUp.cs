@@ -61,9 +61,11 @@ namespace Player
             new GameObject("BundleLoader").AddComponent<AssetBundleLoader>().FirstScene = "greathall";
             new GameObject("FBRouter").AddComponent<FBRouter>();
             // The code's test user is a returning player (the game's server held its avatar, so start-up goes on to the first
-            // ship scene, not to avatar creation, which isn't in src): its avatar as an earlier session left it.
+            // ship scene, not to avatar creation, which isn't in src): its avatar as an earlier session left it, under the name
+            // FBRouter signs in with (a VR avatar chosen at the start names the player after its model).
             if (HotelServices.AvatarJson == string.Empty)
-                HotelServices.AvatarJson = "{\"name\":\"tester1\",\"gender\":\"male\",\"role\":\"Player\",\"heritage\":\"base\"}";
+                HotelServices.AvatarJson = "{\"name\":\"" + (Actor.PreselectedVRAvi == string.Empty ? "tester1" : Actor.PreselectedVRAvi) +
+                    "\",\"gender\":\"male\",\"role\":\"Player\",\"heritage\":\"base\"}";
             // The loader puts a Director (the player's camera) in each area it loads that has none.
             Engine.Resources["_Prefabs/Director"] = Engine.MakeAsset("Director", director =>
             {

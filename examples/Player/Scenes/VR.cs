@@ -29,7 +29,17 @@ namespace Player
                 anchor.gameObject.AddComponent<Camera>();
                 anchor.gameObject.AddComponent<OVRScreenFade>();
             }
-            VRChild(holder.transform, "CardboardMain", Vector3.up * 1.6f).gameObject.AddComponent<Cardboard>();
+            Transform cardboard = VRChild(holder.transform, "CardboardMain", Vector3.up * 1.6f);
+            cardboard.gameObject.AddComponent<Cardboard>();
+            // The Cardboard rig's head and eyes, which fade as the headset's do (the reticle gazes from the fading eyes).
+            Transform head = VRChild(cardboard, "Head", Vector3.zero);
+            head.gameObject.AddComponent<CardboardHead>();
+            foreach (string eye in new[] { "Main Camera Left", "Main Camera Right" })
+            {
+                Transform camera = VRChild(head, eye, Vector3.zero);
+                camera.gameObject.AddComponent<Camera>();
+                camera.gameObject.AddComponent<OVRScreenFade>();
+            }
             new GameObject("AviChoice").AddComponent<AddReticleForAviChoice>().NewAvatars = true;
             // The reticle's art (missing): its material and the twelve frames it fills through.
             Engine.Resources["bundle0/ui/oculus/surreal reticle material"] =
