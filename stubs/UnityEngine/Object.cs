@@ -92,6 +92,12 @@ namespace UnityEngine
             clone.name = source.name + "(Clone)";
             foreach (var pair in map)
                 if (pair.Key is Component && !(pair.Key is Transform)) Remap(pair.Value, map);
+            // A clone starts its life cycle afresh, with no coroutines or invocations of its own.
+            foreach (MonoBehaviour mb in map.Values.OfType<MonoBehaviour>())
+            {
+                mb.awoken = mb.started = mb.enableCalled = false;
+                mb.coroutines.Clear(); mb.invocations.Clear();
+            }
             clone.AwakeHierarchy();
             return clone;
         }
