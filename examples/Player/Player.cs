@@ -1,6 +1,7 @@
 // The start: does the Unity player's part and no more. It sets the game up (scenes, resources, service settings), loads a
 // scene, runs frames and reads the player's input as typed lines on standard input.
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -69,7 +70,11 @@ namespace Player
 
         public const string Help =
             "screen | click <label> | tap <x> <y> | drag/rdrag <x1> <y1> <x2> <y2> [frames] | scroll <amount> | key <KeyCode> | "
-            + "hold <KeyCode> <frames> | type <text> | wait <frames> | look <yaw> <pitch> | quit";
+            + "hold <KeyCode> <frames> | type <text> | wait <frames> | look <yaw> <pitch> | room | join <name> | leave <name> | "
+            + "show <object> | quit";
+
+        /// <summary>The last of PhotonNetwork.SentRpcs that `room` printed.</summary>
+        static PhotonNetwork.SentRpc roomSeen;
 
         /// <summary>Carries out one typed line; false when the player quits.</summary>
         public static bool Execute(string line, TextWriter output)
@@ -129,11 +134,89 @@ namespace Player
                 case "wait":
                     Engine.Run(words.Length > 0 ? int.Parse(words[0]) : 1);
                     return true;
+                case "room":
+                    Room(output);
+                    return true;
+                case "join":
+                case "leave":
+                    // Another client of the room (the other player's game is not here): it comes in with its avatar, or goes.
+                    if (!PhotonNetwork.inRoom) { output.WriteLine("Not in a room."); return true; }
+                    PhotonPlayer other = PhotonNetwork.otherPlayers.FirstOrDefault(p => p.name == rest);
+                    if ((other != null) == (verb == "join")) { output.WriteLine(rest + (other != null ? " is" : " is not") + " in the room."); return true; }
+                    if (other == null)
+                        PhotonNetwork.AddRemotePlayer(rest).SetCustomProperties(new ExitGames.Client.Photon.Hashtable { { "avi", Scenes.AvatarJson(rest, "female") } });
+                    else PhotonNetwork.RemoveRemotePlayer(other);
+                    Engine.Run(3);
+                    return true;
+                case "show":
+                    Show(rest, output);
+                    return true;
                 default:
                     output.WriteLine(Help);
                     return true;
             }
         }
+
+        /// <summary>The room as the server holds it, and what this client sent to the room since the last call, a line per RPC
+        /// method (or instantiated prefab) and target: how many, and the last arguments.</summary>
+        static void Room(TextWriter output)
+        {
+            Room room = PhotonNetwork.room;
+            if (room == null) { output.WriteLine("Not in a room (" + PhotonNetwork.connectionStateDetailed + ")."); return; }
+            output.WriteLine("Room \"" + room.name + "\", properties: " + string.Join(", ", room.customProperties.Keys));
+            foreach (PhotonPlayer p in PhotonNetwork.playerList)
+                output.WriteLine("  player " + p + (p.isLocal ? " (this client)" : "") + (p.isMasterClient ? " (master)" : "") + ", properties: "
+                    + string.Join(", ", p.customProperties.Keys));
+            var sent = PhotonNetwork.SentRpcs.Skip(PhotonNetwork.SentRpcs.IndexOf(roomSeen) + 1).ToList();
+            output.WriteLine("Sent since the last room:" + (sent.Count == 0 ? " nothing" : ""));
+            foreach (var group in sent.GroupBy(r => (r.method == "Instantiate" ? "Instantiate " + r.args[0] : r.method) + " to " + (r.to == null ? "others" : r.to.ToString())))
+                output.WriteLine("  " + group.Key + " x" + group.Count() + ", last (" + string.Join(", ", group.Last().args.Skip(group.Last().method == "Instantiate" ? 1 : 0).Select(Text)) + ")");
+            roomSeen = PhotonNetwork.SentRpcs.LastOrDefault();
+        }
+
+        /// <summary>A value as it would go over the network, in a line.</summary>
+        static string Text(object value)
+        {
+            switch (value)
+            {
+                case null: return "null";
+                case string s: return "\"" + s + "\"";
+                case float f: return f.ToString("0.###", CultureInfo.InvariantCulture);
+                case double d: return d.ToString("0.###", CultureInfo.InvariantCulture);
+                case Quaternion q: return "Euler" + q.eulerAngles;
+                case System.Collections.IDictionary d: return "{" + string.Join(", ", d.Keys.Cast<object>().Select(k => Text(k) + ": " + Text(d[k]))) + "}";
+                case System.Collections.IEnumerable e: return "[" + string.Join(", ", e.Cast<object>().Select(Text)) + "]";
+                default: return value.ToString();
+            }
+        }
+
+        /// <summary>A 3D object as the editor's scene view and inspector show it: found as GameObject.Find finds it, or inactive
+        /// by the same name or path.</summary>
+        static void Show(string name, TextWriter output)
+        {
+            string path = name.TrimStart('/');
+            GameObject go = GameObject.Find(name) ?? Engine.AllGameObjects().FirstOrDefault(g => path.Contains("/")
+                ? PathOf(g.transform) == path || !name.StartsWith("/") && PathOf(g.transform).EndsWith("/" + path) : g.name == name);
+            if (go == null) { output.WriteLine("No object named " + name + "."); return; }
+            Transform t = go.transform;
+            output.WriteLine("/" + PathOf(t) + ": " + (go.activeInHierarchy ? "active" : go.activeSelf ? "active, in an inactive parent" : "inactive")
+                + ", position " + t.position + ", rotation " + t.eulerAngles + ", scale " + t.localScale);
+            output.WriteLine("  components: " + List(go.GetComponents<Component>().Where(c => !(c is Transform)).Select(c => c.GetType().Name
+                + ((c as Behaviour)?.enabled == false || (c as Renderer)?.enabled == false || (c as Collider)?.enabled == false ? " (off)" : ""))));
+            TextMesh mesh = go.GetComponent<TextMesh>();
+            GUIText label = go.GetComponent<GUIText>();
+            if (mesh != null || label != null) output.WriteLine("  text " + Text(mesh != null ? mesh.text : label.text).Replace("\n", "\\n"));
+            AudioSource sound = go.GetComponent<AudioSource>();
+            if (sound != null && sound.clip != null) output.WriteLine("  sound " + sound.clip.name + (sound.isPlaying ? ", playing" : ", not playing"));
+            output.WriteLine("  children: " + List(t.Cast<Transform>().Select(c => c.name + (c.gameObject.activeSelf ? "" : " (inactive)"))));
+            Animator animator = go.GetComponent<Animator>();
+            if (animator != null)
+                output.WriteLine("  animator: " + List(animator.ParameterValues.OrderBy(p => p.Key).Select(p => p.Key + "=" + Text(p.Value))));
+        }
+
+        static string List(IEnumerable<string> items) { string list = string.Join(", ", items); return list.Length > 0 ? list : "none"; }
+
+        static string PathOf(Transform t) { return t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name; }
 
         public static int Main(string[] args)
         {

@@ -3,7 +3,8 @@
 // machine only: connecting, the lobby and rooms succeed at once (the callbacks come on the next frame, or at once in
 // offlineMode), the player who made a room is its master client until it leaves (then the one who joined first), and PUN's
 // callbacks are sent to every MonoBehaviour. The stand-in's own controls (not PUN API): PhotonNetwork.AddRemoteRoom /
-// AddRemotePlayer / RemoveRemotePlayer / SentRpcs, PhotonView.ReceiveRpc.
+// AddRemotePlayer / RemoveRemotePlayer / SentRpcs (what the local client sent: RPCs and network instantiations),
+// PhotonView.ReceiveRpc.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -360,6 +361,7 @@ public static class PhotonNetwork
             }
         });
         instantiated.Add(go);
+        SentRpcs.Add(new SentRpc(views[0], "Instantiate", null, new object[] { prefabName, position, rotation, data }));
         go.SendMessage("OnPhotonInstantiate", new PhotonMessageInfo(player, time, views[0]), SendMessageOptions.DontRequireReceiver);
         return go;
     }
@@ -378,7 +380,8 @@ public static class PhotonNetwork
         public readonly PhotonView view; public readonly string method; public readonly PhotonPlayer to; public readonly object[] args;
         internal SentRpc(PhotonView view, string method, PhotonPlayer to, object[] args) { this.view = view; this.method = method; this.to = to; this.args = args ?? new object[0]; }
     }
-    /// <summary>Stand-in control: the RPCs sent to other players, oldest first.</summary>
+    /// <summary>Stand-in control: the RPCs sent to other players, oldest first, with the network instantiations (method
+    /// "Instantiate", arguments: prefab name, position, rotation, instantiation data).</summary>
     public static readonly List<SentRpc> SentRpcs = new List<SentRpc>();
 
     /// <summary>Stand-in control: a remote player joins the local player's room; raises OnPhotonPlayerConnected.</summary>

@@ -296,6 +296,11 @@ namespace UnityEngine
         /// <summary>The root's velocity that the controller's motions give for its parameters (stand-in control; default none). With
         /// applyRootMotion the root moves so each update: deltaPosition and rootPosition, or the transform when no script takes OnAnimatorMove.</summary>
         public void DefineRootMotion(Func<Animator, Vector3> velocity) { D.rootVelocity = velocity; }
+        /// <summary>The parameters set so far, by name, with their values (stand-in control: what the editor's Animator window shows).</summary>
+        public IEnumerable<KeyValuePair<string, object>> ParameterValues
+        {
+            get { return D.parameters.Select(p => new KeyValuePair<string, object>(names.TryGetValue(p.Key, out string n) ? n : p.Key.ToString(), p.Value)); }
+        }
 
         // ---- parameters, by name or by hash ----
         static readonly Dictionary<int, string> names = new Dictionary<int, string>();

@@ -161,7 +161,7 @@ namespace UnityEngine
 
     public static class GUI
     {
-        internal struct Drawn { public string Kind, Text; public Rect Rect; public Vector2 At; }
+        internal struct Drawn { public string Kind, Text, Cell; public Rect Rect; public Vector2 At; }
         static List<Drawn> drawing = new List<Drawn>(), lastDrawn = new List<Drawn>();
         static readonly Stack<Vector2> groups = new Stack<Vector2>();
         static int textFieldIndex, focusedTextField = -1;
@@ -202,6 +202,9 @@ namespace UnityEngine
         internal static Rect Record(string kind, string text, Rect rect, GUIStyle textStyle = null)
         {
             Rect screen = ToScreen(rect);
+            // A button without text is named by the picture drawn in its rect (an atlas's icon with its cell), as the player sees it.
+            if (kind == "Button" && string.IsNullOrEmpty(text))
+                text = drawing.Where(d => d.Kind == "Image" && d.Rect == screen).Select(d => d.Text + d.Cell).LastOrDefault();
             drawing.Add(new Drawn { Kind = kind, Text = text ?? "", Rect = screen, At = textStyle == null ? screen.center : ToScreen(TextCentre(rect, text ?? "", textStyle)) });
             return screen;
         }
@@ -213,6 +216,17 @@ namespace UnityEngine
             if (style.wordWrap) size = new Vector2(Math.Min(size.x, r.width), style.CalcHeight(new GUIContent(text), r.width));
             int a = (int)style.alignment;
             return new Vector2(r.x + (r.width - size.x) * (a % 3) / 2f + size.x / 2f, r.y + (r.height - size.y) * (a / 3) / 2f + size.y / 2f);
+        }
+        /// <summary>An atlas's part: when texCoords is a cell of a grid, the image keeps the cell's number ("#5"), counted as the code
+        /// counts its icons (left to right, from the top row).</summary>
+        static void DrawPart(Rect position, Texture image, Rect uv)
+        {
+            Record("Image", Name(image), position);
+            double perRow = 1.0 / uv.width, col = uv.x / uv.width, row = (1.0 - uv.yMax) / uv.height;
+            if (new[] { perRow, col, row }.Any(v => Math.Abs(v - Math.Round(v)) > 0.01)) return;
+            Drawn part = drawing[drawing.Count - 1];
+            part.Cell = "#" + (Math.Round(row) * Math.Round(perRow) + Math.Round(col));
+            drawing[drawing.Count - 1] = part;
         }
         static bool Released(Rect screen) { return enabled && Input.GetMouseButtonUp(0) && screen.Contains(Input.GuiMouse); }
         static string Name(Texture t) { return t == null ? "" : t.name; }
@@ -295,8 +309,8 @@ namespace UnityEngine
         public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode) { Record("Image", Name(image), position); }
         public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode, bool alphaBlend) { Record("Image", Name(image), position); }
         public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode, bool alphaBlend, float imageAspect) { Record("Image", Name(image), position); }
-        public static void DrawTextureWithTexCoords(Rect position, Texture image, Rect texCoords) { Record("Image", Name(image), position); }
-        public static void DrawTextureWithTexCoords(Rect position, Texture image, Rect texCoords, bool alphaBlend) { Record("Image", Name(image), position); }
+        public static void DrawTextureWithTexCoords(Rect position, Texture image, Rect texCoords) { DrawPart(position, image, texCoords); }
+        public static void DrawTextureWithTexCoords(Rect position, Texture image, Rect texCoords, bool alphaBlend) { DrawPart(position, image, texCoords); }
 
         public static void BeginGroup(Rect position) { groups.Push(GroupOffset + new Vector2(position.x, position.y)); }
         public static void BeginGroup(Rect position, GUIStyle style) { BeginGroup(position); }

@@ -43,7 +43,7 @@ namespace Program.Tests
             /// <summary>Taps a drink in the open menu: its icons are the bartender's martini, beer and whiskey, in that order.</summary>
             public void Order(int drink)
             {
-                MatchCollection icons = Regex.Matches(Game.Screen, "Button \"\" \\((\\d+),(\\d+),64,64\\)");
+                MatchCollection icons = Regex.Matches(Game.Screen, "Button \"#\\d+\" \\((\\d+),(\\d+),64,64\\)");
                 Game.Do("tap " + (int.Parse(icons[drink].Groups[1].Value) + 32) + " " + (int.Parse(icons[drink].Groups[2].Value) + 32));
             }
 

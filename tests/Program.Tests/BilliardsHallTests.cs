@@ -167,7 +167,7 @@ namespace Program.Tests
             // The corner menu (with the ball in hand: walk away and resign above, top view and free camera below): the top view, and back.
             hall.Game.Do("tap 1234 43");
             hall.Game.Do("wait 50");
-            Assert.Equal(4, hall.Game.Screen.Split('\n').Count(line => line.StartsWith("Button \"\"")));
+            Assert.Equal(4, hall.Game.Screen.Split('\n').Count(line => line.StartsWith("Button \"BilliardsAtlas#")));
             hall.Game.Do("tap 1170 245");   // (the menu takes clicks only on the right part of the left icon)
             hall.Game.Do("wait 50");
             Assert.Equal("TopCamera", Camera.main.name);

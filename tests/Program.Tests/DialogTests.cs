@@ -111,7 +111,7 @@ namespace Program.Tests
             Play(game, "click ElevatorAtlas", "wait 50");
             Assert.True(Surreal.menu.IsOpen());
             Assert.Equal(6, Drawn(game, "Image \"ElevatorAtlas\"").Length);
-            game.Do(Tap(Drawn(game, "Button \"\"")[2].center));
+            game.Do(Tap(Drawn(game, "Button \"ElevatorAtlas#2\"")[0].center));
 
             Assert.Equal(new[] { "TestScene 2" }, chosen);
             Assert.False(Surreal.menu.IsOpen());
