@@ -277,7 +277,6 @@ public class Json
 			case "node()": return iNode.ToString();
 			case "first()": return GetFirstChild(iNode).ToString();
 			case "next()": return GetNextSibling(iNode).ToString();
-			case "count()": return GetChildCount(iNode).ToString();
 			default: return null;
 		}
 	}

@@ -11,11 +11,11 @@ public class Target  {
     
     public static class DeAndEnCoder {
         /// <summary>
-        /// Groups: seconds, fractional digits, slot name, animation token, six pipe-separated
-        /// floats (position then look-at), and a bracketed step (-1 without a player action) that
-        /// Decode reads but never uses.
+        /// Groups: seconds, fractional digits, one-character slot name, animation token, six
+        /// pipe-separated floats (position then look-at), and a bracketed number that Decode reads
+        /// but never uses.
         /// </summary>
-        private static Regex decoderRegex = new Regex(@"\[\s+(\d+):(\d+)\] Player.(\w+)\s+(\w+) @ \s+(\S+)\|(\S+)\|(\S+)\|(\S+)\|(\S+)\|(\S+)\s+\[(-?\d*)\]=>");
+        private static Regex decoderRegex = new Regex(@"\[\s+(\d+):(\d+)\] Player.(\w)..(\w+) @ \s+(\S+)\|(\S+)\|(\S+)\|(\S+)\|(\S+)\|(\S+)\s+\[(\d*)\]=>");
 		
         /// <summary>
         /// Returns null when the line does not match. float.Parse or Enum.Parse can still throw on
@@ -47,7 +47,7 @@ public class Target  {
                     // The time is rebuilt as "seconds.fraction". For example, "03:2500" becomes
                     // 3.25.
                     float time = float.Parse(s_s + "." + s_MS);
-                    // This only parses if the captured name is an exact member name of
+                    // This only parses if the captured character is an exact member name of
                     // BilliardGameState.Slot.
                     BilliardGameState.Slot slot = (BilliardGameState.Slot) Enum.Parse(typeof(BilliardGameState.Slot), player);
                     return new Target(time, slot, new BilliardActorDestination(pos, lookat, animation, null));

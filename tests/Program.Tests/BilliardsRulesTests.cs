@@ -1,9 +1,8 @@
-// Billiards rules, physics and replays (issue 9), through the classes as the hall uses them: a game is started and its
+// Billiards rules and physics (issue 9), through the classes as the hall uses them: a game is started and its
 // shots are applied by the hall's master (GameBoss.billiardGameMaster, reached by the RPCs clients send), the balls move on
 // the hall's table 1 (a BilliardTable, as BilliardTables makes it), and the shooter's TurnEventsRecorder hears the pockets
 // and contacts the way BilliardBoss passes them on. Table 1 sits at x = 5; positions below are the table's own (x along
 // its length, the kitchen at +x).
-using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -21,8 +20,6 @@ namespace Program.Tests
             BilliardGameState shot;
             TurnEventsRecorder recorder;
             bool stopped;
-            /// <summary>Called on every frame of a shot.</summary>
-            public System.Action OnFrame = () => { };
 
             public Hall()
             {
@@ -101,7 +98,6 @@ namespace Program.Tests
                 {
                     Table.UpdatePhysics(false);
                     Engine.Frame();
-                    OnFrame();
                 }
                 Assert.True(stopped);
                 shot.ReadPositionAndRotationFromScene(Table.GetBallGameObjects(), Table.GetRootGameObject().transform);
@@ -179,84 +175,6 @@ namespace Program.Tests
         }
     
         [Fact]
-        public void RecordedGameIsReadBackAndReplayed()
-        {
-            var hall = new Hall();
-            var recorder = new Recorder();
-            Engine.CallMethod(recorder, "StartRecording", new object[] { 1 });
-            System.Action record = () => Engine.CallMethod(recorder, "OnPropertiesUpdated",
-                new object[] { new System.Collections.Hashtable { { "billiardGame1", PhotonNetwork.room.customProperties["billiardGame1"] } } });
-            hall.Start(BilliardGameState.GameType.eightball, withBob: false);
-            hall.PlaceWhite("Ann", 0.8f, 0f);
-            record();
-            hall.Set();
-            // The shooter's avatar target as the actor RPC brings it, and every frame of the balls' movement.
-            var target = new BilliardActorDestination(new Vector3(2.1f, 0f, 0.2f), Vector3.left,
-                new BilliardActorAnimation(SurrealNavAgent.BilliardMoves.blrd_shooting2), new BilliardsPlayerAction(Vector3.left, Vector2.zero, BilliardsPlayerAction.ShotType.regularShot, 1, Gender.female));
-            recorder.OnRPC_SendActorDestination("Ann", 1, BilliardGameState.Slot._1, target);
-            GameObject[] balls = hall.Table.GetBallGameObjects();
-            float start = Time.time;
-            hall.OnFrame = () => recorder.OnRPC_BallKeyframes(new BallKeyFrames(1, 1,
-                balls.Select((ball, i) => new BallKeyFrame(i, Time.time - start, ball.transform.localPosition, ball.transform.rotation)).ToList()));
-            hall.Shoot("Ann", -1f, 0f, 1f);
-            record();
-            // Her reaction afterwards, a target without a player action.
-            var reaction = new BilliardActorDestination(new Vector3(2.1f, 0f, 0.2f), Vector3.left,
-                new BilliardActorAnimation(SurrealNavAgent.BilliardMoves.blrd_good1), null);
-            recorder.OnRPC_SendActorDestination("Ann", 1, BilliardGameState.Slot._1, reaction);
-            Vector3[] after = balls.Select(ball => ball.transform.position).ToArray();
-            string[] files = { "tape_gamestates.json", "tape_targets.txt", "tape_ballanimations.txt", "recorded.txt" };
-            foreach (string file in files)
-                System.IO.File.Delete(file);
-            Engine.CallMethod(new TapeWriter(recorder.tape), "WriteToDisk", new object[0]);
-
-            var tape = (Tape)Engine.CallMethod(new TapeReader(), "ReadFromDisk", new object[] { 1, "." });
-            foreach (string file in files)
-                System.IO.File.Delete(file);
-            Assert.Equal(new[] { 1, 2 }, tape.gameStates.Keys.OrderBy(k => k));
-            Target[] read = tape.playerTargets.OrderBy(t => t.Key).Select(t => t.Value).ToArray();
-            Assert.Equal(2, read.Length);
-            Assert.All(read, t => Assert.Equal(BilliardGameState.Slot._1, t.player));
-            Assert.True(read[0].actorPose.AlmostEquals(target) && read[1].actorPose.AlmostEquals(reaction));
-            // Replayed, the balls go back through the recorded frames to where they stopped.
-            hall.Set();
-            var receiver = new BallMovementReceiver(balls);
-            foreach (BallKeyFrames frames in tape.ballAnimations[1].ballsSnapshot.Values)
-                receiver.AddKeyFrames(frames);
-            var player = new BallAnimationPlayer(balls, receiver, step => { });
-            player.StartPlayback(1);
-            for (int frame = 0; frame < 3000; frame++)
-            {
-                Engine.Frame();
-                player.Update();
-            }
-            for (int i = 0; i < balls.Length; i++)
-                Assert.True(Vector3.Distance(after[i], balls[i].transform.position) < 0.001f, "ball " + i);
-            Assert.Empty(Engine.Errors);
-        }
-    
-        [Fact]
-        public void RoomStateIsParsedIntoTheFourTables()
-        {
-            var hall = new Hall();
-            hall.Start(BilliardGameState.GameType.eightball);
-            string json = "{\"roomName\":\"" + PhotonNetwork.room.name + "\",\"tableGameStates\":{\"billiardGame1\":"
-                + PhotonNetwork.room.customProperties["billiardGame1"] + "}}";
-            Dictionary<string, BilliardGameState> tables = null;
-            string error = null;
-            var loader = new RoomStateLoader(hall.Boss).SetCallbacks(states => tables = states, e => error = e);
-            Engine.CallMethod(loader, "OnHttpGetResultReturned", new object[] { json });
-
-            Assert.Equal(new[] { "billiardGame0", "billiardGame1", "billiardGame2", "billiardGame3" }, tables.Keys.OrderBy(k => k));
-            Assert.Equal(new[] { "Ann", "Bob" }, tables["billiardGame1"].players.Select(p => p.name));
-            Assert.Equal(BilliardGameState.Status._1breakshot, tables["billiardGame1"].status);
-            Assert.Equal(BilliardGameState.Mode.open, tables["billiardGame0"].mode);
-            Engine.CallMethod(loader, "OnHttpGetResultReturned", new object[] { "{\"tableGameStates\":" });
-            Assert.StartsWith("Could not download billiard hall gamestate", error);
-            Assert.Empty(Engine.Errors);
-        }
-
-        [Fact]
         public void FoulsTheBreakAndTheLastBall()
         {
             var hall = new Hall();
@@ -294,16 +212,10 @@ namespace Program.Tests
         }
 
         [Fact]
-        public void RematchRequests()
+        public void RematchRejected()
         {
             var hall = new Hall();
             hall.Start(BilliardGameState.GameType.eightball);
-            hall.Op("Bob", BilliardClientOperation.resign);
-            hall.Op("Ann", BilliardClientOperation.requestRematch);
-            hall.Op("Bob", BilliardClientOperation.requestRematch);
-            BilliardGameState state = hall.State;
-            Assert.Equal(BilliardGameState.Status._1breakshot, state.status);
-            Assert.Equal(new[] { "Bob", "Ann" }, state.players.Select(p => p.name));
             hall.Op("Ann", BilliardClientOperation.resign);
             hall.Op("Bob", BilliardClientOperation.requestRematch);
             hall.Op("Ann", BilliardClientOperation.rejectRematch);

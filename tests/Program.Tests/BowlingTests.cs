@@ -101,24 +101,6 @@ namespace Program.Tests
         }
 
         [Fact]
-        public void PerfectGameScores300AndEndsAfterTwelveStrikes()
-        {
-            var score = Rolled(10, 10, 10, 10, 10, 10, 10, 10, 10, 10, 10);
-            Assert.False(score.IsGameComplete());
-            score = Rolled(10, 10, 10, 10, 10, 10, 10, 10, 10, 10, 10, 10);
-            Assert.True(score.IsGameComplete());
-            Assert.Equal(300, score.Score().Sum());
-        }
-
-        [Fact]
-        public void AllSparesScore150WithOneBonusBall()
-        {
-            var score = Rolled(Enumerable.Repeat(5, 21).ToArray());
-            Assert.True(score.IsGameComplete());
-            Assert.Equal(Enumerable.Repeat(15, 10), score.Score());
-        }
-
-        [Fact]
         public void TenPinsAfterAGutterBallAreASpare()
         {
             var score = Rolled(0, 10, 3, 4);

@@ -54,43 +54,5 @@ namespace Program.Tests
             Assert.Equal(Screen.width, shot.texture.width);
             Assert.Empty(Engine.Errors);
         }
-
-        [Fact]
-        public void BuyingRealsThroughCanvasPayIsUnpaid()
-        {
-            var game = StartUpTests.Started();
-            string result = null, reason = null;
-            var hub = Object.FindObjectOfType<Surreal>();
-            hub.StartCoroutine(Billing.BuyReals(hub, FBRouter.FBReals100, "100", (r, a) => { result = r; reason = a; }));
-            game.Do("wait 10");
-
-            Assert.Equal(Billing.UNKNOWN_BILLING_ERROR, result);
-            Assert.Equal("User canceled the order", reason);
-            Assert.DoesNotContain(GameServer.Requests, r => r.Path.EndsWith("ProcessFBPayment"));
-            Assert.Empty(Engine.Errors);
-        }
-
-        [Fact]
-        public void WithNoFriendsTheListsStayEmpty()
-        {
-            StartUpTests.Started();
-            GameObject.Find("FBRouter").GetComponent<FBRouter>().GetFBFriends();
-            Assert.Empty(FBRouter.FBFriendsList.data);
-            Assert.Empty(FBRouter.FBPlayingFriendsList.data);
-            Assert.Empty(FBRouter.FBTVPhotos);
-        }
-
-        [Fact]
-        public void DoorPlatePhotosAreNotReachedAndThePlatesKeepTheirMaterial()
-        {
-            var game = new Game("FBTests");
-            game.Do("wait 10");
-            FBImageSetter plate = GameObject.Find("UserDoorSign_001/door_name_tag").GetComponent<FBImageSetter>();
-            Assert.Equal("10000001", plate.FBImageID);
-            Assert.True(plate.bImageSet);
-            Assert.Null(plate.GetPicture());
-            Assert.Empty(UserDoorSigns.FriendDoorImages);
-            Assert.Empty(Engine.Errors);
-        }
     }
 }

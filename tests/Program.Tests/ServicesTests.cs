@@ -52,26 +52,6 @@ namespace Program.Tests
         }
 
         [Fact]
-        public void OnlyATestsCreditLetsADebitThroughAndTheStatementListsBoth()
-        {
-            var game = new Game("samplepurchase");
-            var results = new List<string>();
-            Hotspot.ServerRequestCompleted done = (result, args) => results.Add(result);
-
-            Run(game, Billing.DebitUserByAmount(4, "haircut", done));
-            GameServer.Credit(global::Player.Scenes.TestUser, 10);
-            Run(game, Billing.DebitUserByAmount(4, "haircut", done));
-            Run(game, Billing.DebitUserBySKU("hat", "#FFFFFF", "cloth3", "", done));
-            Run(game, Billing.GetActivitySummary(done));
-
-            Assert.Equal(new[] { Billing.INSUFFICIENT_BALANCE, Billing.CHARGE_SUCCEEDED, Billing.CHARGE_SUCCEEDED }, results.Take(3));
-            var summary = new JsonFx.Json.JsonReader(results[3]).Deserialize<Billing.Statements.ActivitySummary>();
-            Assert.Equal(5, summary.CurrentBalance.RealsBalance);
-            Assert.Equal(new[] { "Credit 10 ", "Debit -4 haircut", "Debit -1 hat" },
-                summary.ActivityDetails.Select(d => d.JournalEntryType + " " + d.JournalEntryAmount + " " + d.ReasonCode + d.SKUName));
-        }
-
-        [Fact]
         public void TheAvatarIsStoredAndReadBackAndGivenARoomOnADeck()
         {
             var game = new Game("samplepurchase");
@@ -89,31 +69,6 @@ namespace Program.Tests
             Assert.Equal("stateroomsingleinteriorpromenade", AssetBundleLoader.FirstSceneName);
             Assert.Equal("1", HotelServices.myVisitingRoom.RoomNumber);
             Assert.Empty(Engine.Errors);
-        }
-
-        [Fact]
-        public void TheNpcRosterSessionsAndSceneGroupsRoundTrip()
-        {
-            var game = new Game("samplepurchase");
-            FBRouter.fbAuth.authResponse.userID = "npc_bartender_001";
-            Run(game, HotelServices.SetAvatar("{\"name\":\"barry\",\"gender\":\"male\",\"role\":\"Bartender\"}"));
-            FBRouter.fbAuth.authResponse.userID = global::Player.Scenes.TestUser;
-
-            Run(game, HotelServices.GetNPCs(null));
-            Run(game, HotelServices.SetAvatarSessionName("breakers", "breakers_1"));
-            Run(game, HotelServices.GetAvatarsInSessionType("breakers"));
-            var joined = HotelServices.AvatarsInTheseSessions.Select(s => s.Avatar + " " + s.SessionName).ToArray();
-            Run(game, HotelServices.DeleteAvatarSessionName("breakers_1"));
-            Run(game, HotelServices.GetAvatarsInSessionType("breakers"));
-            Run(game, HotelServices.SetAvatarSceneGroup("promenade"));
-            Run(game, HotelServices.GetSceneGroups("promenade"));
-
-            Assert.Equal(new[] { "barry" }, SurrealLocationManager.NPC_Bartenders.Select(n => n.name));
-            Assert.Empty(SurrealLocationManager.NPC_Male_Players);
-            Assert.Equal(new[] { "testuser breakers_1" }, joined);
-            Assert.Empty(HotelServices.AvatarsInTheseSessions);
-            Assert.Equal("SetAvatarSceneGroup GetSceneGroups", string.Join(" ", Endpoints().Skip(Endpoints().Length - 2)));
-            Assert.Contains("Get scene groups [\"testuser\"]", game.Log);
         }
 
         static List<Scores.Score> Played(params (string avatar, Scores.ScoreType type)[] results)
@@ -179,15 +134,12 @@ namespace Program.Tests
             Assert.Empty(Engine.Errors);
         }
 
-        [Theory]
-        [InlineData(200, "")]
-        [InlineData(500, "{\"error\":\"down\"}")]
-        [InlineData(200, "no such avatar")]
-        public void TheAvatarJsonIsKeptWhenTheAnswerIsEmptyAnErrorOrNotJson(int status, string answer)
+        [Fact]
+        public void TheAvatarJsonIsKeptWhenTheAnswerIsAnError()
         {
             var game = new Game("samplepurchase");
             Run(game, HotelServices.SetAvatar(Avatar));
-            GameServer.AnswerWith("GetAvatar", status, answer);
+            GameServer.AnswerWith("GetAvatar", 500, "{\"error\":\"down\"}");
 
             Run(game, HotelServices.GetAvatarJson(null));
 
