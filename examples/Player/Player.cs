@@ -121,9 +121,10 @@ namespace Player
                     Engine.Run(1);
                     return true;
                 case "look":
-                    // The head turns (degrees right and down), as the headset's sensors would report it.
-                    OVRManager.SetHeadPose(Vector3.zero, Quaternion.Euler(float.Parse(words[1], CultureInfo.InvariantCulture),
-                        float.Parse(words[0], CultureInfo.InvariantCulture), 0f));
+                    // The head turns (degrees right and down), as the headset's (or the Cardboard phone's) sensors would report it.
+                    Quaternion pose = Quaternion.Euler(float.Parse(words[1], CultureInfo.InvariantCulture), float.Parse(words[0], CultureInfo.InvariantCulture), 0f);
+                    OVRManager.SetHeadPose(Vector3.zero, pose);
+                    Cardboard.SetHeadPose(pose);
                     Engine.Run(1);
                     return true;
                 case "wait":

@@ -1,19 +1,25 @@
 // Stand-in for the Google Cardboard SDK for Unity 0.5-0.7 (Cardboard, CardboardHead, CardboardPostRender, Pose3D, and the stereo
-// controller behind Cardboard.Controller): no phone sensors, so the head pose stays level and forward; VR mode is off (a mono
-// view) unless the game turns it on, and nothing is rendered. The trigger is pulled only through PullTrigger, the stand-in's
-// control.
+// controller behind Cardboard.Controller): no phone sensors; the head's orientation (what the sensors would give) is the
+// stand-in's control Cardboard.SetHeadPose (the player's typed "look"), Recenter makes its yaw the origin, and a CardboardHead
+// that tracks rotation turns to it each frame. VR mode is off (a mono view) unless the game turns it on, and nothing is
+// rendered. The trigger is pulled only through PullTrigger, the stand-in's control.
 using System;
 using UnityEngine;
 
 public class Pose3D
 {
-    public Quaternion Orientation { get; } = Quaternion.identity;
+    public Quaternion Orientation { get { return Cardboard.HeadOrientation; } }
 }
 
 public class CardboardHead : MonoBehaviour
 {
     public bool trackRotation = true;
     public bool trackPosition = true;
+
+    void LateUpdate()
+    {
+        if (trackRotation) transform.localRotation = Cardboard.SDK.HeadPose.Orientation;
+    }
 }
 
 public class CardboardPostRender : MonoBehaviour { }
@@ -29,7 +35,12 @@ public class Cardboard : MonoBehaviour
     static Cardboard sdk;
     static readonly StereoController controller = new StereoController();
 
-    static Cardboard() { Engine.ResetHooks += () => sdk = null; }
+    static Quaternion sensed = Quaternion.identity, origin = Quaternion.identity;
+    static Cardboard() { Engine.ResetHooks += () => { sdk = null; sensed = origin = Quaternion.identity; }; }
+
+    /// <summary>Stand-in control (not the SDK's API): the phone's sensors give this head orientation.</summary>
+    public static void SetHeadPose(Quaternion rotation) { sensed = rotation; }
+    internal static Quaternion HeadOrientation { get { return Quaternion.Inverse(origin) * sensed; } }
 
     /// <summary>The Cardboard in the scene; one is made if there is none.</summary>
     public static Cardboard SDK
@@ -49,7 +60,8 @@ public class Cardboard : MonoBehaviour
 
     public event Action OnTrigger;
 
-    public void Recenter() { }
+    /// <summary>The head's facing (its yaw) becomes the origin.</summary>
+    public void Recenter() { origin = Quaternion.Euler(0f, sensed.eulerAngles.y, 0f); }
 
     /// <summary>Stand-in control: the player pulls the viewer's trigger.</summary>
     public void PullTrigger() { OnTrigger?.Invoke(); }

@@ -402,9 +402,10 @@ public static class GameServer
                 });
             case "DebitUserBySKU":
             {
-                // The SKU catalogue is empty (Inventory.asmx), so no SKU has a price here: a SKU debit takes 1 Real. What is
-                // bought is the player's, with the JSON the code sent for it.
-                string result = Debit(user, 1, a("SKUName"), "");
+                // A SKU takes its price in the catalogue a shop stocked (Inventory.asmx); one no shop stocked (the clothes, whose
+                // prices the store's own file holds) takes 1 Real. What is bought is the player's, with the JSON the code sent for it.
+                System.Text.Json.Nodes.JsonNode stocked = catalogues.Values.SelectMany(skus => skus).FirstOrDefault(k => (string)k["SKUName"] == a("SKUName"));
+                string result = Debit(user, stocked != null ? (int)stocked["RealsPrice"] : 1, a("SKUName"), "");
                 if (result == "0")
                 {
                     if (!owned.TryGetValue(user, out List<JsonObject> items)) owned[user] = items = new List<JsonObject>();
