@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine's physics: colliders (world bounds from their shapes), Rigidbody moving by its velocity (no collision
-// response), ray/line/sphere casts and overlaps against colliders' world bounds, and trigger/collision messages when bounds overlap.
+// response), ray/line/sphere casts against box colliders in their own space and other colliders' world bounds, overlaps against
+// world bounds, and trigger/collision messages when bounds overlap.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -270,21 +271,29 @@ namespace UnityEngine
             if (rb != null && rb.gameObject != go) rb.gameObject.SendMessage(method, arg, SendMessageOptions.DontRequireReceiver);
         }
 
-        // ---- queries: against enabled colliders' world bounds of active objects, triggers included (Unity 5's default);
-        // a collider that the ray starts inside is not hit, as in Unity ----
+        // ---- queries: against enabled colliders of active objects, triggers included (Unity 5's default): a box collider in its
+        // own space (its center and size through its transform), other shapes as their world bounds; a collider that the ray
+        // starts inside is not hit, as in Unity ----
         internal static bool Cast(Collider c, Ray ray, float radius, float maxDistance, out RaycastHit hit)
         {
             hit = new RaycastHit();
-            Bounds b = c.bounds;
-            b.extents += Vector3.one * radius;
-            if (ray.direction == Vector3.zero || !b.IntersectRay(ray, out float tNear)) return false;
+            var box = c as BoxCollider;
+            Matrix4x4 toWorld = box != null ? c.transform.localToWorldMatrix : Matrix4x4.identity, toLocal = toWorld.inverse;
+            Bounds b = box != null ? new Bounds(box.center, box.size) : c.bounds;
+            Vector3 d = toLocal.MultiplyVector(ray.direction), ext = b.extents;
+            if (d == Vector3.zero) return false;   // no direction, or a box scaled to nothing
+            for (int i = 0; i < 3; i++) ext[i] += radius * new Vector3(toLocal[i, 0], toLocal[i, 1], toLocal[i, 2]).magnitude;   // the radius in the box's own units
+            b.extents = ext;
+            if (!b.IntersectRay(new Ray(toLocal.MultiplyPoint3x4(ray.origin), d), out float tNear)) return false;
+            tNear /= d.magnitude;   // in world units
             if (tNear < 0f || tNear > maxDistance) return false;
             // The face hit is the one on whose axis the point lies furthest out, relative to the box's size.
-            Vector3 rel = ray.GetPoint(tNear) - b.center, n = Vector3.zero;
+            Vector3 rel = toLocal.MultiplyPoint3x4(ray.GetPoint(tNear)) - b.center, n = Vector3.zero;
             int axis = 0;
             for (int i = 1; i < 3; i++)
                 if (Math.Abs(rel[i]) * b.extents[axis] > Math.Abs(rel[axis]) * b.extents[i]) axis = i;
-            n[axis] = ray.direction[axis] > 0f ? -1f : 1f;
+            n[axis] = d[axis] > 0f ? -1f : 1f;
+            n = toLocal.transpose.MultiplyVector(n).normalized;
             hit = new RaycastHit { m_Collider = c, distance = tNear, normal = n, point = ray.GetPoint(tNear) - n * radius };
             return true;
         }
