@@ -72,6 +72,7 @@ public class ActorPositionsCalculator
             Vector3 outward = GetOutwardNormalOfNearestBorder(ballPosition);
             float distance = GetDistanceToTableBorder(ballPosition, outward) + WHITEBALL_PLACEMENT_DISTANCE_FROM_TABLEBORDER;
             Vector3 standPoint = ballPosition + outward * distance;
+            standPoint.y = tableOrigin.position.y;   // on the floor the table stands on
             Send(new BilliardActorDestination(tableOrigin.InverseTransformPoint(standPoint), -outward,
                 new BilliardActorAnimation(SurrealNavAgent.BilliardMoves.blrd_whiteball), playerAction));
         }
@@ -99,6 +100,7 @@ public class ActorPositionsCalculator
         // The cue is held in the right hand, so the body stands left of the cue line.
         Vector3 right = Vector3.Cross(Vector3.up, forward);
         Vector3 standPoint = whiteball - forward * animation.GetDistance(gender) - right * animation.GetPerpendicularCorrection(gender);
+        standPoint.y = tableOrigin.position.y;   // on the floor the table stands on
         return new BilliardActorDestination(tableOrigin.InverseTransformPoint(standPoint), forward, animation, playerAction);
     }
 

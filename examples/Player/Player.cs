@@ -30,6 +30,8 @@ namespace Player
             Hotspot.ChatServiceURL = server + "/Chat/Chat.asmx";
             // The one constant address in the code (animation bundles) reaches the stand-in through the WWW host mapping.
             Engine.HostMap["assets.example"] = new Uri(server).Authority;
+            // The scenes' floors (on the game's floor layer) are where the navigation mesh was baked.
+            Engine.NavMeshLayers = 1 << SurrealNavAgent.ciLayerFloor;
             Scenes.Register();
             Scenes.InstallBundles();
         }

@@ -1,5 +1,6 @@
-// Stand-in for Unity 5.3's navigation types (in namespace UnityEngine): there is no baked mesh, the world is taken as walkable
-// everywhere; a NavMeshAgent walks a straight line to its destination at its speed; paths are that straight line.
+// Stand-in for Unity 5.3's navigation types (in namespace UnityEngine): the baked mesh is the tops of the scene's floors (the
+// colliders on Engine.NavMeshLayers); a scene without one is walkable everywhere, at any height. A NavMeshAgent walks a straight
+// line to its destination (the nearest point of the mesh) at its speed, on the floor under it; paths are that straight line.
 namespace UnityEngine
 {
     public enum NavMeshPathStatus { PathComplete = 0, PathPartial = 1, PathInvalid = 2 }
@@ -19,10 +20,31 @@ namespace UnityEngine
     public static class NavMesh
     {
         public const int AllAreas = -1;
+        // Unity answers a position at infinity when no point of the mesh is within maxDistance.
         public static bool SamplePosition(Vector3 sourcePosition, out NavMeshHit hit, float maxDistance, int areaMask)
         {
-            hit = new NavMeshHit { position = sourcePosition };
-            return true;
+            bool found = Nearest(sourcePosition, maxDistance, false, out Vector3 onMesh);
+            hit = new NavMeshHit { position = found ? onMesh : Vector3.one * float.PositiveInfinity };
+            return found;
+        }
+
+        // The point of the mesh nearest p within maxDistance (under: straight above or below p); p itself in a scene without a floor.
+        internal static bool Nearest(Vector3 p, float maxDistance, bool under, out Vector3 onMesh)
+        {
+            onMesh = p;
+            bool floors = false, found = false;
+            foreach (Collider c in Physics.SceneColliders())
+            {
+                if (c.isTrigger || (Engine.NavMeshLayers & (1 << c.gameObject.layer)) == 0) continue;
+                floors = true;
+                Bounds b = c.bounds;
+                var top = new Vector3(Mathf.Clamp(p.x, b.min.x, b.max.x), b.max.y, Mathf.Clamp(p.z, b.min.z, b.max.z));
+                if ((under && (top.x != p.x || top.z != p.z)) || Vector3.Distance(p, top) > maxDistance) continue;
+                maxDistance = Vector3.Distance(p, top);
+                onMesh = top;
+                found = true;
+            }
+            return found || !floors;
         }
         public static bool FindClosestEdge(Vector3 sourcePosition, out NavMeshHit hit, int areaMask)
         {
@@ -75,8 +97,9 @@ namespace UnityEngine
 
         public bool SetDestination(Vector3 target)
         {
-            if (!Usable("SetDestination")) return false;
-            this.target = target;
+            // Unity refuses a destination with no point of the mesh within the agent's height.
+            if (!Usable("SetDestination") || !NavMesh.Nearest(target, height, false, out Vector3 onMesh)) return false;
+            this.target = onMesh;
             hasDestination = moving = true;
             return true;
         }
@@ -142,6 +165,7 @@ namespace UnityEngine
             if (distance <= Mathf.Max(stoppingDistance, 1e-4f)) { moving = false; return; }
             Vector3 dir = to / distance;
             p += dir * Mathf.Min(speed * dt, distance);
+            NavMesh.Nearest(p, float.PositiveInfinity, true, out p);   // on the floor under it
             velocityValue = dir * speed;
             simulated = p;
             if (updatePosition) transform.position = p;

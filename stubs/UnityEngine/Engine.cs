@@ -17,6 +17,8 @@ namespace UnityEngine
         public static RuntimePlatform Platform = RuntimePlatform.WindowsPlayer;
         /// <summary>Maps a host named by the code ("services.example") to the authority that answers it here ("127.0.0.1:5000").</summary>
         public static readonly Dictionary<string, string> HostMap = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+        /// <summary>The layers whose colliders' tops are the baked navigation mesh (the scenes' walkable floors).</summary>
+        public static int NavMeshLayers;
         /// <summary>Where log lines go (standard output by default).</summary>
         public static Action<string> Log = Console.WriteLine;
         /// <summary>Exceptions thrown by scripts (Unity logs them and goes on).</summary>

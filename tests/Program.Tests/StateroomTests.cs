@@ -307,6 +307,7 @@ namespace Program.Tests
         {
             var game = Arrive(Cabin);
             Click(game, "bathroom/shaver_set");
+            Click(game, "floor");   // a step back: standing at the sink, the avatar is in the way of the set
             Click(game, "bathroom/shaver_set");
 
             ComeBack(game);

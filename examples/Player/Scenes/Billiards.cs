@@ -44,6 +44,9 @@ namespace Player
                 Part(table, "PoolTable" + i + "Top", new Vector3(0f, 0.78f, 0f), new Vector3(2.54f, 0.04f, 1.27f), Shape.Renderer);
             }
 
+            // The hall's floor, where the players walk to the tables.
+            NavBox(null, "breakers_floor", SurrealNavAgent.ciLayerFloor, new Vector3(7.5f, -0.05f, 0f), new Vector3(30f, 0.1f, 20f));
+
             var hallCamera = Part(new GameObject("FirstPersonController"), "FirstPersonCamera", new Vector3(7.5f, 1.7f, -6f), Vector3.one);
             hallCamera.tag = "MainCamera";
             hallCamera.transform.rotation = Quaternion.Euler(20f, 0f, 0f);

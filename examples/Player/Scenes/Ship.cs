@@ -11,6 +11,8 @@ namespace Player
         {
             Hub();
             Network();
+            // The hall's floor, where its avatars stand and walk.
+            NavBox(null, "greathall_floor", SurrealNavAgent.ciLayerFloor, new Vector3(0f, -0.05f, 0f), new Vector3(40f, 0.1f, 40f));
             // A crew member whose avatar the scene names: the master client announces it to the room as the NPC roster.
             var crew = new GameObject("crew").AddComponent<SurrealNPCRoleSelector>();
             crew.Role = SurrealNPCRoleSelector.NPCRoles.Crew;
