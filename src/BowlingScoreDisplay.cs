@@ -397,7 +397,7 @@ public class BowlingScoreDisplay : MonoBehaviour {
 						if ( bowlingScore.rolls[iCount].iKnockedPins.Count == 0 ) {
 							strPinsKnockedText = "-";
 						}
-						else if ( bowlingScore.rolls[iCount].iKnockedPins.Count == BowlingScoreCard.MAX_PINS ) {
+						else if ( bowlingScore.rolls[iCount].iKnockedPins.Count == BowlingScoreCard.MAX_PINS && ( iCount == 0 || bowlingScore.rolls[iCount - 1].iFramePosition != 0 || iPinCount == BowlingScoreCard.MAX_PINS ) ) {	// ten after a gutter ball is a spare
 							strPinsKnockedText = "X";
 						}
 						else if ( ( bowlingScore.rolls[iCount].iFramePosition == 2 && iCurrentFrame + 1 == BowlingScoreCard.MAX_FRAMES ) || ( bowlingScore.rolls[iCount].iFramePosition == 1 && iCurrentFrame + 1 < ( BowlingScoreCard.MAX_FRAMES * BowlingScoreCard.MAX_ROLLS + 1 ) ) ) {		// last frame of frame set or definite spare in 1-9
@@ -436,7 +436,7 @@ public class BowlingScoreDisplay : MonoBehaviour {
 						iCurrentFrame++;
 
 						// handle strike at line, which still counts as a frame, but has to be skipped for total purposes 
-						if ( strPinsKnockedText == "X" && bowlingScore.rolls[iCount].iFramePosition == 0 && iBowlingScoreCardFrameNumber != BowlingScoreCard.MAX_FRAMES - 1 ) {		// skip gap in game total if normal strike
+						if ( strPinsKnockedText == "X" && iBowlingScoreCardFrameNumber != BowlingScoreCard.MAX_FRAMES - 1 ) {		// skip gap in game total if normal strike
 							iCurrentFrame++;
 						}
 						

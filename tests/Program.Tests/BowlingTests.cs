@@ -158,6 +158,9 @@ namespace Program.Tests
 
             Assert.Contains("Label \"You bowled 272, play again?\"", lane.Game.Screen);
             Assert.Matches("Label \"X\"(.|\n)*Label \"7\"(.|\n)*Label \"/\"(.|\n)*Label \"5\"(.|\n)*Label \"272\"", lane.Game.Screen);
+            // the 10th frame's first ball is drawn a frame (48 pixels) right of the 9th frame's strike, not in its second box
+            var boxes = Regex.Matches(lane.Game.Screen, "Label \"[X7]\" \\((\\d+),").Select(m => int.Parse(m.Groups[1].Value)).ToArray();
+            Assert.Equal(48, boxes[9] - boxes[8]);
             Assert.Contains(GameServer.Requests, r => r.Path.EndsWith("/UpdateScore") && r.Query["Game"] == "bowling" && r.Query["Type"] == "nobumpers"
                 && r.Query["PlayersJson"].Contains("\"Avatar\":\"tester1\",\"score\":272"));
             var board = GameObject.Find("HighScores_bowling_nobumpers").transform;
@@ -166,6 +169,19 @@ namespace Program.Tests
             Assert.Empty(Engine.Errors);
         }
 
+        [Fact]
+        public void TheCardDrawsTenAfterAGutterBallAsASpare()
+        {
+            var lane = new Lane();
+            lane.StartGame();
+            lane.Throw();
+            lane.Throw(0, 1, 2, 3, 4, 5, 6, 7, 8, 9);
+            lane.Setter.MyScoreDisplay.GetComponent<Interactor>().OnClick(null);
+            lane.Game.Do("wait 1");
+            Assert.Matches("Label \"-\"(.|\n)*Label \"/\"", lane.Game.Screen);
+            Assert.DoesNotContain("Label \"X\"", lane.Game.Screen);
+            Assert.Empty(Engine.Errors);
+        }
 
         [Fact]
         public void ShopKiosksAnswerThatTheyHaveNothingToSellYet()
