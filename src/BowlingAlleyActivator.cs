@@ -592,7 +592,7 @@ public class BowlingAlleyActivator : MonoBehaviour
         if (bps != null)
         {
             // The loop polls once a second for up to 120 seconds. It ends early, with no forfeit,
-            // as soon as the turn passes away from the player being timed.
+            // as soon as the turn passes away from the player being timed, or the game's card is cleared.
             do
             {
                 tsp = System.DateTime.Now - moveStartTime;
@@ -602,7 +602,7 @@ public class BowlingAlleyActivator : MonoBehaviour
                 // stops once the local player is current.
                 if (LocalPlayerMayForfeit)
                 {
-                    if (bps.laneScoreCard.CurrentPlayer != Hotspot.SurrealPlayerName)
+                    if (bps.laneScoreCard == null || bps.laneScoreCard.CurrentPlayer != Hotspot.SurrealPlayerName)
                     {
                         bPlayerForfeited = false;
                         break;
@@ -625,7 +625,7 @@ public class BowlingAlleyActivator : MonoBehaviour
                 }
                 else
                 {
-                    if (bps.laneScoreCard.CurrentPlayer == Hotspot.SurrealPlayerName)
+                    if (bps.laneScoreCard == null || bps.laneScoreCard.CurrentPlayer == Hotspot.SurrealPlayerName)
                     {
                         bPlayerForfeited = false;
                         break;

@@ -241,8 +241,7 @@ namespace Program.Tests
             lane.Game.Do("wait 100");
             Assert.Contains("[Pin Drop] tester2 has forfeited the game, so you win!  Check the High Scores Board to see if you've made the list.", lane.Game.Screen);
             Assert.False(lane.Activator.GetComponent<BowlingAlleyActivator>().bLaneActivated);
-            // tester1's own turn timer outlives the ended game: its next look at the lane's (cleared) score card throws.
-            Assert.All(Engine.Errors, e => Assert.Contains("ForcedTwoMinuteForfeit", e.StackTrace));
+            Assert.Empty(Engine.Errors);
         }
 
         [Fact]
