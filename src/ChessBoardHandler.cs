@@ -526,6 +526,9 @@ public class ChessBoardHandler : MonoBehaviour {
 					
 					if (chessGameState.IsGameOver() && chessGameState._iTurnNumber > 0) {
 						chessGameState = new ChessGameState(true);
+						// the last move's glide ends before the pieces are set up again for the new game
+						while (bPieceBeingMoved) { yield return null; }
+						ArrangeInitialChessBoard();
 					}
 				}
 			}

@@ -149,6 +149,13 @@ namespace Program.Tests
             state.SetBoardState("7k/6Q1/6K1/8/8/8/8/8 b - - 0 50");     // black is mated
             game.Do("wait 300");
             Assert.Equal("rnbqkbnr/pppppppp/8/8/8/8/PPPPPPPP/RNBQKBNR w KQkq - 0 1", Fen());
+            Assert.Equal(Fen().Split(' ')[0], OnScreen());
+
+            // the next game is played on the pieces set up again: the AI's answer names the piece it moves
+            Move(game, "e2e4");
+            game.Do("wait 300");
+            Assert.Matches("^Warning: Move was \\w{4} piece was ChessPiece_black_", game.Log.Last(l => l.StartsWith("Warning: Move was ")));
+            Assert.Equal(Fen().Split(' ')[0], OnScreen());
             Assert.Empty(Engine.Errors);
         }
 
