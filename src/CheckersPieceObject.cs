@@ -46,6 +46,12 @@ public class CheckersPieceObject : UsableObjectHandler
 		
 		myBoard = (ChessBoardHandler)transform.parent.GetComponent<ChessBoardHandler>();
 
+		Interactor myInteractor = GetComponent<Interactor>();
+		if (myInteractor != null)
+		{
+			myInteractor.ClickHandlerCallback = OnSurrealClick;
+		}
+
 		defaultMaterial = this.GetComponent<Renderer>().material;
 	}
 

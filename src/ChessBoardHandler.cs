@@ -727,7 +727,14 @@ public class ChessBoardHandler : MonoBehaviour {
 			SelectedDestinationSquare = FileAndRank(FileAndRankFromPoint(trTargetPiece.position));
 		}
 		
-		if (trSelectedPiece != null) {
+		if (trSelectedPiece != null && defaultGame == BoardGameType.checkers) {
+			string sNewBoard = CheckersAIPlayer.ProcessMove(checkersGameState.getBoardState(), checkersGameState.sTurnColor, FileAndRank(FileAndRankFromPoint(trSelectedPiece.position))+SelectedDestinationSquare);
+			string sMoves = checkersGameState.GetActualMove(sNewBoard, checkersGameState.sTurnColor);
+			if (sMoves != string.Empty) {
+				StartCoroutine(MoveCheckersPieceOnChessBoard(null, sMoves, false));
+				checkersGameState.setBoardState(sNewBoard, true);
+			}
+		} else if (trSelectedPiece != null) {
 			string sPotentialMove = FileAndRank(FileAndRankFromPoint(trSelectedPiece.position))+SelectedDestinationSquare;
 			string sCurrentBoard = chessGameState.getBoardState();
 			chessGameState.ProcessMove(sPotentialMove, string.Empty);
@@ -857,7 +864,7 @@ public class ChessBoardHandler : MonoBehaviour {
 	
 	/// <summary>
 	/// Choice 0 is white, 1 is black, and anything else cancels. Only a side choice resets the
-	/// board; for checkers the game state object is not replaced here.
+	/// board and the game state.
 	/// </summary>
 	void BoardGameColorChoice (MessageBox.MessageBoxLevel mbLevel, string strKey, int iChoice, string EnteredText = null) {
 		if (iChoice == 0) {
@@ -894,6 +901,7 @@ public class ChessBoardHandler : MonoBehaviour {
 					ArrangeInitialChessBoard();
 					break;
 				case BoardGameType.checkers:
+					checkersGameState = new CheckersGameState();
 					ArrangeInitialCheckersBoard();
 					break;
 				default:
@@ -951,10 +959,15 @@ public class ChessBoardHandler : MonoBehaviour {
 		if (iChoice < 2) {
 			Surreal.menu.OpenMenu( gameObject, null, "UI/Menu/ChessCheckersAtlas", aiMenuChessCheckers, ChessCheckersMenuChoices, string.Empty );
 			
+			BoardGameType previousGame = defaultGame;
 			if (iChoice == 0) {
 				defaultGame = BoardGameType.chess;
 			} else {
 				defaultGame = BoardGameType.checkers;
+			}
+			// the previous game's AI loop ends with the change of game: the chosen game's starts
+			if (defaultGame != previousGame) {
+				StartCoroutine(defaultGame == BoardGameType.chess ? AutoChessMover() : AutoCheckersMover());
 			}
 			GameObject SURREALPlayerAvatar = GameObject.Find("Avatars/"+Hotspot.SurrealPlayerName);
 			SurrealNavAgent surrealNavAgent = SURREALPlayerAvatar.GetComponent<SurrealNavAgent>();

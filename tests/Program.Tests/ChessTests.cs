@@ -160,6 +160,28 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void PlayerMovesAWhiteStoneAndTheAIAnswersOnTheBoardShown()
+        {
+            var game = new Game("chess");
+            foreach (string line in new[] { "wait 320", "tap 640 400", "wait 25", "click Checkers", "wait 25", "click White", "wait 60" })
+                game.Do(line);
+            int asked = game.Log.Count(l => l.StartsWith("Warning: Move is "));
+            Move(game, "e3f4");
+            game.Do("wait 300");
+
+            // the AI's answer is made on the board with the player's move, and the stones show the board after it
+            string[] answers = game.Log.Where(l => l.StartsWith("Warning: Move is ")).Skip(asked).ToArray();
+            Assert.Single(answers);
+            string board = Regex.Match(answers[0], "board is (\\w+) ").Groups[1].Value;
+            Assert.Equal("rn", "" + board[Cell("f4")] + board[Cell("e3")]);
+            var cells = Enumerable.Repeat('n', 64).ToArray();
+            foreach (CheckersPieceObject stone in Object.FindObjectsOfType<CheckersPieceObject>().Where(s => !s.bTaken))
+                cells[Cell("" + (char)('a' + Mathf.RoundToInt(3.5f - stone.transform.position.x)) + Mathf.RoundToInt(4.5f - stone.transform.position.z))] = stone.name.Contains("white") ? 'r' : 'b';
+            Assert.Equal(board, new string(cells));
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
         public void MovesFollowTheRulesOfCastlingEnPassantAndPromotion()
         {
             var state = new ChessGameState();
