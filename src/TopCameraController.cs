@@ -58,5 +58,9 @@ public class TopCameraController : AbstractCameraController {
 
     public override void OnUpdate()
     {
+        // Eases from where the switch left it to its landing pose, as the orbitting cameras ease
+        // their rotation.
+        position = Vector3.Lerp(position, vCameraLandingPosition, Time.deltaTime * 17f);
+        rotation = Quaternion.Slerp(rotation, qCameraLandingRotation, Time.deltaTime * 17f);
     }
 }

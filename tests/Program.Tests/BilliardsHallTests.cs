@@ -171,6 +171,7 @@ namespace Program.Tests
             hall.Game.Do("tap 1170 245");   // (the menu takes clicks only on the right part of the left icon)
             hall.Game.Do("wait 50");
             Assert.Equal("TopCamera", Camera.main.name);
+            Assert.True(Vector2.Distance(new Vector2(640f, 400f), hall.OnScreen("FreeCamInitialCenter")) < 1f);   // it looks down on the table's centre
             hall.Game.Do("tap 1234 43");
             hall.Game.Do("wait 50");
             hall.Game.Do("tap 1234 245");
