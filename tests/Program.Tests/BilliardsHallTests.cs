@@ -251,6 +251,11 @@ namespace Program.Tests
             BilliardGameState state = hall.State();
             Assert.Equal(BilliardGameState.Status._1turn, state.status);
             Assert.True(state.isBallInHand);
+            // She places the white ball (her avatar walks there and puts it down) and plays on.
+            hall.Game.Do("drag 640 400 904 436 10");
+            hall.Game.Do("tap 1231 671");
+            hall.Game.Do("wait 300");
+            Assert.False(hall.State().isBallInHand);
             Assert.Empty(Engine.Errors);
         }
 
