@@ -206,15 +206,17 @@ public class BilliardHallGui {
             FBRouter.Friend fFriend = FBRouter.FBFriendsList.data[i];
             Debug.LogWarning ("adding " + fFriend.name);
 
-            // Each friend needs a loaded door image, or the lookup fails; thumbnails larger than
+            // A friend whose door image isn't loaded gets an empty cell; thumbnails larger than
             // 64 pixels overrun their cell.
-            Texture2D thumbTex = (Texture2D)UserDoorSigns.FriendDoorImages[fFriend.id];
-            Color[] cTex = thumbTex.GetPixels();
-            int iThumbX = (iX%8) * 64;
-            // Rows fill from the top down because texture y starts at the bottom, e.g. in a 512
-            // atlas row 0 sits at y 448.
-            int iThumbY = ((iExtend-1)*64) - (iY%8) * 64;
-            newTex.SetPixels(iThumbX, iThumbY, thumbTex.width, thumbTex.height, cTex);
+            if (UserDoorSigns.FriendDoorImages.ContainsKey(fFriend.id)) {
+                Texture2D thumbTex = (Texture2D)UserDoorSigns.FriendDoorImages[fFriend.id];
+                Color[] cTex = thumbTex.GetPixels();
+                int iThumbX = (iX%8) * 64;
+                // Rows fill from the top down because texture y starts at the bottom, e.g. in a
+                // 512 atlas row 0 sits at y 448.
+                int iThumbY = ((iExtend-1)*64) - (iY%8) * 64;
+                newTex.SetPixels(iThumbX, iThumbY, thumbTex.width, thumbTex.height, cTex);
+            }
 
             // Id and name arrays share the friend index so a listbox choice maps straight to a
             // user id.

@@ -75,15 +75,15 @@ public class BilliardTables
     }
 
     /// <summary>
-    /// Any incoming state creates a boss for that table if none exists yet, so the first state from
-    /// the network can also pull the local player in.
+    /// An incoming state that lists the local player creates a boss for that table if none exists
+    /// yet, so the first state from the network can also pull the local player in.
     /// </summary>
     public void SetTableGameState(int tableIndex, BilliardGameState gameState)
 	{
 		var newTable = this.tables[tableIndex];
 		newTable.OnGameStateChanged(gameState);
 
-		if (this.billiardBoss == null)
+		if (this.billiardBoss == null && gameState.IsParticipant(this.gameBoss.GetNickname()))
         {
             L.i("SetTableGameState: Putting the player into the game.. ");
             string debugMessage = "In SetTableGameStatecreating billiard boss for " + Hotspot.SurrealPlayerName;

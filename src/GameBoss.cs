@@ -41,6 +41,12 @@ public class GameBoss :  Photon.MonoBehaviour
     {
         billiardGameMaster = new BilliardGameMaster(this);
 		challengeData = null; // we need to reset it when loading the game, because challenge might be actual after searching the challenge that could be not acted
+		// A friend's challenge sent from this hall (the app request FBRouter took in at sign-in) is handed on once.
+		if (FBRouter.sourceAppRequest != null && FBRouter.sourceAppRequest.levelName == Application.loadedLevelName)
+		{
+			challengeData = ThreeballChallenge.FromJson(FBRouter.sourceAppRequest.data);
+			FBRouter.sourceAppRequest = null;
+		}
         Scores.overriddenAvatarName =  "Anna"; // this is needed so the PRice does not go through the scores way.
     }
 

@@ -306,7 +306,6 @@ namespace Program.Tests
             FB.StandIn.UserId = "1001";
             FB.StandIn.Friends.Add(new FB.StandIn.Friend { Id = "Zoe4", Name = "Zoe" });
             Object.FindObjectOfType<FBRouter>().GetFBFriends();
-            UserDoorSigns.FriendDoorImages["Zoe4"] = new Texture2D(64, 64);
             hall.Take("Three-Ball: Challenge a facebook friend");
             Assert.Contains("Challenge a friend to a game of pool!", hall.Game.Screen);
             hall.Click("Zoe");
@@ -330,6 +329,28 @@ namespace Program.Tests
             Assert.Equal(new[] { "tester1" }, FBRouter.FBOutgoingAppRequestList.to);
             hall.Game.Do("wait 5");
             Assert.Contains(GameServer.Requests, r => r.Path.EndsWith("UpdateScore") && r.Query["Type"] == "threeball" && r.Query["PlayersJson"].Contains("Zoe4"));
+            // tester1, not at Zoe's table, isn't asked to send the challenge again.
+            hall.Game.Do("wait 30");
+            Assert.DoesNotContain("send the challenge", hall.Game.Screen);
+            Assert.Empty(Engine.Errors);
+
+            // Zoe's own session, started from the app request the challenge sent (FBRouter takes her requests in at sign-in):
+            // at the hall she is asked to answer it, and her game is set up.
+            FB.StandIn.AppRequest sent = FB.StandIn.AppRequests.Single(r => r.To.Contains("Zoe4"));
+            string requests = Newtonsoft.Json.JsonConvert.SerializeObject(new { data = new[] { new { id = "1", data = sent.Data, from = new { id = "tester1" } } } });
+            var zoes = new Game("breakers", () =>
+            {
+                HotelServices.AvatarJson = "{\"name\":\"Zoe4\",\"gender\":\"female\",\"role\":\"Player\",\"heritage\":\"base\"}";
+                FBRouter.FBIncomingRequestHandler(new FBResult(requests));
+            });
+            zoes.Do("wait 320");
+            Assert.Contains("tester1 challenged you for a game of threeball.  Do you accept?", zoes.Screen);
+            zoes.Do("wait 20");
+            Assert.Equal("", zoes.Do("click Yes"));
+            zoes.Do("wait 5");
+            BilliardGameState zoesGame = BilliardGameState.FromJson((string)PhotonNetwork.room.customProperties["billiardGame0"]);
+            Assert.Equal("Zoe4", zoesGame.players[0].name);
+            Assert.Equal(3, zoesGame.threeballChallenge.challengerShotCount);
             Assert.Empty(Engine.Errors);
         }
     }
