@@ -149,6 +149,35 @@ namespace Program.Tests
             state.SetBoardState("7k/6Q1/6K1/8/8/8/8/8 b - - 0 50");     // black is mated
             game.Do("wait 300");
             Assert.Equal("rnbqkbnr/pppppppp/8/8/8/8/PPPPPPPP/RNBQKBNR w KQkq - 0 1", Fen());
+            Assert.Equal(Fen().Split(' ')[0], OnScreen());
+
+            // the next game is played on the pieces set up again: the AI's answer names the piece it moves
+            Move(game, "e2e4");
+            game.Do("wait 300");
+            Assert.Matches("^Warning: Move was \\w{4} piece was ChessPiece_black_", game.Log.Last(l => l.StartsWith("Warning: Move was ")));
+            Assert.Equal(Fen().Split(' ')[0], OnScreen());
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
+        public void PlayerMovesAWhiteStoneAndTheAIAnswersOnTheBoardShown()
+        {
+            var game = new Game("chess");
+            foreach (string line in new[] { "wait 320", "tap 640 400", "wait 25", "click Checkers", "wait 25", "click White", "wait 60" })
+                game.Do(line);
+            int asked = game.Log.Count(l => l.StartsWith("Warning: Move is "));
+            Move(game, "e3f4");
+            game.Do("wait 300");
+
+            // the AI's answer is made on the board with the player's move, and the stones show the board after it
+            string[] answers = game.Log.Where(l => l.StartsWith("Warning: Move is ")).Skip(asked).ToArray();
+            Assert.Single(answers);
+            string board = Regex.Match(answers[0], "board is (\\w+) ").Groups[1].Value;
+            Assert.Equal("rn", "" + board[Cell("f4")] + board[Cell("e3")]);
+            var cells = Enumerable.Repeat('n', 64).ToArray();
+            foreach (CheckersPieceObject stone in Object.FindObjectsOfType<CheckersPieceObject>().Where(s => !s.bTaken))
+                cells[Cell("" + (char)('a' + Mathf.RoundToInt(3.5f - stone.transform.position.x)) + Mathf.RoundToInt(4.5f - stone.transform.position.z))] = stone.name.Contains("white") ? 'r' : 'b';
+            Assert.Equal(board, new string(cells));
             Assert.Empty(Engine.Errors);
         }
 
