@@ -104,6 +104,8 @@ public class Surreal : MonoBehaviour
 	void OnLevelWasLoaded(int iLevel)
 	{
 		goAvatarHolder = GameObject.Find("Avatars");
+		// The loading screen's background is over once the level is in (those waiting on it go on).
+		t2dTransitionBackground = null;
 	}
 
 	// ---------------------------------------------------------------- resources
@@ -175,7 +177,10 @@ public class Surreal : MonoBehaviour
 			goAvatarHolder = GameObject.Find("Avatars") ?? new GameObject("Avatars");
 		Json json = new Json(strJson);
 		string strName = json.Get("name", string.Empty);
-		bool bIsTheStar = Star == null && strName != string.Empty && strName == PhotonNetwork.playerName;
+		// A Fuse avatar chosen at the start takes its model's name as it is assembled (Actor.AssembleAvatar): the player's own
+		// JSON makes the star then.
+		bool bIsTheStar = Star == null && strName != string.Empty && (strName == PhotonNetwork.playerName
+			|| (AssetLoaderOptions.FuseAvatarSelected && strJson == HotelServices.AvatarJson));
 		Actor actor = new Actor(goAvatarHolder, strJson, bIsTheStar);
 		if (actor.go == null)
 			return null;

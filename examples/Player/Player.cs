@@ -30,6 +30,11 @@ namespace Player
             Hotspot.ChatServiceURL = server + "/Chat/Chat.asmx";
             // The one constant address in the code (animation bundles) reaches the stand-in through the WWW host mapping.
             Engine.HostMap["assets.example"] = new Uri(server).Authority;
+            // The Facebook stand-in: profile pictures from the game-server stand-in, and the test user's friends.
+            FB.StandIn.PictureUrl = server + "/facebook/{0}/picture.png";
+            Scenes.Friends();
+            // What earlier sessions left on the game's server: the returning player's account and the crew's roster.
+            Scenes.Accounts();
             Scenes.Register();
             Scenes.InstallBundles();
         }
@@ -63,6 +68,8 @@ namespace Player
         {
             int index = int.TryParse(scene, out int i) ? i : Engine.SceneIndex(scene);
             if (index < 0 || index >= Engine.Scenes.Count) throw new ArgumentException("No scene named " + scene);
+            // A scene started by itself: the player is signed in with their avatar first, as start-up leaves them.
+            if (!Scenes.StartUpScenes.Contains(Engine.Scenes[index].Name)) Scenes.ReturningPlayer();
             Engine.LoadScene(index);
             Engine.Frame();
         }
@@ -138,6 +145,8 @@ namespace Player
         public static int Main(string[] args)
         {
             Setup();
+            // The player's preferences are kept on disk beside the build, as Unity keeps them (the last area, the tutorials seen).
+            Engine.PrefsFile = Path.Combine(Application.dataPath, "PlayerPrefs.json");
             Start(args.Length > 0 ? args[0] : "0");
             Console.WriteLine(Help);
             string line;
@@ -152,6 +161,7 @@ namespace Player
                     Console.WriteLine(e.Message + "\n" + Help);
                 }
             }
+            PlayerPrefs.Save();   // as Unity does on quitting
             return 0;
         }
     }

@@ -115,7 +115,8 @@ public static class FB
         /// <summary>The user ("me") and token FB reports once initialised; an empty UserId: nobody is signed in.</summary>
         public static string UserId, UserName, Gender, AccessToken;
         public static DateTime AccessTokenExpiresAt;
-        /// <summary>Where a profile picture is fetched from ({0}: the user id); nothing listens there unless the Player serves it.</summary>
+        /// <summary>Where a profile picture is fetched from ({0}: the user id): none until the Player's setup points it at the
+        /// game-server stand-in.</summary>
         public static string PictureUrl;
 
         static long lastId;
@@ -128,7 +129,7 @@ public static class FB
             Gender = "male";
             AccessToken = "standin-token";
             AccessTokenExpiresAt = new DateTime(2030, 1, 1);
-            PictureUrl = "http://127.0.0.1/facebook/{0}/picture.png";
+            PictureUrl = string.Empty;
             lastId = 0;
         }
 

@@ -1,7 +1,8 @@
 // Stand-in for the game's web services (a game's server: a plain stand-in on 127.0.0.1): Hotel.asmx, Billing.asmx,
 // Inventory.asmx, Scores.asmx, the chat service's Chat.asmx, asset bundle downloads and screenshot uploads, answered in the
 // formats that src parses (plain JSON or plain text, no XML wrapper). State is built only from what the code sent; nothing
-// is canned beyond the empty start but the shops' catalogues, missing content the Player's shop scenes stock. Billing answers unpaid: a balance of zero and every debit refused ("-1") until a
+// is canned beyond the empty start but the shops' catalogues, missing content the Player's shop scenes stock, and the accounts
+// that earlier sessions left, which the Player's setup gives (Account). Billing answers unpaid: a balance of zero and every debit refused ("-1") until a
 // test's own Credit call. Asset bundles are missing art: an empty body. An unknown endpoint answers 404.
 using System;
 using System.Collections.Generic;
@@ -125,6 +126,13 @@ public static class GameServer
         lock (gate) { Answer answer = Text(text); answer.Status = status; forced[endpoint] = answer; }
     }
 
+    /// <summary>The stand-in's control for accounts that earlier sessions left (the Player's setup gives the returning player's
+    /// and the crew's): the avatar JSON GetAvatar answers for this id, and GetNPCAvatars for an NPC's ("npc_female_01").</summary>
+    public static void Account(string fbUserId, string avatarJson)
+    {
+        lock (gate) avatars[fbUserId] = avatarJson;
+    }
+
     /// <summary>The stand-in's control for a shop's catalogue (missing content, which the Player's shop scenes give): the SKUs
     /// (SKUName and RealsPrice) GetSceneSpecificSKUs answers for that scene.</summary>
     public static void Stock(string scene, params (string sku, int price)[] skus)
@@ -202,8 +210,10 @@ public static class GameServer
                 Screenshot shot = screenshots.FirstOrDefault(s => s.Name == segments[1]);
                 return shot == null ? NotFound() : new Answer { ContentType = "image/png", Body = shot.Bytes };
             }
-            // Facebook profile pictures (FB.StandIn.PictureUrl points here, /facebook/<id>/picture.png): missing art, an empty placeholder.
+            // Facebook profile pictures (FB.StandIn.PictureUrl points here, /facebook/<id>/picture.png) and the loading screens'
+            // images (/loadimages/<name>.jpg, GetBundlesVersion lists them): missing art, an empty placeholder.
             if (segments.Length == 3 && segments[0] == "facebook") return new Answer { ContentType = "image/png" };
+            if (segments.Length == 2 && segments[0] == "loadimages") return new Answer { ContentType = "image/jpeg" };
             // Asset bundles (e.g. /assetbundles/Animations/<file>.unity3d): missing art, an empty placeholder.
             if (segments.Length > 0 && (segments.Contains("assetbundles") || segments[segments.Length - 1].EndsWith(".unity3d", StringComparison.OrdinalIgnoreCase)))
                 return new Answer { ContentType = "application/octet-stream" };
@@ -265,8 +275,8 @@ public static class GameServer
                 return room == null ? Text("") : Json(room);
             }
             case "GetBundlesVersion":
-                // Load images are missing art (not found here); the code reads the greathall entry (every area's fallback) and
-                // the elite balcony stateroom's (the partner invite posts it).
+                // Load images are missing art (blank placeholders, below); the code reads the greathall entry (every area's
+                // fallback) and the elite balcony stateroom's (the partner invite posts it).
                 return Json(new JsonObject { ["ShipVideos"] = new JsonArray(), ["LoadImages"] = new JsonObject { ["load_greathall"] = baseUrl + "/loadimages/greathall.jpg",
                     ["load_stateroomdoublebalconyelite"] = baseUrl + "/loadimages/stateroomdoublebalconyelite.jpg" }, ["BundlesDirectory"] = new JsonObject() });
             case "GetNPCAvatars":

@@ -1,6 +1,6 @@
 // The engine stand-in's own controls (not a Unity type): the object registry, the frame loop that calls the MonoBehaviour
 // life cycle by reflection as Unity does, coroutines and Invoke, scenes built by the Player's builders, scripted input,
-// the record of what OnGUI drew, registered resources and the host mapping used by WWW.
+// the record of what OnGUI drew, registered resources, the host mapping used by WWW and the file PlayerPrefs are kept in.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -53,12 +53,27 @@ namespace UnityEngine
         static bool buildingAsset;
         static int pendingLevel = -1;
         internal static readonly Dictionary<string, string> Prefs = new Dictionary<string, string>();
+        static string prefsFile;
         internal static int frameCount;
         internal static float time, levelLoadTime;
         internal static int loadedLevel = -1;
         internal static bool quitRequested;
         internal static bool fixedPhase;
         public static bool QuitRequested { get { return quitRequested; } }
+
+        /// <summary>The file PlayerPrefs are kept in, as Unity keeps them on disk (none after Reset: in memory only): what it holds
+        /// is loaded as it is named; PlayerPrefs.Save writes it.</summary>
+        public static string PrefsFile
+        {
+            get { return prefsFile; }
+            set
+            {
+                prefsFile = value;
+                if (value != null && System.IO.File.Exists(value))
+                    foreach (var pref in System.Text.Json.JsonSerializer.Deserialize<Dictionary<string, string>>(System.IO.File.ReadAllText(value))) Prefs[pref.Key] = pref.Value;
+            }
+        }
+        internal static void SavePrefs() { if (prefsFile != null) System.IO.File.WriteAllText(prefsFile, System.Text.Json.JsonSerializer.Serialize(Prefs)); }
 
         public class Invocation
         {
@@ -71,7 +86,7 @@ namespace UnityEngine
         {
             gameObjects.Clear(); assets.Clear(); asyncOperations.Clear(); behaviours.Clear(); coroutines.Clear(); toDestroy.Clear();
             Scenes.Clear(); Resources.Clear(); Prefs.Clear(); Errors.Clear(); HostMap.Clear();
-            deferredAwake = null; buildingAsset = false; pendingLevel = -1; mousePressed = null;
+            deferredAwake = null; buildingAsset = false; pendingLevel = -1; mousePressed = null; prefsFile = null;
             frameCount = 0; time = levelLoadTime = 0f; loadedLevel = -1; quitRequested = false;
             Time.timeScale = 1f;
             Input.Reset(); GUI.Reset();

@@ -144,7 +144,7 @@ namespace UnityEngine
         public static bool HasKey(string key) { return Engine.Prefs.ContainsKey(key); }
         public static void DeleteKey(string key) { Engine.Prefs.Remove(key); }
         public static void DeleteAll() { Engine.Prefs.Clear(); }
-        public static void Save() { }
+        public static void Save() { Engine.SavePrefs(); }
         public static void SetString(string key, string value) { Engine.Prefs[key] = value; }
         public static string GetString(string key) { return GetString(key, ""); }
         public static string GetString(string key, string defaultValue) { return Engine.Prefs.TryGetValue(key, out string v) ? v : defaultValue; }

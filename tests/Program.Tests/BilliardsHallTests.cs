@@ -300,7 +300,8 @@ namespace Program.Tests
             FB.StandIn.UserId = "1001";
             FB.StandIn.Friends.Add(new FB.StandIn.Friend { Id = "Zoe4", Name = "Zoe" });
             Object.FindObjectOfType<FBRouter>().GetFBFriends();
-            UserDoorSigns.FriendDoorImages["Zoe4"] = new Texture2D(64, 64);
+            // The friends' photos, as the corridor's door plates load them.
+            foreach (FB.StandIn.Friend friend in FB.StandIn.Friends) UserDoorSigns.FriendDoorImages[friend.Id] = new Texture2D(64, 64);
             hall.Take("Three-Ball: Challenge a facebook friend");
             Assert.Contains("Challenge a friend to a game of pool!", hall.Game.Screen);
             hall.Click("Zoe");

@@ -13,6 +13,7 @@ namespace Program.Tests
             var game = StartUpTests.Started();
             Assert.Equal("tester1", FBRouter.fbAuth.authResponse.userID);
             Assert.Equal("TestPartner", FBRouter.FacebokIdentity.significant_other.name);
+            FB.StandIn.Friends.Clear();
             FB.StandIn.Friends.Add(new FB.StandIn.Friend { Id = "10000001", Name = "Sample Friend 1" });
             FB.StandIn.Friends.Add(new FB.StandIn.Friend { Id = "10000002", Name = "Sample Friend 2", IsAppUser = false });
             // As a stateroom door's sign asks (UserDoorSigns.Awake).
@@ -74,6 +75,7 @@ namespace Program.Tests
         public void WithNoFriendsTheListsStayEmpty()
         {
             StartUpTests.Started();
+            FB.StandIn.Friends.Clear();
             GameObject.Find("FBRouter").GetComponent<FBRouter>().GetFBFriends();
             Assert.Empty(FBRouter.FBFriendsList.data);
             Assert.Empty(FBRouter.FBPlayingFriendsList.data);
@@ -81,15 +83,15 @@ namespace Program.Tests
         }
 
         [Fact]
-        public void DoorPlatePhotosAreNotReachedAndThePlatesKeepTheirMaterial()
+        public void DoorPlatesShowTheFriendsPhotos()
         {
             var game = new Game("FBTests");
             game.Do("wait 10");
             FBImageSetter plate = GameObject.Find("UserDoorSign_001/door_name_tag").GetComponent<FBImageSetter>();
             Assert.Equal("10000001", plate.FBImageID);
             Assert.True(plate.bImageSet);
-            Assert.Null(plate.GetPicture());
-            Assert.Empty(UserDoorSigns.FriendDoorImages);
+            Assert.NotNull(plate.GetPicture());
+            Assert.Same(plate.GetPicture(), UserDoorSigns.FriendDoorImages["10000001"]);
             Assert.Empty(Engine.Errors);
         }
     }

@@ -30,7 +30,7 @@ namespace Program.Tests
             Assert.Contains("DebitUserBySKU -1", game.Log);
             Assert.Contains("Warning: DebitUserBySKU failed!  Trying to get more Reals", game.Log);
             Assert.Contains(game.Log, l => l.StartsWith("Warning: error on FB Buy User canceled the order"));
-            Assert.Equal(new[] { "DebitUserBySKU", "GetPurchaseToken" }, Endpoints());
+            Assert.Equal(new[] { "GetAvatar", "DebitUserBySKU", "GetPurchaseToken" }, Endpoints());
             Assert.Empty(Engine.Errors);
         }
 
@@ -47,7 +47,7 @@ namespace Program.Tests
             game.Do("wait 30");
 
             Assert.Contains("Unable to retrieve your Reals balance at this time.  Please try again later.", game.Screen);
-            Assert.Equal(new[] { "GetActivitySummary", "GetPurchaseToken" }, Endpoints());
+            Assert.Equal(new[] { "GetAvatar", "GetActivitySummary", "GetPurchaseToken" }, Endpoints());
             Assert.Empty(Engine.Errors);
         }
 

@@ -32,20 +32,27 @@ namespace Program.Tests
         {
             var screens = new List<string>();
             var game = new Game("0");
+            string account = global::Player.Scenes.AvatarJson("tester1", "male");
             game.Do("click Load logoloader");
             WaitFor(game, "greathall", screens);
 
             Assert.Contains(screens, s => s.Contains("Image \"progressbar\""));
             Assert.Contains(screens, s => s.Contains("Label \"assetloader 1 and bundle0 progress is"));
             string[] steps = { "allow scene load called", "Forced LoggedOnToFacebook to TRUE", "Bundle0 available", "AssetLoader variables loaded",
-                "Logged on to Facebook", "In GetAvatarJson", "going to greathall", "loading scene bundle", "greathall loaded" };
+                "Logged on to Facebook", "In GetAvatarJson", "avatarjson:" + account, "loading background image",
+                "going to greathall", "loading scene bundle", "level loaded was greathall" };
             int[] at = steps.Select(step => game.Log.FindIndex(line => line.Contains(step))).ToArray();
             Assert.DoesNotContain(-1, at);
             Assert.Equal(at.OrderBy(i => i), at);
             Assert.Single(game.Log, line => line.Contains("going to greathall"));
             Assert.Equal("tester1", FBRouter.FacebokIdentity.id);
-            // Arrived, the player is welcomed in the chat panel.
+            // The loading screen's image came (the logo player is done with then) and is over with the level's load.
+            Assert.Null(GameObject.Find("LogoPlayer"));
+            Assert.Null(Surreal.t2dTransitionBackground);
+            // Arrived, the player, dressed as the server holds them, is welcomed in the chat panel.
             Assert.True(game.Until(() => game.Screen.Contains("Label \"Hey there tester1, welcome to Surreal...\""), 500));
+            Assert.Equal(account, Surreal.Star.JSON);
+            Assert.DoesNotContain(game.Log, line => line.StartsWith("Error"));
             Assert.Empty(Engine.Errors);
         }
 
@@ -84,6 +91,7 @@ namespace Program.Tests
             game.Do("tap 432 400");
             Assert.True(game.Until(() => Application.loadedLevelName == "greathall" && Hotspot.hotSunavi != null, 3000));
             Assert.Equal("vr_leap_female_01", Hotspot.hotSunavi.name);
+            Assert.Equal("female", Surreal.Star.avi.gender);
             Assert.Empty(Engine.Errors);
         }
 
@@ -114,10 +122,9 @@ namespace Program.Tests
         [Fact]
         public void ANewUserIsSentToAvatarCreationWhichIsNotThereAndTheCodesMessageShows()
         {
-            var game = new Game("0");
+            var game = new Game("0", GameServer.Reset);
             game.Do("click Load logoloader");
             WaitFor(game, "assetloader");
-            HotelServices.AvatarJson = string.Empty;
             game.Do("wait 400");
 
             Assert.Equal("assetloader", Application.loadedLevelName);

@@ -8,7 +8,8 @@ namespace Player
 {
     public static partial class Scenes
     {
-        /// <summary>The player's avatar in the avatar and store scenes, when start-up has named none (avatar names end in a digit).</summary>
+        /// <summary>The code's test user, a returning player whose account the Player's setup gives the game's server, and whom
+        /// start-up signs in (avatar names end in a digit).</summary>
         public const string AvatarPlayerName = "tester1";
 
         /// <summary>The avatar's layer groups and layers (Resources json/AvatarLayerDefinitions, read by ActorLayerGroup and
@@ -39,13 +40,6 @@ namespace Player
         {
             return "{\"m\":\"" + gender + "_" + (layer == "shoes" || layer == "hair" ? layer : layer + "s") + "/" + layer + style + "\",\"t\":\"" +
                 AvatarTexture(group, gender, layer, style) + "\",\"c\":\"" + color + "\"}";
-        }
-
-        /// <summary>The player start-up signs in and whose avatar it fetches, when a scene is started by itself.</summary>
-        static void AvatarPlayer(string gender)
-        {
-            if (string.IsNullOrEmpty(FBRouter.SuggestedAvatarName)) FBRouter.SuggestedAvatarName = AvatarPlayerName;
-            if (string.IsNullOrEmpty(HotelServices.AvatarJson)) HotelServices.AvatarJson = AvatarJson(FBRouter.SuggestedAvatarName, gender);
         }
 
         /// <summary>What an avatar is built from: the layer definitions, a character model of each gender (AvatarPrefab), the
@@ -119,7 +113,6 @@ namespace Player
         [Scene("avatars", 130)]
         static void Avatars()
         {
-            AvatarPlayer("male");
             Hub();
             MainCamera(new Vector3(0f, 1.5f, -4f));
             Network();

@@ -48,13 +48,10 @@ namespace Player
             // The avatar holder and the local player's avatar stay from scene to scene (the avatar starts again in each).
             if (GameObject.Find("Avatars") != null) return hotspot;
             Object.DontDestroyOnLoad(new GameObject("Avatars"));
-            if (string.IsNullOrEmpty(HotelServices.AvatarJson))
-                HotelServices.AvatarJson = "{\"name\":\"tester1\",\"gender\":\"male\",\"role\":\"Player\",\"heritage\":\"base\"}";
-            if (string.IsNullOrEmpty(FBRouter.SuggestedAvatarName))
-                FBRouter.SuggestedAvatarName = new Json(HotelServices.AvatarJson).Get("name", string.Empty);
             PhotonNetwork.playerName = FBRouter.SuggestedAvatarName;
             AvatarArt();
-            // (A VR avatar chosen at the start names it after its model.)
+            // (A VR avatar chosen at the start is its Fuse model, named after it.)
+            if (AssetLoaderOptions.FuseAvatarSelected && Actor.PreselectedVRAvi != string.Empty) VRAvatarPrefab(AssetLoaderOptions.TestUserGenderStatic, Actor.PreselectedVRAvi);
             LocomotionStates(Surreal.OnNewActor(HotelServices.AvatarJson).go.GetComponent<Animator>());
             return hotspot;
         }

@@ -66,10 +66,6 @@ namespace Player
             Hub();
             if (GameObject.Find("Avatars") == null)
             {
-                if (string.IsNullOrEmpty(HotelServices.AvatarJson))
-                    HotelServices.AvatarJson = "{\"name\":\"tester1\",\"gender\":\"male\",\"role\":\"Player\",\"heritage\":\"base\"}";
-                if (string.IsNullOrEmpty(FBRouter.SuggestedAvatarName))
-                    FBRouter.SuggestedAvatarName = new Json(HotelServices.AvatarJson).Get("name", string.Empty);
                 PhotonNetwork.playerName = FBRouter.SuggestedAvatarName;
                 var avatars = new GameObject("Avatars");
                 Object.DontDestroyOnLoad(avatars);
@@ -85,9 +81,7 @@ namespace Player
             Network();
             // The asset loader the start-up leaves (it loads the area a door leads to, putting the player's camera, a Director,
             // in it).
-            if (Object.FindObjectOfType<AssetBundleLoader>() == null) new GameObject("BundleLoader").AddComponent<AssetBundleLoader>();
-            if (!Engine.Resources.ContainsKey("_Prefabs/Director"))
-                Engine.Resources["_Prefabs/Director"] = Engine.MakeAsset("Director", director => MainCamera(Vector3.zero).transform.parent = director.transform);
+            StartUpLoader();
             // The avatars' layer definitions (missing data) and the character art of NPCs and other players, as Network() gives
             // them with the player's avatar, and the deckhand's.
             if (!Engine.Resources.ContainsKey("json/AvatarLayerDefinitions"))

@@ -10,13 +10,16 @@ namespace Player
         static void GreatHall()
         {
             Hub();
-            Network();
-            // A crew member whose avatar the scene names: the master client announces it to the room as the NPC roster.
+            Hotspot hotspot = Network();
+            StartUpLoader();
+            // A crew member among the players, whose avatar the location manager casts from the game's roster (the selector
+            // names none): the roster is fetched into its stacks (HotelServices.GetNPCs, which nothing in src starts), and the
+            // master client announces the crew to the room.
             var crew = new GameObject("crew").AddComponent<SurrealNPCRoleSelector>();
-            crew.Role = SurrealNPCRoleSelector.NPCRoles.Crew;
-            crew.NPCName = "crew1";
+            crew.Role = SurrealNPCRoleSelector.NPCRoles.NPCPlayer;
             crew.gender = "female";
-            crew.Json = "{\"name\":\"crew1\",\"gender\":\"female\",\"role\":\"Crew\",\"heritage\":\"base\"}";
+            crew.NPCName = crew.Json = crew.InitialStateName = crew.PrefabName = crew.OverrideDressCode = string.Empty;
+            hotspot.StartCoroutine(HotelServices.GetNPCs(null));
             // The hall's greeting in the chat panel once the player's avatar is in (the male one serves both).
             new GameObject("SpawnMessage").AddComponent<SpawnMessage>().InitialMaleMessage = "Welcome to the Great Hall.";
         }

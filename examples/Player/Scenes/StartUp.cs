@@ -59,20 +59,58 @@ namespace Player
             options.TestUserGender = "male";
             options.ourSceneName = AssetLoaderOptions.OurSceneNames.greathall;
             new GameObject("BundleLoader").AddComponent<AssetBundleLoader>().FirstScene = "greathall";
+            // The VR build's options: a VR avatar chosen at the start is a Fuse model, which the code names and dresses by the
+            // choice.
+            options.FuseAvatar = Actor.PreselectedVRAvi != string.Empty;
             new GameObject("FBRouter").AddComponent<FBRouter>();
-            // The code's test user is a returning player (the game's server held its avatar, so start-up goes on to the first
-            // ship scene, not to avatar creation, which isn't in src): its avatar as an earlier session left it, under the name
-            // FBRouter signs in with (a VR avatar chosen at the start names the player after its model).
-            if (HotelServices.AvatarJson == string.Empty)
-                HotelServices.AvatarJson = "{\"name\":\"" + (Actor.PreselectedVRAvi == string.Empty ? "tester1" : Actor.PreselectedVRAvi) +
-                    "\",\"gender\":\"male\",\"role\":\"Player\",\"heritage\":\"base\"}";
-            // The loader puts a Director (the player's camera) in each area it loads that has none.
-            Engine.Resources["_Prefabs/Director"] = Engine.MakeAsset("Director", director =>
+            Director();
+        }
+
+        /// <summary>The loader puts a Director (the player's camera) in each area it loads that has none.</summary>
+        static void Director()
+        {
+            if (!Engine.Resources.ContainsKey("_Prefabs/Director"))
+                Engine.Resources["_Prefabs/Director"] = Engine.MakeAsset("Director", director => MainCamera(Vector3.zero).transform.parent = director.transform);
+        }
+
+        /// <summary>The asset loader start-up leaves running, for a scene started by itself: the trips between areas go through it.</summary>
+        static void StartUpLoader()
+        {
+            if (UnityEngine.Object.FindObjectOfType<AssetBundleLoader>() == null) new GameObject("BundleLoader").AddComponent<AssetBundleLoader>();
+            Director();
+        }
+
+        /// <summary>The scenes of the start-up itself, which sign the player in on the way.</summary>
+        public static readonly string[] StartUpScenes = { "FirstScene", "LogoPlayer", "MonoOrStereoCardboard", "logo_anim", "vr_character_selection_test2", "assetloader" };
+
+        /// <summary>
+        /// What earlier sessions left on the game's server (the Player's setup gives the stand-in): the code's test user is a
+        /// returning player, whose avatar start-up fetches (so it goes on to the first ship scene, not to avatar creation, which
+        /// isn't in src); and the crew's roster, which the great hall casts its crew from.
+        /// </summary>
+        public static void Accounts()
+        {
+            GameServer.Account(AvatarPlayerName, AvatarJson(AvatarPlayerName, "male"));
+            GameServer.Account("npc_female_01", AvatarJson("crew1", "female", "Crew"));
+        }
+
+        /// <summary>
+        /// Before a scene started by itself, the player as start-up leaves them: the code's test user signed in by FBRouter's
+        /// login bypass (with the name the loader options give), and their avatar fetched from the game's server
+        /// (HotelServices.GetAvatarJson). The router is then put away (a scene signs in anew as it needs).
+        /// </summary>
+        public static void ReturningPlayer(int frames = 100)
+        {
+            FBRouter router = null;
+            Engine.Build(() =>
             {
-                var camera = new GameObject("Main Camera") { tag = "MainCamera" };
-                camera.transform.parent = director.transform;
-                camera.AddComponent<Camera>();
+                router = new GameObject("FBRouter").AddComponent<FBRouter>();
+                new GameObject("AssetLoaderOptions").AddComponent<AssetLoaderOptions>().TestUser = AvatarPlayerName;
             });
+            for (int i = 0; i < frames && !FBRouter.bLoggedOnToFacebook; i++) Engine.Frame();
+            router.StartCoroutine(HotelServices.GetAvatarJson(null));
+            for (int i = 0; i < frames && !HotelServices.bAvatarRequestComplete; i++) Engine.Frame();
+            UnityEngine.Object.DestroyImmediate(router.gameObject);
         }
 
         // A ship area to travel to (the networking hub gives it its location manager, which sets the VR rig up) with the
@@ -82,6 +120,7 @@ namespace Player
         {
             Hub();
             Network();
+            StartUpLoader();
             var tutorial = new GameObject("Tutorial");
             tutorial.AddComponent<MeshRenderer>().enabled = false;
             var panel = tutorial.AddComponent<CheckTutorialRequirement>();

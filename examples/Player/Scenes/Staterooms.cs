@@ -143,8 +143,6 @@ namespace Player
         static bool Arrived()
         {
             Hub();
-            // The friends' profile pictures on the door signs (missing art): the Player serves them from the server stand-in.
-            FB.StandIn.PictureUrl = GameServer.Start().TrimEnd('/') + "/facebook/{0}/picture.png";
             if (HotelServices.myRoom == null) return SignInFirst();
             Floor(NavShip(Application.loadedLevelName));
             Director(Object.FindObjectOfType<PhatRobit.SimpleRpgCamera>().transform);
@@ -189,16 +187,17 @@ namespace Player
             return false;
         }
 
-        /// <summary>The Facebook friends the Player gives the test user: three friends and the partner FBRouter's login bypass
-        /// names.</summary>
+        /// <summary>The Facebook friends the Player gives the test user (its setup): three friends and the partner FBRouter's
+        /// login bypass names.</summary>
+        public static void Friends()
+        {
+            for (int i = 1; i <= 3; i++) FB.StandIn.Friends.Add(new FB.StandIn.Friend { Id = "1000000000000" + (10 + i), Name = "Sample Friend " + i });
+            FB.StandIn.Friends.Add(new FB.StandIn.Friend { Id = "100000000000001", Name = "TestPartner" });
+        }
+
         static IEnumerator SignIn(string scene)
         {
             while (!FBRouter.bLoggedOnToFacebook) yield return null;
-            if (FB.StandIn.Friends.Count == 0)
-            {
-                for (int i = 1; i <= 3; i++) FB.StandIn.Friends.Add(new FB.StandIn.Friend { Id = "1000000000000" + (10 + i), Name = "Sample Friend " + i });
-                FB.StandIn.Friends.Add(new FB.StandIn.Friend { Id = FBRouter.FacebokIdentity.significant_other.id, Name = FBRouter.FacebokIdentity.significant_other.name });
-            }
             yield return HotelServices.GetBundlesVersion();
             yield return HotelServices.SetAvatar("{\"name\":\"" + FBRouter.SuggestedAvatarName + "\",\"gender\":\"" + AssetLoaderOptions.TestUserGenderStatic
                 + "\",\"role\":\"Player\",\"heritage\":\"base\"}");

@@ -180,7 +180,6 @@ namespace Player
         /// </summary>
         static void StoreShip(string gender)
         {
-            AvatarPlayer(gender);
             if (string.IsNullOrEmpty(AssetLoaderOptions.TestUserGenderStatic)) AssetLoaderOptions.TestUserGenderStatic = gender;
             Hub();
             // The start-up's asset loader, which it keeps across level loads: the trips between areas go through it.

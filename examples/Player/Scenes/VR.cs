@@ -66,10 +66,15 @@ namespace Player
         {
             Hub();
             // The start-up's asset loader, which it keeps across level loads: the trips between areas go through it.
-            if (Object.FindObjectOfType<AssetBundleLoader>() == null) new GameObject("BundleLoader").AddComponent<AssetBundleLoader>();
+            StartUpLoader();
             if (GameObject.Find("/SurrealVRSetup") == null) VRRig();
-            if (string.IsNullOrEmpty(HotelServices.AvatarJson))
-                HotelServices.AvatarJson = "{\"name\":\"tester1\",\"gender\":\"male\",\"role\":\"Player\",\"heritage\":\"fuse-vr_leap_male_05\"}";
+            // Started by itself, as the VR build starts: its loader options make the player's avatar a Fuse model, the code's
+            // own for the player's gender (none was chosen).
+            if (GameObject.Find("/Avatars") == null)
+            {
+                AssetLoaderOptions.FuseAvatarSelected = true;
+                if (string.IsNullOrEmpty(AssetLoaderOptions.TestUserGenderStatic)) AssetLoaderOptions.TestUserGenderStatic = "male";
+            }
             VRAvatarPrefab("male", "vr_leap_male_05");
             VRAvatarPrefab("female", "vr_leap_female_04");
             VRFollowerPrefab();
