@@ -13,22 +13,22 @@ namespace Program.Tests
             var game = StartUpTests.Started();
             Assert.Equal("tester1", FBRouter.fbAuth.authResponse.userID);
             Assert.Equal("TestPartner", FBRouter.FacebokIdentity.significant_other.name);
-            FB.StandIn.Friends.Clear();
-            FB.StandIn.Friends.Add(new FB.StandIn.Friend { Id = "10000001", Name = "Sample Friend 1" });
-            FB.StandIn.Friends.Add(new FB.StandIn.Friend { Id = "10000002", Name = "Sample Friend 2", IsAppUser = false });
+            // The player's friends (the Player gives them), and one who doesn't play.
+            FB.StandIn.Friends.Add(new FB.StandIn.Friend { Id = "10000002", Name = "Sample Friend 4", IsAppUser = false });
             // As a stateroom door's sign asks (UserDoorSigns.Awake).
             GameObject.Find("FBRouter").GetComponent<FBRouter>().GetFBFriends();
-            Assert.Equal(new[] { "Sample Friend 1", "Sample Friend 2" }, FBRouter.FBFriendsList.data.Select(f => f.name));
-            Assert.Equal(new[] { "10000001" }, FBRouter.FBPlayingFriendsList.data.Select(f => f.uid));
+            Assert.Equal(new[] { "Sample Friend 1", "Sample Friend 2", "Sample Friend 3", "TestPartner", "Sample Friend 4" },
+                FBRouter.FBFriendsList.data.Select(f => f.name));
+            Assert.Equal(new[] { "100000000000011", "100000000000012", "100000000000013", "100000000000001" }, FBRouter.FBPlayingFriendsList.data.Select(f => f.uid));
 
             Application.LoadLevel("FBTests");
             game.Do("wait 10");
             Assert.Contains(game.Log, line => line.Contains("In FBINviteResponseREceiver"));
             // As a stateroom door's lock invites the friend on its plate (RoomRoulette).
             List<string> invited = null;
-            FBRouter.FBInviteFriends(true, "Come Sail With Us", "Join me on the ship", new[] { "10000001" },
+            FBRouter.FBInviteFriends(true, "Come Sail With Us", "Join me on the ship", new[] { "100000000000011" },
                 new FBRouter.FBAppRequestUserData { data = "RoomInvite" }, (done, ids) => invited = ids);
-            Assert.Equal(new[] { "10000001" }, invited);
+            Assert.Equal(new[] { "100000000000011" }, invited);
             Assert.Empty(Engine.Errors);
         }
 

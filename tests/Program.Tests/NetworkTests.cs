@@ -25,8 +25,10 @@ namespace Program.Tests
             Assert.Equal("tester1", Hotspot.hotSunavi.name);
             Assert.True(Hotspot.hotSunavi.bInitialized);
             Assert.Equal(HotelServices.AvatarJson, PhotonNetwork.player.customProperties["avi"]);
+            // The crew member is cast from the game's roster, dressed as the roster holds her.
             Assert.Equal("crew1", PhotonNetwork.room.customProperties["npcs"]);
             Assert.NotNull(GameObject.Find("/Avatars/crew1"));
+            Assert.Contains("female_tops/top1", Surreal.FindActor("crew1").JSON);
             Assert.Contains("Hey there tester1, welcome to Surreal...", game.Screen);
 
             PhotonPlayer remote = PhotonNetwork.AddRemotePlayer("tester2");
@@ -122,6 +124,22 @@ namespace Program.Tests
             game.Do("wait 300");
             Assert.Same(echo.MutedTexture, echo.talkBoxRenderer.material.mainTexture);
             Assert.Contains(PhotonNetwork.SentRpcs, r => r.method == "MuteUnmuteMe" && (bool)r.args[0] == false);
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
+        public void TheHandMenuTravelsFromTheHallToThePool()
+        {
+            var game = Arrive();
+            game.Do("key M");
+            game.Do("wait 60");
+            game.Do("key LeftArrow");
+            game.Do("key Return");
+            game.Do("key RightArrow");
+            game.Do("key Return");
+            game.Do("wait 400");
+            Assert.Equal("elitepool_surreal2_vr", Application.loadedLevelName);
+            Assert.StartsWith("elitepool_surreal2_vr_", PhotonNetwork.room.name);
             Assert.Empty(Engine.Errors);
         }
 

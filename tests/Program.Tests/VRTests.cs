@@ -73,6 +73,16 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void StartedByItselfTheAreaGetsThePlayersCameraAndFinishesLoading()
+        {
+            var game = new Game("elitepool_snow_vr");
+            game.Do("wait 10");
+            Assert.NotNull(GameObject.Find("/Director"));
+            Assert.Contains(game.Log, line => line.Contains("in elitepool_snow_vr setting in level load to false"));
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
         public void TheHeadPoseTurnsTheAvatarsHeadRecentringResetsItAndTheRoomHearsIt()
         {
             var game = Arrive();
