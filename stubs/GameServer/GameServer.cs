@@ -2,8 +2,8 @@
 // Inventory.asmx, Scores.asmx, the chat service's Chat.asmx, asset bundle downloads and screenshot uploads, answered in the
 // formats that src parses (plain JSON or plain text, no XML wrapper). State is built only from what the code sent; nothing
 // is canned beyond the empty start but the shops' catalogues, missing content the Player's shop scenes stock, and the accounts
-// that earlier sessions left, which the Player's setup gives (Account). Billing answers unpaid: a balance of zero and every debit refused ("-1") until a
-// test's own Credit call. Asset bundles are missing art: an empty body. An unknown endpoint answers 404.
+// that earlier sessions left, which the Player's setup gives (Account). Billing answers unpaid: a balance of zero and every
+// debit refused ("-1") until a test's own Credit call. Asset bundles are missing art: an empty body. An unknown endpoint answers 404.
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -21,8 +21,8 @@ namespace Player
         /// <summary>
         /// The networking hub Hotspot with its PhotonView (it keeps itself across level loads, so it is made once), what each
         /// scene gives it (the location manager, the VR menu the avatars look up, the prefabs it makes in a room), and, made
-        /// once as well, the avatar holder "Avatars" with the local player's avatar, built from the avatar JSON as the start-up
-        /// left it (a test player's when a scene is started by itself), with its controller's locomotion states.
+        /// once as well, the avatar holder "Avatars" with the local player's avatar, built from the avatar JSON the game's server
+        /// answered start-up, with its controller's locomotion states.
         /// </summary>
         public static Hotspot Network()
         {

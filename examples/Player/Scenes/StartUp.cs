@@ -1,4 +1,5 @@
-// Start-up: the rig choice, the logo animation, the asset loader (and the game's installed asset bundles), and the travel area.
+// Start-up: the rig choice, the logo animation, the asset loader (and the game's installed asset bundles), and the travel area;
+// what earlier sessions left on the game's server, and a scene started by itself signed in as start-up leaves the player.
 // FirstScene (0) and LogoPlayer (1) are in Scenes.cs.
 using System;
 using System.IO;
@@ -63,11 +64,11 @@ namespace Player
             // choice.
             options.FuseAvatar = Actor.PreselectedVRAvi != string.Empty;
             new GameObject("FBRouter").AddComponent<FBRouter>();
-            Director();
+            DirectorPrefab();
         }
 
         /// <summary>The loader puts a Director (the player's camera) in each area it loads that has none.</summary>
-        static void Director()
+        static void DirectorPrefab()
         {
             if (!Engine.Resources.ContainsKey("_Prefabs/Director"))
                 Engine.Resources["_Prefabs/Director"] = Engine.MakeAsset("Director", director => MainCamera(Vector3.zero).transform.parent = director.transform);
@@ -77,7 +78,7 @@ namespace Player
         static void StartUpLoader()
         {
             if (UnityEngine.Object.FindObjectOfType<AssetBundleLoader>() == null) new GameObject("BundleLoader").AddComponent<AssetBundleLoader>();
-            Director();
+            DirectorPrefab();
         }
 
         /// <summary>The scenes of the start-up itself, which sign the player in on the way.</summary>
