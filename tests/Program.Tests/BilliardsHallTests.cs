@@ -341,6 +341,7 @@ namespace Program.Tests
             var zoes = new Game("breakers", () =>
             {
                 HotelServices.AvatarJson = "{\"name\":\"Zoe4\",\"gender\":\"female\",\"role\":\"Player\",\"heritage\":\"base\"}";
+                FBRouter.SuggestedAvatarName = "Zoe4";
                 FBRouter.FBIncomingRequestHandler(new FBResult(requests));
             });
             zoes.Do("wait 320");

@@ -21,8 +21,8 @@ namespace Player
         /// <summary>
         /// The networking hub Hotspot with its PhotonView (it keeps itself across level loads, so it is made once), what each
         /// scene gives it (the location manager, the VR menu the avatars look up, the prefabs it makes in a room), and, made
-        /// once as well, the avatar holder "Avatars" with the local player's avatar, built from the avatar JSON as the start-up
-        /// left it (a test player's when a scene is started by itself), with its controller's locomotion states.
+        /// once as well, the avatar holder "Avatars" with the local player's avatar, built from the avatar JSON the game's server
+        /// answered start-up, with its controller's locomotion states.
         /// </summary>
         public static Hotspot Network()
         {
@@ -48,13 +48,10 @@ namespace Player
             // The avatar holder and the local player's avatar stay from scene to scene (the avatar starts again in each).
             if (GameObject.Find("Avatars") != null) return hotspot;
             Object.DontDestroyOnLoad(new GameObject("Avatars"));
-            if (string.IsNullOrEmpty(HotelServices.AvatarJson))
-                HotelServices.AvatarJson = "{\"name\":\"tester1\",\"gender\":\"male\",\"role\":\"Player\",\"heritage\":\"base\"}";
-            if (string.IsNullOrEmpty(FBRouter.SuggestedAvatarName))
-                FBRouter.SuggestedAvatarName = new Json(HotelServices.AvatarJson).Get("name", string.Empty);
             PhotonNetwork.playerName = FBRouter.SuggestedAvatarName;
             AvatarArt();
-            // (A VR avatar chosen at the start names it after its model.)
+            // (A VR avatar chosen at the start is its Fuse model, named after it.)
+            if (AssetLoaderOptions.FuseAvatarSelected && Actor.PreselectedVRAvi != string.Empty) VRAvatarPrefab(AssetLoaderOptions.TestUserGenderStatic, Actor.PreselectedVRAvi);
             LocomotionStates(Surreal.OnNewActor(HotelServices.AvatarJson).go.GetComponent<Animator>());
             return hotspot;
         }
