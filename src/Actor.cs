@@ -450,8 +450,9 @@ public class Actor
 							num = j;
 						}
 						// Swapping a dress for a garment that is not a dress sets flag, which
-						// re-enables bottoms that a dress had disabled before.
-						if (garment.strDetailedName.Contains("dress") && !garmentNew.strDetailedName.Contains("dress"))
+						// re-enables bottoms that a dress had disabled before. A garment of texture
+						// "0" (none, as no tattoo) has no detailed name.
+						if (garment.strDetailedName != null && garment.strDetailedName.Contains("dress") && !garmentNew.strDetailedName.Contains("dress"))
 						{
 							flag = true;
 						}

@@ -101,10 +101,12 @@ public class Hairdresser : MonoBehaviour
 				else
 				{
 					// Idle player customer who stood up while the hairdresser is in place releases
-					// the hairdresser; either way recheck in 5 seconds.
+					// the hairdresser (one still walking to his chair is not released); either way
+					// recheck in 5 seconds.
 					if(bProcessingCustomer == false
 					&& sunaviCustomer != null
 					&& sunaviCustomer.gameObject.GetComponent<Animator>().GetBool("sit") == false
+					&& sunaviCustomer.IsStanding()
 					&& IsOnServicePoint())
 						StopServingCustomer();
 					fTimeToDoSomething = Time.time + 5;

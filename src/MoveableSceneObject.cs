@@ -120,7 +120,7 @@ public class MoveableSceneObject : UsableObjectHandler
                     {
                         updateLamp = new HotelServices.Lamp();
                         updateLamp.lamp = new HotelServices.Furniture();
-                        updateLamp.LightOn = false;
+                        updateLamp.LightOn = roomlight.myLight.enabled;
                         updateLamp.lamp.name = this.transform.name;
 
 

@@ -264,6 +264,12 @@ public class SurrealHairDialog : MonoBehaviour
 		fTargetPct               = 1.1f;
 		iRackState               = ciDialogStateClosingRollback;
 		Surreal.bInModalDialog   = false;
+		// The style tried on comes off again; one bought is put on by Purchase.
+		if(bTryingItOn)
+		{
+			Surreal.Star.TakeItOff();
+			bTryingItOn = false;
+		}
 	}
 
 	/// <summary>
@@ -447,12 +453,6 @@ public class SurrealHairDialog : MonoBehaviour
 
 				if(Surreal.opi.Button(rStop))
 				{
-					// The style tried on comes off again.
-					if(bTryingItOn)
-					{
-						Surreal.Star.TakeItOff();
-						bTryingItOn = false;
-					}
 					if(fnNoAction != null)
 					{
 						fnNoAction();

@@ -1859,7 +1859,8 @@ public class SurrealStoreRack : MonoBehaviour
 						Surreal.ComputeAtlasRect(ref rAtlas, 256, 416, (int)cfButtonWidth, (int)cfButtonHeight, t2dStoreAtlas);
 						GUI.DrawTextureWithTexCoords(rButton, t2dStoreAtlas, rAtlas);
 						if (Surreal.opi.Button(rButton)) {
-							ssParent.AddADramaticCostumeChangeBroadcast(Surreal.Star.go.name, iRackIndex, iCurrentItem, iBaseColorToUse, iDetail1ColorToUse, iDetail2ColorToUse, true);
+							// Until a swatch is tapped the item is worn in its own colour, the one bought.
+							ssParent.AddADramaticCostumeChangeBroadcast(Surreal.Star.go.name, iRackIndex, iCurrentItem, iBaseColorToUse < 0 ? lCurrentColor[0] : iBaseColorToUse, iDetail1ColorToUse, iDetail2ColorToUse, true);
 							CloseTheRack();
 						}
 					}

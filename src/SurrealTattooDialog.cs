@@ -824,6 +824,9 @@ public void SetStoreUiImages(Texture2D t2dStoreDialogBackground, Texture2D t2dSt
 		}
 
         StartCoroutine(HotelServices.SetAvatar(strNewAvatarJson));
+
+		// The star keeps the new tattoo among its garments, which a redress draws from.
+		Surreal.Star.TryItOn(new Garment(new Json("{" + strNewJson + "}"), 0, Actor.FindLayer("tattoo"), Surreal.Star.Gender), true);
 	}
 
 	private void CloseTheRack()

@@ -286,6 +286,20 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void ALampMovedLitBeforeItHasARecordComesBackLit()
+        {
+            var game = Arrive(Cabin);
+            Click(game, "RoomLightSwitch");
+            game.Do("drag " + OnScreen("cabin/lamp_bedside") + " " + OnScreen("bed/seatright_001"));
+            game.Do("wait 30");
+
+            ComeBack(game);
+
+            Assert.True(GameObject.Find("cabin/lamp_bedside/bulb").GetComponent<Light>().enabled);
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
         public void TwoDoorsOpenedInTheCabinAreBothPutBack()
         {
             var game = Arrive(Cabin);

@@ -162,7 +162,6 @@ namespace Program.Tests
             game.Do("wait 400");
             Assert.Equal("closet", Application.loadedLevelName);
             Browse(game);
-            game.Do("tap 640 351");   // its colour row's one swatch (the pattern it was bought in): without it, it would be dyed green
             game.Do(Tap(Images(game, "StoreAtlas").Last()));
             game.Do("wait 30");
             Assert.True(Wears("clothing/top2"));
@@ -241,9 +240,14 @@ namespace Program.Tests
             game.Do(Tap(style, style.width / 2f + 20f));
             game.Do(Tap(Images(game, "StoreAtlas").Last()));
             Assert.True(game.Until(() => Hotspot.hotSunavi.animator.GetInteger("tattoosit") == (int)SurrealNavAgent.TattooSit.tattooonback));
-            Assert.True(game.Until(() => Surreal.FindChild(Surreal.Star.go, "body").GetComponent<Renderer>().sharedMaterials
-                .Any(m => m.name.Contains("tattoo") && m.mainTexture != null && m.mainTexture.name == "body_male_tattoo7")));
-            Assert.True(game.Until(() => GameServer.Requests.Any(r => r.Path.EndsWith("SetAvatar") && r.Form["AvatarDescriptor"].Contains("\"tattoo\":{\"t\":\"rose\""))));
+            Func<bool> inked = () => Surreal.FindChild(Surreal.Star.go, "body").GetComponent<Renderer>().sharedMaterials
+                .Any(m => m.name.Contains("tattoo") && m.mainTexture != null && m.mainTexture.name == "body_male_tattoo7");
+            Assert.True(game.Until(inked));
+            Assert.True(game.Until(() => GameServer.Requests.Any(r => r.Path.EndsWith("SetAvatar") && r.Form["AvatarDescriptor"].Contains("\"tattoo\":{\"t\":\"body_male_tattoo7\""))));
+            // The service over (the player up from the couch, redressed in the aura), the tattoo stays.
+            Assert.True(game.Until(() => Hotspot.hotSunavi.animator.GetInteger("tattoosit") == 0));
+            game.Do("wait 200");
+            Assert.True(inked());
             Assert.Empty(Engine.Errors);
         }
 

@@ -70,8 +70,8 @@ namespace Player
         {
             StoreShip("male");
             GameServer.Stock("storetohu", ("tattoo.dragon1", 50), ("tattoo.rose7", 60));
-            Engine.Resources["bundle0/storetohu"] = new TextAsset("{\"styles\":[{\"sku\":\"tattoo.dragon1\",\"n\":\"Dragon\",\"t\":\"dragon\",\"p\":50}," +
-                "{\"sku\":\"tattoo.rose7\",\"n\":\"Rose\",\"t\":\"rose\",\"p\":60}]}");
+            Engine.Resources["bundle0/storetohu"] = new TextAsset("{\"styles\":[{\"sku\":\"tattoo.dragon1\",\"n\":\"Dragon\",\"t\":\"body_male_tattoo1\",\"p\":50}," +
+                "{\"sku\":\"tattoo.rose7\",\"n\":\"Rose\",\"t\":\"body_male_tattoo7\",\"p\":60}]}");
             Art(512, 512, "bundle0/ui/thumbnails/tattoos/StoreOverlayAtlas");
             Art("bundle0/body/male/tattoo/textures/body_male_tattoo1", "bundle0/body/male/tattoo/textures/body_male_tattoo7");
             GameObject place = ServingPlace("Tohu", SurrealNPCRoleSelector.NPCRoles.TattooArtist, "tattooartist_1", "couches");
