@@ -212,6 +212,9 @@ namespace Program.Tests
             game.Do("wait 30");
             Assert.Contains("Label \"Let's Get Reals\"", game.Screen);
             Assert.Contains("Label \"Buy More Reals\"", game.Screen);
+            game.Do("click Cancel");
+            game.Do("wait 30");
+            Assert.True(Wears("hair/hair1") && !Wears("hair/hair2"));   // the style on trial came off with the rack
 
             // With Reals in the account the style bought is kept and the avatar saved.
             game = Seated("storecutaways");
@@ -221,6 +224,21 @@ namespace Program.Tests
             Assert.True(Wears("hair/hair2") && !Wears("hair/hair1"));
             Assert.Contains(GameServer.Requests, r => r.Path.EndsWith("SetAvatar") && r.Form["AvatarDescriptor"].Contains("male_hair/hair2"));
             Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
+        public void TheHairdresserWaitsForACustomerStillWalkingToHisChair()
+        {
+            var game = new Game("storecutaways");
+            Assert.True(game.Until(() => UnityEngine.Object.FindObjectOfType<Hairdresser>()?.sunaviCustomer != null));
+            // Having greeted him she looks every 5 s whether her customer is up from his chair. The player, a slow walker
+            // (seated 1.6 s after his tap, 1.1 s after she reaches her serving point), taps the chair 1 s before she looks.
+            float looks = Time.time + 15f;
+            Hotspot.hotSunavi.MaxAgentWalkSpeed = Hotspot.hotSunavi.MAX_WALK_SPEED = 2f;
+            game.Until(() => Time.time >= looks - 1f);
+            game.Do("tap 363 587");
+            Assert.True(game.Until(() => game.Screen.Contains("DialogBackgroundDark")));
+            Assert.Contains("Label \"[Hairdresser] Hi there, tester1, what will it be today?\"", game.Screen);
         }
 
         [Fact]
