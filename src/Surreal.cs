@@ -71,9 +71,13 @@ public class Surreal : MonoBehaviour
 	void Update()
 	{
 		opi.DetectPointingInput();
-		// Message boxes own the input while one is open, then the listbox, then the corner menu (its corner button too
-		// while closed); the rest goes to the scene, unless a modal dialog (a store's rack) has it.
-		if (!messageBox.ManageInput(opi) && !listBox.ManageInput(opi) && !menu.ManageMenuInput(opi) && !bInModalDialog)
+		// Message boxes own the input while one is open, then the listbox (Escape answers its Cancel as it does a message
+		// box's), then the corner menu (its corner button too while closed); the rest goes to the scene, unless a modal
+		// dialog (a store's rack) has it.
+		bool bBoxes = messageBox.ManageInput(opi);
+		if (!bBoxes && !listBox.IsClosing() && Input.GetKey(KeyCode.Escape))
+			listBox.ManageEscape();
+		if (!bBoxes && !listBox.ManageInput(opi) && !menu.ManageMenuInput(opi) && !bInModalDialog)
 			StartCoroutine(SceneInput());
 	}
 

@@ -77,6 +77,9 @@ namespace Program.Tests
 
             Play(game, "click DialogButton0", "wait 25", "click Cancel", "wait 25");
             Assert.Contains("Got a listbox event, itemcount:42, got: Cancelled", game.Log);
+            game.Log.Clear();
+            Play(game, "click DialogButton0", "wait 25", "key Escape", "wait 25");   // Escape answers Cancel
+            Assert.Contains("Got a listbox event, itemcount:42, got: Cancelled", game.Log);
             Assert.False(Surreal.IsDialogOpen());
             Assert.Empty(Engine.Errors);
         }
