@@ -204,6 +204,21 @@ namespace Program.Tests
             Assert.Empty(Engine.Errors);
         }
 
+        // The arrow keys fly the player's drone.
+        [Fact]
+        public void TheArrowKeysFlyThePlayersDrone()
+        {
+            var game = Start("cardemo");
+            Transform drone = Object.FindObjectOfType<FlyingDroneScript>().transform;
+            Vector3 from = drone.position;
+            game.Do("hold UpArrow 50");
+            game.Do("hold RightArrow 25");
+            game.Do("wait 5");
+            Assert.InRange(Vector3.Dot(drone.position - from, drone.forward), 3f, 5f);
+            Assert.InRange(Vector3.Dot(drone.position - from, drone.right), 1f, 3f);
+            Assert.Empty(Engine.Errors);
+        }
+
         [Fact]
         public void ThrownBallsHitThePopUpTargetAndCountInTheRoom()
         {
