@@ -239,6 +239,7 @@ namespace Program.Tests
             game.Do("tap 363 587");
             Assert.True(game.Until(() => game.Screen.Contains("DialogBackgroundDark")));
             Assert.Contains("Label \"[Hairdresser] Hi there, tester1, what will it be today?\"", game.Screen);
+            Assert.Empty(Engine.Errors);
         }
 
         [Fact]
