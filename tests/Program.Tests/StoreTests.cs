@@ -162,7 +162,6 @@ namespace Program.Tests
             game.Do("wait 400");
             Assert.Equal("closet", Application.loadedLevelName);
             Browse(game);
-            game.Do("tap 640 351");   // its colour row's one swatch (the pattern it was bought in): without it, it would be dyed green
             game.Do(Tap(Images(game, "StoreAtlas").Last()));
             game.Do("wait 30");
             Assert.True(Wears("clothing/top2"));
@@ -213,6 +212,9 @@ namespace Program.Tests
             game.Do("wait 30");
             Assert.Contains("Label \"Let's Get Reals\"", game.Screen);
             Assert.Contains("Label \"Buy More Reals\"", game.Screen);
+            game.Do("click Cancel");
+            game.Do("wait 30");
+            Assert.True(Wears("hair/hair1") && !Wears("hair/hair2"));   // the style on trial came off with the rack
 
             // With Reals in the account the style bought is kept and the avatar saved.
             game = Seated("storecutaways");
@@ -221,6 +223,22 @@ namespace Program.Tests
             game.Do("wait 30");
             Assert.True(Wears("hair/hair2") && !Wears("hair/hair1"));
             Assert.Contains(GameServer.Requests, r => r.Path.EndsWith("SetAvatar") && r.Form["AvatarDescriptor"].Contains("male_hair/hair2"));
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
+        public void TheHairdresserWaitsForACustomerStillWalkingToHisChair()
+        {
+            var game = new Game("storecutaways");
+            Assert.True(game.Until(() => UnityEngine.Object.FindObjectOfType<Hairdresser>()?.sunaviCustomer != null));
+            // Having greeted him she looks every 5 s whether her customer is up from his chair. The player, a slow walker
+            // (seated 1.6 s after his tap, 1.1 s after she reaches her serving point), taps the chair 1 s before she looks.
+            float looks = Time.time + 15f;
+            Hotspot.hotSunavi.MaxAgentWalkSpeed = Hotspot.hotSunavi.MAX_WALK_SPEED = 2f;
+            game.Until(() => Time.time >= looks - 1f);
+            game.Do("tap 363 587");
+            Assert.True(game.Until(() => game.Screen.Contains("DialogBackgroundDark")));
+            Assert.Contains("Label \"[Hairdresser] Hi there, tester1, what will it be today?\"", game.Screen);
             Assert.Empty(Engine.Errors);
         }
 
@@ -241,9 +259,14 @@ namespace Program.Tests
             game.Do(Tap(style, style.width / 2f + 20f));
             game.Do(Tap(Images(game, "StoreAtlas").Last()));
             Assert.True(game.Until(() => Hotspot.hotSunavi.animator.GetInteger("tattoosit") == (int)SurrealNavAgent.TattooSit.tattooonback));
-            Assert.True(game.Until(() => Surreal.FindChild(Surreal.Star.go, "body").GetComponent<Renderer>().sharedMaterials
-                .Any(m => m.name.Contains("tattoo") && m.mainTexture != null && m.mainTexture.name == "body_male_tattoo7")));
-            Assert.True(game.Until(() => GameServer.Requests.Any(r => r.Path.EndsWith("SetAvatar") && r.Form["AvatarDescriptor"].Contains("\"tattoo\":{\"t\":\"rose\""))));
+            Func<bool> inked = () => Surreal.FindChild(Surreal.Star.go, "body").GetComponent<Renderer>().sharedMaterials
+                .Any(m => m.name.Contains("tattoo") && m.mainTexture != null && m.mainTexture.name == "body_male_tattoo7");
+            Assert.True(game.Until(inked));
+            Assert.True(game.Until(() => GameServer.Requests.Any(r => r.Path.EndsWith("SetAvatar") && r.Form["AvatarDescriptor"].Contains("\"tattoo\":{\"t\":\"body_male_tattoo7\""))));
+            // The service over (the player up from the couch, redressed in the aura), the tattoo stays.
+            Assert.True(game.Until(() => Hotspot.hotSunavi.animator.GetInteger("tattoosit") == 0));
+            game.Do("wait 200");
+            Assert.True(inked());
             Assert.Empty(Engine.Errors);
         }
 
