@@ -21,12 +21,8 @@ namespace Player
             SignedIn();
             Hands();
             MainCamera(new Vector3(0f, 1.7f, -5f)).gameObject.AddComponent<PhatRobit.SimpleRpgCamera>();
-            FaceCam();
             new GameObject("Scores").AddComponent<Scores>().game = Scores.Game.bar;
-            // The corner menu's atlases in bundle0 (missing art), cut in 64-pixel cells.
             Bundle0();
-            Art(1024, 1024, "bundle0/UI/Menu/AnimationsAtlas");
-            Art(64, 64, "bundle0/UI/Menu/nogameicon");
 
             Transform colliders = Child(GameObject.Find("LocationManager").transform, "whitecaps_colliders", Vector3.zero);
             Child(colliders, "floor", new Vector3(0f, -0.05f, 0f)).gameObject.AddComponent<BoxCollider>().size = new Vector3(20f, 0.1f, 20f);
@@ -135,15 +131,6 @@ namespace Player
             foreach (string clip in clips)
                 animation.AddClip(new AnimationClip { name = clip, length = 1.5f }, clip);
             return t;
-        }
-
-        /// <summary>The camera that takes an avatar's headshot for the corner menu.</summary>
-        static void FaceCam()
-        {
-            if (GameObject.Find("FaceCam") != null) return;
-            var go = new GameObject("FaceCam");
-            go.AddComponent<Camera>();
-            go.AddComponent<FaceCamMgr>();
         }
     }
 

@@ -42,6 +42,7 @@ namespace Player
             string level = Application.loadedLevelName.ToLower();
             if (level == "logoplayer" || level == "assetloader" || level == "creation") return hotspot;
             ChatArt();
+            FaceCam();
             if (GameObject.Find("LocationManager") == null) new GameObject("LocationManager").AddComponent<SurrealLocationManager>();
             if (GameObject.Find("SceneVRUI") == null) SceneVRUI();
             NetworkPrefabs();
@@ -64,6 +65,18 @@ namespace Player
         {
             Art("bundle0/ui/chat/ChatBar", "bundle0/ui/chat/ChatBg1", "bundle0/ui/chat/ChatBg2", "bundle0/ui/chat/ChatBgEdit",
                 "bundle0/ui/chat/ChatBgLine", "bundle0/ui/chat/ChatInputButton");
+        }
+
+        /// <summary>What the avatar's own menu (a click on an avatar) needs in each scene: the camera that takes the avatar's
+        /// headshot, and the menu's icons' atlas (missing art, in 64-pixel cells).</summary>
+        static void FaceCam()
+        {
+            Art(1024, 1024, "bundle0/UI/Menu/AnimationsAtlas");
+            Art(64, 64, "bundle0/UI/Menu/nogameicon");
+            if (GameObject.Find("FaceCam") != null) return;
+            var go = new GameObject("FaceCam");
+            go.AddComponent<Camera>();
+            go.AddComponent<FaceCamMgr>();
         }
 
         /// <summary>The base layer of the avatars' animator controller (missing art): its idle, walk, sit and bartender idle states

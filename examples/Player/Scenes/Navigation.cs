@@ -54,54 +54,39 @@ namespace Player
         }
 
         /// <summary>
-        /// What every ship scene of this area holds for walking: the hub; the avatar holder with the local player's avatar on a
-        /// walking rig, when the player has none yet (a scene started by itself: the player the start-up leaves, as
-        /// Network() makes it); the hand menu with its pages and icons; the location manager with the scene's collider tree
-        /// (returned, for the scene's floors, seats, tables and doors); the networking hub (which keeps these); the
-        /// character art of NPCs and other players; and the stalking camera looking straight down on the deck from 16 m (a
-        /// deck point (x, z) shows at screen point (640 + 43.3 x, 400 - 43.3 z)).
+        /// What every ship scene of this area holds for walking: the hub; the character art of the player, NPCs and other
+        /// players (the player's avatar is built from its JSON by Network()); the hand menu with its pages and icons; the
+        /// location manager with the scene's collider tree (returned, for the scene's floors, seats, tables and doors); the
+        /// stalking camera looking straight down on the deck from 16 m (a deck point (x, z) shows at screen point
+        /// (640 + 43.3 x, 400 - 43.3 z)); and the networking hub (which keeps these).
         /// </summary>
         static Transform NavShip(string scene)
         {
             Hub();
-            if (GameObject.Find("Avatars") == null)
+            // The avatars walk, sit and turn on the decks: their characters are the rig with the locomotion controller (missing
+            // art) the avatar loader gives them.
+            foreach (string gender in new[] { "male", "female" })
             {
-                if (string.IsNullOrEmpty(HotelServices.AvatarJson))
-                    HotelServices.AvatarJson = "{\"name\":\"tester1\",\"gender\":\"male\",\"role\":\"Player\",\"heritage\":\"base\"}";
-                if (string.IsNullOrEmpty(FBRouter.SuggestedAvatarName))
-                    FBRouter.SuggestedAvatarName = new Json(HotelServices.AvatarJson).Get("name", string.Empty);
-                PhotonNetwork.playerName = FBRouter.SuggestedAvatarName;
-                var avatars = new GameObject("Avatars");
-                Object.DontDestroyOnLoad(avatars);
-                SurrealNavAgent star = NavAvatar(avatars.transform, FBRouter.SuggestedAvatarName, Vector3.zero);
-                star.bIsStar = true;
-                star.strRole = "Player";
+                NavCharacter("bundle0/characters/" + gender + "_highpoly_fbx");
+                if (!Engine.Resources.ContainsKey("bundle0/controllers/Locomotion_" + gender))
+                    Engine.Resources["bundle0/controllers/Locomotion_" + gender] = new RuntimeAnimatorController { name = "Locomotion_" + gender };
             }
             if (GameObject.Find("SceneVRUI") == null) NavMenu();
             GameObject manager = GameObject.Find("LocationManager") ?? new GameObject("LocationManager");
             if (manager.GetComponent<SurrealLocationManager>() == null) manager.AddComponent<SurrealLocationManager>();
             Transform colliders = new GameObject(scene + "_colliders").transform;
             colliders.parent = manager.transform;
+            Camera cam = MainCamera(new Vector3(0f, 16f, 0f));
+            cam.transform.rotation = Quaternion.Euler(90f, 0f, 0f);
+            cam.gameObject.AddComponent<SimpleRpgCamera>();
             Network();
             // The asset loader the start-up leaves (it loads the area a door leads to, putting the player's camera, a Director,
             // in it).
             if (Object.FindObjectOfType<AssetBundleLoader>() == null) new GameObject("BundleLoader").AddComponent<AssetBundleLoader>();
             if (!Engine.Resources.ContainsKey("_Prefabs/Director"))
                 Engine.Resources["_Prefabs/Director"] = Engine.MakeAsset("Director", director => MainCamera(Vector3.zero).transform.parent = director.transform);
-            // The avatars' layer definitions (missing data) and the character art of NPCs and other players, as Network() gives
-            // them with the player's avatar, and the deckhand's.
-            if (!Engine.Resources.ContainsKey("json/AvatarLayerDefinitions"))
-                Engine.Resources["json/AvatarLayerDefinitions"] = new TextAsset("{\"avatar\":[{\"name\":\"body\",\"layers\":[{\"name\":\"skin\"}]}]}");
-            AvatarPrefab("bundle0/characters/male_highpoly_fbx");
-            AvatarPrefab("bundle0/characters/female_highpoly_fbx");
+            // The deckhand's character art.
             NavCharacter("bundle0/characters/deckhand_highpoly_fbx");
-            // The locomotion animator controller (missing art) that the avatar loader gives every avatar.
-            foreach (string gender in new[] { "male", "female" })
-                if (!Engine.Resources.ContainsKey("bundle0/controllers/Locomotion_" + gender))
-                    Engine.Resources["bundle0/controllers/Locomotion_" + gender] = new RuntimeAnimatorController { name = "Locomotion_" + gender };
-            Camera cam = MainCamera(new Vector3(0f, 16f, 0f));
-            cam.transform.rotation = Quaternion.Euler(90f, 0f, 0f);
-            cam.gameObject.AddComponent<SimpleRpgCamera>();
             return colliders;
         }
 
@@ -142,28 +127,6 @@ namespace Player
             go.transform.localScale = size;
             go.AddComponent<BoxCollider>();
             return go;
-        }
-
-        // An avatar as the character prefab and AssetBundleLoader.SetAnimatorController leave it: the rig, a body capsule on the
-        // avatar layer under the spine, and the nav agent.
-        static SurrealNavAgent NavAvatar(Transform holder, string name, Vector3 position)
-        {
-            var go = new GameObject(name) { layer = SurrealNavAgent.ciLayerAvatar };
-            go.transform.parent = holder;
-            go.transform.position = position;
-            NavRig(go);
-            var capsule = new GameObject(name) { layer = SurrealNavAgent.ciLayerAvatar };
-            capsule.transform.parent = go.GetComponent<Animator>().GetBoneTransform(HumanBodyBones.Spine);
-            capsule.transform.localPosition = Vector3.zero;
-            CapsuleCollider body = capsule.AddComponent<CapsuleCollider>();
-            body.radius = 0.2f;
-            body.height = 1.8f;
-            body.center = new Vector3(0f, -0.1f, 0f);
-            capsule.AddComponent<Rigidbody>().isKinematic = true;
-            SurrealNavAgent sna = go.AddComponent<SurrealNavAgent>();
-            sna.OurCapsuleCollider = capsule;
-            capsule.AddComponent<AvatarCollisionDetector>().sunavi = sna;
-            return sna;
         }
 
         /// <summary>A character prefab (missing art) that Actor assembles avatars from: the rig with head, body and eyes.</summary>

@@ -108,7 +108,6 @@ namespace Player
                 animator.DefineState("talk0", 1f, "donttalk");
                 foreach (string talk in new[] { "talk1", "talk2", "talk3" }) animator.DefineState(talk, 1f, "talk");
                 animator.Play("talk0", 6);
-                go.AddComponent<NavMeshAgent>();
                 go.AddComponent<SurrealNavAgent>();
             });
         }

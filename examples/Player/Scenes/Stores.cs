@@ -202,15 +202,11 @@ namespace Player
             Camera camera = MainCamera(new Vector3(0f, 1.6f, -3f));
             camera.transform.parent = new GameObject("Director").transform;
             camera.gameObject.AddComponent<PhatRobit.SimpleRpgCamera>();
-            FaceCam();
             Network();
             new GameObject("Inventory").AddComponent<Inventory>();
             Art(64, 64, "bundle0/ui/DialogBackgroundDark");
             Art(512, 512, "bundle0/ui/store/StoreAtlas", "bundle0/ui/store/StoreOverlayAtlas");
             Art(512, 128, "bundle0/ui/store/LeftCornerAtlas");
-            // The avatar's own menu (a click on the avatar): its icons' atlas, in 64-pixel cells.
-            Art(1024, 1024, "bundle0/UI/Menu/AnimationsAtlas");
-            Art(64, 64, "bundle0/UI/Menu/nogameicon");
             Art(64, 64, "bundle0/ui/buttons/arrow_left", "bundle0/ui/buttons/arrow_right", "bundle0/ui/thumbnails/thumb_selected", "bundle0/ui/thumbnails/none",
                 "bundle0/ui/thumbnails/white", "bundle0/ui/thumbnails/colorpicker_gradient");
             if (Engine.Resources.ContainsKey("bundle0/stores/cuts/hangers")) return;
