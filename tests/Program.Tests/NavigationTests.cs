@@ -127,19 +127,21 @@ namespace Program.Tests
             Assert.Empty(Engine.Errors);
         }
 
+        // The avatar loader gives suzie her dragon: it follows her on the deckhand's tour and stays still while she stands.
         [Fact]
         public void APetFollowsItsOwnerAndStopsNearIt()
         {
             var game = Deck();
-            SurrealNavAgent star = Hotspot.hotSunavi;
-            Transform dragon = GameObject.Find("dragon_pet").transform;
-            game.Do(Tap(new Vector3(5f, 0f, -1f)));
-            game.Do("wait 300");
-            Vector3 resting = dragon.position;
-            Assert.True(Flat(resting, star.transform.position) < 2.5f);
+            DragonFollowOwner dragon = Object.FindObjectOfType<DragonFollowOwner>();
+            GameObject suzie = GameObject.Find("/Avatars/suzie");
+            Assert.Same(suzie, dragon.goOwner);
+            Animator walker = suzie.GetComponent<Animator>();
+            Assert.True(game.Until(() => Flat(suzie.transform.position, new Vector3(4f, 0f, -4f)) < 0.5f && walker.GetFloat("Speed") == 0f, 4000));
+            Assert.True(Flat(dragon.transform.position, suzie.transform.position) < 2.5f);
 
-            game.Do("wait 100");
-            Assert.Equal(resting, dragon.position);
+            Vector3 resting = dragon.transform.position;
+            game.Do("wait 20");
+            Assert.Equal(resting, dragon.transform.position);
             Assert.Empty(Engine.Errors);
         }
 

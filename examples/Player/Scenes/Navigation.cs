@@ -41,10 +41,12 @@ namespace Player
             foreach (string glass in new[] { "beer1", "martini1", "smallglass1" }) NavBone(props, glass, Vector3.zero);
             NavBone(bar, "ServingPoint_0", new Vector3(1.5f, 0f, -1f));
             NavNpc("npc_bartender_1", SurrealNPCRoleSelector.NPCRoles.Bartender, new Vector3(-8f, 0f, -5f));
-            // The player's pet, as the avatar loader gives it: a dragon that follows its owner.
-            var dragon = new GameObject("dragon_pet");
-            dragon.transform.position = new Vector3(-1f, 1f, -2f);
-            dragon.AddComponent<DragonFollowOwner>().goOwner = GameObject.Find("Avatars/" + FBRouter.SuggestedAvatarName);
+            // A passenger, suzie (not of the tour's NPCs, she walks the deckhand's tour with him), whose avatar the avatar loader
+            // gives her pet: a dragon (missing art) that follows her.
+            Engine.Resources["bundle0/pets/dragon"] = Engine.MakeAsset("dragon", go => go.AddComponent<MeshRenderer>());
+            SurrealNPCRoleSelector suzie = NavNpc("suzie", SurrealNPCRoleSelector.NPCRoles.NPCPlayer, new Vector3(-4f, 0f, -4f));
+            suzie.gender = "female";
+            suzie.Json = "{\"name\":\"suzie\",\"gender\":\"female\",\"role\":\"NPCPlayer\",\"heritage\":\"base\"}";
             // A pet of the pack, on its animator controller (missing art): it walks as its leader, the player, does.
             var pet = new GameObject("surreal_pet");
             pet.transform.position = new Vector3(1f, 0f, -2f);
