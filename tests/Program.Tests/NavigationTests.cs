@@ -127,6 +127,17 @@ namespace Program.Tests
             Assert.Empty(Engine.Errors);
         }
 
+        // A tap on one's own avatar takes its headshot and opens one's own menu (its corner names the player).
+        [Fact]
+        public void TappingOnesOwnAvatarOpensTheMenu()
+        {
+            var game = Deck();
+            game.Do(Tap(Hotspot.hotSunavi.transform.position + Vector3.up));
+            game.Do("wait 30");
+            Assert.Contains("Label \"tester1\"", game.Screen);
+            Assert.Empty(Engine.Errors);
+        }
+
         // The avatar loader gives suzie her dragon: it follows her on the deckhand's tour and stays still while she stands.
         [Fact]
         public void APetFollowsItsOwnerAndStopsNearIt()

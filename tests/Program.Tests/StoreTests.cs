@@ -205,7 +205,7 @@ namespace Program.Tests
         {
             Game game = Seated("storecutaways");
             Assert.Contains("Label \"[Hairdresser] Hi there, tester1, what will it be today?\"", game.Screen);
-            Assert.True(Vector3.Distance(GameObject.Find("/Avatars/hairdresser_1").transform.position, GameObject.Find("point_1").transform.position) < 0.5f);
+            Assert.True(Vector3.Distance(GameObject.Find("/Avatars/stylist_1").transform.position, GameObject.Find("point_1").transform.position) < 0.5f);
             // TRY (left of BUY) shows the style on the avatar; BUY is refused: the account holds no Reals.
             game.Do(Tap(Images(game, "StoreAtlas").Last()));
             Assert.True(Wears("hair/hair2") && !Wears("hair/hair1"));
@@ -221,6 +221,20 @@ namespace Program.Tests
             game.Do("wait 30");
             Assert.True(Wears("hair/hair2") && !Wears("hair/hair1"));
             Assert.Contains(GameServer.Requests, r => r.Path.EndsWith("SetAvatar") && r.Form["AvatarDescriptor"].Contains("male_hair/hair2"));
+            Assert.Empty(Engine.Errors);
+        }
+
+        // A tap on the hairdresser (on her seat, before she comes over) highlights her and opens the menu of her (its corner
+        // names her).
+        [Fact]
+        public void TappingTheHairdresserOpensHerMenu()
+        {
+            var game = new Game("storecutaways");
+            Assert.True(game.Until(() => Hotspot.hotSunavi != null && Hotspot.hotSunavi.bInitialized));
+            Vector3 her = Camera.main.WorldToScreenPoint(GameObject.Find("/Avatars/stylist_1").transform.position + Vector3.up);
+            game.Do("tap " + her.x + " " + (Screen.height - her.y));
+            game.Do("wait 60");
+            Assert.Contains("Label \"stylist_1(NPC)\"", game.Screen);
             Assert.Empty(Engine.Errors);
         }
 

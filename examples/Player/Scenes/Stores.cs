@@ -60,7 +60,8 @@ namespace Player
             Engine.Resources["bundle0/storecutaways"] = new TextAsset("{\"styles\":[" + HairStyle("hair.crop", "Crop", 2, 30) + "," +
                 HairStyle("hair.spikes", "Spikes", 3, 45) + "]}");
             Art(512, 512, "bundle0/ui/thumbnails/hair/StoreOverlayAtlas");
-            ServingPlace("Cutaways", SurrealNPCRoleSelector.NPCRoles.Hairdresser, "hairdresser_1").AddComponent<SurrealHairDialog>().strStoreName = "cutaways";
+            // (The hairdresser's avatar name is a person's: a clicked avatar named "hair..." is taken for a hair mesh.)
+            ServingPlace("Cutaways", SurrealNPCRoleSelector.NPCRoles.Hairdresser, "stylist_1").AddComponent<SurrealHairDialog>().strStoreName = "cutaways";
         }
 
         // The tattoo parlour: a couch to lie on, the tattoo artist who comes over, and her rack of styles (a style whose SKU ends
