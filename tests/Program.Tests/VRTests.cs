@@ -196,6 +196,21 @@ namespace Program.Tests
             Assert.Empty(Engine.Errors);
         }
 
+        // A throw: the ball of the type chosen (a snowball here) leaves the head ahead at the throw's power (the head is level).
+        [Fact]
+        public void AThrownBallFliesOffAhead()
+        {
+            var game = Arrive();
+            game.Do("key Joystick1Button0");
+            game.Do("wait 2");
+            BallThrower thrown = Object.FindObjectOfType<BallThrower>();
+            Assert.Contains("snowball", thrown.name);
+            Rigidbody ball = thrown.GetComponent<Rigidbody>();
+            Assert.InRange(ball.velocity.magnitude, 6.5f, 7.5f);
+            Assert.True(ball.velocity.z > 6f);
+            Assert.Empty(Engine.Errors);
+        }
+
         /// <summary>The menu opened (its keys answer a second after), "dinos" chosen: the page asking to confirm the trip.</summary>
         static PelriRa.Menu ConfirmDinos(Game game)
         {

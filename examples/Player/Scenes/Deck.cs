@@ -18,15 +18,6 @@ namespace Player
             Transform colliders = NavShip("elitepool_surreal2_vr");
             NavBox(colliders, "pooldeck_floor", SurrealNavAgent.ciLayerFloor, new Vector3(0f, -0.05f, 0f), new Vector3(40f, 0.1f, 40f));
             DeckRig();
-            foreach (string ball in BallTypes)
-                if (!Engine.Resources.ContainsKey(ball))
-                    Engine.Resources[ball] = Engine.MakeAsset(ball, go =>
-                    {
-                        go.AddComponent<SphereCollider>().radius = 0.12f;
-                        go.AddComponent<Rigidbody>();
-                        go.AddComponent<PhotonView>();
-                        go.AddComponent<BallThrower>();
-                    });
             // The target pops up 4 m in front of the player, hidden until the game shows it.
             var target = new GameObject("decktarget");
             target.transform.localScale = Vector3.zero;

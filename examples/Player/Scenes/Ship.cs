@@ -22,10 +22,19 @@ namespace Player
         }
 
         /// <summary>The prefabs that Hotspot makes for the local player once in a room (missing art): the voice echo with
-        /// its talk box, the two hand streams, the footsteps, and the auras of avatars coming and going.</summary>
+        /// its talk box, the two hand streams, the footsteps, the auras of avatars coming and going, and the balls the player
+        /// throws in the VR areas.</summary>
         static void NetworkPrefabs()
         {
             if (Engine.Resources.ContainsKey("PhotonVoiceEcho")) return;
+            foreach (string ball in BallTypes)
+                Engine.Resources[ball] = Engine.MakeAsset(ball, go =>
+                {
+                    go.AddComponent<SphereCollider>().radius = 0.12f;
+                    go.AddComponent<Rigidbody>();
+                    go.AddComponent<PhotonView>();
+                    go.AddComponent<BallThrower>();
+                });
             foreach (string aura in new[] { "bundle0/ui/selection/auraprefab", "bundle0/ui/selection/redauraprefab" })
                 Engine.Resources[aura] = Engine.MakeAsset(aura.Substring(aura.LastIndexOf('/') + 1), null);
             Engine.Resources["PhotonVoiceEcho"] = Engine.MakeAsset("PhotonVoiceEcho", go =>
