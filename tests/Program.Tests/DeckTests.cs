@@ -216,8 +216,9 @@ namespace Program.Tests
             Assert.Equal("snowball", Hotspot.CurrentBallType);
             game.Do("key M");
 
-            // A throw as the target pops up (it then stays up for 4 to 9 s).
-            Transform target = GameObject.Find("decktarget").transform;
+            // A throw as the target (the room's, made by the master client) pops up (it then stays up for 4 to 9 s).
+            Transform target = Object.FindObjectOfType<DeckBallGame>().transform;
+            Assert.Equal(0, target.GetComponent<PhotonView>().ownerId);
             Assert.True(game.Until(() => target.localScale == Vector3.zero));
             Assert.True(game.Until(() => target.localScale != Vector3.zero));
             game.Do("key Joystick1Button0");
@@ -235,7 +236,7 @@ namespace Program.Tests
         public void ABallThatMissesTheTargetFloatsInThePool()
         {
             var game = Start("elitepool_surreal2_vr");
-            Transform target = GameObject.Find("decktarget").transform;
+            Transform target = Object.FindObjectOfType<DeckBallGame>().transform;
             Assert.True(game.Until(() => target.localScale == Vector3.zero));
             game.Do("key Joystick1Button0");
             Rigidbody ball = UnityEngine.Object.FindObjectOfType<BallThrower>().GetComponent<Rigidbody>();

@@ -18,20 +18,27 @@ namespace Player
             Transform colliders = NavShip("elitepool_surreal2_vr");
             NavBox(colliders, "pooldeck_floor", SurrealNavAgent.ciLayerFloor, new Vector3(0f, -0.05f, 0f), new Vector3(40f, 0.1f, 40f));
             DeckRig();
-            // The target pops up 4 m in front of the player, hidden until the game shows it.
-            var target = new GameObject("decktarget");
-            target.transform.localScale = Vector3.zero;
-            target.AddComponent<BoxCollider>();
-            DeckBallGame game = target.AddComponent<DeckBallGame>();
-            game.XMinMax = new Vector2(-0.2f, 0.2f);
-            game.YMinMax = new Vector2(0.8f, 1.0f);
-            game.ZMinMax = new Vector2(4f, 4f);
-            game.TargetVisibleSeconds = 6f;
-            game.TimeBetweenTargetsSeconds = 2f;
+            // The room's shared target (the master client makes it from its prefab, missing art): it pops up 4 m in front of the
+            // player, hidden until the game shows it.
+            if (!Engine.Resources.ContainsKey("target"))
+                Engine.Resources["target"] = Engine.MakeAsset("target", target =>
+                {
+                    target.transform.localScale = Vector3.zero;
+                    target.AddComponent<BoxCollider>();
+                    target.AddComponent<PhotonView>();
+                    DeckBallGame game = target.AddComponent<DeckBallGame>();
+                    game.XMinMax = new Vector2(-0.2f, 0.2f);
+                    game.YMinMax = new Vector2(0.8f, 1.0f);
+                    game.ZMinMax = new Vector2(4f, 4f);
+                    game.TargetVisibleSeconds = 6f;
+                    game.TimeBetweenTargetsSeconds = 2f;
+                });
             // The pool beyond the target, where a ball that misses floats (or a snowball stays).
             NavBox(colliders, "pool_water", 0, new Vector3(0f, -0.45f, 7f), new Vector3(8f, 1f, 6f)).AddComponent<DrowningBall>();
-            // The target practice sign shown after the first hit.
-            NavBone(new GameObject("PoolGameStarter").transform, "targetpractice", Vector3.zero).gameObject.AddComponent<MeshRenderer>().enabled = false;
+            // The ball game's starter, with the target practice sign shown after the first hit.
+            var starter = new GameObject("PoolGameStarter");
+            starter.AddComponent<PoolBallGameStarter>();
+            NavBone(starter.transform, "targetpractice", Vector3.zero).gameObject.AddComponent<MeshRenderer>().enabled = false;
 
             // The phone demo: the player's avatar here is a VR one whose head follows the headset (its head effector names the
             // demo character), and the hand menu holds the phone that rings; touching it (anything hitting it) answers.
