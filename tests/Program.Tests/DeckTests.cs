@@ -42,6 +42,27 @@ namespace Program.Tests
             Assert.Empty(Engine.Errors);
         }
 
+        // The yoga mat carries its handler itself; the player turns on its spot to face along the mat, then starts yoga, and
+        // walking off ends it.
+        [Fact]
+        public void YogaOnTheMat()
+        {
+            var game = Start("gym");
+            SurrealNavAgent star = Hotspot.hotSunavi;
+            string mat = Tap(new Vector3(3.7f, 0.05f, 4f));
+            game.Do(mat);
+            game.Do("wait 300");
+            Assert.InRange(star.transform.rotation.eulerAngles.y, 85f, 95f);
+            game.Do(mat);
+            Assert.Equal((int)SurrealNavAgent.GymMove.yoga_start, star.animator.GetInteger("gym"));
+
+            game.Do("wait 60");
+            game.Do(Tap(new Vector3(-3f, 0f, 0f)));
+            game.Do("wait 5");
+            Assert.Equal(0, star.animator.GetInteger("gym"));
+            Assert.Empty(Engine.Errors);
+        }
+
         // Another player's use of the machine reaches this client, and the machine is then his.
         [Fact]
         public void AGymMachineInUseByAnotherPlayer()

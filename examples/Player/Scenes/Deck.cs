@@ -60,7 +60,7 @@ namespace Player
         }
 
         // The gym: a treadmill (facing the length of the gym) whose handle the player clicks to walk up to it, then clicks again to use
-        // it.
+        // it, and a yoga mat beside it.
         [Scene("gym", 121)]
         static void Gym()
         {
@@ -72,6 +72,13 @@ namespace Player
             Interactor interactor = handle.AddComponent<Interactor>();
             interactor.TransformIdealInteractionLocation = NavBone(treadmill, "treadmill_spot", Vector3.zero);
             handle.AddComponent<GymHandler>().gymMove = SurrealNavAgent.GymMove.treadmill_start;
+            // A yoga mat beside it, laid across the gym (its spot faces +x, where the player turns on it): the mat itself is
+            // clicked, walked onto and clicked again for yoga.
+            GameObject mat = NavBox(treadmill.parent, "gymmat_000", SurrealNavAgent.ciLayerInteractor, new Vector3(3f, 0.025f, 4f), new Vector3(0.8f, 0.05f, 1.8f));
+            mat.AddComponent<Interactor>().TransformIdealInteractionLocation = NavBone(mat.transform, "gymmat_spot", Vector3.zero);
+            mat.transform.rotation = Quaternion.Euler(0f, 90f, 0f);
+            mat.GetComponent<Interactor>().TransformIdealInteractionLocation.position = new Vector3(3f, 0f, 4f);
+            mat.AddComponent<GymHandler>().gymMove = SurrealNavAgent.GymMove.yoga_start;
         }
 
         // The promenade deck by the sea: a dolphin pod and its whale, the whale that paces the ship, gulls that roam about the
