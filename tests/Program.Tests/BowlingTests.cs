@@ -77,7 +77,7 @@ namespace Program.Tests
             }
 
             // The BOWL button: the bowling atlas's 133-pixel square slice, drawn at the screen's density.
-            Vector2 BowlButton()
+            public Vector2 BowlButton()
             {
                 int size = Mathf.RoundToInt(133 * Slice.GetScaleFactor());
                 Match m = Regex.Match(Game.Screen, "Image \"bowling_ui_map\" \\((\\d+),(\\d+)," + size + "," + size + "\\)");
@@ -166,6 +166,43 @@ namespace Program.Tests
             Assert.Empty(Engine.Errors);
         }
 
+
+        // A tap on the lane above the ball (the high lane camera shows both) turns the ball toward the point tapped, its
+        // pointer showing the aim.
+        [Fact]
+        public void ATapOnTheLaneAimsTheBall()
+        {
+            var lane = new Lane();
+            lane.StartGame();
+            Assert.True(lane.Game.Until(() => lane.Ball.trMyDirectionPointer.gameObject.activeSelf));
+            Vector3 aim = UnityEngine.Object.FindObjectOfType<BowlingUIManager>().CurrentCamera().WorldToScreenPoint(new Vector3(-0.4f, 0f, 12f));
+            lane.Game.Do("tap " + aim.x + " " + (Screen.height - aim.y));
+            lane.Game.Do("wait 2");
+            Assert.InRange(lane.Ball.transform.rotation.eulerAngles.y, 357f, 358.5f);
+            Assert.Empty(Engine.Errors);
+        }
+
+        // With the bumpers up, a ball hooked to the left that reaches the left bumper stays on the lane, and the hook brings
+        // it back to the pins.
+        [Fact]
+        public void TheBumpersKeepAHookedBallOutOfTheGutter()
+        {
+            var lane = new Lane();
+            lane.StartGame("Bumpers On");
+            int w = Mathf.RoundToInt(200 * Slice.GetScaleFactor()), h = Mathf.RoundToInt(194 * Slice.GetScaleFactor());
+            Match dial = null;
+            Assert.True(lane.Game.Until(() => (dial = Regex.Match(lane.Game.Screen, "Image \"bowling_ui_map\" \\((\\d+),(\\d+)," + w + "," + h + "\\)")).Success));
+            lane.Game.Do("tap " + (int.Parse(dial.Groups[1].Value) + 5) + " " + (int.Parse(dial.Groups[2].Value) + 5));   // the most spin to the left
+            Assert.Equal(-12f, lane.Ball.Drift);
+            lane.Game.Do("wait 30");
+            float least = 0f;
+            Vector2 bowl = lane.BowlButton();
+            lane.Game.Do("tap " + bowl.x + " " + bowl.y);
+            Assert.True(lane.Game.Until(() => { least = Mathf.Min(least, lane.Ball.transform.position.x); return lane.Ball.transform.position.z > 19f; }));
+            Assert.InRange(least, -0.45f, -0.4f);
+            Assert.InRange(lane.Ball.transform.position.x, -0.4f, 0.4f);
+            Assert.Empty(Engine.Errors);
+        }
 
         [Fact]
         public void ShopKiosksAnswerThatTheyHaveNothingToSellYet()

@@ -44,6 +44,10 @@ namespace Player
             var corridor = Child(laneRoot, "CorridorRight", new Vector3(0.9f, 0f, 10.5f));
             corridor.gameObject.AddComponent<BoxCollider>().size = new Vector3(0.3f, 0.2f, 21f);
             var foulLine = Child(laneRoot, "FoulLine", new Vector3(0f, 0f, 1.5f));
+            // The lane's surface between the foul line and the pins, on the layer the aim's taps are cast against.
+            var surface = Child(laneRoot, "Lane_1", new Vector3(0f, -0.05f, 10.5f)).gameObject;
+            surface.layer = SurrealNavAgent.ciLayerFloor;
+            surface.AddComponent<BoxCollider>().size = new Vector3(1.1f, 0.1f, 18f);
 
             var setter = Child(laneRoot, "PinSetter_1", new Vector3(0f, 1f, 20f));
             setter.gameObject.AddComponent<Animator>();
@@ -54,7 +58,13 @@ namespace Player
             var ballGo = new GameObject("ball_1");
             ballGo.transform.position = new Vector3(0f, 0.11f, 2f);
             ballGo.AddComponent<SphereCollider>().radius = 0.11f;
+            ballGo.AddComponent<MeshFilter>().mesh = StoreBox(new Vector3(0.22f, 0.22f, 0.22f));
             ballGo.AddComponent<MeshRenderer>();
+            // The arrow on the lane ahead of the ball that shows where it is aimed (shown while the ball is aimed).
+            var pointer = Child(ballGo.transform, "DirectionPointer", new Vector3(0f, -0.1f, 0.5f)).gameObject;
+            pointer.AddComponent<MeshFilter>().mesh = StoreBox(new Vector3(0.1f, 0.01f, 0.6f));
+            pointer.AddComponent<MeshRenderer>();
+            pointer.SetActive(false);
             var ballBody = ballGo.AddComponent<Rigidbody>();
             ballBody.useGravity = false;
             ballBody.isKinematic = true;
@@ -96,11 +106,13 @@ namespace Player
             ball.trMyLeftBumper = left;
             ball.trMyRightBumper = right;
             ball.trMyRightCorridor = corridor;
+            ball.trMyDirectionPointer = pointer.transform;
             ball.Velocity = new Vector3(0f, 0f, 8f);
             ball.ballState = BowlingBallController.BowlingBallState.InMachine;
             ballGo.AddComponent<BallReturnStop>().Track = track;
             setter.gameObject.AddComponent<PinSetterClip>();
             pinGroup.gameObject.AddComponent<PinDeck>().Ball = ballGo.transform;
+            laneRoot.gameObject.AddComponent<LaneBumpers>().Ball = ball;
 
 
             new GameObject("Scores").AddComponent<Scores>().game = Scores.Game.bowling;
@@ -113,7 +125,8 @@ namespace Player
             Kiosk("ShoeKiosk", BowlingCustomBallStore.BowlingStoreType.ShowShoes, new Vector3(-3f, 1f, 2f));
 
             ui.Bumpers = new List<Transform> { left, right };
-            ui.GameModeCameras = new List<Camera> { LaneCamera(laneRoot, "Camera_1", 3f), LaneCamera(laneRoot, "Camera_1_low", 0.5f) };
+            // The lane cameras behind the foul line: the high one looks down on the ball at the foul line and the lane ahead.
+            ui.GameModeCameras = new List<Camera> { LaneCamera(laneRoot, "Camera_1", 3f, 30f), LaneCamera(laneRoot, "Camera_1_low", 0.5f, 0f) };
         }
 
         /// <summary>The player's avatar as bowling needs it (missing art): hands that hold (Hands) and the game-control states of
@@ -165,9 +178,10 @@ namespace Player
             go.AddComponent<BowlingCustomBallStore>().bowlingStoreType = type;
         }
 
-        static Camera LaneCamera(Transform lane, string name, float height)
+        static Camera LaneCamera(Transform lane, string name, float height, float pitch)
         {
             var go = Child(lane, name, new Vector3(0f, height, -1f)).gameObject;
+            go.transform.localRotation = Quaternion.Euler(pitch, 0f, 0f);
             go.SetActive(false);
             return go.AddComponent<Camera>();
         }
@@ -289,6 +303,21 @@ namespace Player
                 transform.position = new Vector3(transform.position.x, transform.position.y, end);
                 body.Sleep();
             }
+        }
+    }
+
+    /// <summary>The lane's bumpers (the physics stand-in has no collisions): while they are up, a rolling ball that reaches one
+    /// is kept on the lane beside it instead of dropping into the gutter.</summary>
+    public class LaneBumpers : MonoBehaviour
+    {
+        public BowlingBallController Ball;
+
+        void Update()
+        {
+            if (Ball.ballState != BowlingBallController.BowlingBallState.Rolling || !Ball.trMyLeftBumper.gameObject.activeInHierarchy) return;
+            float r = Ball.GetComponent<Collider>().bounds.extents.x, x = Ball.transform.position.x;
+            float inside = Mathf.Clamp(x, Ball.trMyLeftBumper.position.x + r, Ball.trMyRightBumper.position.x - r);
+            if (inside != x) Ball.transform.position = new Vector3(inside, Ball.transform.position.y, Ball.transform.position.z);
         }
     }
 
