@@ -151,6 +151,24 @@ namespace Program.Tests
             Assert.Empty(Engine.Errors);
         }
     
+        // A drag to the left turns the cue back the way a drag to the right turned it (both used to turn it the same way).
+        [Fact]
+        public void DragsLeftAndRightTurnTheCueOppositeWays()
+        {
+            var hall = new Hall();
+            hall.Take("Eight-Ball");
+            hall.Game.Do("drag 640 400 904 436 10");
+            hall.Game.Do("tap 1231 671");
+            hall.Game.Do("wait 300");
+            Transform cue = GameObject.Find("CueForceOrigin").transform;
+            float yaw = cue.eulerAngles.y;
+            hall.Game.Do("drag 600 300 640 300 10");
+            Assert.InRange(Mathf.DeltaAngle(yaw, cue.eulerAngles.y), 1f, 5f);
+            hall.Game.Do("drag 640 300 600 300 10");
+            Assert.InRange(Mathf.DeltaAngle(yaw, cue.eulerAngles.y), -0.1f, 0.1f);
+            Assert.Empty(Engine.Errors);
+        }
+
         [Fact]
         public void CamerasSwitchAndFollowDragAndZoom()
         {

@@ -57,7 +57,8 @@ namespace Player
             var boss = new GameObject("GameBoss");
             boss.AddComponent<PhotonView>();
             var gameBoss = boss.AddComponent<GameBoss>();
-            gameBoss.mouseInputCurve = new AnimationCurve(new Keyframe(-1f, -1f, 1f, 1f), new Keyframe(1f, 1f, 1f, 1f));
+            // The drag's gain by its speed (screen sizes a second, either way): slow drags turn little, fast ones fully.
+            gameBoss.mouseInputCurve = new AnimationCurve(new Keyframe(-1f, 1f, -1f, -1f), new Keyframe(0f, 0f, -1f, 1f), new Keyframe(1f, 1f, 1f, 1f));
             gameBoss.maleBilliardProps = Part(boss, "billiards_male_props", Vector3.zero, Vector3.one).transform;
             gameBoss.femaleBilliardProps = Part(boss, "billiards_female_props", Vector3.zero, Vector3.one).transform;
             gameBoss.maleBilliardProps.gameObject.SetActive(false);
