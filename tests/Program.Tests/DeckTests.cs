@@ -42,6 +42,27 @@ namespace Program.Tests
             Assert.Empty(Engine.Errors);
         }
 
+        // The yoga mat carries its handler itself; the player turns on its spot to face along the mat, then starts yoga, and
+        // walking off ends it.
+        [Fact]
+        public void YogaOnTheMat()
+        {
+            var game = Start("gym");
+            SurrealNavAgent star = Hotspot.hotSunavi;
+            string mat = Tap(new Vector3(3.7f, 0.05f, 4f));
+            game.Do(mat);
+            game.Do("wait 300");
+            Assert.InRange(star.transform.rotation.eulerAngles.y, 85f, 95f);
+            game.Do(mat);
+            Assert.Equal((int)SurrealNavAgent.GymMove.yoga_start, star.animator.GetInteger("gym"));
+
+            game.Do("wait 60");
+            game.Do(Tap(new Vector3(-3f, 0f, 0f)));
+            game.Do("wait 5");
+            Assert.Equal(0, star.animator.GetInteger("gym"));
+            Assert.Empty(Engine.Errors);
+        }
+
         // Another player's use of the machine reaches this client, and the machine is then his.
         [Fact]
         public void AGymMachineInUseByAnotherPlayer()
@@ -231,8 +252,9 @@ namespace Program.Tests
             Assert.Equal("snowball", Hotspot.CurrentBallType);
             game.Do("key M");
 
-            // A throw as the target pops up (it then stays up for 4 to 9 s).
-            Transform target = GameObject.Find("decktarget").transform;
+            // A throw as the target (the room's, made by the master client) pops up (it then stays up for 4 to 9 s).
+            Transform target = Object.FindObjectOfType<DeckBallGame>().transform;
+            Assert.Equal(0, target.GetComponent<PhotonView>().ownerId);
             Assert.True(game.Until(() => target.localScale == Vector3.zero));
             Assert.True(game.Until(() => target.localScale != Vector3.zero));
             game.Do("key Joystick1Button0");
@@ -250,7 +272,7 @@ namespace Program.Tests
         public void ABallThatMissesTheTargetFloatsInThePool()
         {
             var game = Start("elitepool_surreal2_vr");
-            Transform target = GameObject.Find("decktarget").transform;
+            Transform target = Object.FindObjectOfType<DeckBallGame>().transform;
             Assert.True(game.Until(() => target.localScale == Vector3.zero));
             game.Do("key Joystick1Button0");
             Rigidbody ball = UnityEngine.Object.FindObjectOfType<BallThrower>().GetComponent<Rigidbody>();

@@ -18,29 +18,27 @@ namespace Player
             Transform colliders = NavShip("elitepool_surreal2_vr");
             NavBox(colliders, "pooldeck_floor", SurrealNavAgent.ciLayerFloor, new Vector3(0f, -0.05f, 0f), new Vector3(40f, 0.1f, 40f));
             DeckRig();
-            foreach (string ball in BallTypes)
-                if (!Engine.Resources.ContainsKey(ball))
-                    Engine.Resources[ball] = Engine.MakeAsset(ball, go =>
-                    {
-                        go.AddComponent<SphereCollider>().radius = 0.12f;
-                        go.AddComponent<Rigidbody>();
-                        go.AddComponent<PhotonView>();
-                        go.AddComponent<BallThrower>();
-                    });
-            // The target pops up 4 m in front of the player, hidden until the game shows it.
-            var target = new GameObject("decktarget");
-            target.transform.localScale = Vector3.zero;
-            target.AddComponent<BoxCollider>();
-            DeckBallGame game = target.AddComponent<DeckBallGame>();
-            game.XMinMax = new Vector2(-0.2f, 0.2f);
-            game.YMinMax = new Vector2(0.8f, 1.0f);
-            game.ZMinMax = new Vector2(4f, 4f);
-            game.TargetVisibleSeconds = 6f;
-            game.TimeBetweenTargetsSeconds = 2f;
+            // The room's shared target (the master client makes it from its prefab, missing art): it pops up 4 m in front of the
+            // player, hidden until the game shows it.
+            if (!Engine.Resources.ContainsKey("target"))
+                Engine.Resources["target"] = Engine.MakeAsset("target", target =>
+                {
+                    target.transform.localScale = Vector3.zero;
+                    target.AddComponent<BoxCollider>();
+                    target.AddComponent<PhotonView>();
+                    DeckBallGame game = target.AddComponent<DeckBallGame>();
+                    game.XMinMax = new Vector2(-0.2f, 0.2f);
+                    game.YMinMax = new Vector2(0.8f, 1.0f);
+                    game.ZMinMax = new Vector2(4f, 4f);
+                    game.TargetVisibleSeconds = 6f;
+                    game.TimeBetweenTargetsSeconds = 2f;
+                });
             // The pool beyond the target, where a ball that misses floats (or a snowball stays).
             NavBox(colliders, "pool_water", 0, new Vector3(0f, -0.45f, 7f), new Vector3(8f, 1f, 6f)).AddComponent<DrowningBall>();
-            // The target practice sign shown after the first hit.
-            NavBone(new GameObject("PoolGameStarter").transform, "targetpractice", Vector3.zero).gameObject.AddComponent<MeshRenderer>().enabled = false;
+            // The ball game's starter, with the target practice sign shown after the first hit.
+            var starter = new GameObject("PoolGameStarter");
+            starter.AddComponent<PoolBallGameStarter>();
+            NavBone(starter.transform, "targetpractice", Vector3.zero).gameObject.AddComponent<MeshRenderer>().enabled = false;
 
             // The phone demo: the player's avatar here is a VR one whose head follows the headset (its head effector names the
             // demo character), and the hand menu holds the phone that rings; touching it (anything hitting it) answers.
@@ -62,7 +60,7 @@ namespace Player
         }
 
         // The gym: a treadmill (facing the length of the gym) whose handle the player clicks to walk up to it, then clicks again to use
-        // it.
+        // it, and a yoga mat beside it.
         [Scene("gym", 121)]
         static void Gym()
         {
@@ -74,6 +72,13 @@ namespace Player
             Interactor interactor = handle.AddComponent<Interactor>();
             interactor.TransformIdealInteractionLocation = NavBone(treadmill, "treadmill_spot", Vector3.zero);
             handle.AddComponent<GymHandler>().gymMove = SurrealNavAgent.GymMove.treadmill_start;
+            // A yoga mat beside it, laid across the gym (its spot faces +x, where the player turns on it): the mat itself is
+            // clicked, walked onto and clicked again for yoga.
+            GameObject mat = NavBox(treadmill.parent, "gymmat_000", SurrealNavAgent.ciLayerInteractor, new Vector3(3f, 0.025f, 4f), new Vector3(0.8f, 0.05f, 1.8f));
+            mat.AddComponent<Interactor>().TransformIdealInteractionLocation = NavBone(mat.transform, "gymmat_spot", Vector3.zero);
+            mat.transform.rotation = Quaternion.Euler(0f, 90f, 0f);
+            mat.GetComponent<Interactor>().TransformIdealInteractionLocation.position = new Vector3(3f, 0f, 4f);
+            mat.AddComponent<GymHandler>().gymMove = SurrealNavAgent.GymMove.yoga_start;
         }
 
         // The promenade deck by the sea: a dolphin pod and its whale, the whale that paces the ship, gulls that roam about the

@@ -60,7 +60,8 @@ namespace Player
             Engine.Resources["bundle0/storecutaways"] = new TextAsset("{\"styles\":[" + HairStyle("hair.crop", "Crop", 2, 30) + "," +
                 HairStyle("hair.spikes", "Spikes", 3, 45) + "]}");
             Art(512, 512, "bundle0/ui/thumbnails/hair/StoreOverlayAtlas");
-            ServingPlace("Cutaways", SurrealNPCRoleSelector.NPCRoles.Hairdresser, "hairdresser_1").AddComponent<SurrealHairDialog>().strStoreName = "cutaways";
+            // (The hairdresser's avatar name is a person's: a clicked avatar named "hair..." is taken for a hair mesh.)
+            ServingPlace("Cutaways", SurrealNPCRoleSelector.NPCRoles.Hairdresser, "stylist_1").AddComponent<SurrealHairDialog>().strStoreName = "cutaways";
         }
 
         // The tattoo parlour: a couch to lie on, the tattoo artist who comes over, and her rack of styles (a style whose SKU ends
@@ -201,15 +202,11 @@ namespace Player
             Camera camera = MainCamera(new Vector3(0f, 1.6f, -3f));
             camera.transform.parent = new GameObject("Director").transform;
             camera.gameObject.AddComponent<PhatRobit.SimpleRpgCamera>();
-            FaceCam();
             Network();
             new GameObject("Inventory").AddComponent<Inventory>();
             Art(64, 64, "bundle0/ui/DialogBackgroundDark");
             Art(512, 512, "bundle0/ui/store/StoreAtlas", "bundle0/ui/store/StoreOverlayAtlas");
             Art(512, 128, "bundle0/ui/store/LeftCornerAtlas");
-            // The avatar's own menu (a click on the avatar): its icons' atlas, in 64-pixel cells.
-            Art(1024, 1024, "bundle0/UI/Menu/AnimationsAtlas");
-            Art(64, 64, "bundle0/UI/Menu/nogameicon");
             Art(64, 64, "bundle0/ui/buttons/arrow_left", "bundle0/ui/buttons/arrow_right", "bundle0/ui/thumbnails/thumb_selected", "bundle0/ui/thumbnails/none",
                 "bundle0/ui/thumbnails/white", "bundle0/ui/thumbnails/colorpicker_gradient");
             if (Engine.Resources.ContainsKey("bundle0/stores/cuts/hangers")) return;
