@@ -2,7 +2,7 @@
 // controller behind Cardboard.Controller): no phone sensors; the head's orientation (what the sensors would give) is the
 // stand-in's control Cardboard.SetHeadPose (the player's typed "look"), Recenter makes its yaw the origin, and a CardboardHead
 // that tracks rotation turns to it each frame. VR mode is off (a mono view) unless the game turns it on, and nothing is
-// rendered. The trigger is pulled only through PullTrigger, the stand-in's control.
+// rendered. No viewer is here: its trigger is never pulled.
 using System;
 using UnityEngine;
 
@@ -62,7 +62,4 @@ public class Cardboard : MonoBehaviour
 
     /// <summary>The head's facing (its yaw) becomes the origin.</summary>
     public void Recenter() { origin = Quaternion.Euler(0f, sensed.eulerAngles.y, 0f); }
-
-    /// <summary>Stand-in control: the player pulls the viewer's trigger.</summary>
-    public void PullTrigger() { OnTrigger?.Invoke(); }
 }

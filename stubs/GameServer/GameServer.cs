@@ -91,13 +91,6 @@ public static class GameServer
         }
     }
 
-    public static void Stop()
-    {
-        HttpListener l;
-        lock (gate) { l = listener; listener = null; baseUrl = null; thread = null; }
-        if (l != null) l.Close();
-    }
-
     /// <summary>Clears every record and all state (the server keeps running).</summary>
     public static void Reset()
     {

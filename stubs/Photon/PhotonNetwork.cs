@@ -319,12 +319,6 @@ public static class PhotonNetwork
 
     public static void SetPlayerCustomProperties(Hashtable customProperties) { player.SetCustomProperties(customProperties); }
 
-    internal static PhotonPlayer FindPlayer(int id)
-    {
-        if (id == player.ID) return player;
-        return current?.players.FirstOrDefault(p => p.ID == id);
-    }
-
     // ---- network objects ----
     public static GameObject Instantiate(string prefabName, Vector3 position, Quaternion rotation, int group)
     {

@@ -39,7 +39,6 @@ public class PhotonView : Photon.MonoBehaviour
     public int ownerId;
     public object[] instantiationData;
 
-    public PhotonPlayer owner { get { return ownerId == 0 ? null : PhotonNetwork.FindPlayer(ownerId); } }
     public bool isMine { get { return ownerId == 0 ? PhotonNetwork.isMasterClient : ownerId == PhotonNetwork.player.ID; } }
 
     public void RPC(string methodName, PhotonTargets target, params object[] parameters)
@@ -131,9 +130,6 @@ public class PhotonStream
     }
 
     public bool isWriting { get { return write; } }
-    public bool isReading { get { return !write; } }
-    public int Count { get { return data.Count; } }
-    public object[] ToArray() { return data.ToArray(); }
 
     public void SendNext(object obj)
     {

@@ -29,7 +29,6 @@ namespace UnityEngine
     public struct Keyframe
     {
         public float time, value, inTangent, outTangent;
-        public Keyframe(float time, float value) : this(time, value, 0f, 0f) { }
         public Keyframe(float time, float value, float inTangent, float outTangent) { this.time = time; this.value = value; this.inTangent = inTangent; this.outTangent = outTangent; }
     }
 
@@ -319,22 +318,15 @@ namespace UnityEngine
         }
         T Get<T>(int id) { return D.parameters.TryGetValue(id, out object v) && v is T t ? t : default(T); }
         public void SetBool(string name, bool value) { D.parameters[StringToHash(name)] = value; }
-        public void SetBool(int id, bool value) { D.parameters[id] = value; }
         public bool GetBool(string name) { return Get<bool>(StringToHash(name)); }
-        public bool GetBool(int id) { return Get<bool>(id); }
         public void SetFloat(string name, float value) { D.parameters[StringToHash(name)] = value; }
-        public void SetFloat(int id, float value) { D.parameters[id] = value; }
         public float GetFloat(string name) { return Get<float>(StringToHash(name)); }
-        public float GetFloat(int id) { return Get<float>(id); }
         public void SetInteger(string name, int value) { D.parameters[StringToHash(name)] = value; }
-        public void SetInteger(int id, int value) { D.parameters[id] = value; }
         public int GetInteger(string name) { return Get<int>(StringToHash(name)); }
-        public int GetInteger(int id) { return Get<int>(id); }
         public void SetVector(string name, Vector3 value) { D.parameters[StringToHash(name)] = value; }
         public Vector3 GetVector(string name) { return Get<Vector3>(StringToHash(name)); }
         // No state machine consumes a trigger here: it stays set.
         public void SetTrigger(string name) { D.parameters[StringToHash(name)] = true; }
-        public void SetTrigger(int id) { D.parameters[id] = true; }
 
         // ---- layers and states ----
         public int layerCount { get { return D.layers.Count; } }

@@ -1,5 +1,5 @@
 // The engine stand-in's own controls (not a Unity type): the object registry, the frame loop that calls the MonoBehaviour
-// life cycle by reflection as Unity does, coroutines and Invoke, scenes built by the Player's builders, scripted input,
+// life cycle by reflection as Unity does, coroutines, scenes built by the Player's builders, scripted input,
 // the record of what OnGUI drew, registered resources, the host mapping used by WWW and the file PlayerPrefs are kept in.
 using System;
 using System.Collections;
@@ -77,12 +77,6 @@ namespace UnityEngine
         }
         internal static void SavePrefs() { if (prefsFile != null) System.IO.File.WriteAllText(prefsFile, System.Text.Json.JsonSerializer.Serialize(Prefs)); }
 
-        public class Invocation
-        {
-            internal readonly string method; internal float at; internal readonly float repeat;
-            internal Invocation(string method, float at, float repeat) { this.method = method; this.at = at; this.repeat = repeat; }
-        }
-
         /// <summary>Forgets every object, scene, resource, preference and input: a fresh player.</summary>
         public static void Reset()
         {
@@ -105,23 +99,6 @@ namespace UnityEngine
         }
         internal static bool IsAsset(GameObject go) { return assets.Contains(go.transform.root.gameObject); }
         public static IEnumerable<GameObject> AllGameObjects() { return gameObjects.Where(g => !g.destroyed).ToArray(); }
-
-        internal static Type FindType(string name)
-        {
-            foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies())
-            {
-                Type t = a.GetType(name, false);
-                if (t != null) return t;
-            }
-            foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies())
-            {
-                Type[] types;
-                try { types = a.GetTypes(); } catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
-                Type t = types.FirstOrDefault(x => x.Name == name && typeof(Component).IsAssignableFrom(x));
-                if (t != null) return t;
-            }
-            return null;
-        }
 
         // ---- life cycle ----
         internal static void Awaken(MonoBehaviour mb)
@@ -287,20 +264,6 @@ namespace UnityEngine
             foreach (MonoBehaviour mb in behaviours) mb.coroutines.RemoveAll(c => c.done);
         }
 
-        static void RunInvokes()
-        {
-            foreach (MonoBehaviour mb in behaviours.ToArray())
-            {
-                if (mb.destroyed || !mb.gameObject.activeInHierarchy) continue;
-                foreach (Invocation i in mb.invocations.ToArray())
-                {
-                    if (time < i.at - 1e-5f) continue;
-                    if (i.repeat > 0f) i.at += i.repeat; else mb.invocations.Remove(i);
-                    Call(mb, i.method);
-                }
-            }
-        }
-
         // ---- destroying ----
         internal static void DestroyLater(Object obj, float delay) { toDestroy.Add(new KeyValuePair<Object, float>(obj, time + delay)); }
 
@@ -369,7 +332,7 @@ namespace UnityEngine
         }
 
         // ---- the frame ----
-        /// <summary>Runs one frame: Start, FixedUpdate, physics, OnMouseDown, Update, Invoke, coroutines, LateUpdate, OnGUI, end of frame, destroy, level load.</summary>
+        /// <summary>Runs one frame: Start, FixedUpdate, physics, OnMouseDown, Update, coroutines, LateUpdate, OnGUI, end of frame, destroy, level load.</summary>
         public static void Frame()
         {
             frameCount++;
@@ -385,7 +348,6 @@ namespace UnityEngine
             else if (Input.GetMouseButton(0) && mousePressed != null) Message(mousePressed, "OnMouseDrag", null);
             if (Input.GetMouseButtonUp(0) && mousePressed != null) { Message(mousePressed, "OnMouseUp", null); mousePressed = null; }
             CallAll("Update");
-            RunInvokes();
             RunCoroutines(Phase.Update);
             CallAll("LateUpdate");
             GUI.BeginFrame();

@@ -21,8 +21,6 @@ namespace UnityEngine
     {
         public Font() { }
         public Font(string name) { this.name = name; }
-        public Material material;
-        public int fontSize;
     }
 
     public class Event
@@ -30,25 +28,13 @@ namespace UnityEngine
         public static Event current { get; internal set; } = new Event();
         public EventType type = EventType.Repaint;
         public Vector2 mousePosition;
-        public KeyCode keyCode;
-        public char character;
-        public int button;
-        public bool shift, control, alt;
-        public void Use() { type = EventType.Used; }
     }
 
     public class GUIContent
     {
-        public static readonly GUIContent none = new GUIContent("");
         public string text = "";
-        public Texture image;
-        public string tooltip = "";
         public GUIContent() { }
         public GUIContent(string text) { this.text = text ?? ""; }
-        public GUIContent(Texture image) { this.image = image; }
-        public GUIContent(string text, Texture image) { this.text = text ?? ""; this.image = image; }
-        public GUIContent(string text, string tooltip) { this.text = text ?? ""; this.tooltip = tooltip; }
-        public GUIContent(GUIContent src) { text = src.text; image = src.image; tooltip = src.tooltip; }
     }
 
     public class GUIStyleState
@@ -109,12 +95,10 @@ namespace UnityEngine
             string[] words = (content?.text ?? "").Split(' ', '\n');
             minWidth = words.Max(w => w.Length) * CharWidth + padding.left + padding.right;
         }
-        public Vector2 CalcScreenSize(Vector2 contentSize) { return contentSize; }
     }
 
     public class GUISkin : Object
     {
-        public Font font;
         public GUIStyle box = new GUIStyle { name = "box" }, label = new GUIStyle { name = "label" }, button = new GUIStyle { name = "button", alignment = TextAnchor.MiddleCenter },
             textField = new GUIStyle { name = "textfield" }, textArea = new GUIStyle { name = "textarea" }, toggle = new GUIStyle { name = "toggle" },
             window = new GUIStyle { name = "window" }, horizontalSlider = new GUIStyle { name = "horizontalslider" }, horizontalSliderThumb = new GUIStyle { name = "horizontalsliderthumb" },
@@ -136,17 +120,10 @@ namespace UnityEngine
 
     public static class GUIUtility
     {
-        public static int hotControl, keyboardControl;
         public static void RotateAroundPivot(float angle, Vector2 pivotPoint)
         {
             Vector2 p = GUI.ToScreen(pivotPoint);
             Matrix4x4 around = Matrix4x4.TRS(new Vector3(p.x, p.y, 0f), Quaternion.Euler(0f, 0f, angle), Vector3.one) * Matrix4x4.TRS(new Vector3(-p.x, -p.y, 0f), Quaternion.identity, Vector3.one);
-            GUI.matrix = around * GUI.matrix;
-        }
-        public static void ScaleAroundPivot(Vector2 scale, Vector2 pivotPoint)
-        {
-            Vector2 p = GUI.ToScreen(pivotPoint);
-            Matrix4x4 around = Matrix4x4.TRS(new Vector3(p.x, p.y, 0f), Quaternion.identity, new Vector3(scale.x, scale.y, 1f)) * Matrix4x4.TRS(new Vector3(-p.x, -p.y, 0f), Quaternion.identity, Vector3.one);
             GUI.matrix = around * GUI.matrix;
         }
         public static Vector2 ScreenToGUIPoint(Vector2 screenPoint)
@@ -154,7 +131,6 @@ namespace UnityEngine
             Vector3 p = GUI.matrix.inverse.MultiplyPoint3x4(new Vector3(screenPoint.x, screenPoint.y, 0f));
             return new Vector2(p.x, p.y) - GUI.GroupOffset;
         }
-        public static Vector2 GUIToScreenPoint(Vector2 guiPoint) { return GUI.ToScreen(guiPoint); }
     }
 
     public class GUILayoutOption { internal readonly string kind; internal readonly float value; internal GUILayoutOption(string kind, float value) { this.kind = kind; this.value = value; } }
@@ -171,7 +147,6 @@ namespace UnityEngine
         public static Matrix4x4 matrix = Matrix4x4.identity;
         public static int depth;
         public static bool enabled = true, changed;
-        public static string tooltip = "";
         public static GUISkin skin { get { return skinValue ?? (skinValue = new GUISkin { name = "DefaultSkin" }); } set { skinValue = value; } }
 
         internal static void Reset() { drawing.Clear(); lastDrawn.Clear(); focusedTextField = -1; skinValue = null; BeginCall(); }
@@ -253,27 +228,12 @@ namespace UnityEngine
 
         public static void Label(Rect position, string text) { Record("Label", text, position, skin.label); }
         public static void Label(Rect position, string text, GUIStyle style) { Record("Label", text, position, style ?? skin.label); }
-        public static void Label(Rect position, Texture image) { Record("Image", Name(image), position); }
-        public static void Label(Rect position, Texture image, GUIStyle style) { Record("Image", Name(image), position); }
-        public static void Label(Rect position, GUIContent content) { Label(position, content, null); }
-        public static void Label(Rect position, GUIContent content, GUIStyle style) { if (content.text.Length > 0) Record("Label", content.text, position, style ?? skin.label); else Record(content.image != null ? "Image" : "Label", Name(content.image), position); }
         public static void Box(Rect position, string text) { Record("Box", text, position); }
-        public static void Box(Rect position, string text, GUIStyle style) { Record("Box", text, position); }
-        public static void Box(Rect position, Texture image) { Record("Image", Name(image), position); }
-        public static void Box(Rect position, GUIContent content) { Record("Box", content.text, position); }
-        public static void Box(Rect position, GUIContent content, GUIStyle style) { Record("Box", content.text, position); }
 
         public static bool Button(Rect position, string text) { return Released(Record("Button", text, position)); }
         public static bool Button(Rect position, string text, GUIStyle style) { return Released(Record("Button", text, position)); }
-        public static bool Button(Rect position, Texture image) { return Released(Record("Button", Name(image), position)); }
-        public static bool Button(Rect position, Texture image, GUIStyle style) { return Released(Record("Button", Name(image), position)); }
-        public static bool Button(Rect position, GUIContent content) { return Released(Record("Button", content.text.Length > 0 ? content.text : Name(content.image), position)); }
-        public static bool Button(Rect position, GUIContent content, GUIStyle style) { return Button(position, content); }
-        public static bool RepeatButton(Rect position, string text) { Rect s = Record("Button", text, position); return enabled && Input.GetMouseButton(0) && s.Contains(Input.GuiMouse); }
 
         public static bool Toggle(Rect position, bool value, string text) { return Toggle(position, value, new GUIContent(text), null); }
-        public static bool Toggle(Rect position, bool value, string text, GUIStyle style) { return Toggle(position, value, new GUIContent(text), style); }
-        public static bool Toggle(Rect position, bool value, GUIContent content) { return Toggle(position, value, content, null); }
         public static bool Toggle(Rect position, bool value, GUIContent content, GUIStyle style)
         {
             if (Released(Record("Toggle", content.text, position))) { value = !value; changed = true; }
@@ -281,7 +241,6 @@ namespace UnityEngine
         }
 
         public static string TextField(Rect position, string text) { return TextField(position, text, -1, null); }
-        public static string TextField(Rect position, string text, int maxLength) { return TextField(position, text, maxLength, null); }
         public static string TextField(Rect position, string text, GUIStyle style) { return TextField(position, text, -1, style); }
         public static string TextField(Rect position, string text, int maxLength, GUIStyle style)
         {
@@ -299,42 +258,20 @@ namespace UnityEngine
             drawing.Add(new Drawn { Kind = "TextField", Text = text, Rect = screen });
             return text;
         }
-        public static string TextArea(Rect position, string text) { return TextField(position, text); }
-        public static string PasswordField(Rect position, string password, char maskChar) { return TextField(position, password); }
-
-        public static float HorizontalSlider(Rect position, float value, float leftValue, float rightValue) { Record("Slider", value.ToString(CultureInfo.InvariantCulture), position); return value; }
-        public static float VerticalSlider(Rect position, float value, float topValue, float bottomValue) { Record("Slider", value.ToString(CultureInfo.InvariantCulture), position); return value; }
 
         public static void DrawTexture(Rect position, Texture image) { Record("Image", Name(image), position); }
         public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode) { Record("Image", Name(image), position); }
-        public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode, bool alphaBlend) { Record("Image", Name(image), position); }
-        public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode, bool alphaBlend, float imageAspect) { Record("Image", Name(image), position); }
         public static void DrawTextureWithTexCoords(Rect position, Texture image, Rect texCoords) { DrawPart(position, image, texCoords); }
-        public static void DrawTextureWithTexCoords(Rect position, Texture image, Rect texCoords, bool alphaBlend) { DrawPart(position, image, texCoords); }
 
         public static void BeginGroup(Rect position) { groups.Push(GroupOffset + new Vector2(position.x, position.y)); }
-        public static void BeginGroup(Rect position, GUIStyle style) { BeginGroup(position); }
-        public static void BeginGroup(Rect position, string text) { Record("Box", text, position); BeginGroup(position); }
         public static void EndGroup() { if (groups.Count > 0) groups.Pop(); }
-        public static void FocusControl(string name) { }
-        public static void SetNextControlName(string name) { }
-        public static string GetNameOfFocusedControl() { return ""; }
-        public static void DragWindow() { }
-        public static void DragWindow(Rect position) { }
         public delegate void WindowFunction(int id);
-        public static Rect Window(int id, Rect clientRect, WindowFunction func, string text)
-        {
-            Record("Box", text, clientRect);
-            BeginGroup(clientRect);
-            try { func(id); } finally { EndGroup(); }
-            return clientRect;
-        }
     }
 
     /// <summary>GUILayout places each control below the last one (or beside it in a horizontal group), a line at a time.</summary>
     public static class GUILayout
     {
-        class Area { public Rect rect; public float x, y, lineHeight; public bool horizontal; public float savedY; }
+        class Area { public Rect rect; public float x, y, lineHeight; public bool horizontal; }
         static readonly Stack<Area> areas = new Stack<Area>();
         const float LineHeight = 22f, Gap = 4f;
 
@@ -357,24 +294,11 @@ namespace UnityEngine
             return r;
         }
 
-        public static GUILayoutOption Width(float width) { return new GUILayoutOption("width", width); }
-        public static GUILayoutOption Height(float height) { return new GUILayoutOption("height", height); }
-        public static GUILayoutOption MinWidth(float minWidth) { return new GUILayoutOption("minwidth", minWidth); }
-        public static GUILayoutOption MaxWidth(float maxWidth) { return new GUILayoutOption("maxwidth", maxWidth); }
-        public static GUILayoutOption MinHeight(float minHeight) { return new GUILayoutOption("minheight", minHeight); }
-        public static GUILayoutOption MaxHeight(float maxHeight) { return new GUILayoutOption("maxheight", maxHeight); }
-        public static GUILayoutOption ExpandWidth(bool expand) { return new GUILayoutOption("expandwidth", expand ? 1 : 0); }
-        public static GUILayoutOption ExpandHeight(bool expand) { return new GUILayoutOption("expandheight", expand ? 1 : 0); }
-
         public static void BeginArea(Rect screenRect) { areas.Push(new Area { rect = new Rect(Current.rect.x + screenRect.x, Current.rect.y + screenRect.y, screenRect.width, screenRect.height) }); }
-        public static void BeginArea(Rect screenRect, GUIStyle style) { BeginArea(screenRect); }
-        public static void BeginArea(Rect screenRect, string text) { BeginArea(screenRect); }
         public static void EndArea() { if (areas.Count > 1) areas.Pop(); }
         public static void BeginHorizontal(params GUILayoutOption[] options) { Area a = Current; areas.Push(new Area { rect = new Rect(a.rect.x + a.x, a.rect.y + a.y, a.rect.width - a.x, a.rect.height - a.y), horizontal = true }); }
-        public static void BeginHorizontal(GUIStyle style, params GUILayoutOption[] options) { BeginHorizontal(options); }
         public static void EndHorizontal() { EndGroup(); }
         public static void BeginVertical(params GUILayoutOption[] options) { Area a = Current; areas.Push(new Area { rect = new Rect(a.rect.x + a.x, a.rect.y + a.y, a.horizontal ? 200f : a.rect.width - a.x, a.rect.height - a.y) }); }
-        public static void BeginVertical(GUIStyle style, params GUILayoutOption[] options) { BeginVertical(options); }
         public static void EndVertical() { EndGroup(); }
         static void EndGroup()
         {
@@ -385,25 +309,10 @@ namespace UnityEngine
             else outer.y += h + Gap;
         }
         public static void Space(float pixels) { Area a = Current; if (a.horizontal) a.x += pixels; else a.y += pixels; }
-        public static void FlexibleSpace() { }
 
         public static void Label(string text, params GUILayoutOption[] options) { GUI.Label(Next(text, null, options), text); }
-        public static void Label(string text, GUIStyle style, params GUILayoutOption[] options) { GUI.Label(Next(text, style, options), text, style); }
-        public static void Label(Texture image, params GUILayoutOption[] options) { GUI.Label(Next("", null, options), image); }
-        public static void Box(string text, params GUILayoutOption[] options) { GUI.Box(Next(text, null, options), text); }
-        public static void Box(string text, GUIStyle style, params GUILayoutOption[] options) { GUI.Box(Next(text, style, options), text); }
         public static bool Button(string text, params GUILayoutOption[] options) { return GUI.Button(Next(text, GUI.skin.button, options), text); }
-        public static bool Button(string text, GUIStyle style, params GUILayoutOption[] options) { return GUI.Button(Next(text, style, options), text); }
-        public static bool Button(Texture image, params GUILayoutOption[] options) { return GUI.Button(Next("", null, options), image); }
-        public static bool Button(GUIContent content, params GUILayoutOption[] options) { return GUI.Button(Next(content.text, null, options), content); }
-        public static bool Toggle(bool value, string text, params GUILayoutOption[] options) { return GUI.Toggle(Next(text, null, options), value, text); }
         public static string TextField(string text, params GUILayoutOption[] options) { return GUI.TextField(Next(text, null, options), text); }
-        public static string TextField(string text, int maxLength, params GUILayoutOption[] options) { return GUI.TextField(Next(text, null, options), text, maxLength); }
-        public static string TextField(string text, GUIStyle style, params GUILayoutOption[] options) { return GUI.TextField(Next(text, style, options), text, style); }
-        public static string TextArea(string text, params GUILayoutOption[] options) { return GUI.TextField(Next(text, null, options), text); }
-        public static float HorizontalSlider(float value, float leftValue, float rightValue, params GUILayoutOption[] options) { return GUI.HorizontalSlider(Next("", null, options), value, leftValue, rightValue); }
-        public static Vector2 BeginScrollView(Vector2 scrollPosition, params GUILayoutOption[] options) { BeginVertical(options); return scrollPosition; }
-        public static void EndScrollView() { EndVertical(); }
         public static Rect Window(int id, Rect screenRect, GUI.WindowFunction func, string text, params GUILayoutOption[] options)
         {
             GUI.Box(screenRect, text);

@@ -11,9 +11,6 @@ namespace UnityEngine
     {
         public int fingerId;
         public Vector2 position;
-        public Vector2 deltaPosition;
-        public float deltaTime;
-        public int tapCount;
         public TouchPhase phase;
     }
 
@@ -29,19 +26,11 @@ namespace UnityEngine
         public static Vector3 mousePosition { get; private set; }
         public static string inputString { get { return typed; } }
         public static int touchCount { get { return 0; } }
-        public static Touch[] touches { get { return new Touch[0]; } }
         public static Touch GetTouch(int index) { throw new ArgumentException("Index out of bounds."); }
-        public static bool multiTouchEnabled = true;
-        public static bool anyKey { get { return held.Count > 0 || mouseHeld[0] || mouseHeld[1] || mouseHeld[2]; } }
-        public static bool anyKeyDown { get { return down.Count > 0 || mouseDown[0] || mouseDown[1] || mouseDown[2]; } }
-        public static Vector3 acceleration { get { return Vector3.zero; } }
 
         public static bool GetKey(KeyCode key) { return Mouse(key, mouseHeld) ?? held.Contains(key); }
         public static bool GetKeyDown(KeyCode key) { return Mouse(key, mouseDown) ?? down.Contains(key); }
         public static bool GetKeyUp(KeyCode key) { return Mouse(key, mouseUp) ?? up.Contains(key); }
-        public static bool GetKey(string name) { return GetKey(Parse(name)); }
-        public static bool GetKeyDown(string name) { return GetKeyDown(Parse(name)); }
-        public static bool GetKeyUp(string name) { return GetKeyUp(Parse(name)); }
         static bool? Mouse(KeyCode key, bool[] state) { return key >= KeyCode.Mouse0 && key <= KeyCode.Mouse2 ? state[key - KeyCode.Mouse0] : (bool?)null; }
 
         /// <summary>Reads a key as Unity names it ("escape", "Escape", "space", "a", "1").</summary>
@@ -65,10 +54,6 @@ namespace UnityEngine
                 default: return 0f;
             }
         }
-        public static float GetAxisRaw(string axisName) { return GetAxis(axisName); }
-        public static bool GetButton(string buttonName) { return buttonName == "Fire1" ? GetMouseButton(0) : buttonName == "Jump" && GetKey(KeyCode.Space); }
-        public static bool GetButtonDown(string buttonName) { return buttonName == "Fire1" ? GetMouseButtonDown(0) : buttonName == "Jump" && GetKeyDown(KeyCode.Space); }
-        public static bool GetButtonUp(string buttonName) { return buttonName == "Fire1" ? GetMouseButtonUp(0) : buttonName == "Jump" && GetKeyUp(KeyCode.Space); }
 
         /// <summary>Where the last tap was, in GUI coordinates (origin top left).</summary>
         internal static Vector2 GuiMouse { get { return new Vector2(mousePosition.x, Screen.height - mousePosition.y); } }
