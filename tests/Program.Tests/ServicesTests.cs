@@ -128,8 +128,8 @@ namespace Program.Tests
             game.Do("wait 30");
 
             Assert.Contains("Label \"1 playing 8ball right now\\n0 playing 3ball right now\\n0 are just hanging out\\n", game.Screen);
-            Assert.Contains("Label \"testuser\"", game.Screen);
-            Assert.Equal("testuser bob", board.Find("Player1").GetComponent<TextMesh>().text + " " + board.Find("Opponent1").GetComponent<TextMesh>().text);
+            Assert.Contains("Label \"tester1\"", game.Screen);
+            Assert.Equal("tester1 bob", board.Find("Player1").GetComponent<TextMesh>().text + " " + board.Find("Opponent1").GetComponent<TextMesh>().text);
             Assert.Equal("", board.Find("Player2").GetComponent<TextMesh>().text);
             Assert.Empty(Engine.Errors);
         }

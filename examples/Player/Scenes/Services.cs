@@ -6,7 +6,7 @@ namespace Player
 {
     public static partial class Scenes
     {
-        public const string TestUser = "testuser";
+        public const string TestUser = AvatarPlayerName;
 
         // The sample purchase: a box that debits a SKU when clicked (SamplePurchaseScript, "tap 300 540"), and the player's
         // avatar, whose menu command (SurrealNavAgent.PerformSpecialCommand) asks for the Reals balance.
