@@ -17,6 +17,7 @@ namespace Program.Tests
         public Game(string scene, Action setUp = null)
         {
             global::Player.Player.Setup();
+            UnityEngine.Random.seed = 1;   // the same draws each run (spawn spots, NPC picks), so a fixed tap lands where it did
             Engine.Log = Log.Add;
             setUp?.Invoke();
             global::Player.Player.Start(scene);
