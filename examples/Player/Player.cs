@@ -220,6 +220,8 @@ namespace Player
             if (mesh != null || label != null) output.WriteLine("  text " + Text(mesh != null ? mesh.text : label.text).Replace("\n", "\\n"));
             AudioSource sound = go.GetComponent<AudioSource>();
             if (sound != null && sound.clip != null) output.WriteLine("  sound " + sound.clip.name + (sound.isPlaying ? ", playing" : ", not playing"));
+            Texture texture = go.GetComponent<Renderer>()?.sharedMaterial?.mainTexture;
+            if (texture != null) output.WriteLine("  texture " + texture.name);
             output.WriteLine("  children: " + List(t.Cast<Transform>().Select(c => c.name + (c.gameObject.activeSelf ? "" : " (inactive)"))));
             Animator animator = go.GetComponent<Animator>();
             if (animator != null)

@@ -1,6 +1,7 @@
 // Stand-in for Unity 5.3's navigation types (in namespace UnityEngine): the baked mesh is the tops of the scene's floors (the
 // colliders on Engine.NavMeshLayers); a scene without one is walkable everywhere, at any height. A NavMeshAgent walks a straight
-// line to its destination (the nearest point of the mesh) at its speed, on the floor under it; paths are that straight line.
+// line to its destination (the nearest point of the mesh) at its speed, on the floor under it; paths are that straight line. With
+// no path, a velocity a script sets moves it.
 namespace UnityEngine
 {
     public enum NavMeshPathStatus { PathComplete = 0, PathPartial = 1, PathInvalid = 2 }
@@ -74,7 +75,7 @@ namespace UnityEngine
         public bool updatePosition = true, updateRotation = true, autoBraking = true, autoRepath = true, autoTraverseOffMeshLink = true;
         public int avoidancePriority = 50;
 
-        bool hasDestination, moving, stopped, placed;
+        bool hasDestination, moving, stopped, placed, steered;
         Vector3 target, simulated, velocityValue;
 
         // Where the agent is: the transform, or its own simulated position while updatePosition is off.
@@ -111,7 +112,7 @@ namespace UnityEngine
         public bool hasPath { get { return moving; } }
         public bool pathPending { get { return false; } }
         public NavMeshPathStatus pathStatus { get { return NavMeshPathStatus.PathComplete; } }
-        public Vector3 velocity { get { return velocityValue; } set { velocityValue = value; } }
+        public Vector3 velocity { get { return velocityValue; } set { velocityValue = value; steered = true; } }
         public Vector3 desiredVelocity { get { return moving && !stopped ? (target - Position).normalized * speed : Vector3.zero; } }
         public bool isOnNavMesh { get { return isActiveAndEnabled; } }
         public bool isOnOffMeshLink { get { return false; } }
@@ -154,11 +155,21 @@ namespace UnityEngine
                         if (a.enabled) a.Step(dt);
         }
 
-        // Straight toward the destination at speed, turning at angularSpeed to face the way; done within stoppingDistance.
+        // Straight toward the destination at speed, turning at angularSpeed to face the way; done within stoppingDistance. With
+        // no path, a velocity that a script set (manual control) moves the agent over the step, on the floor under it.
         void Step(float dt)
         {
-            Vector3 p = Position;
+            Vector3 p = Position, manual = steered && !moving && !stopped ? velocityValue : Vector3.zero;
+            steered = false;
             velocityValue = Vector3.zero;
+            if (manual != Vector3.zero)
+            {
+                NavMesh.Nearest(p + manual * dt, float.PositiveInfinity, true, out p);
+                velocityValue = manual;
+                simulated = p;
+                if (updatePosition) transform.position = p;
+                return;
+            }
             if (!moving || stopped) return;
             Vector3 to = target - p;
             float distance = to.magnitude;

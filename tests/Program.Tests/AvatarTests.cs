@@ -53,7 +53,7 @@ namespace Program.Tests
             SkinnedMeshRenderer face = demo.Find("face").GetComponent<SkinnedMeshRenderer>();
             game.Do("key Return");
             float highest = 0f;
-            for (int frame = 0; frame < 150; frame++)
+            for (int frame = 0; frame < 700; frame++)   // past the mid-mouth shapes' turn, 6 to 12 s in
             {
                 game.Do("wait 1");
                 float[] weights = Enumerable.Range(0, face.sharedMesh.blendShapeCount).Select(face.GetBlendShapeWeight).ToArray();

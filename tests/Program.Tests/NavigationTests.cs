@@ -161,9 +161,11 @@ namespace Program.Tests
         {
             var game = Deck();
             Animator pet = GameObject.Find("surreal_pet").GetComponent<Animator>();
+            Vector3 start = pet.transform.position;
             game.Do(Tap(new Vector3(3f, 0f, 3f)));
             game.Do("wait 20");
             Assert.True(pet.GetFloat("Speed") > 1f && pet.GetCurrentAnimatorStateInfo(0).IsName("Locomotion.WalkRun"));
+            Assert.True(Flat(pet.transform.position, start) > 0.5f);
 
             game.Do("wait 200");
             Assert.Equal(0f, pet.GetFloat("Speed"));

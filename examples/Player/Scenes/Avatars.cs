@@ -122,7 +122,8 @@ namespace Player
             demo.AddComponent<Animator>();
             AvatarChild(demo.transform, "Neck").localPosition = new Vector3(0f, 1.5f, 0f);
             var face = new Mesh { name = "face" };
-            foreach (string shape in new[] { "browsDown_L", "browsUp_L", "frown", "smile", "squint", "european", "asian", "african", "latin" })
+            foreach (string shape in new[] { "browsDown_L", "browsUp_L", "frown", "smile", "squint", "midmouthLeft", "midmouthRight", "european",
+                "asian", "african", "latin" })
                 face.AddBlendShapeFrame(shape, 100f, null, null, null);
             SkinnedMeshRenderer smr = AvatarChild(demo.transform, "face").gameObject.AddComponent<SkinnedMeshRenderer>();
             smr.sharedMesh = face;

@@ -47,10 +47,14 @@ namespace Player
             SurrealNPCRoleSelector suzie = NavNpc("suzie", SurrealNPCRoleSelector.NPCRoles.NPCPlayer, new Vector3(-4f, 0f, -4f));
             suzie.gender = "female";
             suzie.Json = "{\"name\":\"suzie\",\"gender\":\"female\",\"role\":\"NPCPlayer\",\"heritage\":\"base\"}";
-            // A pet of the pack, on its animator controller (missing art): it walks as its leader, the player, does.
+            // A pet of the pack, on its animator controller (missing art): it walks as its leader, the player, does (walking
+            // moves its root forward at the "Speed" parameter, which its agent takes as its velocity).
             var pet = new GameObject("surreal_pet");
             pet.transform.position = new Vector3(1f, 0f, -2f);
-            pet.AddComponent<Animator>();
+            Animator petAnimator = pet.AddComponent<Animator>();
+            petAnimator.DefineRootMotion(a => a.transform.forward * a.GetFloat("Speed"));
+            petAnimator.applyRootMotion = true;
+            pet.AddComponent<NavMeshAgent>();
             pet.AddComponent<NavLocomotionStates>();
             pet.AddComponent<SurrealPet>();
         }
