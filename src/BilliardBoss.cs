@@ -1021,8 +1021,8 @@ public class BilliardBoss
     {
         L.i("OnActorDestinationReceived: playerEnum=@ for destionation-step @ and step @", playerEnum, actorDestination.fromStep, GetGameState().step);
         // A missing controller is rebuilt here; when one exists, it is rebuilt only when the
-        // animated actor is gone (its player left) or belongs to someone other than the player
-        // now at turn.
+        // animated actor or its avatar is gone (its player left) or belongs to someone other than
+        // the player now at turn.
         if (actorController == null)
         {
             Debug.LogWarning("why is actorcontroller null here???");
@@ -1057,7 +1057,7 @@ public class BilliardBoss
                             Debug.LogWarning("Actor is null!");
                             SetActorController(billiardTable.GetRootGameObject().transform, GetGameState());
                         }
-                        else if ( reactionActor.scriptMovement != null && reactionActor.scriptMovement.name != player.name)
+                        else if ( reactionActor.scriptMovement == null || reactionActor.scriptMovement.name != player.name)
                         {
                             SetActorController(billiardTable.GetRootGameObject().transform, GetGameState());
                         }

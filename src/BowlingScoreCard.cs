@@ -129,10 +129,12 @@ public class BowlingScoreCard  {
 		}
 		
 		/// <summary>
-		/// True while the last frame is on its second roll. Throws if rolls is empty.
+		/// True when the last frame's second roll is a strike or makes a spare, so the pins are set
+		/// again for the third. Throws if rolls is empty.
 		/// </summary>
 		public bool IsFrameSpecial() {
-			if ( rolls[rolls.Count - 1].iFramePosition == 1 && iCurrentFrame == MAX_FRAMES - 1 ) {
+			if ( rolls[rolls.Count - 1].iFramePosition == 1 && iCurrentFrame == MAX_FRAMES - 1 &&
+			     ( rolls[rolls.Count - 1].iKnockedPins.Count == MAX_PINS || rolls[rolls.Count - 1].iKnockedPins.Count + rolls[rolls.Count - 2].iKnockedPins.Count == MAX_PINS ) ) {
 				return true;
 			}
 			return false;

@@ -400,7 +400,7 @@ public class BowlingScoreDisplay : MonoBehaviour {
 						else if ( bowlingScore.rolls[iCount].iKnockedPins.Count == BowlingScoreCard.MAX_PINS && ( iCount == 0 || bowlingScore.rolls[iCount - 1].iFramePosition != 0 || iPinCount == BowlingScoreCard.MAX_PINS ) ) {	// ten after a gutter ball is a spare
 							strPinsKnockedText = "X";
 						}
-						else if ( ( bowlingScore.rolls[iCount].iFramePosition == 2 && iCurrentFrame + 1 == BowlingScoreCard.MAX_FRAMES ) || ( bowlingScore.rolls[iCount].iFramePosition == 1 && iCurrentFrame + 1 < ( BowlingScoreCard.MAX_FRAMES * BowlingScoreCard.MAX_ROLLS + 1 ) ) ) {		// last frame of frame set or definite spare in 1-9
+						else if ( ( bowlingScore.rolls[iCount].iFramePosition == 2 && iPreviousPinCount == BowlingScoreCard.MAX_PINS ) || ( bowlingScore.rolls[iCount].iFramePosition == 1 && iCurrentFrame + 1 < ( BowlingScoreCard.MAX_FRAMES * BowlingScoreCard.MAX_ROLLS + 1 ) ) ) {		// last frame of frame set or definite spare in 1-9
 							if ( bowlingScore.rolls[iCount].iKnockedPins.Count + iPinCount == BowlingScoreCard.MAX_PINS ) {
 								strPinsKnockedText = "/";
 							}

@@ -241,10 +241,12 @@ namespace Program.Tests
             Assert.Empty(Engine.Errors);
         }
     
-        /// <summary>tester1 takes table 1, Bob3 joins, and tester1's break is over (a miss, as her client sends it): Bob3's turn.</summary>
+        /// <summary>tester1 takes table 1, Bob3 (with his avatar, as the Player's join brings him) joins, and tester1's break is
+        /// over (a miss, as her client sends it): Bob3's turn.</summary>
         static PhotonPlayer BobsTurn(Hall hall)
         {
             PhotonPlayer bob = PhotonNetwork.AddRemotePlayer("Bob3");
+            bob.SetCustomProperties(new ExitGames.Client.Photon.Hashtable { { "avi", global::Player.Scenes.AvatarJson("Bob3", "female") } });
             hall.Take("Eight-Ball");
             hall.From(bob, "OnRPC_SendBilliardClientOp", 1, "Bob3", "tryToJoinGame");
             hall.Click("Allow");

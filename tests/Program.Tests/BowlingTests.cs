@@ -132,21 +132,22 @@ namespace Program.Tests
                 lane.Throw(0, 1, 2, 3, 4, 5, 6, 7, 8, 9);
                 Assert.True(lane.Setter.PinGroup.Cast<Transform>().All(pin => pin.gameObject.activeSelf && !pin.GetComponent<BowlingPinController>().PinDropped()));
             }
-            lane.Throw(0, 1, 2, 3, 4, 5, 6);
-            Assert.Equal(new[] { false, false, false, false, false, false, false, true, true, true }, lane.Setter.PinGroup.Cast<Transform>().Select(pin => pin.gameObject.activeSelf));
-            lane.Throw(7, 8, 9);
-            lane.Throw(0, 1, 2, 3, 4);
+            // the 10th frame: a strike, then 6 leave the other 4 standing for the third ball, which takes them (a spare)
+            lane.Throw(0, 1, 2, 3, 4, 5, 6, 7, 8, 9);
+            lane.Throw(0, 1, 2, 3, 4, 5);
+            Assert.Equal(new[] { false, false, false, false, false, false, true, true, true, true }, lane.Setter.PinGroup.Cast<Transform>().Select(pin => pin.gameObject.activeSelf));
+            lane.Throw(6, 7, 8, 9);
             lane.Game.Do("wait 20");
 
-            Assert.Contains("Label \"You bowled 272, play again?\"", lane.Game.Screen);
-            Assert.Matches("Label \"X\"(.|\n)*Label \"7\"(.|\n)*Label \"/\"(.|\n)*Label \"5\"(.|\n)*Label \"272\"", lane.Game.Screen);
+            Assert.Contains("Label \"You bowled 286, play again?\"", lane.Game.Screen);
+            Assert.Matches("Label \"X\"(.|\n)*Label \"6\"(.|\n)*Label \"/\"(.|\n)*Label \"286\"", lane.Game.Screen);
             // the 10th frame's first ball is drawn a frame (48 pixels) right of the 9th frame's strike, not in its second box
-            var boxes = Regex.Matches(lane.Game.Screen, "Label \"[X7]\" \\((\\d+),").Select(m => int.Parse(m.Groups[1].Value)).ToArray();
+            var boxes = Regex.Matches(lane.Game.Screen, "Label \"X\" \\((\\d+),").Select(m => int.Parse(m.Groups[1].Value)).ToArray();
             Assert.Equal(48, boxes[9] - boxes[8]);
             Assert.Contains(GameServer.Requests, r => r.Path.EndsWith("/UpdateScore") && r.Query["Game"] == "bowling" && r.Query["Type"] == "nobumpers"
-                && r.Query["PlayersJson"].Contains("\"Avatar\":\"tester1\",\"score\":272"));
+                && r.Query["PlayersJson"].Contains("\"Avatar\":\"tester1\",\"score\":286"));
             var board = GameObject.Find("HighScores_bowling_nobumpers").transform;
-            Assert.True(lane.Game.Until(() => board.Find("ListTextHilite_Score").GetComponent<TextMesh>().text == "272"));
+            Assert.True(lane.Game.Until(() => board.Find("ListTextHilite_Score").GetComponent<TextMesh>().text == "286"));
             Assert.Equal("TESTER1", board.Find("ListTextHilite_Name").GetComponent<TextMesh>().text);
             Assert.Empty(Engine.Errors);
         }
