@@ -103,6 +103,32 @@ namespace Program.Tests
             Assert.Empty(Engine.Errors);
         }
 
+        // The three-ball challenge lists the friends that a corridor's door signs fetch: from the corridor, through its door to
+        // the promenade deck and the deck's door to the billiards hall, a friend is challenged.
+        [Fact]
+        public void FromTheCorridorThroughThePromenadeDeckToTheBilliardsHallAFriendIsChallenged()
+        {
+            var game = new Game("promenadecorridoraft");
+            game.Do("wait 100");
+            foreach (string door in new[] { "Door_promenadedeck", "Door_breakers" })
+            {
+                game.Do(Tap(GameObject.Find(door).transform.position));
+                game.Do("wait 20");
+                game.Do("click Yes");
+                game.Do("wait 600");
+            }
+            Assert.Equal("breakers", Application.loadedLevelName);
+            game.Do(Tap(GameObject.Find("PoolTable1Top").transform.position));
+            game.Do("wait 60");
+            game.Do("click Three-Ball: Challenge a facebook friend");
+            game.Do("wait 20");
+            Assert.Contains("Sample Friend 1", game.Screen);
+            game.Do("click Sample Friend 1");
+            game.Do("click OK");
+            Assert.Equal("100000000000011", BilliardGameState.FromJson((string)PhotonNetwork.room.customProperties["billiardGame1"]).threeballChallenge.inviteeId);
+            Assert.Empty(Engine.Errors);
+        }
+
         [Fact]
         public void TheWhaleBesideTheShipJumpsAgainFromItsStartEvery30Seconds()
         {
@@ -225,7 +251,7 @@ namespace Program.Tests
             Assert.Empty(Engine.Errors);
         }
 
-        // The arrow keys fly the player's drone.
+        // The arrow keys fly the player's drone, and he rides it.
         [Fact]
         public void TheArrowKeysFlyThePlayersDrone()
         {
@@ -237,6 +263,7 @@ namespace Program.Tests
             game.Do("wait 5");
             Assert.InRange(Vector3.Dot(drone.position - from, drone.forward), 3f, 5f);
             Assert.InRange(Vector3.Dot(drone.position - from, drone.right), 1f, 3f);
+            Assert.Equal(drone.GetComponent<VehicleCoordinator>().spawnPoint.position, Hotspot.hotSunavi.transform.position);
             Assert.Empty(Engine.Errors);
         }
 

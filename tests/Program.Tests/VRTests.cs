@@ -320,8 +320,12 @@ namespace Program.Tests
         {
             var game = Arrive();
             PelriRa.Menu menu = Hotspot.hotSunavi.menu;
-            // A thrown ball hits the target: the thrower counts it in the room.
-            PhotonNetwork.room.SetCustomProperties(new Hashtable { { "BallsHitDuringGame", 1 } });
+            // A ball thrown as the room's target pops up hits it: the thrower counts it in the room.
+            Transform target = Object.FindObjectOfType<DeckBallGame>().transform;
+            Assert.True(game.Until(() => target.localScale != Vector3.zero));
+            game.Do("key Joystick1Button0");
+            game.Do("wait 50");
+            Assert.Equal(1, PhotonNetwork.room.customProperties["BallsHitDuringGame"]);
             Assert.Equal(1, menu.CurrentGameLevel);
 
             // Other room state changes (a table's details, say).

@@ -18,27 +18,7 @@ namespace Player
             Transform colliders = NavShip("elitepool_surreal2_vr");
             NavBox(colliders, "pooldeck_floor", SurrealNavAgent.ciLayerFloor, new Vector3(0f, -0.05f, 0f), new Vector3(40f, 0.1f, 40f));
             DeckRig();
-            // The room's shared target (the master client makes it from its prefab, missing art): it pops up 4 m in front of the
-            // player, hidden until the game shows it.
-            if (!Engine.Resources.ContainsKey("target"))
-                Engine.Resources["target"] = Engine.MakeAsset("target", target =>
-                {
-                    target.transform.localScale = Vector3.zero;
-                    target.AddComponent<BoxCollider>();
-                    target.AddComponent<PhotonView>();
-                    DeckBallGame game = target.AddComponent<DeckBallGame>();
-                    game.XMinMax = new Vector2(-0.2f, 0.2f);
-                    game.YMinMax = new Vector2(0.8f, 1.0f);
-                    game.ZMinMax = new Vector2(4f, 4f);
-                    game.TargetVisibleSeconds = 6f;
-                    game.TimeBetweenTargetsSeconds = 2f;
-                });
-            // The pool beyond the target, where a ball that misses floats (or a snowball stays).
-            NavBox(colliders, "pool_water", 0, new Vector3(0f, -0.45f, 7f), new Vector3(8f, 1f, 6f)).AddComponent<DrowningBall>();
-            // The ball game's starter, with the target practice sign shown after the first hit.
-            var starter = new GameObject("PoolGameStarter");
-            starter.AddComponent<PoolBallGameStarter>();
-            NavBone(starter.transform, "targetpractice", Vector3.zero).gameObject.AddComponent<MeshRenderer>().enabled = false;
+            DeckPoolGame(colliders);
 
             // The phone demo: the player's avatar here is a VR one whose head follows the headset (its head effector names the
             // demo character), and the hand menu holds the phone that rings; touching it (anything hitting it) answers.
@@ -82,7 +62,8 @@ namespace Player
         }
 
         // The promenade deck by the sea: a dolphin pod and its whale, the whale that paces the ship, gulls that roam about the
-        // player, rain that comes and goes, the ship's horn, Santa and trees, and the door back in to the player's corridor.
+        // player, rain that comes and goes, the ship's horn, Santa and trees, the door back in to the player's corridor and the door
+        // to the billiards hall.
         [Scene("promenadedeck", 122)]
         static void PromenadeDeck()
         {
@@ -101,6 +82,8 @@ namespace Player
 
             // The way back in: the door to the corridor, which leads to the player's own deck.
             NavBox(colliders, "Door_PromenadeCorridor", SurrealNavAgent.ciLayerDoor, new Vector3(0f, 1.1f, -6f), new Vector3(1.5f, 2.2f, 0.2f)).AddComponent<PromenadeDeckExit>();
+            // The door to the billiards hall.
+            NavBox(colliders, "Door_breakers", SurrealNavAgent.ciLayerDoor, new Vector3(0f, 1.1f, 8f), new Vector3(1.5f, 2.2f, 0.2f));
 
             // The dolphin pod: two dolphins rising from one spawn area to two surface areas, and its whale.
             var pod = new GameObject("DolphinPod").AddComponent<DolphinPod>();
@@ -250,6 +233,8 @@ namespace Player
         [Scene("cardemo", 126)]
         static void CarDemo()
         {
+            // The headset's rig and the VR avatar it follows, as the VR decks have: the rig seats the player in his vehicle.
+            VRPlayer();
             Transform colliders = NavShip("cardemo");
             NavBox(colliders, "landing_floor", SurrealNavAgent.ciLayerFloor, new Vector3(0f, -0.05f, 0f), new Vector3(40f, 0.1f, 40f));
             var spot = new GameObject("drone_launch").AddComponent<SurrealNPCRoleSelector>();
@@ -287,6 +272,32 @@ namespace Player
             area.transform.localScale = new Vector3(20f, 0.1f, 20f);
             area.AddComponent<MeshRenderer>();
             return area.transform;
+        }
+
+        /// <summary>The VR pool decks' ball game: the room's shared target, the pool beyond it, and the game's starter.</summary>
+        static void DeckPoolGame(Transform colliders)
+        {
+            // The room's shared target (the master client makes it from its prefab, missing art): it pops up 4 m in front of the
+            // player, hidden until the game shows it.
+            if (!Engine.Resources.ContainsKey("target"))
+                Engine.Resources["target"] = Engine.MakeAsset("target", target =>
+                {
+                    target.transform.localScale = Vector3.zero;
+                    target.AddComponent<BoxCollider>();
+                    target.AddComponent<PhotonView>();
+                    DeckBallGame game = target.AddComponent<DeckBallGame>();
+                    game.XMinMax = new Vector2(-0.2f, 0.2f);
+                    game.YMinMax = new Vector2(0.8f, 1.0f);
+                    game.ZMinMax = new Vector2(4f, 4f);
+                    game.TargetVisibleSeconds = 6f;
+                    game.TimeBetweenTargetsSeconds = 2f;
+                });
+            // The pool beyond the target, where a ball that misses floats (or a snowball stays).
+            NavBox(colliders, "pool_water", 0, new Vector3(0f, -0.45f, 7f), new Vector3(8f, 1f, 6f)).AddComponent<DrowningBall>();
+            // The ball game's starter, with the target practice sign shown after the first hit.
+            var starter = new GameObject("PoolGameStarter");
+            starter.AddComponent<PoolBallGameStarter>();
+            NavBone(starter.transform, "targetpractice", Vector3.zero).gameObject.AddComponent<MeshRenderer>().enabled = false;
         }
 
         /// <summary>The VR rig the location manager binds (its head throws the balls), at the player's eyes looking along +z.</summary>

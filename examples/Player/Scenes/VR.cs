@@ -67,19 +67,12 @@ namespace Player
             Hub();
             // The start-up's asset loader, which it keeps across level loads: the trips between areas go through it.
             StartUpLoader();
-            if (GameObject.Find("/SurrealVRSetup") == null) VRRig();
-            // Started by itself, as the VR build starts: its loader options make the player's avatar a Fuse model, the code's
-            // own for the player's gender (none was chosen).
-            if (GameObject.Find("/Avatars") == null)
-            {
-                AssetLoaderOptions.FuseAvatarSelected = true;
-                if (string.IsNullOrEmpty(AssetLoaderOptions.TestUserGenderStatic)) AssetLoaderOptions.TestUserGenderStatic = "male";
-            }
-            VRAvatarPrefab("male", "vr_leap_male_05");
-            VRAvatarPrefab("female", "vr_leap_female_04");
+            VRPlayer();
             VRFollowerPrefab();
             Network();
             VRMenuTable();
+            // The same pool deck in snow: its pool and ball game are the other VR pool deck's.
+            DeckPoolGame(null);
         }
 
         // The menu's "dinos" destination from the VR areas.
@@ -88,6 +81,20 @@ namespace Player
         {
             Hub();
             Network();
+        }
+
+        /// <summary>The headset's rig, and the player's VR avatar: started by itself, as the VR build starts, its loader options make
+        /// the player's avatar a Fuse model, the code's own for the player's gender (none was chosen).</summary>
+        static void VRPlayer()
+        {
+            if (GameObject.Find("/SurrealVRSetup") == null) VRRig();
+            if (GameObject.Find("/Avatars") == null)
+            {
+                AssetLoaderOptions.FuseAvatarSelected = true;
+                if (string.IsNullOrEmpty(AssetLoaderOptions.TestUserGenderStatic)) AssetLoaderOptions.TestUserGenderStatic = "male";
+            }
+            VRAvatarPrefab("male", "vr_leap_male_05");
+            VRAvatarPrefab("female", "vr_leap_female_04");
         }
 
         /// <summary>The headset's rig the location manager binds: its manager, the follower of the head and the camera info that
