@@ -300,15 +300,18 @@ public class Hairdresser : MonoBehaviour
 
 		if(sGreeting != string.Empty)
 		{
-			// First visit greets, waits 2 to 4 seconds, then walks to the customer; later visits
-			// hand the customer straight to seat processing.
+			// First visit greets, waits 2 to 4 seconds, then walks to the customer unless she already
+			// has one; later visits hand the customer straight to seat processing.
 			if(bFirstTime == true)
 			{
 				AddGameChatMessage(sGreeting, sunaviNewCustomer);
 				int iRand = UnityEngine.Random.Range(2, 5);
 				yield return new WaitForSeconds(iRand);
-				sunaviCustomer = sunaviNewCustomer;
-				sunavi.GotoAvatar(0, sunaviNewCustomer.gameObject);
+				if(sunaviCustomer == null)
+				{
+					sunaviCustomer = sunaviNewCustomer;
+					sunavi.GotoAvatar(0, sunaviNewCustomer.gameObject);
+				}
 			}
 			else
 			{

@@ -37,18 +37,6 @@ namespace Program.Tests
 
         static Material Worn(string path) { return Surreal.FindChild(Surreal.Star.go, path).GetComponent<Renderer>().sharedMaterial; }
 
-        /// <summary>A shop whose serving person (the hairdresser, the tattoo artist) has greeted the player and come over.</summary>
-        static Game Served(string scene)
-        {
-            var game = new Game(scene);
-            Func<MonoBehaviour> server = () => (MonoBehaviour)UnityEngine.Object.FindObjectOfType<Hairdresser>() ?? UnityEngine.Object.FindObjectOfType<TattooArtist>();
-            Assert.True(game.Until(() => server() != null && (server() is Hairdresser h ? h.sunaviCustomer : ((TattooArtist)server()).sunaviCustomer) != null));
-            game.Do("wait 50");
-            Assert.True(game.Until(() => !server().GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("Locomotion.WalkRun")));
-            game.Do("wait 300");   // and turned to face the player
-            return game;
-        }
-
         static bool Wears(string path) { GameObject go = Surreal.FindChild(Surreal.Star.go, path); return go != null && go.activeSelf; }
 
         [Fact]
@@ -188,14 +176,16 @@ namespace Program.Tests
             Assert.Empty(Engine.Errors);
         }
 
-        /// <summary>The player goes to the salon's chair or the parlour's couch (a tap on its place on the screen); the hairdresser
-        /// or tattoo artist walks over and opens her rack.</summary>
+        /// <summary>The player goes to the salon's chair or the parlour's couch (a tap on its place on the screen) as the hairdresser
+        /// or tattoo artist greets him, as the README's timing does; she walks over and opens her rack, which stays open.</summary>
         static Game Seated(string scene)
         {
-            Game game = Served(scene);
+            var game = new Game(scene);
+            game.Do("wait 300");
             game.Do("tap 363 587");
             Assert.True(game.Until(() => game.Screen.Contains("DialogBackgroundDark")));
-            game.Do("wait 30");
+            game.Do("wait 300");
+            Assert.Contains("DialogBackgroundDark", game.Screen);
             return game;
         }
 
