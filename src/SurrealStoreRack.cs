@@ -1377,7 +1377,7 @@ public class SurrealStoreRack : MonoBehaviour
 			// If a store-wide try-on is already active, the outfit is not broadcast again; the
 			// flag is just cleared. Declining broadcasts a reset with -1 values and false.
 			if (!ssParent.bStoreWideTryingOn) {
-                store.AddADramaticCostumeChangeBroadcast(Surreal.Star.go.name, iRackIndex, iCurrentItem, iBaseColorToUse, iDetail1ColorToUse, iDetail2ColorToUse, true);
+                store.AddADramaticCostumeChangeBroadcast(Surreal.Star.go.name, iRackIndex, iCurrentItem, iBaseColorToUse < 0 ? lCurrentColor[0] : iBaseColorToUse, iDetail1ColorToUse, iDetail2ColorToUse, true);
             }
 			
 			ssParent.bStoreWideTryingOn = false;

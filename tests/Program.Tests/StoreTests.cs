@@ -58,18 +58,17 @@ namespace Program.Tests
             Assert.Contains("Label \"Let's Get Reals\"", game.Screen);
             game.Do("click Cancel");
 
-            // Credited, bought from the rack and put on.
+            // Credited, bought from the rack with no swatch tapped and put on: worn in the colour bought, the Polo's first.
+            game = AtTheTopRack();
             GameServer.Credit(global::Player.Scenes.AvatarPlayerName, 100);
-            Browse(game);
-            Assert.False(Wears("clothing/top2"));   // the try-on is over
             game.Do(Tap(Images(game, "StoreAtlas").Reverse().Skip(1).First()));
             game.Do("wait 30");
             Assert.Contains("Label \"Put It On?\"", game.Screen);
             game.Do("click Yes");
             game.Do("wait 30");
             Assert.True(Wears("clothing/top2"));
-            Assert.Equal("stripes", Worn("clothing/top2").GetTexture("_Detail").name);
-            Assert.Contains(GameServer.Requests, r => r.Path.EndsWith("DebitUserBySKU") && r.Form["SKUName"] == "clothing_male_top2");
+            Assert.Equal("RGBA(0.753, 0.125, 0.125, 1.000)", Worn("clothing/top2").color.ToString());   // #c02020
+            Assert.Contains(GameServer.Requests, r => r.Path.EndsWith("DebitUserBySKU") && r.Form["SKUName"] == "clothing_male_top2" && r.Form["SKUJson"].Contains("\"c\":\"#c02020\""));
             Assert.Empty(Engine.Errors);
         }
 
