@@ -405,8 +405,8 @@ public static class GameServer
                 });
             case "DebitUserBySKU":
             {
-                // A SKU takes its price in the catalogue a shop stocked (Inventory.asmx); one no shop stocked (the clothes, whose
-                // prices the store's own file holds) takes 1 Real. What is bought is the player's, with the JSON the code sent for it.
+                // A SKU takes its price in the catalogue a shop stocked (Inventory.asmx); one no shop stocked (the bar's drinks, whose
+                // prices no file gives) takes 1 Real. What is bought is the player's, with the JSON the code sent for it.
                 System.Text.Json.Nodes.JsonNode stocked = catalogues.Values.SelectMany(skus => skus).FirstOrDefault(k => (string)k["SKUName"] == a("SKUName"));
                 string result = Debit(user, stocked != null ? (int)stocked["RealsPrice"] : 1, a("SKUName"), "");
                 if (result == "0")

@@ -13,6 +13,7 @@ namespace Player
         static void StoreBristolFashion()
         {
             StoreShip("male");
+            GameServer.Stock("storebristolfashion", ("clothing_male_top2", 25), ("clothing_male_top3", 25), ("clothing_male_bottom2", 25));   // each at its first colour's price
             Engine.Resources["bundle0/Storebristolfashion"] = new TextAsset("{\"inventory\":{\"category\":\"clothing\",\"gender\":\"male\",\"displays\":[" +
                 "{\"name\":\"TopRack\",\"layer\":\"top\",\"gender\":\"male\",\"items\":[" + StoreItem("Polo", "top", 2, "#c02020", "#20a040", "stripes") + "," +
                 StoreItem("Tee", "top", 3, "#ffffff", "flowers#2") + "]}," +
