@@ -37,18 +37,6 @@ namespace Program.Tests
 
         static Material Worn(string path) { return Surreal.FindChild(Surreal.Star.go, path).GetComponent<Renderer>().sharedMaterial; }
 
-        /// <summary>A shop whose serving person (the hairdresser, the tattoo artist) has greeted the player and come over.</summary>
-        static Game Served(string scene)
-        {
-            var game = new Game(scene);
-            Func<MonoBehaviour> server = () => (MonoBehaviour)UnityEngine.Object.FindObjectOfType<Hairdresser>() ?? UnityEngine.Object.FindObjectOfType<TattooArtist>();
-            Assert.True(game.Until(() => server() != null && (server() is Hairdresser h ? h.sunaviCustomer : ((TattooArtist)server()).sunaviCustomer) != null));
-            game.Do("wait 50");
-            Assert.True(game.Until(() => !server().GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("Locomotion.WalkRun")));
-            game.Do("wait 300");   // and turned to face the player
-            return game;
-        }
-
         static bool Wears(string path) { GameObject go = Surreal.FindChild(Surreal.Star.go, path); return go != null && go.activeSelf; }
 
         [Fact]
@@ -70,18 +58,17 @@ namespace Program.Tests
             Assert.Contains("Label \"Let's Get Reals\"", game.Screen);
             game.Do("click Cancel");
 
-            // Credited, bought from the rack and put on.
+            // Credited, bought from the rack with no swatch tapped and put on: worn in the colour bought, the Polo's first.
+            game = AtTheTopRack();
             GameServer.Credit(global::Player.Scenes.AvatarPlayerName, 100);
-            Browse(game);
-            Assert.False(Wears("clothing/top2"));   // the try-on is over
             game.Do(Tap(Images(game, "StoreAtlas").Reverse().Skip(1).First()));
             game.Do("wait 30");
             Assert.Contains("Label \"Put It On?\"", game.Screen);
             game.Do("click Yes");
             game.Do("wait 30");
             Assert.True(Wears("clothing/top2"));
-            Assert.Equal("stripes", Worn("clothing/top2").GetTexture("_Detail").name);
-            Assert.Contains(GameServer.Requests, r => r.Path.EndsWith("DebitUserBySKU") && r.Form["SKUName"] == "clothing_male_top2");
+            Assert.Equal("RGBA(0.753, 0.125, 0.125, 1.000)", Worn("clothing/top2").color.ToString());   // #c02020
+            Assert.Contains(GameServer.Requests, r => r.Path.EndsWith("DebitUserBySKU") && r.Form["SKUName"] == "clothing_male_top2" && r.Form["SKUJson"].Contains("\"c\":\"#c02020\""));
             Assert.Empty(Engine.Errors);
         }
 
@@ -188,14 +175,16 @@ namespace Program.Tests
             Assert.Empty(Engine.Errors);
         }
 
-        /// <summary>The player goes to the salon's chair or the parlour's couch (a tap on its place on the screen); the hairdresser
-        /// or tattoo artist walks over and opens her rack.</summary>
+        /// <summary>The player goes to the salon's chair or the parlour's couch (a tap on its place on the screen) as the hairdresser
+        /// or tattoo artist greets him, as the README's timing does; she walks over and opens her rack, which stays open.</summary>
         static Game Seated(string scene)
         {
-            Game game = Served(scene);
+            var game = new Game(scene);
+            game.Do("wait 300");
             game.Do("tap 363 587");
             Assert.True(game.Until(() => game.Screen.Contains("DialogBackgroundDark")));
-            game.Do("wait 30");
+            game.Do("wait 300");
+            Assert.Contains("DialogBackgroundDark", game.Screen);
             return game;
         }
 
