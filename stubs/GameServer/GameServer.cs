@@ -405,10 +405,11 @@ public static class GameServer
                 });
             case "DebitUserBySKU":
             {
-                // A SKU takes its price in the catalogue a shop stocked (Inventory.asmx); one no shop stocked (the bar's drinks, whose
-                // prices no file gives) takes 1 Real. What is bought is the player's, with the JSON the code sent for it.
+                // A SKU takes its price in the catalogue a shop stocked (Inventory.asmx); an account with no Reals is refused ("-1")
+                // before the SKU is looked up, and one that no catalogue holds is unknown ("", UNKNOWN_BILLING_ERROR). What is bought is
+                // the player's, with the JSON the code sent for it.
                 System.Text.Json.Nodes.JsonNode stocked = catalogues.Values.SelectMany(skus => skus).FirstOrDefault(k => (string)k["SKUName"] == a("SKUName"));
-                string result = Debit(user, stocked != null ? (int)stocked["RealsPrice"] : 1, a("SKUName"), "");
+                string result = Balance(user) <= 0 ? "-1" : stocked == null ? "" : Debit(user, (int)stocked["RealsPrice"], a("SKUName"), "");
                 if (result == "0")
                 {
                     if (!owned.TryGetValue(user, out List<JsonObject> items)) owned[user] = items = new List<JsonObject>();

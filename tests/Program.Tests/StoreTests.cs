@@ -69,6 +69,10 @@ namespace Program.Tests
             Assert.True(Wears("clothing/top2"));
             Assert.Equal("RGBA(0.753, 0.125, 0.125, 1.000)", Worn("clothing/top2").color.ToString());   // #c02020
             Assert.Contains(GameServer.Requests, r => r.Path.EndsWith("DebitUserBySKU") && r.Form["SKUName"] == "clothing_male_top2" && r.Form["SKUJson"].Contains("\"c\":\"#c02020\""));
+            // It cost its price in the store's file (the avatar's balance command asks the billing service).
+            GameObject.Find("Avatars/" + global::Player.Scenes.AvatarPlayerName).GetComponent<SurrealNavAgent>().PerformSpecialCommand((int)SurrealNavAgent.SpecialStates.getbalance);
+            game.Do("wait 30");
+            Assert.Contains("Your current balance is 75 Reals", game.Screen);
             Assert.Empty(Engine.Errors);
         }
 

@@ -23,6 +23,8 @@ namespace Player
             MainCamera(new Vector3(0f, 1.7f, -5f)).gameObject.AddComponent<PhatRobit.SimpleRpgCamera>();
             new GameObject("Scores").AddComponent<Scores>().game = Scores.Game.bar;
             Bundle0();
+            // The bar's catalogue in the web-services stand-in (no file prices a drink: the Player's are 5 Reals each).
+            GameServer.Stock("whitecaps", ("beer", 5), ("martini", 5), ("whiskey", 5));
 
             Transform colliders = Child(GameObject.Find("LocationManager").transform, "whitecaps_colliders", Vector3.zero);
             Child(colliders, "floor", new Vector3(0f, -0.05f, 0f)).gameObject.AddComponent<BoxCollider>().size = new Vector3(20f, 0.1f, 20f);
