@@ -599,7 +599,7 @@ public class FBRouter : MonoBehaviour
 			string AbsoluteURL = Application.absoluteURL;
 			Debug.LogWarning("calling URL was " + AbsoluteURL);
 			Debug.LogWarning("Checking app requests for spawn point");
-		
+			yield return StartCoroutine(GetAppRequests());
 			Debug.LogWarning("Finished processing app requests at " + System.DateTime.Now);
 			
 			if (sourceAppRequest != null)

@@ -1,7 +1,8 @@
 // Stand-in for the Facebook SDK for Unity 6.x (FB, FB.Canvas, FBResult, FacebookDelegate): a plain sign-in service on this
 // machine. FB.API answers from the stand-in's own data (the signed-in user and the friends in FB.StandIn, none by default) in the
-// Graph API's JSON shapes; app requests and feed posts succeed with nobody receiving them; FB.Canvas.Pay answers unpaid (the
-// order is cancelled). Callbacks are called at once; an exception in one is logged as Unity logs it, not thrown to the caller.
+// Graph API's JSON shapes; an app request waits for each user it names until they delete it; feed posts go nowhere;
+// FB.Canvas.Pay answers unpaid (the order is cancelled). Callbacks are called at once; an exception in one is logged as Unity
+// logs it, not thrown to the caller.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -50,13 +51,15 @@ public static class FB
         Reply(callback, StandIn.Graph(query, method));
     }
 
-    /// <summary>Sent to nobody: the answer names the request and echoes the recipients it was addressed to (none when the
-    /// player would have picked them in Facebook's friend selector).</summary>
+    /// <summary>Kept for the recipients it was addressed to (none when the player would have picked them in Facebook's friend
+    /// selector): the answer names the request and echoes them.</summary>
     public static void AppRequest(string message, string[] to = null, string title = "", int? maxRecipients = null, string data = "",
         FacebookDelegate callback = null)
     {
-        StandIn.AppRequests.Add(new StandIn.AppRequest { Message = message, To = to ?? new string[0], Data = data });
-        Reply(callback, new FBResult(JsonConvert.SerializeObject(new { request = StandIn.NewId(), to = to ?? new string[0] })));
+        var request = new StandIn.AppRequest { Id = StandIn.NewId(), From = StandIn.UserId, FromName = StandIn.UserName, Message = message,
+            To = to ?? new string[0], Data = data, Sent = DateTime.UtcNow };
+        StandIn.AppRequests.Add(request);
+        Reply(callback, new FBResult(JsonConvert.SerializeObject(new { request = request.Id, to = request.To })));
     }
 
     public static void Feed(string toId, string link, string linkName, string linkCaption, string linkDescription, string picture,
@@ -100,11 +103,12 @@ public static class FB
 
         static StandIn() { Reset(); Engine.ResetHooks += Reset; }
 
-        /// <summary>An app request the game sent (nobody receives it).</summary>
+        /// <summary>An app request a user sent, waiting for the recipients in To.</summary>
         public class AppRequest
         {
-            public string Message, Data;
+            public string Id, From, FromName, Message, Data;
             public string[] To;
+            public DateTime Sent;
         }
 
         /// <summary>The app requests sent since the last reset, for tests to read.</summary>
@@ -150,13 +154,21 @@ public static class FB
             else if (parts.Length == 1 && parts[0] == "fql" && method == HttpMethod.GET)
                 answer = new { data = Friends.Where(f => f.IsAppUser).Select(f => new { uid = f.Id, name = f.Name, is_app_user = true }) };
             else if (parts.Length == 1 && parts[0] != "me" && parts[0] != "" && method == HttpMethod.DELETE)
+            {
+                // A recipient deletes a request as {request id}_{own id}: it no longer waits for them.
+                foreach (AppRequest request in AppRequests) request.To = request.To.Where(to => request.Id + "_" + to != parts[0]).ToArray();
                 answer = new { success = true };
+            }
             else if (parts.Length == 2)
             {
                 switch (parts[1] + " " + method)
                 {
                     case "friends GET": if (parts[0] == "me") answer = new { data = Friends.Select(f => new { name = f.Name, id = f.Id }), paging = new { next = string.Empty } }; break;
-                    case "photos GET": case "apprequests GET": answer = new { data = new object[0] }; break;
+                    case "photos GET": answer = new { data = new object[0] }; break;
+                    case "apprequests GET":
+                        answer = new { data = AppRequests.Where(r => r.To.Contains(first)).Select(r => new { id = r.Id + "_" + first, from = new { name = r.FromName, id = r.From },
+                            to = new { id = first }, message = r.Message, data = r.Data, created_time = r.Sent.ToString("yyyy-MM-dd'T'HH:mm:ss+0000") }) };
+                        break;
                     case "photos POST": if (parts[0] == "me") { string id = NewId(); answer = new { id = id, post_id = first + "_" + id }; } break;
                     case "picture GET": answer = new { data = new { url = string.Format(PictureUrl, first), is_silhouette = true } }; break;
                     case "scores POST": case "achievements DELETE": if (parts[0] == "me") answer = new { success = true }; break;

@@ -352,24 +352,30 @@ namespace Program.Tests
             Assert.DoesNotContain("send the challenge", hall.Game.Screen);
             Assert.Empty(Engine.Errors);
 
-            // Zoe's own session, started from the app request the challenge sent (FBRouter takes her requests in at sign-in):
-            // at the hall she is asked to answer it, and her game is set up.
-            FB.StandIn.AppRequest sent = FB.StandIn.AppRequests.Single(r => r.To.Contains("Zoe4"));
-            string requests = Newtonsoft.Json.JsonConvert.SerializeObject(new { data = new[] { new { id = "1", data = sent.Data, from = new { id = "tester1" } } } });
-            var zoes = new Game("breakers", () =>
+            // Zoe challenges tester1 in turn (the app request her game sends from the hall). His next start-up, signed in to
+            // Facebook (the test's own sign-in: the code's login bypass leaves Facebook uninitialised), takes the request in,
+            // goes to the hall it came from and asks him to answer it; his game is set up.
+            var next = new Game("0", () =>
             {
-                HotelServices.AvatarJson = "{\"name\":\"Zoe4\",\"gender\":\"female\",\"role\":\"Player\",\"heritage\":\"base\"}";
-                FBRouter.SuggestedAvatarName = "Zoe4";
-                FBRouter.FBIncomingRequestHandler(new FBResult(requests));
+                FB.Init(null, FBRouter.FBAppID, true, true, true, false, true, null);
+                FB.StandIn.UserId = "Zoe4";
+                var challenge = new ThreeballChallenge { challengerId = "Zoe4", inviteeId = "tester1", challengerShotCount = 3 };
+                FB.AppRequest("Zoe4 challenges you to three-ball", new[] { "tester1" }, "Three-ball challenge",
+                    data: JsonFx.Json.JsonWriter.Serialize(new FBRouter.FBAppRequestUserData { levelName = "breakers", data = challenge.ToJson() }));
+                FB.StandIn.UserId = "tester1";
             });
-            zoes.Do("wait 320");
-            Assert.Contains("tester1 challenged you for a game of threeball.  Do you accept?", zoes.Screen);
-            zoes.Do("wait 20");
-            Assert.Equal("", zoes.Do("click Yes"));
-            zoes.Do("wait 5");
-            BilliardGameState zoesGame = BilliardGameState.FromJson((string)PhotonNetwork.room.customProperties["billiardGame0"]);
-            Assert.Equal("Zoe4", zoesGame.players[0].name);
-            Assert.Equal(3, zoesGame.threeballChallenge.challengerShotCount);
+            next.Do("click Load logoloader");
+            StartUpTests.WaitFor(next, "breakers");
+            next.Do("wait 320");
+            Assert.Contains("Zoe4 challenged you for a game of threeball.  Do you accept?", next.Screen);
+            next.Do("wait 20");
+            Assert.Equal("", next.Do("click Yes"));
+            next.Do("wait 5");
+            BilliardGameState challenged = BilliardGameState.FromJson((string)PhotonNetwork.room.customProperties["billiardGame0"]);
+            Assert.Equal("tester1", challenged.players[0].name);
+            Assert.Equal(3, challenged.threeballChallenge.challengerShotCount);
+            // Taken in once: the start-up deleted it.
+            Assert.Empty(FB.StandIn.AppRequests.Single().To);
             Assert.Empty(Engine.Errors);
         }
     }
