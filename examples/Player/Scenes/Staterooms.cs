@@ -179,6 +179,7 @@ namespace Player
             if (string.IsNullOrEmpty(Actor.PreselectedVRAvi)) Actor.PreselectedVRAvi = "vr_leap_male_04";
             if (string.IsNullOrEmpty(AssetLoaderOptions.TestUserGenderStatic))
                 AssetLoaderOptions.TestUserGenderStatic = Actor.PreselectedVRAvi.Contains("_female") ? "female" : "male";
+            FBRouter.bLoggedOnToFacebook = false;   // SignIn waits for this scene's own sign-in
             SignedIn();
             // The loader start-up leaves running, which takes the player from area to area, and the loading screens' images.
             if (Object.FindObjectOfType<AssetBundleLoader>() == null) new GameObject("BundleLoader").AddComponent<AssetBundleLoader>();
