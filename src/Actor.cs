@@ -245,7 +245,14 @@ public class Actor
 		catch
 		{
 
-			// On a parse failure, avi keeps whatever value it had, and the JSON is logged.
+			// On a parse failure, an empty avi with the JSON's gender is used when none was read,
+			// and the JSON is logged.
+			if (avi == null)
+			{
+				avi = new AvatarDetails.AvatarDetail();
+				avi.heritage = string.Empty;
+				avi.gender = (json.Get("gender", string.Empty) == "female") ? "female" : "male";
+			}
 			Debug.LogError("avatar could not be deserialized for " + strJSON + " at " + DateTime.Now);
 		}
 		string name = json.Get("name", string.Empty);
