@@ -127,15 +127,21 @@ public class AimLineHelper
     {
         var ray = new Ray(startPosition, direction);
         RaycastHit raycastHit;
-        // Starts at 1 to skip balls[0], which the ray begins inside; the first ball in array order
-        // that is hit wins, not the nearest one.
+        // Starts at 1 to skip balls[0], which the ray begins inside; the nearest ball that is hit
+        // wins.
+        RaycastHit? nearestBallHit = null;
         for (int ballNr = 1; ballNr < this.balls.Length; ballNr++)
         {
             if (balls[ballNr].GetComponent<Collider>().Raycast(ray, out raycastHit, 111))
             {
-                didHitCushion = false;
-                return raycastHit;
+                if (nearestBallHit == null || raycastHit.distance < nearestBallHit.Value.distance)
+                    nearestBallHit = raycastHit;
             }
+        }
+        if (nearestBallHit != null)
+        {
+            didHitCushion = false;
+            return nearestBallHit;
         }
         // Cushions are tested only when no ball is hit in range, so a ball behind a cushion still
         // takes priority.
