@@ -1132,16 +1132,19 @@ public class AssetBundleLoader : MonoBehaviour
 
 						foreach (string sBone in lsBones)
 						{
+							Transform trFound = null;
 							foreach (Transform trBone in trExists)
 							{
 								if (trBone.name == sBone)
 								{
-									ltrBones.Add(trBone);
+									trFound = trBone;
+									break;
 								}
 							}
+							ltrBones.Add(trFound);
 						}
-						// Bones are matched by name against the whole avatar; a name found twice
-						// adds two entries.
+						// Bones are matched by name against the whole avatar; each name adds
+						// exactly one entry, the first match or null when missing.
 						smr.bones = ltrBones.ToArray();
 					}
 				}
@@ -1401,8 +1404,8 @@ public class AssetBundleLoader : MonoBehaviour
 		Debug.LogWarning("Prior to resource unload for loading " + LevelName + " at " + DateTime.Now);
 		Resources.UnloadUnusedAssets();
 		System.GC.Collect();
-		// Re-entrant calls while a load is running are ignored; SafeDirectorLoader clears the flag
-		// after the new scene is set up.
+		// Re-entrant calls while a load is running are ignored; the flag is cleared after the new
+		// scene is set up or the scene download fails.
 		if (bInLevelLoad == false)
 		{
 			bInLevelLoad = true;
@@ -1784,6 +1787,7 @@ public class AssetBundleLoader : MonoBehaviour
 			}
 		} else {
 			WWWCurrentlyDownloadingScene = SceneBundleURL (LevelName);
+			bDisplayNetworkError = false;
 
 			while (true)
 			{
@@ -1812,6 +1816,7 @@ public class AssetBundleLoader : MonoBehaviour
 
 			if (bDisplayNetworkError == true)
 			{
+				bInLevelLoad = false;
 				// The message box is only shown once a later scene is loaded; during startup the
 				// network error screen is drawn instead.
 				if (Application.loadedLevel > 1)
@@ -2130,14 +2135,15 @@ public class AssetBundleLoader : MonoBehaviour
 	//if we load our level
 	void OnLevelWasLoaded(int level)
 	{
-		// The creation and startup scenes skip the director setup, so bInLevelLoad stays set after
-		// them.
+		// The creation and startup scenes skip the director setup; the creation scene clears
+		// bInLevelLoad itself.
 		if (Application.loadedLevelName != "Creation" && Application.loadedLevelName != "assetloader")
 		{
 			StartCoroutine(SafeDirectorLoader());
 		}
 		else if (Application.loadedLevelName == "Creation")
 		{
+			bInLevelLoad = false;
 			t2dTransitionBackground = null;
 		}
 	}
