@@ -177,10 +177,10 @@ public class BallKeyFrame {
 
                     return new BallKeyFrame()
                     {
-                        time = float.Parse(seconds + "." + centis),
+                        time = RollingBall.ParseFloat(seconds + "." + centis),
                         ballIndex = int.Parse(ballIndex),
-                        position = new Vector3(float.Parse(xPos), float.Parse(yPos), float.Parse(zPos)),
-                        rotation = new Quaternion(float.Parse(xRot), float.Parse(yRot), float.Parse(zRot), float.Parse(wRot)),
+                        position = new Vector3(RollingBall.ParseFloat(xPos), RollingBall.ParseFloat(yPos), RollingBall.ParseFloat(zPos)),
+                        rotation = new Quaternion(RollingBall.ParseFloat(xRot), RollingBall.ParseFloat(yRot), RollingBall.ParseFloat(zRot), RollingBall.ParseFloat(wRot)),
                     };
                 }
                 else
@@ -198,7 +198,7 @@ public class BallKeyFrame {
         public static string Encode(BallKeyFrame bkf)
         {
             var output = string.Format("{0,-7}  {1}  {2}",
-                              bkf.time.ToString("00.0000").Replace(".", ":"), // [sec]:[fraction]
+                              bkf.time.ToString("00.0000", System.Globalization.CultureInfo.InvariantCulture).Replace(".", ":"), // [sec]:[fraction]
                               string.Format("({0})", bkf.ballIndex),
                               bkf.positionAndRotation
             );
