@@ -485,9 +485,10 @@ public class Bartender : MonoBehaviour {
                     {
                         Destroy(goInstance);
                     }
-                    // Find searches the glass's own children for the parent name. If none matches,
+                    // The parent is looked up by name in the scene. If none matches,
                     // the glass stays at the root.
-                    Transform parent = goGlass.transform.Find(sParentName);
+                    GameObject goParent = GameObject.Find(sParentName);
+                    Transform parent = goParent != null ? goParent.transform : null;
                     if (parent != null)
                     {
                         goGlass.transform.parent = parent;
@@ -1028,7 +1029,7 @@ public class Bartender : MonoBehaviour {
                         }
                         SurrealNavAgent sunavi = acd.sunavi;
                         Transform transSunavi = sunavi.transform;
-                        if (sunavi != null && sunavi != this)
+                        if (sunavi != null && sunavi != this.sunavi)
                         {
                             //
                             // we need to set this so we can ignore positions below the surface we are working on...which for the bar is 0.
@@ -1283,7 +1284,7 @@ public class Bartender : MonoBehaviour {
     {
         if (sMessage != string.Empty && sMessage != null)
         {
-            while (sMessage.Contains("#PLAYER#"))
+            if (sMessage.Contains("#PLAYER#"))
             {
                 sMessage = sMessage.Replace("#PLAYER#", playerSunavi.name);
             }
