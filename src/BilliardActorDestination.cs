@@ -110,7 +110,9 @@ public class BilliardActorDestination {
     public static BilliardActorDestination CopyOf( BilliardActorDestination copyThis ) {
         BilliardsPlayerAction playerAction = BilliardsPlayerAction.CopyOf (copyThis.playerAction);
 
-        return new BilliardActorDestination (copyThis.tableLocalPositon, copyThis.forward, copyThis.actorAnimation, playerAction);
+        return new BilliardActorDestination (copyThis.tableLocalPositon, copyThis.forward, copyThis.actorAnimation, playerAction) {
+            fromStep = copyThis.fromStep
+        };
     }
 
     public Vector3 GetWorldPosition( Transform billiardTableOriginTransform ) {
