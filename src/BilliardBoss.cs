@@ -673,9 +673,11 @@ public class BilliardBoss
         {
             turnText = string.Format("{0}'s turn. ({1})", nicknameAtTurn, statusText);
         }
-        // GetPlayer can return null (see GetPlayersSlot); here a non-null result is assumed for
-        // the player at turn.
-        BilliardGameState.Suit? suit = game.GetPlayer(nicknameAtTurn).suit;
+        // GetPlayer can return null (see GetPlayersSlot); the suit then counts as not assigned.
+        BilliardGameState.Player playerAtTurn = game.GetPlayer(nicknameAtTurn);
+        BilliardGameState.Suit? suit = null;
+        if (playerAtTurn != null)
+            suit = playerAtTurn.suit;
         string suitText = suit.HasValue ? "(" + suit.ToString() + ")" : "notAssigned";
         return string.Format("{0} {1}", suitText, turnText);
     }
