@@ -178,8 +178,8 @@ public class BilliardHallGui {
 
 
     /// <summary>
-    /// Packs every friend thumbnail into one atlas, 8 per row at 64 pixels; 64 or more friends
-    /// double it to 1024 square.
+    /// Packs every friend thumbnail into one atlas, one row per atlas width at 64 pixels; 64 or
+    /// more friends double it to 1024 square.
     /// </summary>
     private void ShowFacebookDialogList (int iIndex)
     {
@@ -211,10 +211,10 @@ public class BilliardHallGui {
             if (UserDoorSigns.FriendDoorImages.ContainsKey(fFriend.id)) {
                 Texture2D thumbTex = (Texture2D)UserDoorSigns.FriendDoorImages[fFriend.id];
                 Color[] cTex = thumbTex.GetPixels();
-                int iThumbX = (iX%8) * 64;
+                int iThumbX = (iX%iExtend) * 64;
                 // Rows fill from the top down because texture y starts at the bottom, e.g. in a
                 // 512 atlas row 0 sits at y 448.
-                int iThumbY = ((iExtend-1)*64) - (iY%8) * 64;
+                int iThumbY = ((iExtend-1)*64) - (iY%iExtend) * 64;
                 newTex.SetPixels(iThumbX, iThumbY, thumbTex.width, thumbTex.height, cTex);
             }
 
@@ -224,7 +224,7 @@ public class BilliardHallGui {
             theList.SetValue(fFriend.name,iX);
             
             iX++;
-            iY = iX/8;
+            iY = iX/iExtend;
         }
         newTex.Apply();
         Surreal.ShowListbox( SelectedFriends ,"Challenge a friend to a game of pool!","",""+iIndex, newTex, theList, false, SurrealListbox.ListBoxInit.None);
