@@ -145,7 +145,7 @@ public class BilliardsActor
         {
             actorsCue = cloneAvail.transform;
             actorsCue.localPosition = Vector3.zero;
-            actorsCue.localRotation = new Quaternion(0, 0, 0, 0);
+            actorsCue.localRotation = Quaternion.identity;
         }
         else
         {
@@ -168,7 +168,7 @@ public class BilliardsActor
                             actorsCue.rotation = this.actor.scriptMovement.gameObject.transform.rotation;
                             actorsCue.parent = this.actor.scriptMovement.gameObject.transform;
                             actorsCue.localPosition = Vector3.zero;
-                            actorsCue.localRotation = new Quaternion(0, 0, 0, 0);
+                            actorsCue.localRotation = Quaternion.identity;
                         }
                     }
                 }
