@@ -95,8 +95,8 @@ public class BilliardsActorController
 
 				queue.AddLast(actorDestination);
 
-				// The new destination is applied to the actor straight away, and this path does
-				// not set currentDestination or the timeout.
+				// The new destination is applied to the actor straight away; it becomes the current
+				// destination, with the walk timeout.
 				MaybePlayNextDestination(actorDestination);
 		}
 
@@ -168,6 +168,8 @@ public class BilliardsActorController
 		public void MaybePlayNextDestination(BilliardActorDestination actorDestination)
 		{
 				actor.ApplyActorDestination(actorDestination, OnAnimationFinished);
+				abortAvatarPathWalkTimeoutTime = Time.time + 10f;
+				currentDestination = actorDestination;
 		}
 
 		public void MaybePlayNextDestination(int fromStep)
