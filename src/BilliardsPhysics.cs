@@ -1111,13 +1111,16 @@ public class BilliardsPhysics
 
                 float fTemp = (rTable.yMax - fPosY) / (fDeltaY);
 
-                fHowFarToGo = fTemp;
+                if (fTemp < fHowFarToGo)
+                {
+                    fHowFarToGo = fTemp;
 
-                iCushion = 4;
-                fCushion = fPosX + (fDx * (fTime * fHowFarToGo));
-                fHitPointY = fPosY + (fDy * (fTime * fHowFarToGo));
+                    iCushion = 4;
+                    fCushion = fPosX + (fDx * (fTime * fHowFarToGo));
+                    fHitPointY = fPosY + (fDy * (fTime * fHowFarToGo));
              
-                bCushion = true;
+                    bCushion = true;
+                }
             }
 
             if (bCushion)
@@ -2009,7 +2012,7 @@ public class BilliardsPhysics
         // The cue ball moves opposite v2Direction, scaled by a fifth of the force.
         av2BallVelocity[0] = -0.19999999f * fForce * v2Direction;
         fBallsAreInMotion = true;
-        iBallsInMotionBits |= 1;
+        CheckWhetherBallIsMoving(ciCueBall);
 
         this.v2HitPoint = v2HitPoint;
     }
