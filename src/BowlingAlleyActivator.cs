@@ -313,7 +313,7 @@ public class BowlingAlleyActivator : MonoBehaviour
         {
             return;
         }
-        Animator anim = goFirstPlayer.GetComponent<Animator>();
+        Animator anim = (goFirstPlayer != null ? goFirstPlayer.GetComponent<Animator>() : null);
         if (anim != null)
         {
             anim.SetBool("not_interruptable", true);
@@ -434,7 +434,7 @@ public class BowlingAlleyActivator : MonoBehaviour
         // into the machine directly and only the current player leaves game control.
         if (iChoice == 0)
         {
-            UsableObjectHandler uohHandler = CurrentPlayerSunavi().UsableObjectInHand(HumanBodyBones.RightHand);
+            UsableObjectHandler uohHandler = (CurrentPlayerSunavi() != null ? CurrentPlayerSunavi().UsableObjectInHand(HumanBodyBones.RightHand) : null);
             if (uohHandler != null)
             {
                 if (uohHandler.name.ToLower().Contains("ball"))
@@ -446,7 +446,10 @@ public class BowlingAlleyActivator : MonoBehaviour
             {
                 bbc.PositionBallInMachine();
             }
-            CurrentPlayerSunavi().SetGameControlState("notplaying", 0);
+            if (CurrentPlayerSunavi() != null)
+            {
+                CurrentPlayerSunavi().SetGameControlState("notplaying", 0);
+            }
             if (OtherPlayerSunavi() != null)
             {
                 OtherPlayerSunavi().SetGameControlState("notplaying", 0);
@@ -455,7 +458,10 @@ public class BowlingAlleyActivator : MonoBehaviour
         else
         {
             bbc.PositionBallInMachine();
-            CurrentPlayerSunavi().SetGameControlState("notplaying", 0);
+            if (CurrentPlayerSunavi() != null)
+            {
+                CurrentPlayerSunavi().SetGameControlState("notplaying", 0);
+            }
         }
 
         if (bowlingUIManager != null)

@@ -165,7 +165,8 @@ public class BowlingPinsSetter : MonoBehaviour
 				// only in multiplayer games, make sure that the avatar has an object in his hand
 				// until we make it else wise, it will throw his animator off and mess with his playability
 				if (laneScoreCard.bowlingScores.Count > 1) {
-					if (!baaMine.CurrentPlayerSunavi ().UsableObjectInHand (HumanBodyBones.RightHand) &&
+					if (baaMine.CurrentPlayerSunavi () != null && baaMine.OtherPlayerSunavi () != null &&
+					   !baaMine.CurrentPlayerSunavi ().UsableObjectInHand (HumanBodyBones.RightHand) &&
 					   !baaMine.OtherPlayerSunavi ().UsableObjectInHand (HumanBodyBones.RightHand)) {
 						ExitGames.Client.Photon.Hashtable ht = bbcMine.GetBallParameters ();
 						// iType 2 is passed through unchanged to BowlingMoveBroadcast.
@@ -179,7 +180,7 @@ public class BowlingPinsSetter : MonoBehaviour
 		                                    ht);
 					}
 				} else if (laneScoreCard.bowlingScores.Count > 0 && laneScoreCard.CurrentPlayer == Hotspot.SurrealPlayerName &&
-				          !baaMine.CurrentPlayerSunavi ().UsableObjectInHand (HumanBodyBones.RightHand)) {
+				          baaMine.CurrentPlayerSunavi () != null && !baaMine.CurrentPlayerSunavi ().UsableObjectInHand (HumanBodyBones.RightHand)) {
 					ExitGames.Client.Photon.Hashtable ht = bbcMine.GetBallParameters ();
 					int iType = 2;
 					string sPath = GetPath (MyBall);
