@@ -295,9 +295,8 @@ public class BowlingScoreDisplay : MonoBehaviour {
 
 	        UploadFinalScore( iLocalPlayerScore, iRemotePlayerScore, bBumpersOn, PlayerWhoForfeited );
 
-			if ( stSpecificMessageForOpponent != string.Empty ) {
-				// Manager is used without a null check; it is reached whenever the opponent
-				// message is non-empty.
+			if ( stSpecificMessageForOpponent != string.Empty && Manager != null ) {
+				// The opponent message goes out only when the manager is set.
 				Manager.AddGameChatMessage( stSpecificMessageForOpponent, stOpponentName );
 			}
 			Surreal.ShowMessageBox( mboxDelegate, stHeader, stDescription, stResultsTag, null, mboxType, MessageBox.MessageBoxLevel.Normal, mboxIcon, null, "#736c40" );
