@@ -858,7 +858,7 @@ public class ChessGameState
 						int iFrmRank = getRank( iFrom );
 
 						// Row 0 is rank 8, so corner rooks at 0 and 7 are black's and those at 56
-						// and 63 are white's. Losing a rook by capture is not tested here.
+						// and 63 are white's. Losing a rook by capture is handled below.
 						if( iFrmRank == 0 ) // Black's back rank
 						{
 							if( iFrmFile == 0 )
@@ -882,6 +882,12 @@ public class ChessGameState
 							}
 						}
 					}
+					
+					// A move onto a rook's home corner ends castling on that side.
+					if( iTo == 0 ) { _bCanCastleBlackQueenSide = false; }
+					else if( iTo == 7 ) { _bCanCastleBlackKingSide = false; }
+					else if( iTo == 56 ) { _bCanCastleWhiteQueenSide = false; }
+					else if( iTo == 63 ) { _bCanCastleWhiteKingSide = false; }
 					
 					// Only a double push that this move just made leaves an en passant target; any
 					// other move clears it back to -1.
@@ -1154,6 +1160,7 @@ public class ChessGameState
 	private bool IsValidMove( int iFrom, int iTo, int iTurnColor )
 	{
 		bool bRslt = false;
+		_iCastleRook = -1; // Set again by canCastle only when this move is a castle
 	
 		// Every failure sets _sHelper, so scanning the whole board with this (as getMoveTargets
 		// does) overwrites the message.
