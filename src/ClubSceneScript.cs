@@ -99,14 +99,20 @@ public class ClubSceneScript : MonoBehaviour
 					go.GetComponent<Animation>().Play("holding");
 
 				go = GameObject.Find("Oscar");
-				// Find returns null when the object is absent, which would throw here.
-				float fAngleToPhil = Vector3.Angle(go.transform.position - v3Bar, v3Bar - v3BarForward);
-				Debug.Log("Angle to Oscar: " + fAngleToPhil);
+				// Find returns null when the object is absent, so the angle is only measured when present.
+				if (go != null)
+				{
+					float fAngleToPhil = Vector3.Angle(go.transform.position - v3Bar, v3Bar - v3BarForward);
+					Debug.Log("Angle to Oscar: " + fAngleToPhil);
+				}
 				
 				go = GameObject.Find("JaneDoe");
-				float fAngleToJane = Vector3.Angle(go.transform.position - v3Bar, v3Bar - v3BarForward);
-				Debug.Log("Angle to JaneDoe: " + fAngleToJane);
-				Debug.DrawRay(v3Bar, go.transform.position - v3Bar, Color.green, 5);
+				if (go != null)
+				{
+					float fAngleToJane = Vector3.Angle(go.transform.position - v3Bar, v3Bar - v3BarForward);
+					Debug.Log("Angle to JaneDoe: " + fAngleToJane);
+					Debug.DrawRay(v3Bar, go.transform.position - v3Bar, Color.green, 5);
+				}
 			}
 			
 			if (goBartender == null)
