@@ -184,9 +184,8 @@ public class BlackJackDealer : MonoBehaviour {
 	
 	public void MakeDealerMove(Dealing dealerMove)
 	{
-		// dealerpropsanimator may still be null here even when dealerprops is set.
 		animator.SetInteger(DealerType, (int)dealerMove);
-		if (dealerprops != null) {
+		if (dealerpropsanimator != null) {
 			dealerpropsanimator.SetInteger(DealerType, (int)dealerMove);
 		}
 	}

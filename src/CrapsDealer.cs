@@ -150,7 +150,7 @@ public class CrapsDealer : MonoBehaviour {
 
     public void MakeDealerMove(Dealing dealerMove) {
         animator.SetInteger(DealerType, (int)dealerMove);
-        if (dealerprops != null) {
+        if (dealerpropsanimator != null) {
             dealerpropsanimator.SetInteger(DealerType, (int)dealerMove);
         }
     }

@@ -182,7 +182,7 @@ public class PokerDealer : MonoBehaviour
 	public void MakeDealerMove(Dealing dealerMove)
 	{
 		animator.SetInteger(DealerType,(int)dealerMove);
-		if (dealerprops != null)
+		if (dealerpropsanimator != null)
 		{
 			dealerpropsanimator.SetInteger(DealerType,(int)dealerMove);
 		}

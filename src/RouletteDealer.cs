@@ -174,9 +174,9 @@ public class RouletteDealer : MonoBehaviour
 	
 	public void MakeDealerMove(Dealing dealerMove)
 	{
-		// Called from outside; the props are driven only when they were found in Start.
+		// Called from outside; the props are driven only when their animator was found in Start.
 		animator.SetInteger(DealerType,(int)dealerMove);
-		if (dealerprops != null)
+		if (dealerpropsanimator != null)
 		{
 			dealerpropsanimator.SetInteger(DealerType,(int)dealerMove);
 		}
