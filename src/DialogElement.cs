@@ -100,10 +100,13 @@ public class DialogElement : UnityEngine.Object {
 
 
 		// The off-screen point pushes the panel centre away from the screen centre by five times
-		// its offset, e.g. 1000 wide with the centre at 600 gives dx = -100 and x = 500 + 500 =
-		// 1000.
-		tempX = (Screen.width / 2) + 5.0f * -dx;
-		tempY = (Screen.height / 2) + 5.0f * -dy;
+		// its offset, e.g. 1000 wide with the centre at 600 gives dx = -100 and a centre at
+		// 500 + 500 = 1000. A panel that would still overlap the screen is placed just past the
+		// side edge it moves towards.
+		tempX = (Screen.width / 2) + 5.0f * -dx - (r.width / 2.0f);
+		tempY = (Screen.height / 2) + 5.0f * -dy - (r.height / 2.0f);
+		if (tempX > -r.width && tempX < Screen.width && tempY > -r.height && tempY < Screen.height)
+			tempX = (dx < 0.0f) ? Screen.width : -r.width;
 
 		v2OffScreenPosition.x = tempX;
 		v2OffScreenPosition.y = tempY;
