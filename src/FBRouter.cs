@@ -1344,6 +1344,7 @@ public class FBRouter : MonoBehaviour
 				else if ((p.Count == 1) && (p.ContainsKey("data")))
 				{
 					FBAchievements = (List<object>) p["data"];
+					bPublishAchievement = true;
 					foreach (object fbItem in FBAchievements)
 					{
 						Dictionary<string,object> dictFBA = (Dictionary<string,object>) fbItem;
