@@ -528,11 +528,17 @@ public class FBRouterOld : MonoBehaviour
             foreach (Datum dd in fbIncomingAppRquests.data)
             {
                 Debug.LogWarning("from " +  dd.from + " " + dd.data);
-                js = new JsonReader(dd.data);
-
-                sourceAppRequest = js.Deserialize<FBAppRequestUserData>();
+                sourceAppRequest = null;
+                if (!string.IsNullOrEmpty(dd.data))
+                {
+                    js = new JsonReader(dd.data);
+                    sourceAppRequest = js.Deserialize<FBAppRequestUserData>();
+                }
                 Inviter = dd.from;
-                Debug.LogWarning("source is " + sourceAppRequest.levelName);
+                if (sourceAppRequest != null)
+                {
+                    Debug.LogWarning("source is " + sourceAppRequest.levelName);
+                }
 
                 // now kill this credit
                 DeleteAppRequest(dd.id);
