@@ -29,6 +29,7 @@ public class FaceCamMgr : MonoBehaviour
 	public Texture2D Headshot(GameObject goAvatar) {
 
 		Texture2D faceTexture = null;
+		RenderTexture rt = null;
 
 
         SurrealNavAgent sunaviAvatar = null;
@@ -77,7 +78,7 @@ public class FaceCamMgr : MonoBehaviour
                     // Make the camera visible for our code
                     GetComponent<Camera>().enabled = true;
                     faceTexture = new Texture2D(iHeadShotWidth, iHeadShotHeight, TextureFormat.RGB24, false);
-                    RenderTexture rt = new RenderTexture(iHeadShotWidth, iHeadShotHeight, 24);
+                    rt = new RenderTexture(iHeadShotWidth, iHeadShotHeight, 24);
                     // link the rendertexture to the camera
                     GetComponent<Camera>().targetTexture = rt;
                     // Render the camera's view.
@@ -113,7 +114,21 @@ public class FaceCamMgr : MonoBehaviour
                 }
             }
         } catch {
-
+			if (rt != null)
+			{
+				Camera cam = GetComponent<Camera>();
+				if (cam.targetTexture == rt)
+					cam.targetTexture = null;
+				if (RenderTexture.active == rt)
+					RenderTexture.active = null;
+				DestroyImmediate(rt);
+				cam.enabled = false;
+			}
+			if (faceTexture != null)
+			{
+				DestroyImmediate(faceTexture);
+				faceTexture = null;
+			}
 		}	
 
 		return faceTexture;
