@@ -17,13 +17,13 @@ public class GameDescriptor
     public List<Team> Teams { get; set; }
 
     /// <summary>
-    /// Returns null while TeamTurnIndex is -1 or there are no teams. An index left past the end
-    /// after RemoveTeam is not checked and will throw.
+    /// Returns null while TeamTurnIndex is -1 or there are no teams, or when an index is left past
+    /// the end after RemoveTeam.
     /// </summary>
     public Team CurrentTeam()
     {
         Team t = null;
-        if (TeamTurnIndex > -1 && Teams != null && Teams.Count > 0)
+        if (TeamTurnIndex > -1 && Teams != null && Teams.Count > 0 && TeamTurnIndex < Teams.Count)
         {
             t = Teams[TeamTurnIndex];
         }
@@ -105,7 +105,7 @@ public class GameDescriptor
         public string CurrentTurn()
         {
             string CurrentPlayer = null;
-            if (CurrentPlayerIndex > -1 && teammates != null && teammates.Count > 0)
+            if (CurrentPlayerIndex > -1 && teammates != null && teammates.Count > 0 && CurrentPlayerIndex < teammates.Count)
             {
                 CurrentPlayer = teammates[CurrentPlayerIndex];
             }
