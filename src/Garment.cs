@@ -465,7 +465,7 @@ public class Garment
 				}
 				// Bottoms are dropped while a dress is worn. This check only happens when both
 				// codes are real, so a "*" scene keeps the bottoms.
-				if (bWearingDress && strDetailedName.Contains("bottom"))
+				if (bWearingDress && strDetailedName != null && strDetailedName.Contains("bottom"))
 				{
 					iGarmentDisabledReasons |= ciGarmentDisabledWrongDresscode;	// this layer and future ones will not be used				
 				}
@@ -523,9 +523,10 @@ public class Garment
 
 				if (strProperty == "name")
 				{
-					// The shader is looked up by the literal property key "name", not by that
-					// property's value.
-					Shader shade = Shader.Find(strProperty);			// will be "name" : "Diffuse Detail"
+					// The shader is looked up by the value of the "name" property.
+					string strShaderName = null;
+					json.Get(iMatNode, ref strShaderName, string.Empty);
+					Shader shade = Shader.Find(strShaderName);			// will be "name" : "Diffuse Detail"
 					mat = new Material(shade);							// a new object with the given properties, see below
 				}
 				else if (mat != null)
