@@ -264,8 +264,8 @@ public class GetServingPerson : MonoBehaviour
 					// are skipped.
 					if(ServingPersonsSeatsDictionary.ContainsKey(iInteractedSeat))
 					{
-						// A seat already held by this serving person is chosen first, but the loop
-						// below still replaces it with the first free seat by child order.
+						// A seat already held by this serving person is chosen first and kept by
+						// the loop below.
 						trServingPersonSeat = GameObject.Find(ServingPersonsSeatsDictionary[iInteractedSeat]).transform;
 					}
 				}
@@ -286,7 +286,7 @@ public class GetServingPerson : MonoBehaviour
 				string servingSeatName = GetPath(trSeat);
 				// Taken seats are compared by full path; if every seat is taken, the result stays
 				// null or keeps the serving person's own seat.
-				if(!servingPersonSeats.Contains(servingSeatName))
+				if(trServingPersonSeat == null && !servingPersonSeats.Contains(servingSeatName))
 				{
 					trServingPersonSeat = trSeat;
 					break;
@@ -395,14 +395,13 @@ public class GetServingPerson : MonoBehaviour
 			switch(Role)
 			{
 			case SurrealNPCRoleSelector.NPCRoles.Hairdresser:
-				// If every serving person is busy, the last one in the list is still chosen,
-				// because the variable is set before the check.
+				// If every serving person is busy, none is chosen.
 				foreach(Hairdresser hdresser in hairdressers)
 				{
-					hairdresser = hdresser;
 					// Stop with the first available hairhdresser.
-					if(hairdresser.sunaviCustomer == null)
+					if(hdresser.sunaviCustomer == null)
 					{
+						hairdresser = hdresser;
 						break;
 					}
 				}
@@ -410,10 +409,10 @@ public class GetServingPerson : MonoBehaviour
 			case SurrealNPCRoleSelector.NPCRoles.TattooArtist:
 				foreach(TattooArtist ttartist in tattooartists)
 				{
-					tattooartist = ttartist;
 					// Stop with the first available tattoo artist.
-					if(tattooartist.sunaviCustomer == null)
+					if(ttartist.sunaviCustomer == null)
 					{
+						tattooartist = ttartist;
 						break;
 					}
 				}
