@@ -25,12 +25,12 @@ public class HandCoordinator : Photon.MonoBehaviour
 
 	void Awake()
 	{
-        // The copy owned by this client is disabled, so its Update never looks up the
+        // The copy owned by this client stays enabled, so its Update looks up the
         // HandController.
         if (photonView.isMine == true)
         {
 
-            enabled = false;
+            enabled = true;
         }		
 	}
 
