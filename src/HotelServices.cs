@@ -424,13 +424,12 @@ public class HotelServices : MonoBehaviour
         else
         {
             sResult = w.text;
-            // The busy flag and the callback are reached only on a usable reply. On an empty,
-            // failed or brace-less reply bServerTalkInProgress stays true and RequestResults is
-            // never called.
-            Hotspot.bServerTalkInProgress = false;
-            if (RequestResults != null)
-                RequestResults.Invoke(sResult, string.Empty);
         }
+        // The busy flag is cleared and the callback is called after every reply. On an empty,
+        // failed or brace-less reply RequestResults receives an empty string.
+        Hotspot.bServerTalkInProgress = false;
+        if (RequestResults != null)
+            RequestResults.Invoke(sResult, string.Empty);
     }
 
     public static IEnumerator GetAvailableDemoChars(Hotspot.ServerRequestCompleted RequestResults, string Filter)
@@ -451,12 +450,12 @@ public class HotelServices : MonoBehaviour
         else
         {
             sResult = w.text;
-            // The same rule as GetBusyDemoChars applies: on failure the busy flag stays set and
-            // the callback is not invoked.
-            Hotspot.bServerTalkInProgress = false;
-            if (RequestResults != null)
-                RequestResults.Invoke(sResult, string.Empty);
         }
+        // The same rule as GetBusyDemoChars applies: on failure the busy flag is cleared and
+        // the callback receives an empty string.
+        Hotspot.bServerTalkInProgress = false;
+        if (RequestResults != null)
+            RequestResults.Invoke(sResult, string.Empty);
     }
 
     public static IEnumerator UpdatedAvailableDemoChars(string avi, string status)
