@@ -821,6 +821,10 @@ public class Hotspot : Photon.MonoBehaviour, ExitGames.Client.Photon.Chat.IChatC
         foreach (FBRouter.Friend fr in FBRouter.FBFriendsList.data) {
             lchannels.Add(fr.name);
         }
+        if (Hotspot.PhotonChatChannels != null)
+            lchannels.AddRange(Hotspot.PhotonChatChannels);
+        if (lchannels.Count > 0)
+            Hotspot.PhotonChatClient.Subscribe(lchannels.ToArray());
         return;
     }
 
@@ -1261,7 +1265,7 @@ public class Hotspot : Photon.MonoBehaviour, ExitGames.Client.Photon.Chat.IChatC
 
 
             }
-            else if (IsAvatarBusyForRoom(room))
+            if (room.name.EndsWith(sUniverse) && IsAvatarBusyForRoom(room))
             {
                 bAvailable = false;
                 break;
