@@ -182,8 +182,8 @@ public class Inventory : MonoBehaviour {
 			// then the avatar flag, and falls back to "m".
 			case "closet":
 			{
-				// Substring(0,1) throws if the gender is null.
-				if (FBRouter.FacebokIdentity.gender != string.Empty)
+				// Substring(0,1) runs only on a non-empty gender.
+				if (!string.IsNullOrEmpty(FBRouter.FacebokIdentity.gender))
 				{
 					sReturn = FBRouter.FacebokIdentity.gender.Substring(0,1).ToLower();
 				}
