@@ -402,7 +402,7 @@ public class MaterialManager {
 						//only the weird black tops need to be this gray, so I decide this is the best place to make that happend
 						if(!textile.IsStripe && textile.GetColor() == Color.white)
 						{
-							if(mat.mainTexture.name.Contains("top") || mat.mainTexture.name.Contains("bottom") || mat.mainTexture.name.Contains("shoe"))
+							if(null != mat.mainTexture && (mat.mainTexture.name.Contains("top") || mat.mainTexture.name.Contains("bottom") || mat.mainTexture.name.Contains("shoe")))
 							{
 								mat.color = new Color(.63f, .63f, .63f);
 							}
