@@ -1,4 +1,5 @@
 using UnityEngine;
+using System.Collections.Generic;
 
 public class Movement : MonoBehaviour
 {
@@ -37,6 +38,7 @@ public class Movement : MonoBehaviour
 	string strPendingExtractionAnimation		= string.Empty;
 	string strExtractionAnimation				= string.Empty;
 	AnimationEvent animEvent ;
+	AnimationClip clipAnimEvent ;
 	
 	System.Action				actionAnimationEventCallback ;
 	System.Action<float>		animationStartedCallback ;
@@ -319,9 +321,25 @@ public class Movement : MonoBehaviour
 
 			// may be NULL after this call step (so save state ordering!)
 			actionAnimationEventCallback = null;
+			if (clipAnimEvent != null)
+			{
+				RemoveAnimationEvent(clipAnimEvent, animEvent);
+				clipAnimEvent = null;
+			}
 
 			action();
 		}
+	}
+	
+	static void RemoveAnimationEvent(AnimationClip clip, AnimationEvent animEventOld)
+	{
+		List<AnimationEvent> listKept = new List<AnimationEvent>(clip.events);
+		int iIndex = listKept.FindIndex(e => e.functionName == animEventOld.functionName && e.time == animEventOld.time);
+		if (iIndex >= 0)
+		{
+			listKept.RemoveAt(iIndex);
+		}
+		clip.events = listKept.ToArray();
 	}
 	
 	void Awake()
@@ -353,15 +371,15 @@ public class Movement : MonoBehaviour
 		}
 		// Reads the array as x,z pairs. An odd trailing value is ignored, and i is capped at
 		// ciMaxWayPoints, so at most 10 pairs are stored.
+		iWayPoints				= 0 ;
 		for (int i = 0 ; i < afXZs.Length - 1 && i < ciMaxWayPoints ; i += 2)
 		{
 			av3WayPoints[iWayPoints++]	= new Vector3(afXZs[i], 0, afXZs[i + 1]) ;
 		}
 
-		// Setting iWayPoints back to 0 means FixedUpdate sees no further waypoints after the first
-		// one. iCurrentWayPoint is also left unchanged here.
-		iWayPoints				= 0 ;
-		v3Destination			= av3WayPoints[iWayPoints] ;
+		// The patrol starts again at the first stored waypoint.
+		iCurrentWayPoint		= 0 ;
+		v3Destination			= av3WayPoints[iCurrentWayPoint] ;
 		bHaveDestination		= true ;
 		bRepeating				= true ;
 	}
@@ -421,21 +439,23 @@ public class Movement : MonoBehaviour
 				{
 					animEvent = new AnimationEvent();
 				}
+				else if (clipAnimEvent != null)
+				{
+					RemoveAnimationEvent(clipAnimEvent, animEvent);
+				}
 				animEvent.functionName = "OnAnimationEvent";
 				animEvent.messageOptions = SendMessageOptions.RequireReceiver;
 				// Converts the frame number to seconds. For example, frame 15 of a 30 fps clip
 				// fires the event at 0.5 s.
 				animEvent.time = iFrame / anim.clip.frameRate;
 				// AddEvent attaches the event to the shared clip, so every object using that clip
-				// gets the event each time Goto is called.
+				// gets the event until it is removed.
 				anim.clip.AddEvent(animEvent);
+				clipAnimEvent = anim.clip;
 				
 				actionAnimationEventCallback = action;
 			}
-			if (onAnimationStarted != null)
-			{
-				animationStartedCallback	= onAnimationStarted;
-			}
+			animationStartedCallback	= onAnimationStarted;
 		}
 	}
 	
@@ -895,7 +915,9 @@ public class Movement : MonoBehaviour
 							if (animationStartedCallback != null)
 							{
 								AnimationState animState		= GetComponent<Animation>()[strDestAnimation] ;
-								animationStartedCallback(animState.clip.length);
+								System.Action<float> onStarted	= animationStartedCallback ;
+								animationStartedCallback		= null ;
+								onStarted(animState.clip.length);
 							}
 							GetComponent<Animation>().CrossFade(strDestAnimation) ;
 							if (strDestAnimation2 != string.Empty)

@@ -68,6 +68,7 @@ namespace UnityEngine
         public float length { get; set; } = 1f;
         public float frameRate = 60f;
         public void AddEvent(AnimationEvent evt) { eventList.Add(evt); }
+        public AnimationEvent[] events { get { return eventList.ToArray(); } set { eventList.Clear(); eventList.AddRange(value); } }
     }
 
     public class AnimationState
