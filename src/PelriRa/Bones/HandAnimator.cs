@@ -291,7 +291,7 @@ namespace PelriRa.Bones
             ArmState state = new ArmState();
             state.ElbowPos = elbowPos;
             state.HandPos = handPos;
-            state.HandRot = handRot;
+            state.HandRot = handTx.rotation;
             // Restarted on every new frame, so the drop timer counts from the most recent
             // tracking.
             state.Watch = Stopwatch.StartNew();
