@@ -16,11 +16,11 @@ namespace PelriRa.Bones
             var prePerp = pFullRot * pPerp;
             var preAxis = pAxis;
             var prePerpPostAxisPart = Vector3.Dot(prePerp, preAxis);
-            // A rotated perpendicular with no component along the axis gives identity. Otherwise
+            // A rotated perpendicular with no component along the axis is used as it is. Otherwise
             // the axis component is removed before the rotation is measured.
             if (prePerpPostAxisPart == 0)
             {
-                return Quaternion.identity;
+                return Quaternion.FromToRotation(pPerp, prePerp.normalized);
             }
             var postAxisPart = preAxis * prePerpPostAxisPart;
             var projPrePerp = prePerp - postAxisPart;
