@@ -153,7 +153,8 @@ namespace PelriRa.Head
       vFullBonePosDist = 0;
       // Link lengths are measured once from the rest pose; the sum is the full hips-to-head chain
       // length.
-      fMaxHeadEffectorHeight = headEffector.transform.position.y - transform.position.y;
+      if (headEffector != null)
+        fMaxHeadEffectorHeight = headEffector.transform.position.y - transform.position.y;
       foreach (var vBoneLink in vBoneLinkMap.Values) {
         vBoneLink.PosDiff = vBoneTxMap[vBoneLink.To].position - vBoneTxMap[vBoneLink.From].position;
         vBoneLink.PosDist = vBoneLink.PosDiff.magnitude;
