@@ -249,8 +249,8 @@ namespace PelriRa
 			}
 			if (bCharacterSelectionScene) {
 				StartCoroutine(HotelServices.GetAvailableDemoChars (DemoCharResults, "yes"));
-				// Start waits here until DemoCharResults sets bAvisLoaded. An empty reply never
-				// sets it.
+				// Start waits here until DemoCharResults sets bAvisLoaded. An empty reply also
+				// sets it, leaving avidic empty.
 				while(!bAvisLoaded)
 				{
 					yield return new WaitForSeconds(.1f);
@@ -276,7 +276,7 @@ namespace PelriRa
 					}
 					if (!MonoOrStereoCardboard.UserChoseCardboard()) {
 						GameObject.Find ("MasterCamDecider/CardboardMain").GetComponentInChildren<AudioListener> ().GetComponent<Camera> ().enabled = true;
-						CardboardHead cbhead = cpr.transform.parent.parent.GetComponentInChildren<CardboardHead> ();
+						CardboardHead cbhead = cpr != null ? cpr.transform.parent.parent.GetComponentInChildren<CardboardHead> () : null;
 						if (cbhead != null) {
 						}
 					}
@@ -413,8 +413,8 @@ namespace PelriRa
 				foreach (DemoRoomChar avi in ouravis.avis) {
 					this.avidic [avi.FuseChar] = avi;
 				}
-				bAvisLoaded = true;
 			}
+			bAvisLoaded = true;
 		}
 		void MakeActiveAndVisible(GameObject go, bool bActive)
 		{
@@ -439,6 +439,7 @@ namespace PelriRa
 				// hc comes from FindObjectOfType and is used without a null check, so a
 				// HandController must exist in any scene that scrolls avatars.
 				bool bLeapConnected = hc.IsConnected();
+				int iTries = 0;
 				while (iActualAviToUse == -1) {
 					if (bLeft) {
 						iCurrentAvatarCounter--;
@@ -456,9 +457,10 @@ namespace PelriRa
 					if (avidic != null && avidic.Count > 0) {
 						// Despite its name, iSkipAvi true means the avatar is taken. With no
 						// avatar data every avatar is taken. Otherwise an avatar is taken only if
-						// its name is absent from avidic, or if avidic holds exactly 10 entries. A
+						// its name is absent from avidic, if avidic holds exactly 10 entries, or
+						// once every avatar has been tried. A
 						// rejected avatar resets the index to -1 and the loop steps again.
-						iSkipAvi = !avidic.ContainsKey(SelectionAvatars [iActualAviToUse].name) || avidic.Count==10;
+						iSkipAvi = !avidic.ContainsKey(SelectionAvatars [iActualAviToUse].name) || avidic.Count==10 || ++iTries >= SelectionAvatars.Length;
 					} 
 					if (iSkipAvi) {
 						if (hcm != null && bLeapConnected) {
@@ -491,7 +493,7 @@ namespace PelriRa
 					}
 					// Deactivating and reactivating the hand controller object runs its OnDisable
 					// and OnEnable again, so it picks up the gender chosen by SleightOfHand.
-					if (bLeapConnected) {
+					if (hcm != null && bLeapConnected) {
 						hcm.gameObject.SetActive(false);
 						hcm.gameObject.SetActive(true);
 					}
