@@ -65,5 +65,6 @@ namespace UnityEngine
             foreach (Coroutine c in coroutines)
                 if (c.routine.GetType().Name.StartsWith("<" + methodName + ">")) c.done = true;
         }
+        public void StopCoroutine(Coroutine routine) { if (routine != null) routine.done = true; }
     }
 }

@@ -16,6 +16,8 @@ namespace PelriRa.Table
         ShareItem vShareItem;
         // Interface animation vars.
         float vAnimatedScale;
+        // Running scale animation, if any.
+        Coroutine vScaleAnim;
 
 
         public void Awake()
@@ -35,7 +37,8 @@ namespace PelriRa.Table
 
         public void Enable(bool pEnable, float pMilliseconds)
         {
-            StartCoroutine(DoScaleAnim(pEnable ? +1 : -1, pMilliseconds));
+            if (vScaleAnim != null) StopCoroutine(vScaleAnim);
+            vScaleAnim = StartCoroutine(DoScaleAnim(pEnable ? +1 : -1, pMilliseconds));
         }
 
 

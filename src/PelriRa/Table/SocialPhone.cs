@@ -10,6 +10,8 @@ namespace PelriRa.Table {
 	public class SocialPhone : MonoBehaviour {
 		
 		float vAnimatedScale = 0.0f;
+		// Running scale animation, if any.
+		Coroutine vScaleAnim;
 		public void Awake() {
 		}
 		
@@ -22,7 +24,8 @@ namespace PelriRa.Table {
 		/// zero, starting from whatever scale is current.
 		/// </summary>
 		public void Enable(bool pEnable,float pMilliseconds) {
-			StartCoroutine(DoScaleAnim(pEnable ? 1 : -1,pMilliseconds));
+			if (vScaleAnim != null) StopCoroutine(vScaleAnim);
+			vScaleAnim = StartCoroutine(DoScaleAnim(pEnable ? 1 : -1,pMilliseconds));
 		}
 		
 		
