@@ -29,6 +29,8 @@ namespace PelriRa.Table
         // Interface animation vars.
         float vAnimatedScroll;
         float vAnimatedScale;
+        // Running scale animation, if any.
+        Coroutine vScaleAnim;
 
         public float TransitionMilliseconds = 500;
         public float TransitionWidth = 0.5f;
@@ -38,6 +40,8 @@ namespace PelriRa.Table
         int iCurrentContactTexture;
 
         static Dictionary<string,int> ns; 
+
+        bool vBirdShown;
 
         public void Awake()
         {
@@ -68,7 +72,8 @@ namespace PelriRa.Table
 
         public void Enable(bool pEnable, float pMilliseconds)
         {
-            StartCoroutine(DoScaleAnim(pEnable ? +1 : -1, pMilliseconds));
+            if (vScaleAnim != null) StopCoroutine(vScaleAnim);
+            vScaleAnim = StartCoroutine(DoScaleAnim(pEnable ? +1 : -1, pMilliseconds));
         }
 
         public void ScrollOnce(int pDirection)
@@ -184,28 +189,29 @@ namespace PelriRa.Table
 
                 vItem.gameObject.SetActive(vVisible);
 
-                // The bird is shown only when the visible item being processed is the twitter
-                // icon.
-                if (vVisible && !Application.loadedLevelName.ToLower().Contains("selection") && twitterBirdParts != null && twitterBirdChirp != null && twitterIcon != null)
+                // The bird is shown only while the twitter icon item is visible.
+                if (twitterIcon == vItem.transform && !Application.loadedLevelName.ToLower().Contains("selection") && twitterBirdParts != null && twitterBirdChirp != null && twitterIcon != null)
                 {
                     // Twitter bird decide if currenly active twitter icon;
-                    bool vIsActiveItemMessageCase = twitterIcon == vItem.transform;
+                    bool vIsActiveItemMessageCase = vVisible;
 
 
                     foreach (Transform referencePart in twitterBirdParts)
                     {
                         if(referencePart.GetComponent<Renderer>() != null)
                             referencePart.GetComponent<Renderer>().enabled = vIsActiveItemMessageCase;
-
-                        if (vIsActiveItemMessageCase)
-                        {
-                            twitterBirdChirp.GetComponent<AudioSource>().Play();
-                        }
-                        else
-                        {
-                            twitterBirdChirp.GetComponent<AudioSource>().Pause();
-                        }
                     }
+
+                    if (vIsActiveItemMessageCase)
+                    {
+                        if (!vBirdShown)
+                            twitterBirdChirp.GetComponent<AudioSource>().Play();
+                    }
+                    else
+                    {
+                        twitterBirdChirp.GetComponent<AudioSource>().Pause();
+                    }
+                    vBirdShown = vIsActiveItemMessageCase;
                 }
 
                 // Do layout if visible.
