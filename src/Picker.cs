@@ -711,7 +711,7 @@ public class Picker
             }
             else 
             {
-            int     iItem = aiItems[iIndex];
+            int     iItem = aiItems[(bNoneOption && aColors == null) ? iIndex - 1 : iIndex];
                 if (iItem < 0)
                 {
                     iItem = -iItem - 1;
@@ -986,7 +986,7 @@ public class Picker
             }
             else 
             {
-            int     iItem = aiItems[iIndex];
+            int     iItem = aiItems[(bNoneOption && aColors == null) ? iIndex - 1 : iIndex];
                 if (iItem < 0)
                 {
                     iItem = -iItem - 1;
