@@ -134,7 +134,7 @@ public class RandomizeFacialMorphs : MonoBehaviour
     /// </summary>
     IEnumerator BrowsMover()
     {
-        float fWaitToMoveBrowse = UnityEngine.Random.Range(3.0f, 6.0f);
+        float fWaitToMoveBrowse = fTimetoWaitBetween = UnityEngine.Random.Range(3.0f, 6.0f);
         // With no renderer assigned, the coroutine ends at once and the face never changes.
         if (smrBlendParent != null)
         {
@@ -757,7 +757,7 @@ public class RandomizeFacialMorphs : MonoBehaviour
                     yield return 0;
                 }
 
-                fWaitToMoveBrowse = UnityEngine.Random.Range(3.0f, 6.0f);
+                fTimetoWaitBetween = fWaitToMoveBrowse = UnityEngine.Random.Range(3.0f, 6.0f);
             }
 
         }
