@@ -1,6 +1,7 @@
 using UnityEngine;
 using System;
 using System.Text.RegularExpressions;
+using System.Globalization;
 
 public class RollingBall {
 
@@ -67,11 +68,11 @@ public class RollingBall {
 	
     public static string EncodeFloat( float f ) {
 		// Keeps at most four decimals, so a round trip loses precision beyond 0.0001.
-		return f.ToString( "0.####" );
+		return f.ToString( "0.####", CultureInfo.InvariantCulture );
 	}
 	
 	public static float ParseFloat( string s ) {
-		return float.Parse( s );
+		return float.Parse( s, CultureInfo.InvariantCulture );
 	}
 	
     private string Encode() {
@@ -101,14 +102,14 @@ public class RollingBall {
                 number = Convert.ToInt32(g[1].Value);
                 status = (Status) Enum.Parse(typeof(Status), g[2].Value);
                 
-                float x = float.Parse(g[3].Value);
-                float y = float.Parse(g[4].Value);
-                float z = float.Parse(g[5].Value);
+                float x = float.Parse(g[3].Value, CultureInfo.InvariantCulture);
+                float y = float.Parse(g[4].Value, CultureInfo.InvariantCulture);
+                float z = float.Parse(g[5].Value, CultureInfo.InvariantCulture);
                 localPosition = new Vector3(x, y, z);
                 
-                float rotx = float.Parse(g[6].Value);
-                float roty = float.Parse(g[7].Value);
-                float rotz = float.Parse(g[8].Value);
+                float rotx = float.Parse(g[6].Value, CultureInfo.InvariantCulture);
+                float roty = float.Parse(g[7].Value, CultureInfo.InvariantCulture);
+                float rotz = float.Parse(g[8].Value, CultureInfo.InvariantCulture);
                 rotation.eulerAngles = new Vector3(rotx, roty, rotz);
             }
             catch(Exception e) {
