@@ -77,6 +77,11 @@ public class RoomStateLoader
 
         var gamesForTables = new System.Collections.Generic.Dictionary<string, BilliardGameState>();
 
+        if (roomObject.tableGameStates == null)
+        {
+            roomObject.tableGameStates = new System.Collections.Generic.Dictionary<string, BilliardGameState>();
+        }
+
         // Four tables per room; the keys run from billiardGame0 to billiardGame3.
         for (var tableId = 0; tableId < 4; tableId++)
         {
