@@ -115,9 +115,10 @@ namespace RootMotion.Demos {
 			if (handController != null && (leftHandy != null || rightHandy != null)) {
 				UpdateHandTarget(ik.solver.leftHandEffector, leftHandy, leftFingers, ik.solver.leftArmChain);
 				UpdateHandTarget(ik.solver.rightHandEffector, rightHandy, rightFingers, ik.solver.rightArmChain);
-			} else if (!bHandsChecked) {
-				// bHandsChecked is set only once the player object is reachable. Until then this
-				// branch, including the name searches below, runs every frame. With no
+			} else if (!bHandsChecked || null == leftHandy || null == rightHandy) {
+				// bHandsChecked is set only once the player object is reachable. Until then, and
+				// while no coordinator is found, this branch, including the name searches below,
+				// runs every frame. With no
 				// HandController under the player, the component disables itself.
 				if (null == handController && null != global::Hotspot.hotSunavi && null != global::Hotspot.hotSunavi.monoLocationManager && null != global::Hotspot.hotSunavi.monoLocationManager.GoOvrPlayer) {
 					bHandsChecked = true;
