@@ -245,11 +245,16 @@ public class Scores : MonoBehaviour
 		if (w.text != string.Empty) {
 			sReturn = w.text;
             L.i("Scores WS returned: " + sReturn);
-			HighScore hs = JsonReader.Deserialize<HighScore>(sReturn);
-			// Changing an entry in place bypasses the highScores setter, so the version is bumped
-			// by hand.
-			highScores[hs.Game] = hs;
-			highScoresVersion++;
+			try {
+				HighScore hs = JsonReader.Deserialize<HighScore>(sReturn);
+				// Changing an entry in place bypasses the highScores setter, so the version is bumped
+				// by hand.
+				highScores[hs.Game] = hs;
+				highScoresVersion++;
+			}
+			catch {
+				Debug.LogError("got error deserializing uploaded score reply " + sReturn + " at " + System.DateTime.Now);
+			}
 		}
 
 		Hotspot.bServerTalkInProgress = false;
