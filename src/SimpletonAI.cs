@@ -172,11 +172,11 @@ public class SimpletonAI : MonoBehaviour {
 			float fTimeAtStop = Random.Range(5.0f,15.0f);			
 			do
 			{
-				// Draws until a different waypoint comes up. With exactly one waypoint this loop
-				// never ends.
+				// Draws until a different waypoint comes up. With exactly one waypoint that one is
+				// reused.
 				iNewWayPoint = Random.Range(0,WayPoints.Count);
 				yield return 0;
-			}while(iNewWayPoint == iNextWayPoint);
+			}while((iNewWayPoint == iNextWayPoint) && (WayPoints.Count > 1));
 			iNextWayPoint = iNewWayPoint;
 			Vector3 randomDirection = Random.insideUnitSphere * 2.0f;
 			Vector3 vFinalPosition = Vector3.zero;
