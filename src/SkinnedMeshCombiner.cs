@@ -68,7 +68,7 @@ public class SkinnedMeshCombiner : MonoBehaviour {
         for (int index=0; index < bones.Count;index++){
             // Each bindpose is computed from the bone's current world pose relative to this
             // object. The skeleton must be in its bind pose when Start runs.
-            bindposes.Add(bones[index].worldToLocalMatrix * transform.worldToLocalMatrix);
+            bindposes.Add(bones[index].worldToLocalMatrix * transform.localToWorldMatrix);
         }
  
         SkinnedMeshRenderer r = gameObject.AddComponent<SkinnedMeshRenderer>();
@@ -91,8 +91,8 @@ public class SkinnedMeshCombiner : MonoBehaviour {
             atlasUvs[ui].x = Mathf.Lerp(uvs[vertexOffset].xMin,uvs[vertexOffset].xMax,meshUvs[ui].x);
             atlasUvs[ui].y = Mathf.Lerp(uvs[vertexOffset].yMin,uvs[vertexOffset].yMax,meshUvs[ui].y);
  
-            // Moves to the next rect once the vertex index passes the current mesh's vertex range.
-            if ( ui >= vertexCount[vertexOffset]+countOffset){
+            // Moves to the next rect once the next vertex index passes the current mesh's vertex range.
+            if ( ui + 1 >= vertexCount[vertexOffset]+countOffset){
                 countOffset+= vertexCount[vertexOffset];
                 vertexOffset++;
             }
