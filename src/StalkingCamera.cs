@@ -65,8 +65,8 @@ public class StalkingCamera : MonoBehaviour
 	{
 		if (tfTarget != null)
 		{
-			// Update uses the top of the bounds, unlike SetTarget, which uses their size.
-			fTargetHeight = tfTarget.gameObject.GetComponent<Renderer>().bounds.max.y;
+			// Update uses the size of the bounds, as SetTarget does.
+			fTargetHeight = tfTarget.gameObject.GetComponent<Renderer>().bounds.size.y;
 		}
 
 		float fScrollWheel = Input.GetAxis("Mouse ScrollWheel");
@@ -86,7 +86,7 @@ public class StalkingCamera : MonoBehaviour
 			if (fAngleWantedByUser != 0)
 			{
 				// Eases towards zero each frame; once it reaches zero the decay flag is cleared.
-				fAngleWantedByUser = Mathf.LerpAngle(fAngleWantedByUser, 0, Time.deltaTime);
+				fAngleWantedByUser = Mathf.MoveTowardsAngle(fAngleWantedByUser, 0, Mathf.Max(Mathf.Abs(Mathf.DeltaAngle(fAngleWantedByUser, 0)), 1f) * Time.deltaTime);
             }
 			else
 			{

@@ -625,6 +625,12 @@ namespace UnityEngine
             if (Math.Abs(target - current) <= maxDelta) return target;
             return current + Sign(target - current) * maxDelta;
         }
+
+        public static float MoveTowardsAngle(float current, float target, float maxDelta)
+        {
+            float d = DeltaAngle(current, target);
+            return -maxDelta < d && d < maxDelta ? target : MoveTowards(current, current + d, maxDelta);
+        }
     }
 
     public struct Color
