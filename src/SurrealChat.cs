@@ -582,9 +582,9 @@ public class SurrealChat
 
 	public bool IsOpen()
 	{
-		// Returns true only when the panel top is above the screen; the clamps in ManageChatInput
-		// keep fChatY at or above ciChatYMin.
-		return (fChatY < 0);
+		// Returns true when the panel top is within 1 pixel of ciChatYMin, the highest position the
+		// clamps in ManageChatInput allow; the eased move toward it stops within 1 pixel.
+		return (fChatY < ciChatYMin + 1.0f);
 	}
 
 	public int GetClosedHeight()
