@@ -716,6 +716,8 @@ public class SurrealLocationManager : MonoBehaviour
         NPCCrapsDealerTour.Clear();
         NPCPokerDealerTour.Clear();
         NPCRouletteDealerTour.Clear();
+        NPCHairdresserTour.Clear();
+        NPCTattooArtistTour.Clear();
         NPCPlayerTour.Clear();
 
         LocationsSurrealStart();
