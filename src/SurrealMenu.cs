@@ -326,7 +326,7 @@ public class SurrealMenu
 					iAccumY+= (iItemWidth*0.8f);
 					rFrame.y = (float)iAccumY * fVerticalPosition;
 					rIcon.y=rFrame.y+iFrameBorderWidth;
-					if(rFrame.y+rFrame.height>rBounds.height)
+					if(aiSubmenuCount[h]>0 && rFrame.y+rFrame.height>rBounds.height)
 						rBounds.height=rFrame.y+rFrame.height;
 					// Columns step 0.7*128=89.6 px leftward. A 3-icon row starts 179.2 px left of
 					// the rightmost slot and ends at the slot itself.
