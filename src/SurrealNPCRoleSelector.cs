@@ -196,7 +196,7 @@ public class SurrealNPCRoleSelector : MonoBehaviour {
 			if(!SNA.bIsStar){
 				///This is the part where the Avatar is set free into scene, on the way to the next waypoint.
 				NavMeshAgent NA = actor.go.GetComponent<NavMeshAgent>();
-				if(NA!=null){
+				if(NA!=null && NextWayPoint!=null){
 					// NextWayPoint is set only when waypoints or tour stops exist; with neither it
 					// stays null here.
 					NA.destination = NextWayPoint.position;
