@@ -60,9 +60,15 @@ public partial class SurrealNavAgent : MonoBehaviour {
     /// <param name="ColliderName"></param>
     public void ProcessDoorRequestNetworked(string ColliderName)
     {
-        // Find only searches this object's children by name or path, so the sender's collider name
-        // has to match a child of this avatar. An unknown name is silently ignored.
+        // The sender's collider name is looked up among this avatar's children first, then in the
+        // whole scene. An unknown name is silently ignored.
         Transform trDoor = transform.Find(ColliderName);
+        if (trDoor == null)
+        {
+            GameObject goDoor = GameObject.Find(ColliderName);
+            if (goDoor != null)
+                trDoor = goDoor.transform;
+        }
         if (trDoor != null)
             ProcessDoorRequest(trDoor, true);
     }
@@ -285,6 +291,8 @@ public partial class SurrealNavAgent : MonoBehaviour {
             Vector3 vTargetLocation = Vector3.zero;
             SurrealNavAgent sAvatar = (SurrealNavAgent)goSelectedAvatar.GetComponent<SurrealNavAgent>();
             Animator mAvatar = goSelectedAvatar.GetComponent<Animator>();
+            if (sAvatar == null || mAvatar == null)
+                return;
             // Closeness is measured before any move and is used further down to decide whether
             // this becomes the future interactor.
             bool bAdjacent = CloseEnoughForAction(animator, mAvatar);
