@@ -588,7 +588,9 @@ public partial class SurrealNavAgent : MonoBehaviour
 					}
 				}
 
-				if(trChild.name.ToLower() == "body"){
+				if(trChild.name == "Hair"){
+					// Hair materials are set in the branch above.
+				}else if(trChild.name.ToLower() == "body"){
 					foreach (Material matt in trChild.GetComponent<Renderer>().materials){
 						//multi material
 						if(matt.name.StartsWith("skin") || matt.name.Contains("Body_diffuse")){
@@ -673,6 +675,12 @@ public partial class SurrealNavAgent : MonoBehaviour
 				foreach (Transform trChild in HighlightedParts){
 					if(trChild == (Transform)null){
 						continue;
+					}else if(trChild.name == "Hair"){
+						foreach (Material matt in trChild.GetComponent<Renderer>().materials){
+							if(matt.name.Contains("Hair_diffuse")){
+								matt.shader = OldMatShaders["hair"];
+							}
+						}
 					}else if(trChild.name.ToLower() == "body"){
 						foreach (Material matt in trChild.GetComponent<Renderer>().materials){
 							//multi material
