@@ -113,11 +113,12 @@ public partial class SurrealNavAgent : MonoBehaviour
             else if (other.name.Contains("platform") && Surreal.menu.IsOpen() == false)
             {
                 // Relies on the elevator door sharing the platform's hierarchy path with
-                // "platform" replaced. Find is relative to this avatar, so if no such child exists
-                // the request receives null.
+                // "platform" replaced. The path is searched across the scene, so if no such object
+                // exists the request receives null.
                 string fullpath = GetPath(other.transform);
                 fullpath = fullpath.Replace("platform", "Door_elevator");
-                ProcessDoorRequest(this.transform.Find(fullpath), false);
+                GameObject goElevatorDoor = GameObject.Find(fullpath);
+                ProcessDoorRequest(goElevatorDoor != null ? goElevatorDoor.transform : null, false);
             }
             #endregion BodyTriggers
         }
