@@ -344,9 +344,11 @@ public partial class SurrealNavAgent : MonoBehaviour {
 						SetCurrentInteractor(relevantObject.transform);
 
 						// Make direction face the same wauy as the interactor - don't take a path
-						agent.Stop();
+						if (agent != null)
+							agent.Stop();
 						transform.rotation = relevantObject.rotation;
-						agent.Resume();
+						if (agent != null)
+							agent.Resume();
 					} else {
 						// a dealer or out of the union (i.e. NPC)
 						bInitialPositionIsSitting = false;
