@@ -651,7 +651,7 @@ public partial class SurrealNavAgent : MonoBehaviour
 				// eyes.
 				monoLocationManager.GoOvrPlayer.transform.position = vRealEye;
 
-				if (Camera.main != null)
+				if (Camera.main != null && headFollow.FollowProvider != null)
 					headFollow.FollowProvider.UpdateCenter(Quaternion.Inverse(transform.rotation) * Camera.main.transform.rotation);
 			#endregion
 		}
@@ -827,9 +827,11 @@ public partial class SurrealNavAgent : MonoBehaviour
 
 		if (headFollow != null && bInitialized == true && headFollow.FollowProvider == null)
 		{
-			// Find returns null if no follower exists for this avatar name, and the next line then
-			// throws.
+			// Find returns null if no follower exists for this avatar name; nothing is done until
+			// it exists.
 			UnityEngine.GameObject myremote = GameObject.Find("/SurrealRemoteOculusFollower_"+base.name);
+			if (myremote == null)
+				return;
 			
 			Vector3 vCharacterOnRealHeadsetTracker = myremote.transform.position;
 
