@@ -224,7 +224,7 @@ public partial class SurrealNavAgent : MonoBehaviour {
 
 	public IEnumerator AdjustAvatarAnglePriorToInteraction(bool bUseLocomotion, Transform interactingColliderTransform, Vector3 vDestinationRotation, ClientArrivalNotification clientArrivalFunc, object oUserData)
 	{
-		bTurningToTarget = true;
+		bTurningToTarget = (interactingColliderTransform != null || vDestinationRotation != Vector3.zero);
 
 		// When there is neither a target transform nor a rotation, nothing at all is done here.
 		if (interactingColliderTransform != null || vDestinationRotation != Vector3.zero)
@@ -688,6 +688,7 @@ public partial class SurrealNavAgent : MonoBehaviour {
 						}
 						else if (bResetNavigation)
 						{
+							bCircular = true;
 							NavRequests.Clear();
 							locomotion.Do(0f, 0f);
 							ResetNavAgentAndLocoParams(false);
@@ -746,6 +747,7 @@ public partial class SurrealNavAgent : MonoBehaviour {
 					{
 						if (bResetNavigation)
 						{
+							bCircular = true;
 							NavRequests.Clear();
 							locomotion.Do(0f, 0f);
 							ResetNavAgentAndLocoParams(false);
