@@ -77,7 +77,7 @@ public partial class SurrealNavAgent : MonoBehaviour
         animator.SetInteger("liedown", 0);
         animator.SetInteger("gym", 0);
         animator.SetInteger("serviceperson", 0);
-        animator.SetInteger("tattosit", 0);
+        animator.SetInteger("tattoosit", 0);
         // A paused animator would stay frozen in Idle, so it is resumed at normal speed.
         if (animator.speed == 0.0f) animator.speed = 1.0f;
     }
@@ -117,17 +117,17 @@ public partial class SurrealNavAgent : MonoBehaviour
         Vector3 vRightIK = animator.GetIKPosition(AvatarIKGoal.RightFoot);
         Vector3 vLeftIK = animator.GetIKPosition(AvatarIKGoal.LeftFoot);
         Vector3 vBody = animator.bodyPosition;
-        if (Physics.Raycast(vRightIK, -Vector3.up, out rightHit, (float) dwMask))
+        if (Physics.Raycast(vRightIK, -Vector3.up, out rightHit, Mathf.Infinity, dwMask))
         {
             bRightIKNearBottomStuff =
                 (rightHit.collider.gameObject.name.StartsWith("navmesh_pool_bottom"));
         }
-        if (Physics.Raycast(vLeftIK, -Vector3.up, out leftHit, (float) dwMask))
+        if (Physics.Raycast(vLeftIK, -Vector3.up, out leftHit, Mathf.Infinity, dwMask))
         {
             bLeftIKNearBottomStuff =
                 (leftHit.collider.gameObject.name.StartsWith("navmesh_pool_bottom"));
         }
-        if (Physics.Raycast(vBody, -Vector3.up, out bodyHit, (float) dwMask))
+        if (Physics.Raycast(vBody, -Vector3.up, out bodyHit, Mathf.Infinity, dwMask))
         {
             bBodyNearBottomStuff =
                 (bodyHit.collider.gameObject.name.StartsWith("navmesh_pool_bottom"));
@@ -707,7 +707,8 @@ public partial class SurrealNavAgent : MonoBehaviour
                                             animator.rootRotation);
                                         // Facing test: a rotation gap over 90 degrees counts as
                                         // roughly facing each other.
-                                        bOKForConversation = (diffAngle > 90) && (diffAngle < 270);
+                                        bOKForConversation = (diffAngle > 90) && (diffAngle < 270) &&
+                                            ((!bStandingOnly) || otherstate.IsTag("LocomotionComplete"));
                                     }
                                 }
                             }
