@@ -1170,7 +1170,7 @@ public class SurrealStoreRack : MonoBehaviour
                 pickerItems.AddOverlays(aiItemOverlays, t2dOverlayAtlas);
 				
 				pickerColors.Clear();
-				for (int ii = 0; ii < aItems[0].iMaterialCount; ii++)
+				for (int ii = 0; ii < MaxMaterialCount(); ii++)
                 {
                 	Picker picker = new Picker(0, (strRackName + ii + " colors"));
 		                if (picker != null)
@@ -1207,10 +1207,19 @@ public class SurrealStoreRack : MonoBehaviour
 			
 			bCanIWearTheseThings = ssri.CanStarWearThis;
 
-			// lCurrentColor has one slot after Start, so this only works for material index 0.
+			// lCurrentColor grows so it has a slot for the current material index.
+			while (lCurrentColor.Count <= ssri.iCurrentMaterial) lCurrentColor.Add(-1);
 			lCurrentColor[ssri.iCurrentMaterial] = ssri.CurrentColor;
         }
     }
+	
+	private int MaxMaterialCount() {
+		int iMax = 0;
+		foreach (SurrealStoreRackItem ssri in aItems) {
+			if (ssri != null && ssri.iMaterialCount > iMax) iMax = ssri.iMaterialCount;
+		}
+		return iMax;
+	}
 	
 	void ProceedToBuy(MessageBox.MessageBoxLevel mbLevel, string strKey, int iChoice, string EnteredText=null) {
 		// The box is closed before acting so a second charge attempt can open its own box.
