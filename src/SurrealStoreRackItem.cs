@@ -194,7 +194,7 @@ public class SurrealStoreRackItem
                     else if (type.EndsWith("2"))
                     {
                         index = 2;
-                        if (lCurrentColor.Count < 3)
+                        while (lCurrentColor.Count < 3)
                         {
                             lCurrentColor.Add(-1);
                         }
@@ -207,6 +207,10 @@ public class SurrealStoreRackItem
                     json.Get(mats, "c", ref color, string.Empty);
                     // Colours named under "mats" are added without a duplicate check, unlike those
                     // from "colors" below.
+                    while (aiColorIndices.Count <= index)
+                    {
+                        aiColorIndices.Add(new List<int>());
+                    }
                     aiColorIndices[index].Add(ss.AddStoreColor(color));
                     mats = json.GetNextSibling(mats);
                 }
@@ -259,7 +263,7 @@ public class SurrealStoreRackItem
                     else if (mat.EndsWith("2"))
                     {
                         matIndex = 2;
-                        if (lCurrentColor.Count < 3)
+                        while (lCurrentColor.Count < 3)
                         {
                             lCurrentColor.Add(-1);
                         }
@@ -525,7 +529,7 @@ public class SurrealStoreRackItem
 
     public Garment DyeTheGarment()
     {
-        if (lCurrentColor[iCurrentMaterial] >= 0 && lCurrentColor[iCurrentMaterial] < iColorCount)
+        if (lCurrentColor[iCurrentMaterial] >= 0 && lCurrentColor[iCurrentMaterial] < iColorCount && lCurrentColor[iCurrentMaterial] < aiColorIndices[iCurrentMaterial].Count)
         {
             // lCurrentColor holds a position in the active material's list, and that list entry is
             // the store colour index.
@@ -541,15 +545,15 @@ public class SurrealStoreRackItem
     /// </summary>
     public Garment DyeTheGarment(int iBaseColorIndex, int iDetail1ColorIndex = -1, int iDetail2ColorIndex = -1)
     {
-        if (iBaseColorIndex >= 0 && iBaseColorIndex < iColorCount)
+        if (iBaseColorIndex >= 0 && iBaseColorIndex < iColorCount && iBaseColorIndex < aiColorIndices[0].Count)
         {
             garment.SetTextile(0, ssrParent.store.GetTextile(aiColorIndices[0][iBaseColorIndex],0));
         }
-        if (iDetail1ColorIndex >= 0 && iDetail1ColorIndex < iColorCount)
+        if (iDetail1ColorIndex >= 0 && iDetail1ColorIndex < iColorCount && aiColorIndices.Count > 1 && iDetail1ColorIndex < aiColorIndices[1].Count)
         {
             garment.SetTextile(1, ssrParent.store.GetTextile(aiColorIndices[1][iDetail1ColorIndex],1));
         }
-        if (iDetail2ColorIndex >= 0 && iDetail2ColorIndex < iColorCount)
+        if (iDetail2ColorIndex >= 0 && iDetail2ColorIndex < iColorCount && aiColorIndices.Count > 2 && iDetail2ColorIndex < aiColorIndices[2].Count)
         {
             garment.SetTextile(2, ssrParent.store.GetTextile(aiColorIndices[2][iDetail2ColorIndex],2));
         }
@@ -562,15 +566,15 @@ public class SurrealStoreRackItem
     /// </summary>
     public Garment DyeTheSpecialGarment(Garment garmentNew,int iBaseColorIndex, int iDetail1ColorIndex = -1, int iDetail2ColorIndex = -1)
     {
-        if (iBaseColorIndex >= 0 && iBaseColorIndex < iColorCount)
+        if (iBaseColorIndex >= 0 && iBaseColorIndex < iColorCount && iBaseColorIndex < aiColorIndices[0].Count)
         {
             garmentNew.SetTextile(0, ssrParent.store.GetTextile(aiColorIndices[0][iBaseColorIndex], 0));
         }
-        if (iDetail1ColorIndex >= 0 && iDetail1ColorIndex < iColorCount)
+        if (iDetail1ColorIndex >= 0 && iDetail1ColorIndex < iColorCount && aiColorIndices.Count > 1 && iDetail1ColorIndex < aiColorIndices[1].Count)
         {
             garmentNew.SetTextile(1, ssrParent.store.GetTextile(aiColorIndices[1][iDetail1ColorIndex], 1));
         }
-        if (iDetail2ColorIndex >= 0 && iDetail2ColorIndex < iColorCount)
+        if (iDetail2ColorIndex >= 0 && iDetail2ColorIndex < iColorCount && aiColorIndices.Count > 2 && iDetail2ColorIndex < aiColorIndices[2].Count)
         {
             garmentNew.SetTextile(2, ssrParent.store.GetTextile(aiColorIndices[2][iDetail2ColorIndex], 2));
         }
@@ -579,7 +583,7 @@ public class SurrealStoreRackItem
 
     /// <summary>
     /// f is a fraction in [0,1) and anything else becomes 0. For example, 0.5 with 4 colours picks
-    /// index 2, and that index is used for every material layer.
+    /// index 2, and that index is used for every material layer that has that many colours.
     /// </summary>
     public void SelectAColor(float f)
     {
@@ -595,6 +599,10 @@ public class SurrealStoreRackItem
         }
         for (int i = 0; i < layers; ++i)
         {
+            if (i >= aiColorIndices.Count || index >= aiColorIndices[i].Count)
+            {
+                continue;
+            }
             int iColor = aiColorIndices[i][index];
             Textile t = ssrParent.store.GetTextile(iColor, i);
             garment.SetTextile(i, t);
@@ -607,7 +615,7 @@ public class SurrealStoreRackItem
     public int GetPrice(int i)
     {
         int iReturn = -1;
-        if(i >= 0 && i<aiPrices.Length)
+        if(aiPrices != null && i >= 0 && i<aiPrices.Length)
         {
             iReturn = aiPrices[i];
         }
