@@ -189,9 +189,9 @@ public class TVRemote : MonoBehaviour
     if (aiChoices != null) {
       Debug.LogWarning ("got " + iItemCount + " and " + aiChoices.Length);
       string sChoice = Channels [aiChoices [0]];
-      // Channel is assigned only for Facebook with fewer than 2 players in the room, so Facebook
-      // is allowed only when alone. Other choices leave Channel unchanged.
-      if (sChoice == "Facebook" && PhotonNetwork.room.playerCount < 2) {
+      // Facebook is assigned only with fewer than 2 players in the room, so Facebook is allowed
+      // only when alone. Other choices are always assigned.
+      if (sChoice != "Facebook" || PhotonNetwork.room.playerCount < 2) {
         // don't set if prohibited channel
 
         Channel = (sChoice == "Facebook" || PhotonNetwork.room.playerCount<2)? sChoice : "Ship";
