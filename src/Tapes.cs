@@ -3,6 +3,7 @@ using UnityEngine;
 using System.Collections;
 using System.Text.RegularExpressions;
 using System.Collections.Generic;
+using System.Globalization;
 
 public class Target  {        
     public float time;
@@ -40,13 +41,13 @@ public class Target  {
                     string s_u = m.Groups[8].Value;
                     string s_v = m.Groups[9].Value;
                     string s_w = m.Groups[10].Value;
-                    Vector3 pos = new Vector3(float.Parse(s_x), float.Parse(s_y), float.Parse(s_z));
-                    Vector3 lookat = new Vector3(float.Parse(s_u), float.Parse(s_v), float.Parse(s_w));
+                    Vector3 pos = new Vector3(float.Parse(s_x, CultureInfo.InvariantCulture), float.Parse(s_y, CultureInfo.InvariantCulture), float.Parse(s_z, CultureInfo.InvariantCulture));
+                    Vector3 lookat = new Vector3(float.Parse(s_u, CultureInfo.InvariantCulture), float.Parse(s_v, CultureInfo.InvariantCulture), float.Parse(s_w, CultureInfo.InvariantCulture));
                     
 
                     // The time is rebuilt as "seconds.fraction". For example, "03:2500" becomes
                     // 3.25.
-                    float time = float.Parse(s_s + "." + s_MS);
+                    float time = float.Parse(s_s + "." + s_MS, CultureInfo.InvariantCulture);
                     // This only parses if the captured character is an exact member name of
                     // BilliardGameState.Slot.
                     BilliardGameState.Slot slot = (BilliardGameState.Slot) Enum.Parse(typeof(BilliardGameState.Slot), player);
@@ -69,7 +70,7 @@ public class Target  {
             float decodedTime = target.time-((float)lowestInteger)/((float)100);
             // The dot becomes a colon so Decode's "(\d+):(\d+)" can split seconds from fraction.
             // Decode does not add lowestInteger back, so read-back times stay relative.
-            string timestring = decodedTime.ToString("00.0000");
+            string timestring = decodedTime.ToString("00.0000", CultureInfo.InvariantCulture);
             return string.Format("[{0,10}] Player.{1}  {2}",
             timestring.Replace(".", ":"),
             target.player.ToString(),
