@@ -34,9 +34,9 @@ public static class TestDebug {
 	/// </summary>
 	public static void LogWarning(object message, Object context) {
 		bool passedFilter = false;
-		// The cast throws when message is not a string; a null message passes the cast but throws
+		// Non-string messages are filtered by their text; a null message throws
 		// at ToLower when prefixes are set.
-		var messageStr = (string)message;
+		var messageStr = message != null ? message.ToString() : null;
 		if (IncludedPrefixes.Count == 0) {
 			passedFilter = true;
 		} else {
