@@ -3,6 +3,7 @@
 // the hall's table 1 (a BilliardTable, as BilliardTables makes it), and the shooter's TurnEventsRecorder hears the pockets
 // and contacts the way BilliardBoss passes them on. Table 1 sits at x = 5; positions below are the table's own (x along
 // its length, the kitchen at +x).
+using System.Globalization;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -239,6 +240,30 @@ namespace Program.Tests
             Assert.InRange(white.z, -0.6f, -0.3f);
             Assert.Equal(new[] { "Ann" }, hall.State.players.Select(p => p.name));
             Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
+        public void BallPositionsSurviveACommaDecimalLocale()
+        {
+            // A player whose machine writes decimals with a comma (German, French...): the ball placed stays where it was put.
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            var comma = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+            comma.NumberFormat.NumberDecimalSeparator = ",";
+            CultureInfo.CurrentCulture = comma;
+            try
+            {
+                var hall = new Hall();
+                hall.Start(BilliardGameState.GameType.eightball, withBob: false);
+                hall.PlaceWhite("Ann", 0.8f, 0.25f);
+                Vector3 white = hall.State.balls[0].localPosition;
+                Assert.InRange(white.x, 0.79f, 0.81f);
+                Assert.InRange(white.z, 0.24f, 0.26f);
+                Assert.Empty(Engine.Errors);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
     }
 }
