@@ -204,6 +204,21 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void CastlingMovesOnlyItsOwnRookAndEndsWhenTheRookIsTaken()
+        {
+            var state = new ChessGameState();
+            state.SetBoardState("4k3/8/8/8/8/8/8/4K2R w K - 0 1");
+            Assert.Contains(Cell("g1"), state.getMoveTargets(Cell("e1")));    // castling shown among the king's moves
+            state.ProcessMove("e1f1", "");                                    // then an ordinary king step
+            Assert.Equal("4k3/8/8/8/8/8/8/5K1R b - - 1 1", state.getBoardState());
+
+            state.SetBoardState("4k3/8/8/8/8/8/6b1/4K2R b K - 0 1");
+            state.ProcessMove("g2h1", "");                                    // the rook is taken on its corner
+            state.ProcessMove("e1g1", "");
+            Assert.Equal("4k3/8/8/8/8/8/8/4K2b w - - 0 2", state.getBoardState());
+        }
+
+        [Fact]
         public void TheGameEndsAtMateStalemateThreefoldRepetitionAndFiftyMoves()
         {
             var state = new ChessGameState(true);
