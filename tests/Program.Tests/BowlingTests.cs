@@ -265,6 +265,19 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void AMatchReachingThisClientBeforeTheFirstPlayersAvatarStillStartsTheLane()
+        {
+            var lane = new Lane();
+            // tester2's client has started a match against tester1 at this lane; his avatar has not arrived here yet.
+            var card = new BowlingScoreCard("LaneActivator_1", "tester2", "tester1") { UpdatedBy = "tester2" };
+            PhotonNetwork.room.SetCustomProperties(new ExitGames.Client.Photon.Hashtable { { PhotonNetwork.room.name + ".PinSetter_1", JsonFx.Json.JsonWriter.Serialize(card) } });
+            lane.Game.Do("wait 30");
+            Assert.True(lane.Activator.GetComponent<BowlingAlleyActivator>().bLaneActivated);
+            Assert.NotNull(GameObject.Find("/Avatars/tester1").GetComponent<SurrealNavAgent>().CurrentGameExitHandler);
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
         public void TheLoserOfAMatchMayAskForARematch()
         {
             var lane = new Lane();
