@@ -133,6 +133,19 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void AfterAnAreaFailsToLoadTheNextTravelStillLoadsItsScene()
+        {
+            var game = Started();
+            var loader = Object.FindObjectOfType<AssetBundleLoader>();
+            loader.StartCoroutine(AssetBundleLoader.LoadLevel("nosuchdeck", 0f, null));
+            Assert.True(game.Until(() => game.Screen.Contains("Label \"Unable to load nosuchdeck\""), 500));
+            game.Do("click OK");
+
+            loader.StartCoroutine(AssetBundleLoader.LoadLevel("elitedeck", 0f, null));
+            WaitFor(game, "elitedeck");
+        }
+
+        [Fact]
         public void WithoutTheBundleVersionsTheStartGoesOnWithoutItsProgressBar()
         {
             var screens = new List<string>();
