@@ -117,6 +117,25 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void AServerErrorOnTheDemoCharactersOrAnUploadedScoreEndsTheServerTalk()
+        {
+            var game = new Game("leaderboards");
+            GameServer.AnswerWith("GetAvailableDemoChars", 500, "Server was unable to process request.");
+            GameServer.AnswerWith("UpdateScore", 500, "Server was unable to process request.");
+            string demoChars = null;
+
+            // As the avatar selection menu asks, then waits for the answer.
+            Run(game, HotelServices.GetAvailableDemoChars((result, args) => demoChars = result, "yes"));
+            Assert.Equal(string.Empty, demoChars);
+            Assert.False(Hotspot.bServerTalkInProgress);
+
+            Scores.UploadScore(Scores.Game.billiards, Scores.Category.eightball, Played(("anna", Scores.ScoreType.Wins)));
+            game.Do("wait 5");
+            Assert.Contains("UpdateScore", Endpoints());
+            Assert.False(Hotspot.bServerTalkInProgress);
+        }
+
+        [Fact]
         public void TheLobbyBoardListsWhoIsPlayingInTheHall()
         {
             var game = new Game("leaderboards");
