@@ -46,6 +46,18 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void AnAvatarWithTwoTattoosInOneLayerIsBuilt()
+        {
+            // A layer may hold a list of garments (Actor.AssembleAvatar reads one per entry), which AvatarDetail has no list for.
+            var game = new Game("avatars");
+            string json = Scenes.AvatarJson("tess", "female").Replace("\"tattoo\":{\"t\":\"0\"}", "\"tattoo\":[{\"t\":\"0\"},{\"t\":\"0\"}]");
+            Actor tess = Surreal.OnNewActor(json);
+            Assert.Equal("tess", tess.go.name);
+            Assert.Equal(3, tess.alistGarments[0].Count);   // skin and the two tattoos
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
         public void DemoCharacterGetsRandomFaceAndOutfit()
         {
             var game = new Game("avatars");
