@@ -212,6 +212,41 @@ namespace Program.Tests
             Assert.Empty(Engine.Errors);
         }
 
+        // With one's own menu open (its corner tapped; four rows), a tap on the deck at the right edge below its last row walks
+        // there: the menu's bounds used to grow over its empty rows, down to near the bottom of the screen, and kept the tap.
+        [Fact]
+        public void ATapBelowTheOpenMenuStillWalks()
+        {
+            var game = Deck();
+            SurrealNavAgent star = Hotspot.hotSunavi;
+            game.Do(Tap(star.transform.position + Vector3.up));
+            game.Do("wait 30");
+            game.Do("tap 1240 60");
+            game.Do("wait 60");
+            Assert.True(Surreal.menu.IsOpen());
+            Vector3 start = star.transform.position;
+            game.Do("tap 1200 700");
+            game.Do("wait 100");
+            Assert.True(Flat(star.transform.position, start) > 1f);
+            Assert.Empty(Engine.Errors);
+        }
+
+        // Lying on the tattoo couch, a tap on the deck gets the player up and walking there (getting up used to clear a
+        // misspelt parameter, so he stayed lying).
+        [Fact]
+        public void ATapGetsThePlayerUpFromTheTattooCouch()
+        {
+            var game = Deck();
+            SurrealNavAgent star = Hotspot.hotSunavi;
+            star.MakeTattooMove(SurrealNavAgent.TattooSit.tattooonback, null);
+            game.Do("wait 10");
+            game.Do(Tap(new Vector3(3f, 0f, 3f)));
+            game.Do("wait 300");
+            Assert.Equal(0, star.animator.GetInteger("tattoosit"));
+            Assert.True(Flat(star.transform.position, new Vector3(3f, 0f, 3f)) < 0.3f);
+            Assert.Empty(Engine.Errors);
+        }
+
         // Two people are close enough for a two-person expression when both stand (or both sit) within 2.8 m.
         [Fact]
         public void TwoPersonExpressionsNeedBothCloseAndAlike()
