@@ -241,12 +241,13 @@ namespace Program.Tests
             Assert.Empty(Engine.Errors);
         }
     
-        /// <summary>tester1 takes table 1, Bob3 (with his avatar, as the Player's join brings him) joins, and tester1's break is
-        /// over (a miss, as her client sends it): Bob3's turn.</summary>
-        static PhotonPlayer BobsTurn(Hall hall)
+        /// <summary>tester1 takes table 1, Bob3 (with his avatar, as the Player's join brings him, unless withAvatar is false) joins,
+        /// and tester1's break is over (a miss, as her client sends it): Bob3's turn.</summary>
+        static PhotonPlayer BobsTurn(Hall hall, bool withAvatar = true)
         {
             PhotonPlayer bob = PhotonNetwork.AddRemotePlayer("Bob3");
-            bob.SetCustomProperties(new ExitGames.Client.Photon.Hashtable { { "avi", global::Player.Scenes.AvatarJson("Bob3", "female") } });
+            if (withAvatar)
+                bob.SetCustomProperties(new ExitGames.Client.Photon.Hashtable { { "avi", global::Player.Scenes.AvatarJson("Bob3", "female") } });
             hall.Take("Eight-Ball");
             hall.From(bob, "OnRPC_SendBilliardClientOp", 1, "Bob3", "tryToJoinGame");
             hall.Click("Allow");
@@ -378,6 +379,50 @@ namespace Program.Tests
             Assert.Equal(3, challenged.threeballChallenge.challengerShotCount);
             // Taken in once: the start-up deleted it.
             Assert.Empty(FB.StandIn.AppRequests.Single().To);
+            Assert.Empty(Engine.Errors);
+        }
+
+        // The aim line ends at the first ball on it, not at a farther one that comes first in the balls' order.
+        [Fact]
+        public void TheAimLineEndsAtTheNearestBall()
+        {
+            var hall = new Hall();
+            hall.Take("Eight-Ball");
+            hall.Game.Do("drag 640 400 904 436 10");
+            hall.Game.Do("tap 1231 671");
+            hall.Game.Do("wait 300");
+            var tables = (BilliardTables)typeof(GameBoss).GetField("billiardTables", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(hall.Boss);
+            BilliardTable table = tables.billiardBoss.GetBilliardTable();
+            Vector3 white = table.GetBallPosition(0);
+            Vector3 aim = Vector3.ProjectOnPlane(GameObject.Find("CueForceOrigin").transform.forward, Vector3.up).normalized;
+            table.PlaceBall(2, white + aim * 0.6f);
+            table.PlaceBall(9, white + aim * 0.3f);
+            hall.Game.Do("wait 1");
+            Vector3 near = table.GetBallPosition(9);
+            Transform line = GameObject.Find("AimLine1").transform;
+            Vector3[] corners = line.GetComponent<MeshFilter>().mesh.vertices;
+            Vector3 end = line.position + (corners[2] + corners[3]) / 2f;
+            Assert.True(Vector3.ProjectOnPlane(near - end, Vector3.up).magnitude < 0.05f);
+            Assert.Empty(Engine.Errors);
+        }
+
+        // A remote player whose avatar isn't there (still loading) shoots: the walk never ends, so the shot is played when the
+        // walk times out (10 s).
+        [Fact]
+        public void AShotWhoseAvatarCannotWalkIsPlayedAfterTheTimeout()
+        {
+            var hall = new Hall();
+            PhotonPlayer bob = BobsTurn(hall, false);
+            hall.Op(bob, BilliardClientOperation.whiteballPlacement, new BilliardsWhiteballPlacement(hall.State().step, new Vector3(0.8f, 0f, 0f)).Encode());
+            Transform white = Object.FindObjectsOfType<Transform>().First(t => t.name == "CueBall" && Mathf.Abs(t.position.x - 5f) < 2f);
+            Vector3 still = white.position;
+            hall.From(bob, "OnRPC_SendActorDestination", 1, (byte)2, new Vector3(1.5f, 0f, 0f), Vector3.left,
+                new BilliardActorAnimation(SurrealNavAgent.BilliardMoves.blrd_shooting1).Encode(), "regularShot", hall.State().step,
+                Vector3.left, Vector2.zero, "female");
+            hall.Game.Do("wait " + (int)(5f / Engine.FrameTime));
+            Assert.Equal(still, white.position);
+            hall.Game.Do("wait " + (int)(6f / Engine.FrameTime));
+            Assert.NotEqual(still, white.position);
             Assert.Empty(Engine.Errors);
         }
     }
