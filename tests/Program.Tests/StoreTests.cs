@@ -114,6 +114,28 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void GarmentsInTwoPartsAreStockedAndBrowsedTo()
+        {
+            var game = new Game("storebristolfashion");
+            // The Chinos on the table come in two parts (base and detail, "mats"), the detail in two colours, and so does a
+            // Shirt hung next to the Polo.
+            string file = ((TextAsset)Engine.Resources["bundle0/Storebristolfashion"]).text;
+            Func<string, string> twoParts = item => item.Replace("\"colors\":[",
+                "\"mats\":[{\"n\":\"base\",\"c\":\"#ffffff\"},{\"n\":\"detail1\",\"c\":\"#202020\"}],\"colors\":[{\"c\":\"#404040\",\"p\":25,\"mat\":\"detail1\"},");
+            string polo = Regex.Match(file, "\\{\"name\":\"Polo\".*?\\]\\}").Value;
+            string chinos = Regex.Match(file, "\\{\"name\":\"Chinos\".*?\\]\\}").Value;
+            file = file.Replace(polo, polo + "," + twoParts(polo.Replace("\"Polo\"", "\"Shirt\""))).Replace(chinos, twoParts(chinos));
+            Engine.Resources["bundle0/Storebristolfashion"] = new TextAsset(file);
+            Browse(game);
+            Assert.Empty(Engine.Errors);   // the table is stocked with the Chinos in their colours
+
+            Rect item = Images(game, "thumb_selected").OrderByDescending(r => r.width).First();
+            game.Do(Tap(item, item.width / 2f + 20f));
+            game.Do("wait 5");
+            Assert.Empty(Engine.Errors);   // the Shirt's two rows of colours are drawn
+        }
+
+        [Fact]
         public void BuyMoreRealsBuysReals()
         {
             Game game = AtTheTopRack();
