@@ -339,62 +339,61 @@ public class Actor
 	private static void BuildLayerControls()
 	{
 		TextAsset textAsset = (TextAsset)Resources.Load("json/AvatarLayerDefinitions");
-		string text = textAsset.text;
 		int nodeIndex = 0;
-		Json json = new Json(text);
+		Json json = new Json(textAsset.text);
 		if (json.Get("avatar.node()", ref nodeIndex))
 		{
-			int childCount = json.GetChildCount(nodeIndex);
-			if (childCount > 0)
+			int iGroupCount = json.GetChildCount(nodeIndex);
+			if (iGroupCount > 0)
 			{
-				int num = 0;
-				ActorLayerGroup[] array = new ActorLayerGroup[childCount];
+				int iLayerCount = 0;
+				ActorLayerGroup[] aNewGroups = new ActorLayerGroup[iGroupCount];
 				nodeIndex = json.GetFirstChild(nodeIndex);
-				for (int i = 0; i < childCount; i++)
+				for (int i = 0; i < iGroupCount; i++)
 				{
 					ActorLayerGroup actorLayerGroup = new ActorLayerGroup(json, nodeIndex);
 					int nodeLayers = 0;
 					if (json.FindChild(nodeIndex, "layers", ref nodeLayers))
 					{
-						int childCount2 = json.GetChildCount(nodeLayers);
-						if (childCount2 > 0)
+						int iGroupLayerCount = json.GetChildCount(nodeLayers);
+						if (iGroupLayerCount > 0)
 						{
-							// num is the global index of this group's first layer. It only
+							// iLayerCount is the global index of this group's first layer. It only
 							// advances for groups that have layers.
-							actorLayerGroup.SetChildren(num, childCount2, nodeLayers);
-							num += childCount2;
-							array[i] = actorLayerGroup;
+							actorLayerGroup.SetChildren(iLayerCount, iGroupLayerCount, nodeLayers);
+							iLayerCount += iGroupLayerCount;
+							aNewGroups[i] = actorLayerGroup;
 						}
 					}
 					nodeIndex = json.GetNextSibling(nodeIndex);
 				}
 				// The static tables are assigned only if at least one layer was defined.
-				if (num > 0)
+				if (iLayerCount > 0)
 				{
-					int num2 = 0;
-					ActorLayer[] array2 = new ActorLayer[num];
-					for (int j = 0; j < array.Length; j++)
+					int iLayer = 0;
+					ActorLayer[] aNewLayers = new ActorLayer[iLayerCount];
+					for (int j = 0; j < aNewGroups.Length; j++)
 					{
-						nodeIndex = json.GetFirstChild(array[j].NodeLayers);
+						nodeIndex = json.GetFirstChild(aNewGroups[j].NodeLayers);
 						while (json.NodeIsValid(nodeIndex))
 						{
 							// The layer's own index, its group and its group index are all fixed
 							// here. Garment.Layer refers to this index.
-							array2[num2] = new ActorLayer(num2, array[j], j, json, nodeIndex);
-							array[j].AddChildName(array2[num2++].Name);
+							aNewLayers[iLayer] = new ActorLayer(iLayer, aNewGroups[j], j, json, nodeIndex);
+							aNewGroups[j].AddChildName(aNewLayers[iLayer++].Name);
 							nodeIndex = json.GetNextSibling(nodeIndex);
 						}
 					}
-					aLayerGroups = array;
-					aLayers = array2;
+					aLayerGroups = aNewGroups;
+					aLayers = aNewLayers;
 				}
 				// This runs only after every group knows its child names, so group names in the
 				// obscuring lists can be swapped for the layers they contain.
-				for (int k = 0; k < num; k++)
+				for (int k = 0; k < iLayerCount; k++)
 				{
 					if (aLayers[k].IsCoverable)
 					{
-						for (int l = 0; l < array.Length; l++)
+						for (int l = 0; l < aNewGroups.Length; l++)
 						{
 							aLayerGroups[l].ReplaceMeWithMyChildren(ref aLayers[k].strOtherLayersThatObscure);
 						}
