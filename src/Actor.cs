@@ -424,20 +424,19 @@ public class Actor
 	/// </summary>
 	public void TryItOn(Garment garmentNew, bool bPutOn = false, bool bAlreadyOnActor = false)
 	{
-		bool flag = false;
-		bool flag2 = false;
+		bool bReplacingDress = false;
 		int layer = garmentNew.Layer;
 		if (layer >= 0 && layer < aLayers.Length)
 		{
-			int num = -1;
-			int num2 = -1;
-			int num3 = 0;
+			int iInsertAt = -1;
+			int iDressIndex = -1;
+			int iIndexInGroup = 0;
 			ActorLayer actorLayer = aLayers[layer];
 			string strOtherLayersThatObscure = actorLayer.strOtherLayersThatObscure;
 			bool isStackable = actorLayer.IsStackable;
 			bool isCoverable = actorLayer.IsCoverable;
 			int parentNumber = actorLayer.ParentNumber;
-			List<Garment> list = alistGarments[parentNumber];
+			List<Garment> listGroup = alistGarments[parentNumber];
 			for (int i = 0; i < alistGarments.Length; i++)
 			{
 				for (int j = 0; j < alistGarments[i].Count; j++)
@@ -453,14 +452,14 @@ public class Actor
 						}
 						if (bPutOn)
 						{
-							num = j;
+							iInsertAt = j;
 						}
-						// Swapping a dress for a garment that is not a dress sets flag, which
-						// re-enables bottoms that a dress had disabled before. A garment of texture
-						// "0" (none, as no tattoo) has no detailed name.
+						// Swapping a dress for a garment that is not a dress sets bReplacingDress,
+						// which re-enables bottoms that a dress had disabled before. A garment of
+						// texture "0" (none, as no tattoo) has no detailed name.
 						if (garment.strDetailedName != null && garment.strDetailedName.Contains("dress") && !garmentNew.strDetailedName.Contains("dress"))
 						{
-							flag = true;
+							bReplacingDress = true;
 						}
 					}
 					else if (garmentNew.strDetailedName != null)
@@ -475,7 +474,7 @@ public class Actor
 						}
 						else if (garmentNew.strName.ToLower().Contains("bottom"))
 						{
-							if (flag)
+							if (bReplacingDress)
 							{
 								garment.ClearStatus(2);
 							}
@@ -483,7 +482,7 @@ public class Actor
 							{
 								// A bottom put over a dress remembers the dress's index so it can
 								// be replaced by defaultTop.
-								num2 = j;
+								iDressIndex = j;
 							}
 						}
 					}
@@ -493,69 +492,69 @@ public class Actor
 					}
 					// When previewing, the insert point is the first garment in the same group
 					// with a higher layer. This keeps the list sorted: for layers [1,3,5] and a
-					// new layer 4, num is 2.
-					if (num < 0 && parentNumber == i && garment.Layer > layer && !bPutOn)
+					// new layer 4, iInsertAt is 2.
+					if (iInsertAt < 0 && parentNumber == i && garment.Layer > layer && !bPutOn)
 					{
-						num = num3;
+						iInsertAt = iIndexInGroup;
 					}
 					if (!bPutOn)
 					{
-						num3++;
+						iIndexInGroup++;
 					}
 				}
-				num3 = 0;
+				iIndexInGroup = 0;
 			}
-			if (num < 0)
+			if (iInsertAt < 0)
 			{
 				// No later layer was found, so the garment is appended.
-				num = list.Count;
+				iInsertAt = listGroup.Count;
 			}
 			if (!bPutOn)
 			{
 				garmentNew.TryingItOn();
-				if (num >= list.Count)
+				if (iInsertAt >= listGroup.Count)
 				{
-					list.Add(garmentNew);
+					listGroup.Add(garmentNew);
 				}
 				else
 				{
-					list.Insert(num, garmentNew);
+					listGroup.Insert(iInsertAt, garmentNew);
 				}
 			}
-			else if (num >= 0)
+			else if (iInsertAt >= 0)
 			{
-				if (num >= list.Count)
+				if (iInsertAt >= listGroup.Count)
 				{
-					list.Add(garmentNew);
+					listGroup.Add(garmentNew);
 				}
 				else if (isStackable)
 				{
-					list.Insert(num, garmentNew);
+					listGroup.Insert(iInsertAt, garmentNew);
 				}
 				else
 				{
 					// On a non-stackable layer, putting a garment on overwrites the existing
-					// garment at num instead of adding a second one.
-					list[num] = garmentNew;
+					// garment at iInsertAt instead of adding a second one.
+					listGroup[iInsertAt] = garmentNew;
 				}
-				// A copy is iterated because garments are removed from list inside the loop.
-				List<Garment> list2 = new List<Garment>(list);
+				// A copy is iterated because garments are removed from listGroup inside the loop.
+				List<Garment> listCopy = new List<Garment>(listGroup);
 				// Putting on this specific tattoo removes every other tattoo in the group, along
 				// with unnamed garments on the same layer.
 				if (garmentNew.strDetailedName == "body_shared_tattoo0")
 				{
-					foreach (Garment item in list2)
+					foreach (Garment garmentOther in listCopy)
 					{
-						if (item.strDetailedName != null)
+						if (garmentOther.strDetailedName != null)
 						{
-							if (item.strDetailedName.Contains("tattoo") && item.strDetailedName != "body_shared_tattoo0")
+							if (garmentOther.strDetailedName.Contains("tattoo") && garmentOther.strDetailedName != "body_shared_tattoo0")
 							{
-								list.Remove(item);
+								listGroup.Remove(garmentOther);
 							}
 						}
-						else if (item.Layer == garmentNew.Layer && garmentNew != item)
+						else if (garmentOther.Layer == garmentNew.Layer && garmentNew != garmentOther)
 						{
-							list.Remove(item);
+							listGroup.Remove(garmentOther);
 						}
 					}
 				}
@@ -564,9 +563,9 @@ public class Actor
 					garmentNew.PutItBackTheWayItWas();
 				}
 			}
-			if (num2 >= 0)
+			if (iDressIndex >= 0)
 			{
-				list[num2] = defaultTop;
+				listGroup[iDressIndex] = defaultTop;
 			}
 			// "*" is passed as the dress code. The last argument marks the pass as a try-on when
 			// only previewing.
