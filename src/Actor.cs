@@ -579,50 +579,49 @@ public class Actor
 	/// </summary>
 	public void TakeItOff()
 	{
-		Garment garment = null;
+		Garment garmentOff = null;
 		for (int i = 0; i < alistGarments.Length; i++)
 		{
-			foreach (Garment item in alistGarments[i])
+			foreach (Garment garment in alistGarments[i])
 			{
-				if (item.PutItBackTheWayItWas())
+				if (garment.PutItBackTheWayItWas())
 				{
-					garment = item;
+					garmentOff = garment;
 				}
 			}
 		}
-		if (garment != null)
+		if (garmentOff != null)
 		{
-			int parentNumber = aLayers[garment.Layer].ParentNumber;
-			List<Garment> list = alistGarments[parentNumber];
-			list.Remove(garment);
+			int parentNumber = aLayers[garmentOff.Layer].ParentNumber;
+			alistGarments[parentNumber].Remove(garmentOff);
 		}
 		DressAvatar(go, Surreal.SceneDressCode);
 	}
 
 	public void CreateLabel(GameObject goAvatar)
 	{
-		GameObject gameObject = GameObject.CreatePrimitive(PrimitiveType.Cube);
-		if (gameObject != null)
+		GameObject goLabel = GameObject.CreatePrimitive(PrimitiveType.Cube);
+		if (goLabel != null)
 		{
-			gameObject.GetComponent<Renderer>().enabled = false;
-			gameObject.GetComponent<Collider>().enabled = false;
-			string name = goAvatar.name;
+			goLabel.GetComponent<Renderer>().enabled = false;
+			goLabel.GetComponent<Collider>().enabled = false;
+			string strName = goAvatar.name;
 			// The label object takes its name from the avatar. The cube only carries the GUIText,
 			// so its renderer and collider are disabled.
-			gameObject.name = "label" + name;
-			GUIText gUIText = (GUIText)gameObject.AddComponent(typeof(GUIText));
-			gUIText.anchor = TextAnchor.UpperCenter;
-			gUIText.alignment = TextAlignment.Center;
-			gUIText.font = Surreal.fontMain;
-			gUIText.fontSize = 20;
-			gUIText.text = name;
-			LabelManager labelManager = gameObject.AddComponent<LabelManager>();
+			goLabel.name = "label" + strName;
+			GUIText gtLabel = (GUIText)goLabel.AddComponent(typeof(GUIText));
+			gtLabel.anchor = TextAnchor.UpperCenter;
+			gtLabel.alignment = TextAlignment.Center;
+			gtLabel.font = Surreal.fontMain;
+			gtLabel.fontSize = 20;
+			gtLabel.text = strName;
+			LabelManager labelManager = goLabel.AddComponent<LabelManager>();
 			labelManager.target = goAvatar.transform;
 			labelManager.offset.y = 2.2f;
-			labelManager.gt = gUIText;
+			labelManager.gt = gtLabel;
 			// Parented to the main camera. LabelManager positions the label 2.2 units above the
 			// target.
-			gameObject.transform.parent = Camera.main.transform;
+			goLabel.transform.parent = Camera.main.transform;
 		}
 	}
 
@@ -638,9 +637,9 @@ public class Actor
 	private void SetObjectLayer(GameObject go, int iLayer)
 	{
 		go.layer = iLayer;
-		foreach (Transform item in go.transform)
+		foreach (Transform trChild in go.transform)
 		{
-			SetObjectLayer(item.gameObject, iLayer);
+			SetObjectLayer(trChild.gameObject, iLayer);
 		}
 	}
 
