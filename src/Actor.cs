@@ -667,31 +667,31 @@ public class Actor
 
 	private GameObject[] PrepareAvatarPets(GameObject goPlayer)
 	{
-		List<GameObject> list = new List<GameObject>();
+		List<GameObject> listPets = new List<GameObject>();
 		if (goPlayer != null && goPlayer.name == "suzie")
 		{
-			string text = "bundle0/pets/dino";
-			text = "bundle0/pets/dragon";
-			GameObject gameObject = (GameObject)Surreal.ResourcesLoad(text);
-			if (gameObject != null)
+			string strPetPath = "bundle0/pets/dino";
+			strPetPath = "bundle0/pets/dragon";
+			GameObject goPetPrefab = (GameObject)Surreal.ResourcesLoad(strPetPath);
+			if (goPetPrefab != null)
 			{
-				GameObject gameObject2 = UnityEngine.Object.Instantiate(gameObject);
-				if (gameObject2 != null)
+				GameObject goPet = UnityEngine.Object.Instantiate(goPetPrefab);
+				if (goPet != null)
 				{
-					if (text.ToLower().Contains("dragon"))
+					if (strPetPath.ToLower().Contains("dragon"))
 					{
-						DragonFollowOwner dragonFollowOwner = gameObject2.AddComponent<DragonFollowOwner>();
+						DragonFollowOwner dragonFollowOwner = goPet.AddComponent<DragonFollowOwner>();
 						if (dragonFollowOwner != null)
 						{
 							dragonFollowOwner.goOwner = goPlayer;
 						}
 					}
-					else if (text.ToLower().Contains("dino"))
+					else if (strPetPath.ToLower().Contains("dino"))
 					{
-						FollowHumanForSmallDinos followHumanForSmallDinos = gameObject2.GetComponent<FollowHumanForSmallDinos>();
+						FollowHumanForSmallDinos followHumanForSmallDinos = goPet.GetComponent<FollowHumanForSmallDinos>();
 						if (followHumanForSmallDinos == null)
 						{
-							followHumanForSmallDinos = gameObject2.AddComponent<FollowHumanForSmallDinos>();
+							followHumanForSmallDinos = goPet.AddComponent<FollowHumanForSmallDinos>();
 						}
 						if (followHumanForSmallDinos != null)
 						{
@@ -699,11 +699,11 @@ public class Actor
 							followHumanForSmallDinos.TargetObj = goPlayer.transform;
 						}
 					}
-					list.Add(gameObject2);
+					listPets.Add(goPet);
 				}
 			}
 		}
-		return list.ToArray();
+		return listPets.ToArray();
 	}
 
 	private GameObject PrepareAvatar(string strPrefab)
@@ -727,65 +727,65 @@ public class Actor
 		// The prefab name always ends in "_highpoly_fbx". For example, with no prefab given, a
 		// female avatar loads "bundle0/characters/female_highpoly_fbx".
 		strPrefab += "_highpoly_fbx";
-		GameObject original = (GameObject)Surreal.ResourcesLoad(strPrefab);
-		return UnityEngine.Object.Instantiate(original);
+		GameObject goPrefab = (GameObject)Surreal.ResourcesLoad(strPrefab);
+		return UnityEngine.Object.Instantiate(goPrefab);
 	}
 
 	private GameObject PrepareFuseAvatar(AvatarDetails.AvatarDetail avi)
 	{
-		string text = "democharacters/prefabs/" + avi.gender;
+		string strPrefabPath = "democharacters/prefabs/" + avi.gender;
 		// A heritage of the form "a-b" selects the prefab folder "b". With no "-", the avatar name
 		// is used.
-		string[] array = avi.heritage.Split('-');
-		if (array.Length < 2)
+		string[] astrHeritage = avi.heritage.Split('-');
+		if (astrHeritage.Length < 2)
 		{
-			text = text + "/" + avi.name;
+			strPrefabPath = strPrefabPath + "/" + avi.name;
 		}
 		else
 		{
-			text = text + "/" + array[1];
+			strPrefabPath = strPrefabPath + "/" + astrHeritage[1];
 		}
-		GameObject gameObject = GameObject.Find("AvatarCache");
-		GameObject gameObject2 = null;
-		GameObject original = null;
-		if (gameObject != null)
+		GameObject goCache = GameObject.Find("AvatarCache");
+		GameObject goAvatar = null;
+		GameObject goPrefab = null;
+		if (goCache != null)
 		{
 			// A cached instance is reused in place of loading the prefab, and its Animator is
 			// re-enabled.
-			Transform transform = gameObject.transform.Find(avi.name);
-			if (transform != null)
+			Transform trCached = goCache.transform.Find(avi.name);
+			if (trCached != null)
 			{
-				foreach (Animator item in gameObject.GetComponent<AvatarCache>().OurCachedAvis)
+				foreach (Animator animator in goCache.GetComponent<AvatarCache>().OurCachedAvis)
 				{
-					if (item.name == avi.name)
+					if (animator.name == avi.name)
 					{
-						item.enabled = true;
+						animator.enabled = true;
 						break;
 					}
 				}
-				gameObject2 = transform.gameObject;
+				goAvatar = trCached.gameObject;
 			}
 		}
-		if (gameObject2 == null)
+		if (goAvatar == null)
 		{
-			original = (GameObject)Surreal.ResourcesLoad(text);
+			goPrefab = (GameObject)Surreal.ResourcesLoad(strPrefabPath);
 		}
 		FullBodyBipedIK fullBodyBipedIK = null;
 		FBBIKLeapMotion fBBIKLeapMotion = null;
-		if (original == null)
+		if (goPrefab == null)
 		{
-			if (gameObject2 != null)
+			if (goAvatar != null)
 			{
 			}
 		}
 		else
 		{
-			gameObject2 = UnityEngine.Object.Instantiate(original);
+			goAvatar = UnityEngine.Object.Instantiate(goPrefab);
 		}
-		if (gameObject2 != null)
+		if (goAvatar != null)
 		{
-			fullBodyBipedIK = gameObject2.GetComponent<HeadFollow>().fbb;
-			fBBIKLeapMotion = gameObject2.GetComponent<HeadFollow>().fbleap;
+			fullBodyBipedIK = goAvatar.GetComponent<HeadFollow>().fbb;
+			fBBIKLeapMotion = goAvatar.GetComponent<HeadFollow>().fbleap;
 			if (fullBodyBipedIK != null)
 			{
 				fullBodyBipedIK.enabled = true;
@@ -799,11 +799,11 @@ public class Actor
 			}
 		}
 		// The Leap Motion IK is switched off for avatars that are not tracked.
-		if (!avi.bTracked && gameObject2 != null && fBBIKLeapMotion != null)
+		if (!avi.bTracked && goAvatar != null && fBBIKLeapMotion != null)
 		{
 			fBBIKLeapMotion.enabled = false;
 		}
-		return gameObject2;
+		return goAvatar;
 	}
 
 	public GameObject AssembleAvatar(string strAvatarName, Json json, AvatarDetails.AvatarDetail avi, bool bIsStar)
