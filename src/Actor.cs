@@ -808,12 +808,12 @@ public class Actor
 
 	public GameObject AssembleAvatar(string strAvatarName, Json json, AvatarDetails.AvatarDetail avi, bool bIsStar)
 	{
-		GameObject gameObject = null;
+		GameObject goAvatar = null;
 		// For the star with a Fuse avatar selected, PreselectedVRAvi picks the model. When it is
 		// empty, a default is chosen by TestUserGenderStatic.
 		if (bIsStar && AssetLoaderOptions.FuseAvatarSelected)
 		{
-			string text = avi.name;
+			string strJsonName = avi.name;
 			avi.name = Actor.PreselectedVRAvi;
 			if (avi.name == string.Empty)
 			{
@@ -832,22 +832,22 @@ public class Actor
 			{
 				avi.gender = AssetLoaderOptions.TestUserGenderStatic;
 			}
-			gameObject = PrepareFuseAvatar(avi);
-			if (gameObject != null)
+			goAvatar = PrepareFuseAvatar(avi);
+			if (goAvatar != null)
 			{
 				Debug.LogError("AVATAR LOADED SUCCESSFULLY");
 				// The GameObject keeps the JSON name unless a model was preselected.
-				gameObject.name = ((Actor.PreselectedVRAvi == string.Empty) ? text : avi.name);
+				goAvatar.name = ((Actor.PreselectedVRAvi == string.Empty) ? strJsonName : avi.name);
 			}
 		}
 		else if (!avi.heritage.Contains("fuse"))
 		{
-			gameObject = PrepareAvatar(json.Get("prefab", string.Empty));
+			goAvatar = PrepareAvatar(json.Get("prefab", string.Empty));
 			if (strAvatarName == string.Empty)
 			{
 				strAvatarName = ((!(strGender == "male")) ? "JaneDoe" : "JohnDoe");
 			}
-			gameObject.name = strAvatarName;
+			goAvatar.name = strAvatarName;
 			// Each slider fills two slots: negatives go to the first index and positives to the
 			// second. For example, facemorph -40 sets afHeadMorph[5]=40, and 60 sets
 			// afHeadMorph[4]=60.
@@ -860,39 +860,39 @@ public class Actor
 			{
 				ExtractMorphRange(json, "sexualmorph", ref afBodyMorph, 3u);
 			}
-			string text2 = json.Get("heritage", string.Empty);
-			if (bUseSafetyDefaults && text2 == string.Empty)
+			string strHeritage = json.Get("heritage", string.Empty);
+			if (bUseSafetyDefaults && strHeritage == string.Empty)
 			{
-				text2 = "base";
+				strHeritage = "base";
 			}
 			// Heritage morphs are applied after the slider values and before the meshes are
 			// updated.
-			Morph.MorphForHeritageChange(text2, ref afHeadMorph);
-			Morph.UpdateObjectMorph(gameObject, "head", afHeadMorph);
-			Morph.UpdateObjectMorph(gameObject, "body", afBodyMorph);
-			GameObject gameObject2 = gameObject.transform.Find("head").gameObject;
+			Morph.MorphForHeritageChange(strHeritage, ref afHeadMorph);
+			Morph.UpdateObjectMorph(goAvatar, "head", afHeadMorph);
+			Morph.UpdateObjectMorph(goAvatar, "body", afBodyMorph);
+			GameObject goHead = goAvatar.transform.Find("head").gameObject;
 			if (IsTheStar && SurrealLocationManager.IsOculusPresent())
 			{
-				gameObject2.GetComponent<Renderer>().enabled = false;
+				goHead.GetComponent<Renderer>().enabled = false;
 			}
-			int nodeIndex = 0;
-			json.Get("complexion", ref nodeIndex);
+			int iComplexion = 0;
+			json.Get("complexion", ref iComplexion);
 			// Complexion values outside 1..6 fall back to 2.
-			if (bUseSafetyDefaults && (nodeIndex < 1 || nodeIndex > 6))
+			if (bUseSafetyDefaults && (iComplexion < 1 || iComplexion > 6))
 			{
-				nodeIndex = 2;
+				iComplexion = 2;
 			}
 			iMaxLayersDefined = 0;
 			for (int i = 0; i < aLayerGroups.Length; i++)
 			{
 				iMaxLayersDefined += aLayerGroups[i].iChildren;
 			}
-			int nodeIndex2 = 0;
-			AddEyes(gameObject, json);
-			AddPairedFacialFeatures(gameObject, "teeth", "teeth_upper", "teeth_lower", new UnityEngine.Color(1f, 0.949f, 0.902f));
+			int iNodeGroup = 0;
+			AddEyes(goAvatar, json);
+			AddPairedFacialFeatures(goAvatar, "teeth", "teeth_upper", "teeth_lower", new UnityEngine.Color(1f, 0.949f, 0.902f));
 			for (int i = 0; i < aLayerGroups.Length; i++)
 			{
-				if (!json.FindChild(0, aLayerGroups[i].JsonPath, ref nodeIndex2))
+				if (!json.FindChild(0, aLayerGroups[i].JsonPath, ref iNodeGroup))
 				{
 					continue;
 				}
@@ -900,33 +900,32 @@ public class Actor
 				// BuildLayerControls.
 				for (int j = aLayerGroups[i].iFirstChild; j <= aLayerGroups[i].iLastChild; j++)
 				{
-					int nodeIndex3 = 0;
+					int iNodeLayer = 0;
 					// A scalar node holds one garment. An array (type 4) holds one garment per
 					// child. Types 5-7 hold none.
-					int num = 1;
-					if (json.FindChild(nodeIndex2, aLayers[j].JsonPath, ref nodeIndex3))
+					int iGarments = 1;
+					if (json.FindChild(iNodeGroup, aLayers[j].JsonPath, ref iNodeLayer))
 					{
-						int type = json.GetType(nodeIndex3);
-						switch (type)
+						switch (json.GetType(iNodeLayer))
 						{
 							case 4:
-								num = json.GetChildCount(nodeIndex3);
-								nodeIndex3 = json.GetFirstChild(nodeIndex3);
+								iGarments = json.GetChildCount(iNodeLayer);
+								iNodeLayer = json.GetFirstChild(iNodeLayer);
 								break;
 							case 5:
 							case 6:
 							case 7:
-								num = 0;
+								iGarments = 0;
 								break;
 						}
-						// The pre-decrement runs the body num times. For example, an array of 3
-						// adds three garments, and the loop stops early if a sibling is invalid.
-						while (--num >= 0 && json.NodeIsValid(nodeIndex3))
+						// The pre-decrement runs the body iGarments times. For example, an array of
+						// 3 adds three garments, and the loop stops early if a sibling is invalid.
+						while (--iGarments >= 0 && json.NodeIsValid(iNodeLayer))
 						{
-							alistGarments[i].Add(new Garment(json, nodeIndex3, aLayers[j], strGender));
-							if (num > 0)
+							alistGarments[i].Add(new Garment(json, iNodeLayer, aLayers[j], strGender));
+							if (iGarments > 0)
 							{
-								nodeIndex3 = json.GetNextSibling(nodeIndex3);
+								iNodeLayer = json.GetNextSibling(iNodeLayer);
 							}
 						}
 					}
@@ -935,26 +934,26 @@ public class Actor
 		}
 		else
 		{
-			gameObject = PrepareFuseAvatar(avi);
-			if (gameObject)
+			goAvatar = PrepareFuseAvatar(avi);
+			if (goAvatar)
 			{
-				gameObject.name = avi.name;
+				goAvatar.name = avi.name;
 			}
 		}
-		if (gameObject != null)
+		if (goAvatar != null)
 		{
 			// Every object in the avatar is put on layer 12. SetAppearance puts newly woven meshes
 			// there too.
-			SetObjectLayer(gameObject, 12);
-			gameObject.transform.position = new Vector3(gameObject.transform.position.x, gameObject.transform.position.y - 0.2f, gameObject.transform.position.z);
-			gameObject.transform.position = new Vector3(gameObject.transform.position.x, gameObject.transform.position.y + 0.2f, gameObject.transform.position.z);
+			SetObjectLayer(goAvatar, 12);
+			goAvatar.transform.position = new Vector3(goAvatar.transform.position.x, goAvatar.transform.position.y - 0.2f, goAvatar.transform.position.z);
+			goAvatar.transform.position = new Vector3(goAvatar.transform.position.x, goAvatar.transform.position.y + 0.2f, goAvatar.transform.position.z);
 			string t_gender=this.Gender;
 			if (this.Gender != avi.gender) {
 				t_gender = avi.gender;	
 			}
 			// avi.gender takes precedence over the gender parsed from the JSON.
-			AssetBundleLoader.SetAnimatorController(gameObject, t_gender, avi.heritage.Contains("fuse") || (bIsStar && AssetLoaderOptions.FuseAvatarSelected));
-			scriptMovement = gameObject.GetComponent<SurrealNavAgent>();
+			AssetBundleLoader.SetAnimatorController(goAvatar, t_gender, avi.heritage.Contains("fuse") || (bIsStar && AssetLoaderOptions.FuseAvatarSelected));
+			scriptMovement = goAvatar.GetComponent<SurrealNavAgent>();
 			if (scriptMovement != null)
 			{
 				scriptMovement.bIsStar = IsTheStar;
@@ -969,11 +968,11 @@ public class Actor
 			// Fuse avatars are never dressed with garments.
 			if (!avi.heritage.Contains("fuse") && (!bIsStar || !AssetLoaderOptions.FuseAvatarSelected))
 			{
-				DressAvatar(gameObject, Surreal.SceneDressCode);
+				DressAvatar(goAvatar, Surreal.SceneDressCode);
 			}
-			PrepareAvatarPets(gameObject);
+			PrepareAvatarPets(goAvatar);
 		}
-		return gameObject;
+		return goAvatar;
 	}
 
 	/// <summary>
