@@ -982,97 +982,95 @@ public class Actor
 	/// </summary>
 	public bool DressAvatar(GameObject goAvatar, string strTempDressCode, bool bTryingOn = false)
 	{
-		bool result = true;
 		bWaitingForABundle = false;
 		LastDressCode = strTempDressCode;
 		for (int i = 0; i < aLayerGroups.Length; i++)
 		{
-			List<Garment> list = alistGarments[i];
+			List<Garment> listGroup = alistGarments[i];
 
 			if (aLayerGroups[i].UsesMeshes)
 			{
-				bool flag = false;
-				foreach (Garment item in list)
+				bool bHasDress = false;
+				foreach (Garment garment in listGroup)
 				{
-					item.CheckGarmentMeetsDresscode(strTempDressCode);
-					if (item.IsDress)
+					garment.CheckGarmentMeetsDresscode(strTempDressCode);
+					if (garment.IsDress)
 					{
-						flag = true;
+						bHasDress = true;
 					}
-					SetAppearance(goAvatar, aLayerGroups[i].Name, item, afBodyMorph, 0, bTryingOn);
-					if (item.WaitingForBundle)
+					SetAppearance(goAvatar, aLayerGroups[i].Name, garment, afBodyMorph, 0, bTryingOn);
+					if (garment.WaitingForBundle)
 					{
 						bWaitingForABundle = true;
 					}
 				}
 				// When any garment is a dress, clothing is checked again with the dress flag so
 				// that conflicting pieces update.
-				if (flag)
+				if (bHasDress)
 				{
-					foreach (Garment item2 in list)
+					foreach (Garment garment in listGroup)
 					{
-						if (item2.IsClothing)
+						if (garment.IsClothing)
 						{
-							item2.CheckGarmentMeetsDresscode(strTempDressCode, flag);
-							SetAppearance(goAvatar, aLayerGroups[i].Name, item2, afBodyMorph, 0, bTryingOn);
+							garment.CheckGarmentMeetsDresscode(strTempDressCode, bHasDress);
+							SetAppearance(goAvatar, aLayerGroups[i].Name, garment, afBodyMorph, 0, bTryingOn);
 						}
 					}
 				}
-				Transform transform = goAvatar.transform.FindChild(aLayerGroups[i].JsonPath);
-				if (transform != null)
+				Transform trGroup = goAvatar.transform.FindChild(aLayerGroups[i].JsonPath);
+				if (trGroup != null)
 				{
 					// Any child mesh whose name does not start with some garment's strName is
 					// deactivated.
-					foreach (Transform item3 in transform)
+					foreach (Transform trMesh in trGroup)
 					{
-						bool flag2 = false;
-						foreach (Garment item4 in list)
+						bool bMatched = false;
+						foreach (Garment garment in listGroup)
 						{
-							if (item3.name.StartsWith(item4.strName))
+							if (trMesh.name.StartsWith(garment.strName))
 							{
-								flag2 = true;
+								bMatched = true;
 							}
 							else
 							{
 							}
 						}
-						if (!flag2)
+						if (!bMatched)
 						{
-							item3.gameObject.SetActive(false);
+							trMesh.gameObject.SetActive(false);
 						}
 					}
 				}
 				continue;
 			}
-			int num = 0;
-			foreach (Garment item5 in list)
+			int iReady = 0;
+			foreach (Garment garment in listGroup)
 			{
-				item5.CheckGarmentMeetsDresscode(strTempDressCode);
-				if (item5.ReadyToWear)
+				garment.CheckGarmentMeetsDresscode(strTempDressCode);
+				if (garment.ReadyToWear)
 				{
-					num++;
+					iReady++;
 				}
-				if (item5.WaitingForBundle)
+				if (garment.WaitingForBundle)
 				{
 					bWaitingForABundle = true;
 				}
 			}
-			UnityEngine.Material[] array = new UnityEngine.Material[num];
-			int num2 = 0;
-			foreach (Garment item6 in list)
+			UnityEngine.Material[] aMaterials = new UnityEngine.Material[iReady];
+			int iMaterial = 0;
+			foreach (Garment garment in listGroup)
 			{
-				if (item6.ReadyToWear)
+				if (garment.ReadyToWear)
 				{
-					UnityEngine.Material[] array2 = item6.WeaveTheGarment();
-					foreach (UnityEngine.Material material in array2)
+					foreach (UnityEngine.Material material in garment.WeaveTheGarment())
 					{
-						array[num2++] = material;
+						aMaterials[iMaterial++] = material;
 					}
 				}
 			}
-			goAvatar.transform.FindChild(aLayerGroups[i].JsonPath).gameObject.GetComponent<Renderer>().materials = array;
+			goAvatar.transform.FindChild(aLayerGroups[i].JsonPath).gameObject.GetComponent<Renderer>().materials = aMaterials;
 		}
-		return result;
+		return true;
 	}
 
 	public bool DressAvatar(int iBundle)
@@ -1082,7 +1080,6 @@ public class Actor
 
 	public bool DressAvatar(GameObject goAvatar, int iBundle)
 	{
-		bool result = true;
 		// Does nothing unless an earlier pass left a garment waiting. The flag is recomputed from
 		// the garments that are still waiting.
 		if (bWaitingForABundle)
@@ -1090,16 +1087,16 @@ public class Actor
 			bWaitingForABundle = false;
 			for (int i = 0; i < aLayerGroups.Length; i++)
 			{
-				List<Garment> list = alistGarments[i];
+				List<Garment> listGroup = alistGarments[i];
 				if (aLayerGroups[i].UsesMeshes)
 				{
-					foreach (Garment item in list)
+					foreach (Garment garment in listGroup)
 					{
-						if (item.NeedThisBundle(iBundle))
+						if (garment.NeedThisBundle(iBundle))
 						{
-							SetAppearance(goAvatar, aLayerGroups[i].Name, item, afBodyMorph, iBundle);
+							SetAppearance(goAvatar, aLayerGroups[i].Name, garment, afBodyMorph, iBundle);
 						}
-						if (item.WaitingForBundle)
+						if (garment.WaitingForBundle)
 						{
 							bWaitingForABundle = true;
 						}
@@ -1107,47 +1104,46 @@ public class Actor
 				}
 				else
 				{
-					int num = 0;
-					bool flag = false;
-					foreach (Garment item2 in list)
+					int iReady = 0;
+					bool bNeedsThisBundle = false;
+					foreach (Garment garment in listGroup)
 					{
-						if (item2.NeedThisBundle(iBundle))
+						if (garment.NeedThisBundle(iBundle))
 						{
-							flag = true;
+							bNeedsThisBundle = true;
 						}
-						if (item2.ReadyToWear)
+						if (garment.ReadyToWear)
 						{
-							num++;
+							iReady++;
 						}
-						if (item2.WaitingForBundle)
+						if (garment.WaitingForBundle)
 						{
 							bWaitingForABundle = true;
 						}
 					}
 					// The renderer's materials are rebuilt only when a garment in the group needed
 					// this bundle.
-					if (!flag)
+					if (!bNeedsThisBundle)
 					{
 						continue;
 					}
-					UnityEngine.Material[] array = new UnityEngine.Material[num];
-					int num2 = 0;
-					foreach (Garment item3 in list)
+					UnityEngine.Material[] aMaterials = new UnityEngine.Material[iReady];
+					int iMaterial = 0;
+					foreach (Garment garment in listGroup)
 					{
-						if (item3.ReadyToWear)
+						if (garment.ReadyToWear)
 						{
-							UnityEngine.Material[] array2 = item3.WeaveTheGarment();
-							foreach (UnityEngine.Material material in array2)
+							foreach (UnityEngine.Material material in garment.WeaveTheGarment())
 							{
-								array[num2++] = material;
+								aMaterials[iMaterial++] = material;
 							}
 						}
 					}
-					goAvatar.transform.FindChild(aLayerGroups[i].JsonPath).gameObject.GetComponent<Renderer>().materials = array;
+					goAvatar.transform.FindChild(aLayerGroups[i].JsonPath).gameObject.GetComponent<Renderer>().materials = aMaterials;
 				}
 			}
 		}
-		return result;
+		return true;
 	}
 
 	private string GetEyeTexture(string strEyeColor)
