@@ -1158,10 +1158,10 @@ public class Actor
 
 	private bool GetEyeColor(Json json, int iNodeEye, ref string strEyeColor)
 	{
-		int type = json.GetType(iNodeEye);
+		int iType = json.GetType(iNodeEye);
 		// Only JSON types 1 and 2 are read as an eye colour. Other node types leave strEyeColor
 		// unchanged.
-		bool result = type == 2 || type == 1;
+		bool result = iType == 2 || iType == 1;
 		if (result)
 		{
 			json.Get(iNodeEye, ref strEyeColor, string.Empty);
@@ -1171,14 +1171,13 @@ public class Actor
 
 	private void AddPairedFacialFeatures(GameObject goAvatar, string strLayerName, string strFirstFeature, string strSecondFeature, Color c)
 	{
-		GameObject gameObject = Surreal.FindChild(goAvatar, strFirstFeature);
-		if (gameObject != null)
+		GameObject goFirst = Surreal.FindChild(goAvatar, strFirstFeature);
+		if (goFirst != null)
 		{
 			ActorLayer actorLayer = FindLayer(strLayerName);
 			if (actorLayer != null)
 			{
-				Shader shader = Shader.Find(actorLayer.DefaultShader);
-				Material material = new Material(shader);
+				Material material = new Material(Shader.Find(actorLayer.DefaultShader));
 				if (material == null)
 				{
 					Debug.LogWarning("cant find shader " + actorLayer.DefaultShader);
@@ -1186,20 +1185,20 @@ public class Actor
 				string strResourceName = actorLayer.BuildFullLayerTexturePath(strGender, actorLayer.DefaultTexture);
 				material.mainTexture = (Texture2D)AssetBundleLoader.Load(strResourceName);
 				material.color = c;
-				gameObject.GetComponent<Renderer>().material = material;
+				goFirst.GetComponent<Renderer>().material = material;
 				// The star in a headset does not render these features.
 				if (IsTheStar && SurrealLocationManager.IsOculusPresent())
 				{
-					gameObject.GetComponent<Renderer>().enabled = false;
+					goFirst.GetComponent<Renderer>().enabled = false;
 				}
-				GameObject gameObject2 = Surreal.FindChild(goAvatar, strSecondFeature);
-				if ((bool)gameObject2)
+				GameObject goSecond = Surreal.FindChild(goAvatar, strSecondFeature);
+				if (goSecond)
 				{
-					gameObject2.GetComponent<Renderer>().material = material;
+					goSecond.GetComponent<Renderer>().material = material;
 				}
-				if ((bool)gameObject2 && IsTheStar && SurrealLocationManager.IsOculusPresent())
+				if (goSecond && IsTheStar && SurrealLocationManager.IsOculusPresent())
 				{
-					gameObject2.GetComponent<Renderer>().enabled = false;
+					goSecond.GetComponent<Renderer>().enabled = false;
 				}
 			}
 		}
@@ -1207,16 +1206,15 @@ public class Actor
 
 	private void AddTeeth(GameObject goAvatar, Json json)
 	{
-		GameObject gameObject = Surreal.FindChild(goAvatar, "teeth_upper");
-		if (!(gameObject != null))
+		GameObject goUpper = Surreal.FindChild(goAvatar, "teeth_upper");
+		if (!(goUpper != null))
 		{
 			return;
 		}
 		ActorLayer actorLayer = FindLayer("teeth");
 		if (actorLayer != null)
 		{
-			Shader shader = Shader.Find(actorLayer.DefaultShader);
-			Material material = new Material(shader);
+			Material material = new Material(Shader.Find(actorLayer.DefaultShader));
 			if (material == null)
 			{
 				Debug.LogWarning("cant find shader " + actorLayer.DefaultShader);
@@ -1224,11 +1222,11 @@ public class Actor
 			string strResourceName = actorLayer.BuildFullLayerTexturePath(strGender, actorLayer.DefaultTexture);
 			material.mainTexture = (Texture2D)AssetBundleLoader.Load(strResourceName);
 			material.color = new UnityEngine.Color(1f, 0.949f, 0.902f);
-			gameObject.GetComponent<Renderer>().material = material;
-			GameObject gameObject2 = Surreal.FindChild(goAvatar, "teeth_lower");
-			if ((bool)gameObject2)
+			goUpper.GetComponent<Renderer>().material = material;
+			GameObject goLower = Surreal.FindChild(goAvatar, "teeth_lower");
+			if (goLower)
 			{
-				gameObject2.GetComponent<Renderer>().material = material;
+				goLower.GetComponent<Renderer>().material = material;
 			}
 		}
 	}
@@ -1236,33 +1234,32 @@ public class Actor
 	private void AddEyes(GameObject goAvatar, Json json)
 	{
 		string strEyeColor = "1";
-		string strEyeColor2 = "1";
-		int nodeIndex = 0;
-		bool flag = false;
+		string strRightEyeColor = "1";
+		int iNodeEyes = 0;
+		bool bRightEyeRead = false;
 		// "eyes" may be one value for both eyes or an array of exactly two values, for left and
 		// right. Any other array length leaves both eyes at "1".
-		if (json != null && json.FindChild(0, "eyes", ref nodeIndex))
+		if (json != null && json.FindChild(0, "eyes", ref iNodeEyes))
 		{
-			int type = json.GetType(nodeIndex);
-			if (type != 4)
+			if (json.GetType(iNodeEyes) != 4)
 			{
-				GetEyeColor(json, nodeIndex, ref strEyeColor);
+				GetEyeColor(json, iNodeEyes, ref strEyeColor);
 			}
-			else if (json.GetChildCount(nodeIndex) == 2)
+			else if (json.GetChildCount(iNodeEyes) == 2)
 			{
-				int nodeIndex2 = json.GetFirstChild(nodeIndex);
-				GetEyeColor(json, nodeIndex2, ref strEyeColor);
-				nodeIndex2 = json.GetNextSibling(nodeIndex2);
-				flag = GetEyeColor(json, nodeIndex2, ref strEyeColor2);
+				int iNodeEye = json.GetFirstChild(iNodeEyes);
+				GetEyeColor(json, iNodeEye, ref strEyeColor);
+				iNodeEye = json.GetNextSibling(iNodeEye);
+				bRightEyeRead = GetEyeColor(json, iNodeEye, ref strRightEyeColor);
 			}
 		}
 		string strTexture = GetEyeTexture(strEyeColor);
 		AddEye(goAvatar, "left_eye", strTexture);
 		// The right eye uses its own colour only when the second entry was readable. Otherwise it
 		// matches the left.
-		if (flag)
+		if (bRightEyeRead)
 		{
-			strTexture = GetEyeTexture(strEyeColor2);
+			strTexture = GetEyeTexture(strRightEyeColor);
 		}
 		AddEye(goAvatar, "right_eye", strTexture);
 		AddPairedFacialFeatures(goAvatar, "eyelashes", "top_eyelashes", "bottom_eyelashes", UnityEngine.Color.black);
@@ -1271,7 +1268,7 @@ public class Actor
 	public void AddEye(GameObject goAvatar, string strEyeName, string strTexture)
 	{
 		
-		GameObject gameObject = goAvatar.transform.FindChild(strEyeName).gameObject;
+		GameObject goEye = goAvatar.transform.FindChild(strEyeName).gameObject;
 		UnityEngine.Material material = new UnityEngine.Material(Shader.Find("Specular"));
 		if (material == null)
 		{
@@ -1282,10 +1279,10 @@ public class Actor
 		UnityEngine.Color color = new UnityEngine.Color(cfEyeSpecularColorValue, cfEyeSpecularColorValue, cfEyeSpecularColorValue, 1f);
 		material.SetColor("_SpecColor", color);
 		material.SetFloat("_Shininess", 1f);
-		gameObject.GetComponent<Renderer>().material = material;
+		goEye.GetComponent<Renderer>().material = material;
 		if (IsTheStar && SurrealLocationManager.IsOculusPresent())
 		{
-			gameObject.GetComponent<Renderer>().enabled = false;
+			goEye.GetComponent<Renderer>().enabled = false;
 		}
 	}
 
@@ -1296,17 +1293,17 @@ public class Actor
 
 	private void ExtractMorphRange(Json json, string strJsonPath, ref float[] afMorph, uint uiIndexLo, uint uiIndexHi)
 	{
-		float result = 0f;
-		json.Get(strJsonPath, ref result);
+		float fValue = 0f;
+		json.Get(strJsonPath, ref fValue);
 		// A single-index range (Lo == Hi) ignores negatives. Zero, or values outside -100..100,
 		// leave the slot unchanged.
-		if (uiIndexLo != uiIndexHi && result >= -100f && result < 0f)
+		if (uiIndexLo != uiIndexHi && fValue >= -100f && fValue < 0f)
 		{
-			afMorph[uiIndexLo] = 0f - result;
+			afMorph[uiIndexLo] = 0f - fValue;
 		}
-		else if (result > 0f && result <= 100f)
+		else if (fValue > 0f && fValue <= 100f)
 		{
-			afMorph[uiIndexHi] = result;
+			afMorph[uiIndexHi] = fValue;
 		}
 	}
 
