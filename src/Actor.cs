@@ -1313,52 +1313,50 @@ public class Actor
 		{
 			// With no mesh name, the name is taken after the first "_" of the texture. For
 			// example, "clothing_top5" gives "top5".
-			int num = strBaseTexture.IndexOf("_");
-			strMeshName = strBaseTexture.Substring(num + 1);
+			int iUnderscore = strBaseTexture.IndexOf("_");
+			strMeshName = strBaseTexture.Substring(iUnderscore + 1);
 		}
-		GameObject gameObject = goAvatar.transform.FindChild(strCategoryName).gameObject;
-		if (gameObject != null)
+		GameObject goCategory = goAvatar.transform.FindChild(strCategoryName).gameObject;
+		if (goCategory != null)
 		{
-			GameObject gameObject2 = gameObject.transform.FindChild(strMeshName).gameObject;
-			if (gameObject2 != null)
+			GameObject goMesh = goCategory.transform.FindChild(strMeshName).gameObject;
+			if (goMesh != null)
 			{
-				string text = gameObject2.GetComponent<Renderer>().material.shader.name;
+				string strCurrentShader = goMesh.GetComponent<Renderer>().material.shader.name;
 				if (strPatternTexture == null)
 				{
-					string text2 = "Diffuse";
+					string strShader = "Diffuse";
 					// "shoe1" uses a transparent diffuse shader. Other plain garments use Diffuse.
 					if (strMeshName == "shoe1")
 					{
-						text2 = "Transparent/Diffuse";
+						strShader = "Transparent/Diffuse";
 					}
 					// The shader is replaced only when it differs, so an existing material is
 					// recoloured rather than recreated.
-					if (text != text2)
+					if (strCurrentShader != strShader)
 					{
-						Shader shader = Shader.Find(text2);
-						Material material = new Material(shader);
+						Material material = new Material(Shader.Find(strShader));
 						if (material == null)
 						{
-							Debug.LogWarning("cant find shader " + text2);
+							Debug.LogWarning("cant find shader " + strShader);
 						}
-						gameObject2.GetComponent<Renderer>().material = material;
+						goMesh.GetComponent<Renderer>().material = material;
 					}
-					gameObject2.GetComponent<Renderer>().material.color = color;
+					goMesh.GetComponent<Renderer>().material.color = color;
 				}
 				else
 				{
-					string text3 = "Custom/AlphaTextureShader";
-					if (text != text3)
+					string strShader = "Custom/AlphaTextureShader";
+					if (strCurrentShader != strShader)
 					{
-						Shader shader2 = Shader.Find(text3);
 						// The pattern tiles iTiling times on both axes. The scale is set only when
 						// the material is created.
 						Vector2 textureScale = new Vector2(iTiling, iTiling);
-						Material material2 = new Material(shader2);
-						material2.SetTextureScale("_BlendTex", textureScale);
-						gameObject2.GetComponent<Renderer>().material = material2;
+						Material material = new Material(Shader.Find(strShader));
+						material.SetTextureScale("_BlendTex", textureScale);
+						goMesh.GetComponent<Renderer>().material = material;
 					}
-					gameObject2.GetComponent<Renderer>().material.SetTexture("_BlendTex", (Texture2D)AssetBundleLoader.Load(strPatternTexture));
+					goMesh.GetComponent<Renderer>().material.SetTexture("_BlendTex", (Texture2D)AssetBundleLoader.Load(strPatternTexture));
 				}
 			}
 		}
@@ -1372,9 +1370,9 @@ public class Actor
 	/// </summary>
 	private void SetAppearance(GameObject goAvatar, string strCategory, Garment g, float[] afProperties, int iBundle, bool bTryingOn = false)
 	{
-		string text = null;
+		string strMeshPrefix = null;
 		string strMesh = g.Mesh;
-		string text2 = null;
+		string strLayerJsonPath = null;
 		string defaultMeshPath = g.DefaultMeshPath;
 		ActorLayer actorLayer = null;
 		bool bIsInHand = false;
@@ -1383,33 +1381,33 @@ public class Actor
 		{
 			actorLayer = aLayers[layer];
 			int parentNumber = actorLayer.ParentNumber;
-			text = actorLayer.Name;
-			text2 = actorLayer.JsonPath;
+			strMeshPrefix = actorLayer.Name;
+			strLayerJsonPath = actorLayer.JsonPath;
 			if (0 <= parentNumber && parentNumber <= aLayerGroups.Length)
 			{
 				strCategory = aLayerGroups[parentNumber].JsonPath;
 			}
 		}
-		GameObject gameObject = null;
+		GameObject goParent = null;
 		GameObject starter = null;
-		GameObject gameObject2 = null;
+		GameObject goMesh = null;
 		if (actorLayer != null)
 		{
 			if (actorLayer.ParentingBone != null && actorLayer.ParentingBone != string.Empty)
 			{
 				// Layers with a parenting bone attach under that bone in the ROOT skeleton, not
 				// under the category object.
-				starter = (gameObject = Surreal.FindChild(goAvatar, Movement.GetSkeletalPath(actorLayer.ParentingBone)));
+				starter = (goParent = Surreal.FindChild(goAvatar, Movement.GetSkeletalPath(actorLayer.ParentingBone)));
 			}
 			else
 			{
-				gameObject = Surreal.FindChild(goAvatar, strCategory);
-				if (gameObject == null)
+				goParent = Surreal.FindChild(goAvatar, strCategory);
+				if (goParent == null)
 				{
-					gameObject = new GameObject(actorLayer.ParentName);
-					gameObject.transform.parent = goAvatar.transform;
-					gameObject.transform.localPosition = Vector3.zero;
-					gameObject.transform.localScale = Vector3.one;
+					goParent = new GameObject(actorLayer.ParentName);
+					goParent.transform.parent = goAvatar.transform;
+					goParent.transform.localPosition = Vector3.zero;
+					goParent.transform.localScale = Vector3.one;
 				}
 			}
 		}
@@ -1417,57 +1415,57 @@ public class Actor
 		{
 			Debug.LogError(g.strDetailedName + " cannot be worn yet wants to be!");
 		}
-		if (gameObject != null)
+		if (goParent != null)
 		{
-			if (text == null)
+			if (strMeshPrefix == null)
 			{
 				Debug.Log("Got a null MeshPrefix for " + g.strName);
-				text = null;
+				strMeshPrefix = null;
 			}
-			if (text != null)
+			if (strMeshPrefix != null)
 			{
-				foreach (Transform item in gameObject.transform)
+				foreach (Transform trChild in goParent.transform)
 				{
 					// Only meshes sharing this layer's name prefix are touched, so other layers in
 					// the same category stay as they are.
-					if (item.name.StartsWith(text))
+					if (trChild.name.StartsWith(strMeshPrefix))
 					{
-						GameObject gameObject3 = item.gameObject;
-						if (item.name == strMesh)
+						GameObject goChild = trChild.gameObject;
+						if (trChild.name == strMesh)
 						{
-							gameObject2 = gameObject3;
+							goMesh = goChild;
 						}
 						else
 						{
-							gameObject3.SetActive(false);
+							goChild.SetActive(false);
 						}
 					}
 				}
 			}
 			// A load is attempted when the mesh is absent or when this bundle brings its mesh.
-			if (g.ReadyToWear && (null == gameObject2 || g.NeedMeshFromThisBundle(iBundle)))
+			if (g.ReadyToWear && (null == goMesh || g.NeedMeshFromThisBundle(iBundle)))
 			{
 				if (g.MeshPath != null)
 				{
-					string text3 = g.MeshPath;
-					int num = text3.LastIndexOf('/');
+					string strMeshPath = g.MeshPath;
+					int iSlash = strMeshPath.LastIndexOf('/');
 					// The mesh path must contain "/" beyond its second character.
-					if (1 < num)
+					if (1 < iSlash)
 					{
 						bool queueItUp = false;
 						AssetBundleLoader.ResourceAvailability avail = AssetBundleLoader.ResourceAvailability.NotAvailable;
 						string meshName = g.Mesh;
-						text3 = g.MeshPath;
-						if(!bDoneItOnce && text3.StartsWith("bundle711")){
+						strMeshPath = g.MeshPath;
+						if(!bDoneItOnce && strMeshPath.StartsWith("bundle711")){
 							bDoneItOnce = true;
-							text3 = text3.Replace("711","811");
+							strMeshPath = strMeshPath.Replace("711","811");
 							queueItUp = true;
 						}
 						if (g.MeshPath.Contains("male_hats")){
 							Debug.Log("our hat!");
 						}
-						AssetBundleLoader.AddDownloadableMesh(goAvatar,this.Gender, strCategory, text2, meshName, text3, defaultMeshPath, out avail, out queueItUp, out bIsInHand,starter);
-						if(text3.StartsWith("bundle811")){
+						AssetBundleLoader.AddDownloadableMesh(goAvatar,this.Gender, strCategory, strLayerJsonPath, meshName, strMeshPath, defaultMeshPath, out avail, out queueItUp, out bIsInHand,starter);
+						if(strMeshPath.StartsWith("bundle811")){
 							avail = AssetBundleLoader.ResourceAvailability.Downloading;
 							queueItUp = true;
 						}
@@ -1481,32 +1479,32 @@ public class Actor
 						// destroyed and the new one is looked up by name.
 						if (avail != 0)
 						{
-							if (gameObject2 != null)
+							if (goMesh != null)
 							{
-								UnityEngine.Object.DestroyImmediate(gameObject2, false);
+								UnityEngine.Object.DestroyImmediate(goMesh, false);
 							}
-							gameObject2 = Surreal.FindChild(gameObject, meshName);
+							goMesh = Surreal.FindChild(goParent, meshName);
 						}
 					}
 				}
 			}
-			if (gameObject2 != null)
+			if (goMesh != null)
 			{
 				bool readyToWear = g.ReadyToWear;
 				if (readyToWear)
 				{
 					
-					gameObject2.GetComponent<Renderer>().materials = g.WeaveTheGarment();
-					gameObject2.layer = 12;
+					goMesh.GetComponent<Renderer>().materials = g.WeaveTheGarment();
+					goMesh.layer = 12;
 				}
 				// Morphs are applied even when the garment is not ready, so the hidden mesh keeps
 				// the right shape.
-				Morph.UpdateObjectMorph(gameObject2, afProperties);
+				Morph.UpdateObjectMorph(goMesh, afProperties);
 				if (readyToWear && IsTheStar && SurrealLocationManager.IsOculusPresent())
 				{
 					// For the star in a headset, head, eyes, teeth, hair, eyelashes and in-hand
 					// items are hidden from their own view.
-					if (gameObject2.name.Contains("eyelashes") || gameObject2.name == "head" || gameObject2.name == "left_eye" || gameObject2.name == "right_eye" || gameObject2.name.Contains("teeth") || gameObject2.name.Contains("hair"))
+					if (goMesh.name.Contains("eyelashes") || goMesh.name == "head" || goMesh.name == "left_eye" || goMesh.name == "right_eye" || goMesh.name.Contains("teeth") || goMesh.name.Contains("hair"))
 					{
 						readyToWear = false;
 					}
@@ -1515,8 +1513,8 @@ public class Actor
 						readyToWear = false;
 					}
 				}
-				gameObject2.GetComponent<Renderer>().enabled = readyToWear;
-				gameObject2.SetActive(readyToWear);
+				goMesh.GetComponent<Renderer>().enabled = readyToWear;
+				goMesh.SetActive(readyToWear);
 			}
 		}
 	}
