@@ -255,7 +255,7 @@ public class Actor
 			}
 			Debug.LogError("avatar could not be deserialized for " + strJSON + " at " + DateTime.Now);
 		}
-		string name = json.Get("name", string.Empty);
+		string strName = json.Get("name", string.Empty);
 		strGender = json.Get("gender", string.Empty);
 		// Any gender other than exactly "female", including a missing one, is treated as male.
 		if (strGender != "female")
@@ -278,19 +278,19 @@ public class Actor
 		{
 			iBits |= 2;
 		}
-		if (goAvatarHolder != null && name != string.Empty)
+		if (goAvatarHolder != null && strName != string.Empty)
 		{
 			// An existing child with the avatar's name is reused. A new avatar is assembled only
 			// when none is found.
-			Transform transform_goAvatarHolder = goAvatarHolder.transform.FindChild(name);
-			if (transform_goAvatarHolder != null)
+			Transform trExisting = goAvatarHolder.transform.FindChild(strName);
+			if (trExisting != null)
 			{
-				go = transform_goAvatarHolder.gameObject;
+				go = trExisting.gameObject;
 			}
 		}
 		if (go == null)
 		{
-			go = AssembleAvatar(name, json, avi, bIsTheStar);
+			go = AssembleAvatar(strName, json, avi, bIsTheStar);
 		}
 		if (goAvatarHolder != null && go != null)
 		{
@@ -299,16 +299,16 @@ public class Actor
 		// The leading "|" lets every pack name be matched as "|name|", so one name cannot match as
 		// part of a longer one.
 		strAnimationPacksLoaded = "|";
-		string text = "\"top\":{";
-		string text2 = "\"t\":\"clothing_female_top5_shirt0\"";
-		string text3 = "\"m\":\"female_tops_1-13/top5\"";
-		string text4 = "\"c\":\"#FFFFFF\"";
+		string strDefaultTop = "\"top\":{";
+		string strTexture = "\"t\":\"clothing_female_top5_shirt0\"";
+		string strMesh = "\"m\":\"female_tops_1-13/top5\"";
+		string strColor = "\"c\":\"#FFFFFF\"";
 		if (strGender.ToLower().StartsWith("m"))
 		{
-			text2 = "\"t\":\"clothing_male_top7_shirt0\"";
-			text3 = "\"m\":\"male_tops_1-10/top7\"";
+			strTexture = "\"t\":\"clothing_male_top7_shirt0\"";
+			strMesh = "\"m\":\"male_tops_1-10/top7\"";
 		}
-		text = text + text2 + "," + text3 + "," + text4 + "}";
+		strDefaultTop = strDefaultTop + strTexture + "," + strMesh + "," + strColor + "}";
 	}
 
 	public void AddWayPoint(Vector3 v3Dest, Vector3 v3Facing)
