@@ -1,4 +1,4 @@
-// The billiards hall (issue 10) as the Player runs it: the hall scene "breakers", typed input, and remote players through
+// The billiards hall as the Player runs it: the hall scene "breakers", typed input, and remote players through
 // the Photon stand-in (their clients' RPCs arrive on the hall's GameBoss view). The local player is tester1; the hall's
 // first-person camera sees table 1 at (355, 306) on the screen.
 using System.Linq;

@@ -1,4 +1,4 @@
-// Billiards rules and physics (issue 9), through the classes as the hall uses them: a game is started and its
+// Billiards rules and physics, through the classes as the hall uses them: a game is started and its
 // shots are applied by the hall's master (GameBoss.billiardGameMaster, reached by the RPCs clients send), the balls move on
 // the hall's table 1 (a BilliardTable, as BilliardTables makes it), and the shooter's TurnEventsRecorder hears the pockets
 // and contacts the way BilliardBoss passes them on. Table 1 sits at x = 5; positions below are the table's own (x along
