@@ -361,7 +361,7 @@ public static class GameServer
         return id;
     }
 
-    /// <summary>Every deck is a promenade deck (the elite decks need an upgrade, SurrealNavAgent.10), named as its scene.</summary>
+    /// <summary>Every deck is a promenade deck (the elite decks need an upgrade, SurrealNavAgent.GotoAndLeave), named as its scene.</summary>
     static JsonObject DeckJson(string id)
     {
         return new JsonObject { ["DeckID"] = id, ["deckDetail"] = new JsonObject { ["DeckType"] = "PromenadeCorridorAft", ["Rooms"] = ListOf(decks[id]) } };
