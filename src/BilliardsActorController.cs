@@ -187,9 +187,7 @@ public class BilliardsActorController
 
 										L.i("Destinations found for this step: Sending the avatar there to do..@ count was=@", destination.actorAnimation.Encode(), queue.Count + 1);
 
-										actor.ApplyActorDestination(destination, OnAnimationFinished);
-										abortAvatarPathWalkTimeoutTime = Time.time + 10f;
-										currentDestination = destination;
+										MaybePlayNextDestination(destination);
 								}
 								else
 								{
