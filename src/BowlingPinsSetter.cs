@@ -722,10 +722,10 @@ public class BowlingPinsSetter : MonoBehaviour
 								Debug.LogWarning(Hotspot.SurrealPlayerName + " is not saving scorecard at " + System.DateTime.Now);
 							}
 						}
-						// The frame's pin count resets after the second ball. For example,
-						// position 1 gives (1+1)%2 = 0, so it resets, while position 0 keeps its
-						// count.
-						if ((iCurrentFramePosition+1) % 2 == 0) {
+						// The frame's pin count resets after the second ball or a full rack. For
+						// example, position 1 gives (1+1)%2 = 0, so it resets, while position 0
+						// keeps its count unless all ten fell.
+						if ((iCurrentFramePosition+1) % 2 == 0 || iDroppedPinsDuringFrame == 10) {
 							iDroppedPinsDuringFrame = 0;
 						}
 					}

@@ -94,9 +94,9 @@ public class BowlingScoreCard  {
 							rolls[rolls.Count - 1].iFramePosition = 1;
 						}
 						else  {	// was strike
-							// A roll after a strike starts a new frame, except in the last frame,
-							// where it is the second roll of that frame.
-							if ( iCurrentFrame != MAX_FRAMES - 1 ) {
+							// A roll after a strike starts a new frame, except after a strike in the
+							// last frame, where it is the second roll of that frame.
+							if ( PlayingFrame( rolls.Count - 2 ) != iCurrentFrame ) {
 								rolls[rolls.Count - 1].iFramePosition = 0;
 							}
 							else {	// only allowed to get two rolls in last frame if spare

@@ -119,6 +119,11 @@ namespace Program.Tests
             var strikeOut = Rolled(nineOpen.Concat(new[] { 10, 10, 10 }).ToArray());
             Assert.True(strikeOut.IsGameComplete());
             Assert.Equal(30, strikeOut.Score()[9]);
+            int[] strikeInTheNinth = Enumerable.Repeat(0, 16).Concat(new[] { 10 }).ToArray();
+            Assert.False(Rolled(strikeInTheNinth.Concat(new[] { 7, 3 }).ToArray()).IsGameComplete());
+            var spareAfterAStrike = Rolled(strikeInTheNinth.Concat(new[] { 7, 3, 5 }).ToArray());
+            Assert.True(spareAfterAStrike.IsGameComplete());
+            Assert.Equal(new[] { 20, 15 }, spareAfterAStrike.Score().Skip(8));
         }
 
         [Fact]
