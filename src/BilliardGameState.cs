@@ -40,11 +40,11 @@ public class BilliardGameState {
 	{
 		get
 		{
-			return Convert.ToString (lastUpdatedTime);
+			return Convert.ToString (lastUpdatedTime, System.Globalization.CultureInfo.InvariantCulture);
 		}
 		set
 		{
-			lastUpdatedTime = Convert.ToDouble(value);
+			lastUpdatedTime = Convert.ToDouble(value, System.Globalization.CultureInfo.InvariantCulture);
 		}
 	}
 	public enum WinReason{regular, resignation, timeout}
@@ -932,8 +932,7 @@ public class BilliardGameState {
 	}
 
 	/// <summary>
-	/// The opponent is used without a null check, so this needs multiplayer, even though CanResign
-	/// also allows single player.
+	/// In single player there is no opponent, and the resigning player's forfeit alone is scored.
 	/// </summary>
 	public bool EndGameBecauseOfResignation(string nickname, BilliardGameMaster.OnGameOverDelegate onGameOverDelegate)
 	{
@@ -947,7 +946,9 @@ public class BilliardGameState {
 			Player opponent = GetOpponent(resigningPlayer);
 
 			resigningPlayer.gameResult = BilliardGameState.Player.GameResult.forfeit;
-			opponent.gameResult = BilliardGameState.Player.GameResult.win;
+			if (opponent != null) {
+				opponent.gameResult = BilliardGameState.Player.GameResult.win;
+			}
 			winReason = WinReason.resignation;
 			status = Status.gameOver;
 

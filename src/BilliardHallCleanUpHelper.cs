@@ -133,7 +133,9 @@ public class BilliardHallCleanUpHelper  {
                 if ( !stillInTimeoutPeriod ) {
                     BilliardGameState[] gameStates = getGameStates();
                     for( int i = 0; i < gameStates.Length; i++ ) {
-                        ApplyAutomaticTimeoutActions( i, gameStates[i], nickname );
+                        if ( gameStates[i] != null ) {
+                            ApplyAutomaticTimeoutActions( i, gameStates[i], nickname );
+                        }
                     }
                     keysToRemove.Add( nickname );
                 }

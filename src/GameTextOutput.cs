@@ -96,6 +96,13 @@ public class GameTextOutput
                 R.String.LOCAL_WHITEBALL_PLACED,
                 R.String.REMOTE_WHITEBALL_PLACED
                 , R.String.LOCAL_WHITEBALL_PLACED);
+
+        // The hint is for the player at the cue alone, so the opponent is told nothing.
+        messages[GameEvent.PLEASE_ADJUST_FORCE_BY_TOUCHING_THE_CUE] =
+            new MessagePair(
+                R.String.PLEASE_ADJUST_FORCE_BY_TOUCHING_CUE_STICK,
+                R.String.PLEASE_ADJUST_FORCE_BY_TOUCHING_CUE_STICK
+                , R.String.PLEASE_ADJUST_FORCE_BY_TOUCHING_CUE_STICK) { remoteMessage = null };
     }
 
     /// <summary>

@@ -5,6 +5,7 @@
 // its length, the kitchen at +x).
 using System.Globalization;
 using System.Linq;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 
@@ -199,6 +200,12 @@ namespace Program.Tests
             state = hall.State;
             Assert.Equal(BilliardGameState.Status.gameOver, state.status);
             Assert.Equal(BilliardGameState.Player.GameResult.win, state.players[1].gameResult);
+            // The hint to set the force by the cue is told to the player at the cue, and to no opponent.
+            var text = new GameTextOutput(new ChatManager(), () => false);
+            text.CreateEvent(GameTextOutput.GameEvent.PLEASE_ADJUST_FORCE_BY_TOUCHING_THE_CUE);
+            text.PrintRemoteEventMessage(GameTextOutput.GameEvent.PLEASE_ADJUST_FORCE_BY_TOUCHING_THE_CUE);
+            hall.Game.Do("wait 1");
+            Assert.Single(Regex.Matches(hall.Game.Screen, Regex.Escape(R.GetString(R.String.PLEASE_ADJUST_FORCE_BY_TOUCHING_CUE_STICK))));
             Assert.Empty(Engine.Errors);
         }
 
@@ -221,6 +228,18 @@ namespace Program.Tests
             hall.Op("Bob", BilliardClientOperation.requestRematch);
             hall.Op("Ann", BilliardClientOperation.rejectRematch);
             Assert.Equal(BilliardGameState.Status.deadGame, hall.State.status);
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
+        public void APlayerAloneAtTheTableMayResign()
+        {
+            var hall = new Hall();
+            hall.Start(BilliardGameState.GameType.eightball, withBob: false);
+            hall.Op("Ann", BilliardClientOperation.resign);
+            BilliardGameState state = hall.State;
+            Assert.Equal(BilliardGameState.Status.gameOver, state.status);
+            Assert.Equal(BilliardGameState.Player.GameResult.forfeit, state.players[0].gameResult);
             Assert.Empty(Engine.Errors);
         }
 
@@ -258,6 +277,12 @@ namespace Program.Tests
                 Vector3 white = hall.State.balls[0].localPosition;
                 Assert.InRange(white.x, 0.79f, 0.81f);
                 Assert.InRange(white.z, 0.24f, 0.26f);
+                // A client writing decimals with a dot reads the same time of the last change.
+                string json = (string)PhotonNetwork.room.customProperties["billiardGame1"];
+                double sent = hall.State.lastUpdatedTime;
+                Assert.NotEqual(System.Math.Floor(sent), sent);
+                CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+                Assert.Equal(sent, BilliardGameState.FromJson(json).lastUpdatedTime);
                 Assert.Empty(Engine.Errors);
             }
             finally
