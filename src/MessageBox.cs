@@ -144,8 +144,8 @@ public class MessageBox {
 			}
 			opi.ResetNewEventFlag();
 			bBlockInput = true;
-			// GetKey is true every frame the key is held, so a held Escape notifies once per call.
-			if( Input.GetKey( KeyCode.Escape) && iBoxWithFocus >= 0 && iBoxWithFocus < boxes.Length) {
+			// GetKeyDown is true only in the frame the key goes down, so a held Escape notifies once.
+			if( Input.GetKeyDown( KeyCode.Escape) && iBoxWithFocus >= 0 && iBoxWithFocus < boxes.Length) {
 				boxes[ iBoxWithFocus].ManageEscape();
 			}
 		}

@@ -412,7 +412,7 @@ public class MessageBoxInstance {
 									  fMessageY * fCurrentPct,
 									  fInnerDialogWidth * fCurrentPct,
 									  Screen.height);
-			rPrompt.y += r2.y;
+			rPrompt.y = ( arButtons[ 0].y - 48f) * fCurrentPct;	// Under the message, where the buttons were dropped 48 to make room
 			rPrompt.height = 32;
 			// This takes the skin's own textField style, so the font settings below also change
 			// every other text field drawn with it.

@@ -75,7 +75,7 @@ public class Surreal : MonoBehaviour
 		// box's), then the corner menu (its corner button too while closed); the rest goes to the scene, unless a modal
 		// dialog (a store's rack) has it.
 		bool bBoxes = messageBox.ManageInput(opi);
-		if (!bBoxes && !listBox.IsClosing() && Input.GetKey(KeyCode.Escape))
+		if (!bBoxes && !listBox.IsClosing() && Input.GetKeyDown(KeyCode.Escape))
 			listBox.ManageEscape();
 		if (!bBoxes && !listBox.ManageInput(opi) && !menu.ManageMenuInput(opi) && !bInModalDialog)
 			StartCoroutine(SceneInput());

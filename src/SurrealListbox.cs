@@ -662,10 +662,11 @@ public class SurrealListbox {
         abSelected[i] = false;
       }
       // The ListBoxInit choice seeds both abSelected and iSelectedCount, and the two must agree.
-      // The button enable rules and the size of the choice array rely on the count.
+      // The button enable rules and the size of the choice array rely on the count. An empty list
+      // has no first item, so it takes the last branch, which selects all none of them.
       if (lbInit == ListBoxInit.None) {
         iSelectedCount = 0;
-      } else if (lbInit == ListBoxInit.First) {
+      } else if (lbInit == ListBoxInit.First && iItemCount > 0) {
         iSelectedCount = 1;
         abSelected[0] = true;
       } else {

@@ -45,6 +45,23 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void AHeldEscapeCancelsOnlyTheBoxInFront()
+        {
+            var game = new Game("TestScene");
+            var got = new List<string>();
+            MessageBox.MessageBoxDelegate notify = null;
+            notify = (level, key, choice, text) => { got.Add(key + " " + choice); Surreal.CloseMessageBox(notify, level); };
+
+            Surreal.ShowMessageBox(notify, "Leave the ship?", "Your friends will miss you.", "leave", null, MessageBox.MessageBoxType.YesNoCancel);
+            Surreal.ShowMessageBox(notify, "Sure?", "Really.", "sure", null, MessageBox.MessageBoxType.YesNoCancel, MessageBox.MessageBoxLevel.Important);
+            Play(game, "wait 25", "hold Escape 20", "wait 25");
+
+            Assert.Equal(new[] { "sure 2" }, got);
+            Assert.True(Surreal.IsDialogOpen());
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
         public void TextEntryBoxReturnsTheTypedTextAndAnEmptyEntryAsEmpty()
         {
             var game = new Game("TestScene");
@@ -55,6 +72,9 @@ namespace Program.Tests
             Surreal.ShowMessageBox(notify, "Name your cabin", "Type a name.", "cabin", null, MessageBox.MessageBoxType.Freeform, strOtherOptions: "OK,Cancel", strPromptText: "");
             Play(game, "wait 25", "type Sea Breeze");
             Assert.Contains("TextField \"Sea Breeze\"", game.Screen);
+            // The field sits between the message and the buttons.
+            Rect field = Drawn(game, "TextField \"Sea Breeze\"").Single(), message = Drawn(game, "Label \"Type a name.\"").Single();
+            Assert.True(field.y > message.y && field.yMax <= Drawn(game, "Label \"OK\"").Single().y);
             game.Do("click OK");
             Surreal.ShowMessageBox(notify, "Name your cabin", "Type a name.", "cabin", null, MessageBox.MessageBoxType.Freeform, strOtherOptions: "OK,Cancel", strPromptText: "");
             Play(game, "wait 25", "click OK");
@@ -81,6 +101,11 @@ namespace Program.Tests
             Play(game, "click DialogButton0", "wait 25", "key Escape", "wait 25");   // Escape answers Cancel
             Assert.Contains("Got a listbox event, itemcount:42, got: Cancelled", game.Log);
             Assert.False(Surreal.IsDialogOpen());
+
+            // A list with nothing in it opens too, even when its first item is to be selected.
+            Surreal.ShowListbox(delegate { }, "Select Channel", "Select Channel to Watch", "tv", null, new string[0], false, SurrealListbox.ListBoxInit.First);
+            Play(game, "wait 25");
+            Assert.Contains("Label \"Select Channel\"", game.Screen);
             Assert.Empty(Engine.Errors);
         }
 
