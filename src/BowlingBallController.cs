@@ -69,7 +69,7 @@ public class BowlingBallController : UsableObjectHandler {
 	public new GameObject goObjectOwner {
 		set {
 			base.goObjectOwner = value;
-			if (usi==null) usi = gameObject.GetComponent<UsableObjectHandler>();
+			if (usi==null) usi = System.Array.Find(gameObject.GetComponents<UsableObjectHandler>(), handler => handler != this);
 			if (usi!=null) usi.goObjectOwner = value;
 		}
 		get {

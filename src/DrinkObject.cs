@@ -20,7 +20,7 @@ return base.goObjectOwner;
 set {
 		base.goObjectOwner=value;
 	if(usi==null) {
-		usi=GetComponent<UsableObjectHandler>();
+		usi=System.Array.Find(GetComponents<UsableObjectHandler>(), handler => handler != this);
 	}
 	if(usi!=null) {
 		usi.goObjectOwner=value;

@@ -11,6 +11,7 @@ public class InsideDoorOpen : MonoBehaviour {
 public bool ClockWise;
 public bool Open;
 bool bRotating;
+Coroutine coRotateDoor;
 float fOriginalRotation;
 Interactor ic;
 HotelServices.Lodging thisRoom;
@@ -104,13 +105,13 @@ public void OnSurrealClick(GameObject goTarget=null) {
 // ClockWise and Open together decide the direction: equal values swing -90 degrees, different
 // values swing +90.
 float fSign=(ClockWise==Open)?-90:90;
-		StopCoroutine("RotateDoor");
+		if(coRotateDoor!=null) StopCoroutine(coRotateDoor);
 		// A door caught halfway through its swing is treated as open, so the next rotation sends
 		// it back to its rest angle.
 		if(Mathf.Abs(Mathf.DeltaAngle(transform.rotation.eulerAngles.y,fOriginalRotation))>1.0f) { //make sure we're reorienting the door if it's in transition
 			Open=true;
 		}
-StartCoroutine(RotateDoor(fSign,door,goTarget!=null));
+coRotateDoor=StartCoroutine(RotateDoor(fSign,door,goTarget!=null));
 
 }
 

@@ -16,8 +16,8 @@ public class MoveableSceneObject : UsableObjectHandler
     
 
 	/// <summary>
-	/// Hides the base property so the owner is also passed to the UsableObjectHandler component on
-	/// this GameObject. That component is fetched once and then cached.
+	/// Hides the base property so the owner is also passed to the other UsableObjectHandler
+	/// component on this GameObject. That component is fetched once and then cached.
 	/// </summary>
 	public new GameObject goObjectOwner
 	{
@@ -30,7 +30,7 @@ public class MoveableSceneObject : UsableObjectHandler
 			base.goObjectOwner = value;
 			if(usi == null)
 			{
-				usi = gameObject.GetComponent<UsableObjectHandler>();
+				usi = System.Array.Find(gameObject.GetComponents<UsableObjectHandler>(), handler => handler != this);
 			}
 		
 			if(usi != null)

@@ -70,7 +70,7 @@ public class PerishableObjectSet : MonoBehaviour
 						OnSurrealClick(null);
 						foreach(HotelServices.MakeupKit mk in thisRoom.RoomDetail.makeupkits)
 						{
-							if (!mk.empty)
+							if (!mk.empty && mk.parentpath == GetPath(transform))
 							{
 								AvailableCount ++;
 							}	
@@ -93,7 +93,7 @@ public class PerishableObjectSet : MonoBehaviour
 						OnSurrealClick(null);
 						foreach(HotelServices.ShaverKit sk in thisRoom.RoomDetail.shaverkits)
 						{
-							if (!sk.empty)
+							if (!sk.empty && sk.parentpath == GetPath(transform))
 							{
 								AvailableCount ++;
 							}	
@@ -147,8 +147,11 @@ public class PerishableObjectSet : MonoBehaviour
 				{
 					foreach(HotelServices.MakeupKit mk in thisRoom.RoomDetail.makeupkits)
 					{
-						mk.empty = false;
-						AvailableCount ++;	
+						if (mk.parentpath == GetPath(transform))
+						{
+							mk.empty = false;
+							AvailableCount ++;	
+						}
 					}
 				}
 			}
@@ -167,8 +170,11 @@ public class PerishableObjectSet : MonoBehaviour
 				{
 					foreach(HotelServices.ShaverKit sk in thisRoom.RoomDetail.shaverkits)
 					{
-						sk.empty = false;
-						AvailableCount ++;	
+						if (sk.parentpath == GetPath(transform))
+						{
+							sk.empty = false;
+							AvailableCount ++;	
+						}
 					}
 				}
 			}
@@ -272,8 +278,9 @@ public class PerishableObjectSet : MonoBehaviour
 				// "kit_2"; otherwise Parse throws.
 				int Ordinant = int.Parse(nameparts[1]);
 				// Kits whose number is below the remaining count stay full; with AvailableCount 2,
-				// kits 0 and 1 show and the rest are empty.
-				bool ShowThis = goTarget == null ? false : Ordinant < AvailableCount;
+				// kits 0 and 1 show and the rest are empty. On a sync a kit with no saved entry
+				// has never been used, so it shows full.
+				bool ShowThis = goTarget == null ? true : Ordinant < AvailableCount;
 
 				foreach(Transform t2 in kiteach)
 				{

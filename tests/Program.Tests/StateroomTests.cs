@@ -300,6 +300,17 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void AMovableThingHandsItsOwnerToTheOtherHandlerOnIt()
+        {
+            var game = Arrive(Cabin);
+            GameObject lamp = GameObject.Find("cabin/lamp_bedside");
+            var other = lamp.AddComponent<UsableObjectHandler>();
+            lamp.GetComponent<MoveableSceneObject>().goObjectOwner = Hotspot.hotSunavi.gameObject;
+            Assert.Same(Hotspot.hotSunavi.gameObject, other.goObjectOwner);
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
         public void TwoDoorsOpenedInTheCabinAreBothPutBack()
         {
             var game = Arrive(Cabin);
@@ -327,6 +338,9 @@ namespace Program.Tests
             ComeBack(game);
 
             Assert.Equal(new[] { true, false, false }, Kits("bathroom/shaver_set"));
+            // The vanity's set counts its own kits only: a tap there uses its first of three.
+            Click(game, "vanity/shaver_set");
+            Assert.Equal(new[] { true, true, false }, Kits("vanity/shaver_set"));
             Assert.Empty(Engine.Errors);
         }
 
