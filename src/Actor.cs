@@ -362,9 +362,10 @@ public class Actor
 							// advances for groups that have layers.
 							actorLayerGroup.SetChildren(iLayerCount, iGroupLayerCount, nodeLayers);
 							iLayerCount += iGroupLayerCount;
-							aNewGroups[i] = actorLayerGroup;
 						}
 					}
+					// A group without layers is kept too, so every slot holds a group.
+					aNewGroups[i] = actorLayerGroup;
 					nodeIndex = json.GetNextSibling(nodeIndex);
 				}
 				// The static tables are assigned only if at least one layer was defined.

@@ -656,12 +656,11 @@ public void SetStoreUiImages(Texture2D t2dStoreDialogBackground, Texture2D t2dSt
 			pickerItems = new Picker(0);
 			pickerColors = new Picker(0, "Tattoo colors");
 
-			// The modal flag is raised only on the first opening, while CloseTheRack always lowers
-			// it.
-			Surreal.bInModalDialog = true;
 			iCurrentItem = 0;
 			iCurrentColor = 0;
 		}
+		// The modal flag is raised at every opening, as CloseTheRack lowers it at every closing.
+		Surreal.bInModalDialog = true;
 		
 		fWindowEventStartTime                   = Time.time;
 

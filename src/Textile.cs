@@ -456,7 +456,7 @@ public class Textile {
 
 					// if there were some partial pixels left over
 					// load the remainder into the pending color
-					AddDyeToColor(ref c32Blended, 1, c32Dye, t); // dump out the whole start so we loop around to the remainder
+					AddDyeToColor(ref c32Blended, 0, c32Dye, t); // dump out the whole start so we loop around to the remainder
 				}
 			}
 

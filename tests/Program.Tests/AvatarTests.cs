@@ -58,6 +58,18 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void LayerDefinitionsWithAGroupOfNoLayersAreRead()
+        {
+            var game = new Game("avatars");
+            string definitions = ((TextAsset)Resources.Load("json/AvatarLayerDefinitions")).text;
+            Engine.Resources["json/AvatarLayerDefinitions"] = new TextAsset(definitions.Replace("{\"avatar\":[", "{\"avatar\":[{\"name\":\"props\",\"layers\":[]},"));
+            Actor.aLayerGroups = null;
+            Assert.Equal("hair", Actor.FindLayer("hair").Name);
+            Assert.Equal(4, Actor.aLayerGroups.Length);
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
         public void DemoCharacterGetsRandomFaceAndOutfit()
         {
             var game = new Game("avatars");
@@ -131,6 +143,11 @@ namespace Program.Tests
             Texture2D book = Surreal.BuildAtlas(new Textile[5], 5, ref width);   // five blank 64-pixel cells, three a row
             Assert.Equal(256, width);
             Assert.Equal(256, book.height);
+
+            // Three threads, red then two blue, woven into a 512-pixel striped swatch: the pixel where red meets blue takes
+            // some of each.
+            Texture2D swatch = new Textile("3.0.0.1.1.1.2+#ff0000+#0000ff+%hstripe").GetSwatch();
+            Assert.Contains(swatch.GetPixels(), p => p.r > 0f && p.b > 0f);
         }
     }
 }

@@ -279,6 +279,11 @@ namespace Program.Tests
             game.Do(Tap(Images(game, "StoreAtlas").Last()));   // BUY
             game.Do("wait 30");
             Assert.Contains("Label \"Let's Get Reals\"", game.Screen);
+            // The rack opened again is modal again: the scene behind it takes no taps.
+            game.Do("click Cancel");
+            UnityEngine.Object.FindObjectOfType<SurrealTattooDialog>().OpenTheRack();
+            game.Do("wait 30");
+            Assert.True(Surreal.bInModalDialog);
 
             // Paid: the rose (the next style; its SKU ends in 7, so it goes on the back) is inked with the player lying on
             // the couch, and the avatar is saved with it.
