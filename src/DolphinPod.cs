@@ -56,10 +56,10 @@ public class DolphinPod : MonoBehaviour {
         }
 
         if (DolphinSurfacePoints.Length > 0) {
-            // With fewer than three surface points the choice is 0 or 1 by tick parity, so a
-            // single surface point can still yield index 1.
+            // With fewer than three surface points the choice is 0 or 1 by tick parity, and a
+            // single surface point is always 0.
             if ((DolphinSurfacePoints.Length) < 3) {
-                iDolphinSurfacePoint = ((DateTime.Now.Ticks % 2) == 0 ? 0 : 1);
+                iDolphinSurfacePoint = ((DateTime.Now.Ticks % DolphinSurfacePoints.Length) == 0 ? 0 : 1);
             } else {
                 // Int Range excludes its max, so the last surface point is never chosen here.
                 iDolphinSurfacePoint = UnityEngine.Random.Range(0, DolphinSurfacePoints.Length - 1);
@@ -188,9 +188,9 @@ public class DolphinPod : MonoBehaviour {
 					foreach (Dolphin myDolphin in myDolphins) {
 						
 
-                        // Counts up once per dolphin per spawn, capped at the child count; the
+                        // Counts up once per dolphin per spawn, capped at the dolphin count; the
                         // disable check below compares against it.
-                        if (iDolphinChildCount < transform.childCount) {
+                        if (iDolphinChildCount < myDolphins.Count) {
                             iDolphinChildCount++;
                         }
 

@@ -913,10 +913,10 @@ public partial class SurrealNavAgent : MonoBehaviour
                     if (iGymMode != 0)
                     {
                         // Gym values from 91 up to the billiards limit are broadcast so all
-                        // clients play the same apparatus move.
+                        // clients play the same apparatus move; offline there is no one to tell.
                         if ( iGymMode >= 91 && iGymMode < MIN_BILLIARDS_GOODEXPRESSIONS)
                         {
-                            if (surre.SpawnCollider != null)
+                            if (surre.SpawnCollider != null && Hotspot.Router != null)
                             {
                                 string ApparatusPath = GetPath(surre.SpawnCollider);
                                 Hotspot.Router.RPC("GymNPCMoveBroadcast", PhotonTargets.All, new object[] { ApparatusPath, iGymMode, this.name });

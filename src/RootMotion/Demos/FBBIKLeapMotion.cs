@@ -193,10 +193,10 @@ namespace RootMotion.Demos {
 				effector.position = handy.transform.position + effector.rotation * handPositionOffset;
 
 				// i runs thumb to pinky in the same order as the fingers list. j takes the four
-				// joint rotations the coordinator supplies.
+				// joint rotations the coordinator supplies, as many as the finger has bones.
 				for (int i = 0; i < 5; i++) {
 					for (int j = 0; j < 4; j++) {
-						if (j < 4) {
+						if (j < fingers[i].targetRotations.Length) {
 							Quaternion quat = Quaternion.identity;
 							switch (i) {
 							case 0:
