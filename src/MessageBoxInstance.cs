@@ -51,7 +51,7 @@ public class MessageBoxInstance {
 	float fMargin,			// Default gap to use between elements
 		  fDialogWidth, fDialogHeight,
 		  fTitleY, fMessageY,
-		  fImageY;
+		  fImageY, fPromptY;
 	float fInnerDialogWidth,	// Avail text area for message or title, hence smaller
 		  fImageOffset;		// Should be 0 unless we can place text next to the dialog image (e.g. on large displays)
 	const float cfOpenInterval = 0.3f, cfRollbackInterval = 0.1f, cfRollbackPct = 0.1f;
@@ -254,6 +254,7 @@ public class MessageBoxInstance {
 		float	fButtonY = fDialogHeight,
 				x = fDialogWidth - 32f,// Start with 1/2-button off the right side
 				h = fButtonHeight + fMaxLabelHeight;
+		fPromptY = fButtonY;	// The text prompt, if any, takes the buttons' row and drops them below it
 		// Buttons are laid out right to left from half a button inside the right edge, each
 		// shifted left by its width plus a margin.
 		for( int ii=astrOptions.Length; --ii >= 0;) {
@@ -409,10 +410,9 @@ public class MessageBoxInstance {
 		if( bIsTextPrompt) {
 			// Calculate the position and area to reserve for the text prompt box
 			Rect rPrompt = new Rect( ( ciBackgroundEdgeX + fMargin) * fCurrentPct,
-									  fMessageY * fCurrentPct,
+									  fPromptY * fCurrentPct,
 									  fInnerDialogWidth * fCurrentPct,
 									  Screen.height);
-			rPrompt.y = ( arButtons[ 0].y - 48f) * fCurrentPct;	// Under the message, where the buttons were dropped 48 to make room
 			rPrompt.height = 32;
 			// This takes the skin's own textField style, so the font settings below also change
 			// every other text field drawn with it.
