@@ -622,8 +622,9 @@ public class BilliardGameState {
 			{
 				if (!IsBannedFromGame(playerName) && !requesters.Contains(playerName)) {
 					requesters.Add (playerName);
-					// Bumps step so the request reaches the host through the synced state.
-					FinishTurn (false);
+					// Bumps step so the request reaches the host through the synced state; the
+					// host's kitchen rule is kept.
+					FinishTurn (needsToShootFromKitchen);
 					return true;
 				} else 
 				{
@@ -655,7 +656,7 @@ public class BilliardGameState {
 			{
 				if (requesters.Contains (playerName)) {
 					requesters.Remove (playerName);
-					FinishTurn (false);
+					FinishTurn (needsToShootFromKitchen);
 					return true;
 				} else 
 				{
@@ -749,6 +750,7 @@ public class BilliardGameState {
 		} else if (CanAcceptOrReject (opponentToReject)) {
 			requesters.Remove (opponentToReject);
 			bannedPlayers.Add (opponentToReject);
+			FinishTurn (needsToShootFromKitchen);
 			return true;
 		} else {
 			Debug.LogError ("Invalid game status to reject an opponent: status=" + status);

@@ -167,8 +167,8 @@ public class ChessBoardHandler : MonoBehaviour {
 		Vector3 vPosition = Vector3.zero;
 		Vector2 vFileAndRank = Vector2.zero;
 		
-		// determine most likely empty location
-		float fDistance = checkersStone.GetComponent<Renderer>().bounds.size.magnitude;
+		// determine most likely empty location; a chess-only board spaces by the piece itself
+		float fDistance = (checkersStone != null ? checkersStone : trPiece).GetComponent<Renderer>().bounds.size.magnitude;
 		int iPiecesPutHere;
 		if (trPiece.name.ToLower().Contains("white")) {
 			bool bIsPawn = false;
@@ -309,9 +309,8 @@ public class ChessBoardHandler : MonoBehaviour {
 		
 		for (int iIndex = 0; iIndex < PiecesToMove.Length; iIndex++) {
 			float fTime = Time.time;
-			// Reads the position before the null check inside the loop, so an entry that is still
-			// null here throws.
-			Vector3 vOriginatingPosition = PiecesToMove[iIndex].position;
+			// A piece that was not found has no glide: the loop below ends at once for it.
+			Vector3 vOriginatingPosition = PiecesToMove[iIndex] != null ? PiecesToMove[iIndex].position : Vector3.zero;
 			do {
 				if (PiecesToMove[iIndex] != null) {
 					Vector3 vCurrentPosition = PiecesToMove[iIndex].position;

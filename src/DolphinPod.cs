@@ -80,9 +80,8 @@ public class DolphinPod : MonoBehaviour {
         // Strict < keeps the first of equally near points; with no surface points
         // iWhaleSurfacePoint stays at its prior value.
         float fSmallestDistance = float.PositiveInfinity;
-        for (int i = 0; i < DolphinSurfacePoints.Length; ++i) {
-            // Runs even when WhaleSpawnPoints is empty, in which case iWhaleSpawnPoint may still
-            // be -1.
+        // With no whale spawn points iWhaleSpawnPoint stays -1 and no surface point is chosen.
+        for (int i = 0; WhaleSpawnPoints.Length > 0 && i < DolphinSurfacePoints.Length; ++i) {
             float fDistance = Vector3.Distance(WhaleSpawnPoints[iWhaleSpawnPoint].position, DolphinSurfacePoints[i].position);
             if (fDistance < fSmallestDistance) {
                 iWhaleSurfacePoint = i;

@@ -303,8 +303,12 @@ namespace Program.Tests
             Assert.Contains("Play a game of billiards with Bob3?", hall.Game.Screen);
             hall.Click("Yes");
             Assert.Equal(new[] { "tester1" }, hall.State().requesters);
+            int step = hall.State().step;
             hall.Op(bob, BilliardClientOperation.rejectOpponent, "tester1");
             Assert.Equal(new[] { "tester1" }, hall.State().bannedPlayers);
+            // The rejection is a newer state, and Bob3 still breaks from the kitchen.
+            Assert.Equal(step + 1, hall.State().step);
+            Assert.True(hall.State().needsToShootFromKitchen);
             Assert.Contains("Bob3 has rejected your request to join the game", hall.Game.Screen);
             Assert.Empty(Engine.Errors);
         }

@@ -138,6 +138,20 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void AChessOnlyTableSetsATakenPieceAside()
+        {
+            var game = Seat("White");
+            Table().checkersStone = null;     // a table with no checkers stones
+            Table().goBlackPlayer = GameObject.Find("Avatars/" + Hotspot.SurrealPlayerName);
+            Table().BlackByAI = false;
+            foreach (string move in new[] { "e2e4", "d7d5", "e4d5", "a7a6" })
+                Move(game, move);
+
+            Assert.Equal("rnbqkbnr/1pp1pppp/p7/3P4/8/8/PPPP1PPP/RNBQKBNR w KQkq - 0 3", Fen());
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
         public void TheAIPromotesAndWithNoMoveLeftTheTableStartsAnew()
         {
             var game = Seat("White");

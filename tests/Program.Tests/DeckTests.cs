@@ -153,6 +153,12 @@ namespace Program.Tests
                 Assert.True(GameObject.Find("DolphinPod").transform.Find("dolphin_1").gameObject.activeSelf);
                 Assert.Empty(Engine.Errors);
             }
+            // A pod without whale spawn points still brings its dolphins up.
+            var noWhale = new Game("promenadedeck");
+            Object.FindObjectOfType<DolphinPod>().WhaleSpawnPoints = new Transform[0];
+            noWhale.Do("wait 120");
+            Assert.True(GameObject.Find("DolphinPod").transform.Find("dolphin_1").gameObject.activeSelf);
+            Assert.Empty(Engine.Errors);
         }
 
         // The projector light switches on and off after a random 1 to 10 frames; it used to count the delay from the
